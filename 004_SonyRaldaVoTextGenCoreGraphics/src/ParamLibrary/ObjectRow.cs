@@ -1,0 +1,55 @@
+using System;
+using System.Xml.Serialization;
+using Sony.RaldaVo.TextGen.CorePrimitives;
+namespace Sony.RaldaVo.TextGen.CoreGraphics.ParamLibrary
+{
+    [XmlInclude(typeof(XmlColorFloat))]
+    public class ObjectRow : IRow
+    {
+        private bool lockFirstPoint;
+        [XmlIgnore]
+        public bool LockFirstPointAtOrigin {
+            get { return lockFirstPoint; }
+            protected set { lockFirstPoint = value; }
+        }
+        public SerializableSortedList<double, Object> Points {
+            get { return points; }
+            set { points = value; }
+        }
+        /// <summary>
+        /// The base row does not blend: it returns a clone of the first value, or the first value
+        /// itself for value types, and ignores t.
+        /// </summary>
+        public virtual Object Interpolate(Object obj0, Object obj1, double t) {
+            if (obj0 is ICloneable) {
+                ICloneable cloneObj0 = (ICloneable)obj0;
+                return cloneObj0.Clone();
+            }
+            else {
+                if (obj0.GetType().IsValueType) {
+                    return obj0;
+                }
+                else {
+                    throw new NotImplementedException("Reference type objects that aren't cloneable must implement a custom interpolator");
+                }
+            }
+        }
+        /// <summary>
+        /// Equality uses CompareTo of the first value; non-comparable objects throw.
+        /// </summary>
+        public virtual bool IsEquivalent(Object obj0, Object obj1) {
+            if (obj0 is IComparable) {
+                IComparable iComparable = (IComparable)obj0;
+                int result = iComparable.CompareTo(obj1);
+                return result == 0;
+            }
+            throw new NotImplementedException("Objects that aren't IComparable must implement a custom equivalence test");
+        }
+        private SerializableSortedList<double, Object> points = new SerializableSortedList<double, Object>();
+        public ObjectRow() {
+        }
+        public ObjectRow(bool lockFirstPoint) {
+            this.lockFirstPoint = lockFirstPoint;
+        }
+    }
+}

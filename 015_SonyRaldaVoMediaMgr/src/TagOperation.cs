@@ -1,0 +1,13 @@
+namespace Sony.RaldaVo.MediaMgr
+{
+    /// <summary>Operation done on a tag.</summary>
+    public enum TagOperation
+    {
+        /// <summary>The tag was added.</summary>
+        Add = 0,
+        /// <summary>The tag was deleted.</summary>
+        Delete = 1,
+        /// <summary>The tag was changed.</summary>
+        Dirty = 2
+    }
+}

@@ -1,0 +1,7 @@
+using System;
+
+namespace Sony.RaldaVo.MediaMgr.UI.Editors
+{
+    /// <summary>Changed EventHandler delegate.</summary>
+    public delegate void ChangedEventHandler(object sender, ChangedEventArgs args);
+}

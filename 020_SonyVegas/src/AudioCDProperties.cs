@@ -1,0 +1,45 @@
+namespace Sony.Vegas
+{
+    /// <summary>
+    /// Audio CD settings of one project, read and written through that project's COM object on each
+    /// access.
+    /// </summary>
+    public class AudioCDProperties
+    {
+        private readonly Project myProject;
+
+        internal AudioCDProperties(Project project)
+        {
+            this.myProject = project;
+        }
+
+        public uint FirstTrack
+        {
+            get
+            {
+                // Initialized because the value is returned as is after the COM call.
+                uint num = 0;
+                this.myProject.GetCOM().GetAudioCDFirstTrack(out num);
+                return num;
+            }
+            set
+            {
+                this.myProject.GetCOM().SetAudioCDFirstTrack(value);
+            }
+        }
+
+        public string UPC
+        {
+            get
+            {
+                string str;
+                this.myProject.GetCOM().GetAudioCDUPC(out str);
+                return str;
+            }
+            set
+            {
+                this.myProject.GetCOM().SetAudioCDUPC(value);
+            }
+        }
+    }
+}
