@@ -511,7 +511,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
 		/// <param name="imageSrc"></param>
 		/// <param name="compositeMode"></param>
 		/// <param name="compositeLevel"></param>
-        public static void CompositeOp(ImageLock imageDst, ImageLock imageSrc, Composite.CompositeMode compositeMode, double compositeLevel)
+        public static void CompositeOp(ImageLock imageDst, ImageLock imageSrc, Composite.CompositeMode compositeMode, double compositeLevel = 1.0)
         {
             RectangleF rectfSrc = new RectangleF(0, 0, imageSrc.Width, imageSrc.Height);
 

@@ -153,7 +153,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
         {
         }
         public FFTImage(ImageLock image, int ix, int iy, int width, int height, bool normalizeForConvolution, 
-            FFTImage.ImageType imageType, int ixChannel)
+            FFTImage.ImageType imageType = FFTImage.ImageType.SingleChannel, int ixChannel = 0)
         {
             this.SetImage(image, ix, iy, width, height, normalizeForConvolution, 1, 1, imageType, ixChannel);
         }
@@ -168,7 +168,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
         /// <param name="bloomThreshold"></param>
         /// <param name="bloomStrength"></param>
         public void SetImage(ImageLock image, int ix, int iy, int width, int height, bool normalizeForConvolution, 
-            double bloomThreshold, double bloomStrength, FFTImage.ImageType imageType, int ixChannel )
+            double bloomThreshold, double bloomStrength, FFTImage.ImageType imageType, int ixChannel = 0 )
         {
             // x & (x - 1) clears the lowest set bit, so it is zero for powers of two: 64 passes
             // and 48 fails.
@@ -241,7 +241,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
 
         public void GetImage(ImageLock image, int ix, int iy, 
 			int srcX, int srcY, int srcWidth, int srcHeight,
-			int ixChannelOut )
+			int ixChannelOut = 0 )
         {
             // GetImage needs a prior SetImage to have filled the planes.
             if (this.rawBitmap == null)

@@ -88,7 +88,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics {	using System.Drawing;
 		/// With replace, the given matrix overwrites the working one; otherwise it is multiplied
 		/// onto it. An identity multiply is skipped because it changes nothing.
 		/// </summary>
-		public void PushMatrix(Matrix2D mtx, bool replace) {
+		public void PushMatrix(Matrix2D mtx, bool replace = false) {
 			PushMatrix();
 
 			if(replace) {

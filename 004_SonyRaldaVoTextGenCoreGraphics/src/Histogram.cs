@@ -30,7 +30,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics {	using System;
 					Rectangle rect = new Rectangle(0, 0, bmp.Width, bmp.Height);
 					// The lock requests 32bpp PArgb, so the native code always sees 4 bytes per
 					// pixel whatever the source format.
-					PixelFormat pxlFmt = PixelFormat.Format32bppPArgb;
+					System.Drawing.Imaging.PixelFormat pxlFmt = System.Drawing.Imaging.PixelFormat.Format32bppPArgb;
 
 					BitmapData bmpData = bmp.LockBits(rect, ImageLockMode.ReadOnly, pxlFmt);
 

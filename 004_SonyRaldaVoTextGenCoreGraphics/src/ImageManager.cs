@@ -12,7 +12,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics {	using Sony.RaldaVo.TextGen.CoreGra
 	/// </summary>
 	public class ImageManager {
 		public enum LockType {
-			Read = 0,
+			ReadOnly = 0,
 			ReadWrite = 1
 		}
 

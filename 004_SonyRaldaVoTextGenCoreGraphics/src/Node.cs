@@ -11,7 +11,6 @@ using System.Xml.Serialization;
 using System.Threading;
 using System.Text.RegularExpressions;
 using Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary;
-using Sony.RaldaVo.TextGen.CoreGraphics.ModifierLibrary;
 using Sony.RaldaVo.TextGen.CorePrimitives;
 using Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary;
 
@@ -2469,7 +2468,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
 
 		#region base class serialization
 
-		public static Node Deserialize( Stream stream, object resourceSpace, bool closeStream, object host )
+		public static Node Deserialize( Stream stream, object resourceSpace, bool closeStream, object host = null )
 		{
 			Node node = null;
 
@@ -2504,7 +2503,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
 			return node;
 		}
 
-		public static Node Deserialize( string path, object host )
+		public static Node Deserialize( string path, object host = null )
 		{
 			Node node = null;
 			FileStream filestream = new FileStream ( path, FileMode.Open, FileAccess.Read, FileShare.Read );

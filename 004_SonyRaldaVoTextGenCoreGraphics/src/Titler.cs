@@ -1,4 +1,4 @@
-namespace Sony.RaldaVo.TextGen.CoreGraphics
+namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 {
 	using System;
 	using System.Collections.Generic;

@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using Sony.RaldaVo.ExternalVideoDevice;
 
 namespace Sony.RaldaVo
 {

@@ -10,6 +10,9 @@ namespace Sony.RaldaVo
     {
         DIRTY       = 1UL,
         VALIDATE    = 2UL,
-        CLEAN       = 4UL
+        CLEAN       = 4UL,
+        PROPPAGESTATUS_DIRTY    = DIRTY,
+        PROPPAGESTATUS_VALIDATE = VALIDATE,
+        PROPPAGESTATUS_CLEAN    = CLEAN
     }
 }

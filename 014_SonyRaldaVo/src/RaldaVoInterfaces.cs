@@ -22,6 +22,8 @@ public enum CompareOrder
     LessThan = -1,
     Equal = 0,
     GreaterThan = 1,
+    Earlier = LessThan,
+    Later = GreaterThan,
 }
 
 /// <summary>

@@ -12,6 +12,23 @@ namespace Sony.RaldaVo
         FilmSync    = 0x4,
         NonDrop29   = 0x5,
         FilmSync_IVTC = 0x6,
+        Film16      = 0x7,
+        Smpte30     = 0x8,
+
+        // Other names callers use for the same formats.
+        None        = Unknown,
+        Automatic   = Unknown,
+        VideoNonDrop = NonDrop,
+        DropFrame   = Drop,
+        VideoDrop   = Drop,
+        NTSC        = Drop,
+        PAL         = EBU,
+        SlowFps25   = EBU,
+        Video25     = EBU,
+        Film24      = FilmSync,
+        FilmSyncIVTC = FilmSync_IVTC,
+        Video24     = FilmSync_IVTC,
+        NonDrop30   = Smpte30,
     }
 
 }

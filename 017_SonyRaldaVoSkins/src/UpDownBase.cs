@@ -13,7 +13,7 @@ namespace Sony.RaldaVo.Skins
         /// </summary>
         public enum SkinMode
         {
-            Enabled, Disabled, ForcedOn
+            Enabled, Disabled, ForcedOn, Opaque, Raised, Dialog
         }
         private SkinMode m_skinMode;
         private System.Drawing.Color m_fakeBackColor = SystemColors.Window;

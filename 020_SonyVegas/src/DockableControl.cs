@@ -103,7 +103,8 @@ namespace Sony.Vegas
             {
                 // ReleaseComObject decrements the runtime callable wrapper count; any other holder
                 // of the same IDockWindow sees a released wrapper after this.
-                Marshal.ReleaseComObject(myDockWindow);
+                if (Marshal.IsComObject(myDockWindow))
+                    Marshal.ReleaseComObject(myDockWindow);
                 myDockWindow = null;
             }
             base.Dispose(disposing);

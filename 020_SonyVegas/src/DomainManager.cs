@@ -15,14 +15,14 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Runtime.InteropServices;
 using Sony.RaldaVo;
 using Sony.RaldaVo.Skins;
-using Sony.Gallery.ErrorHandling;
-using Sony.RaldaVo.Utility;
+//using Sony.Gallery.ErrorHandling;   (no such namespace in this build; nothing here uses it)
+//using Sony.RaldaVo.Utility;   (no such namespace in this build; nothing here uses it)
 using Sony.RaldaVo.Kernel;
 using Microsoft.JScript.Vsa;
 using SysMan;
 
 namespace Sony.Vegas {
-	public class DomainManager : IDomainManager {
+	public partial class DomainManager : IDomainManager {
 		const string LogSourceName = "Sony.Vegas.DomainManager";
 
 		TraceSource             myLog               = new TraceSource(LogSourceName);
@@ -388,7 +388,7 @@ namespace Sony.Vegas {
 				myVegas.FireEvent(id, comArgs);
 			} finally {
 				// The COM argument is released even if an event handler throws.
-				if(comArgs != null)
+				if(comArgs != null && System.Runtime.InteropServices.Marshal.IsComObject(comArgs))
 					System.Runtime.InteropServices.Marshal.ReleaseComObject(comArgs);
 			}
 		}
@@ -1384,7 +1384,7 @@ namespace Sony.Vegas {
 
 		void ScanScriptFile(FileInfo file, ScriptCmd parent) {
 			// Files whose script engine cannot be determined are ignored.
-			if (ScriptHost.ScriptEngineType.Unknown == ScriptHost.ScriptEngineTypeForFile(file.FullName, ScriptHost.ScriptEngineType.Unknown))
+			if (ScriptHost.ScriptEngineType.Unknown == ScriptHost.ScriptEngineTypeForFile(file.FullName, 0))
 				return;
 			ScriptCmd           bindCmd = new ScriptCmd(Path.GetFileNameWithoutExtension(file.Name), file.FullName);
 			parent.AddChild(bindCmd);

@@ -413,7 +413,7 @@ namespace Sony.Vegas
                     OuterWorker.OnDequeued(EventArgs.Empty);
                 }
 
-                if (null != Callback)
+                if (null != Callback && Marshal.IsComObject(Callback))
                 {
                     // The previous COM callback is released before it is replaced so each callback
                     // the host passes in is released exactly once.

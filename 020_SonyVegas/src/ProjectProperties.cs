@@ -1,4 +1,5 @@
 using System;
+using SysMan;
 
 namespace Sony.Vegas {
 	/// <summary>

@@ -339,7 +339,7 @@ namespace Sony.Vegas
 			}
 			return templateData;
 		}
-        public int GetAVInfo(RaldaVo.FormatInfoList infoList)
+        public int GetAVInfo(RaldaVo.IFormatInfoList infoList)
         {
 			if (false == IsValid())
 				return 0;

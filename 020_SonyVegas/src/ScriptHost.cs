@@ -111,6 +111,11 @@ namespace Sony.Vegas {
             return asm;
         }
 
+        /// <summary>
+        /// How a script file is run; the codes are those of <see cref="EngineType"/>.
+        /// </summary>
+        public enum ScriptEngineType { Unknown = 0, VBScript = 1, JScript = 2, CSharp = 3, Precompiled = 4 }
+
         private ScriptEngineType myScriptEngineType;
         private ScriptManager myScriptManager;
         private string myScriptFile;
@@ -283,10 +288,10 @@ namespace Sony.Vegas {
 
         private void AddStandardReferences() {
             myScriptManager.AddAssemblyReference("mscorlib", "mscorlib.dll");
-            myScriptManager.AddAssemblyReference("system", "system.dll");
-            myScriptManager.AddAssemblyReference("system.drawing", "system.drawing.dll");
-            myScriptManager.AddAssemblyReference("system.windows.forms", "system.windows.forms.dll");
-            myScriptManager.AddAssemblyReference("system.xml", "system.xml.dll");
+            myScriptManager.AddAssemblyReference("system", "System.dll");
+            myScriptManager.AddAssemblyReference("system.drawing", "System.Drawing.dll");
+            myScriptManager.AddAssemblyReference("system.windows.forms", "System.Windows.Forms.dll");
+            myScriptManager.AddAssemblyReference("system.xml", "System.Xml.dll");
         }
 
         private void AddCustomReferences() {
@@ -1044,7 +1049,7 @@ namespace Sony.Vegas {
             try {
                 myVegas.FireEvent(id, comArgs);
             } finally {
-                if (null != comArgs) {
+                if (null != comArgs && Marshal.IsComObject(comArgs)) {
                     Marshal.ReleaseComObject(comArgs);
                 }
             }

@@ -5,7 +5,7 @@ namespace Sony.Vegas {
 	using global::System.Runtime.InteropServices;
 	using global::System.Runtime.InteropServices.ComTypes;
 	using global::System.Windows.Forms;
-	using global::Sony.RaldaVo.clrshared;
+	//using global::Sony.RaldaVo.clrshared;   (no such namespace in this build; nothing here uses it)
 	using global::System.Xml;
 	using global::System.Reflection;
 	using global::System.Diagnostics;

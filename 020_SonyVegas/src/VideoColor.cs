@@ -1,4 +1,5 @@
 using System;
+using Sony.RaldaVo;
 namespace Sony.Vegas {
   public class VideoColor {
     private SFDIBPIXEL myPxl;

@@ -6,10 +6,8 @@ using System.Runtime.InteropServices;
 using System.Xml.Serialization;
 
 using Sony.RaldaVo.TextGen.CorePrimitives;
-using Sony.RaldaVo.TextGen.CoreGraphics.Properties;
 using Sony.RaldaVo.TextGen.CoreGraphics.ParamLibrary;
 using Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary;
-using Sony.RaldaVo.TextGen.CoreGraphics.ModifierLibrary;
 
 namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 {

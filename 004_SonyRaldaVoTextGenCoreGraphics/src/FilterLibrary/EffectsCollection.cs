@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 
 using Sony.RaldaVo.TextGen.CorePrimitives;
 using Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary;
-using Sony.RaldaVo.TextGen.CoreGraphics.Properties;
 
 namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 {

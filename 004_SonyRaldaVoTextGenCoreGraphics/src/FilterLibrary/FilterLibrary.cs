@@ -139,7 +139,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 						// In-place filters write into the pixels, so a read-only lock is first
 						// cloned and the original disposed; ret then follows the copy so the
 						// caller receives the modified image.
-						if (image.LockType == ImageLock.AccessType.ReadOnly)
+						if (image.LockType == ImageManager.LockType.ReadOnly)
 						{
 							dup = ImageLock.Clone(image, ImageManager.Instance);
 							image.Dispose();
@@ -410,7 +410,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 		/// <param name="vertical">Is specifying a vertical value described by
 		/// the height parameter or a horizontal value described by the
 		/// width parameter.</param>
-		public double GetPixelValue(Double val, Double width, Double height, Double pixelAspect, bool vertical)
+		public double GetPixelValue(Double val, Double width, Double height, Double pixelAspect, bool vertical = false)
 		{
 			double retVal = val;
 

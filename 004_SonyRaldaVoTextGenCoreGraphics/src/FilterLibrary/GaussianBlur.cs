@@ -160,7 +160,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 				// Gaussian tail reaches past the nominal diameter.
 				breyond.Inflate((float)(dPixels / 2.0 + 6), (float)(vPixels / 2.0 + 6));
 			}
-			return MergeBoundingBox(rect, breyond);
+			return Node.MergeBoundingBox(rect, breyond);
 		}
 
 		public override bool HasEffect {

@@ -70,7 +70,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 				blur.ReferenceScale = ReferenceScale;
 				breyond = blur.ModifyBoundingRect(breyond, pixelAspect);
 			}
-			return MergeBoundingBox(rect, breyond);
+			return Node.MergeBoundingBox(rect, breyond);
 		}
 
 		public override ImageLock Process(ImageLock image, double pixelAspect) {

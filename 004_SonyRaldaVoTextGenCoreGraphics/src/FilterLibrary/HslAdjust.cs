@@ -2,7 +2,6 @@ using System;
 using Sony.RaldaVo.TextGen.CorePrimitives;
 
 using System.Runtime.InteropServices;
-using Sony.RaldaVo.TextGen.Xml.CompoundPrimitives;
 
 namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 {

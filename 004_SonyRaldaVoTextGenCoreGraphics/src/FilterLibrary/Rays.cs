@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using Sony.RaldaVo.TextGen.CorePrimitives;
-using Sony.RaldaVo.TextGen.Xml.CompoundPrimitives;
 
 namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 {
@@ -324,7 +323,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 				imageSrc = mask.Process(imageSrc, pixelAspect);
 			}
 			// An UnSafe lock is cloned before the native calls below write into imageSrc.
-			if (imageSrc.LockType == ImageLockType.UnSafe)
+			if (imageSrc.LockType == ImageManager.LockType.ReadOnly)
 			{
 				ImageLock cloneSrc = ImageManager.Instance.Clone(imageSrc);
 				imageSrc.Dispose();
@@ -459,7 +458,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
                 }
                 else
                 {
-                    rampLUT = gradColor.GetLUT(lutEntriesShort);
+                    rampLUT = gradColor.GetLUT(lumLutEntriesShort);
                 }
 
                 if (imageSrc.PixelFormat == PixelFormat.PArgbFloat)
@@ -479,7 +478,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
               }
               // Screen blending only brightens imageDst, so rays never darken the underlying
               // image.
-              Composite.CompositeOp(imageDst, imageSrc, FilterLibrary.Composite.CompositeMode.Screen);
+              Composite.CompositeOp(imageDst, imageSrc, Composite.CompositeMode.Screen);
 
 							imageSrc.Dispose();
 							return imageDst;

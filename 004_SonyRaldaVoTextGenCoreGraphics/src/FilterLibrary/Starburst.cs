@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 
 using Sony.RaldaVo.TextGen.CorePrimitives;
-using Sony.RaldaVo.TextGen.CoreGraphics.ShapeNodeLibrary;
 
 namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 {
@@ -191,7 +190,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
         {
             ImageLock imgResult = ImageManager.Instance.GetFilledImageLock(width, height, PixelFormat.PArgb32bpp, Color.FromArgb(0, 0, 0, 0));
 
-            ShapeNode star = new StarShape();
+            StarShape star = new StarShape();
             (star as StarShape).Points = (int)(points + 0.5);
             // Larger radius gives a smaller inner radius ratio, so rays get thinner as the burst
             // grows; radius is in pixels here and must be non-zero.
@@ -250,7 +249,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
                         subMat.Scale((float)(radius * 2 * ar_y * scale), (float)(radius * 2 * ar_x * scale));
                         subMat.Translate(-0.5f, -0.5f);
 
-                        ShapeNode subStar = new StarShape();
+                        StarShape subStar = new StarShape();
                         subStar.InnerRadius = star.InnerRadius / scale * 2.0;
                         (subStar as StarShape).Points = points;
                         (subStar as StarShape).Variance = dispersion;

@@ -759,7 +759,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 
         // An externally locked source is cloned and the original lock is disposed before filling.
         // The returned image is then always one this filter owns.
-        if ( imageSrc.LockType == ImageLock.Type.External )
+        if ( imageSrc.LockType == ImageManager.LockType.ReadOnly )
         {
           ImageLock temp = ImageManager.Instance.Clone( imageSrc );
           imageSrc.Dispose();

@@ -38,7 +38,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
         /// <summary>
         /// Trailing white space is counted only when includeTrailingWhiteSpace is true.
         /// </summary>
-        Range GetHorizontalExtent(bool includeTrailingWhiteSpace, bool absolute);
+        Range GetHorizontalExtent(bool includeTrailingWhiteSpace, bool absolute = true);
         Range GetVerticalExtent(TextVerticalExtent type);
         /// <summary>
         /// gradientContext names the node whose gradient is used during drawing.

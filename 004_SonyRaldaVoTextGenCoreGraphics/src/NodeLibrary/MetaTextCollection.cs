@@ -125,7 +125,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
 					titler.MetaTextNodes[0].UpdateSubNodeMatrices();
 
 					SizeF dimensions = canvas.Dimensions;
-					FilterLibrary.RenderSettings rs = new FilterLibrary.RenderSettings(
+					RenderSettings rs = new RenderSettings(
 						dimensions.Width, canvas.Dimensions.Height, 1.0, 1.0);
 					int w = (int)Math.Ceiling(rs.Width);
 					int h = (int)Math.Ceiling(rs.Height);

@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 
 using Sony.RaldaVo.TextGen.CorePrimitives;
 
-using Timeline;
 
 namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
 {

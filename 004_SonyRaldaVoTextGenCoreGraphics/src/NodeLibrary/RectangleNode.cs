@@ -3,6 +3,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
 	using System;
 	using System.Drawing;
 	using System.Drawing.Drawing2D;
+	using GraphicsState = Sony.RaldaVo.TextGen.CoreGraphics.GraphicsState;
 	using System.Xml.Serialization;
 	using Sony.RaldaVo.TextGen.CoreGraphics.Layout;
 

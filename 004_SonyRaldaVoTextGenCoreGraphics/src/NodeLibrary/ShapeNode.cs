@@ -67,7 +67,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
 			RectangleF r = RectangleF;
 			// The hit area is widened by the shared inflate plus a per-axis amount, so a click
 			// just outside the edge still counts.
-			r.Inflate(HitInflate + HitInflate_X, HitInflate + HitInflate_Y);
+			r.Inflate((float)(HitInflate + HitInflate_X), (float)(HitInflate + HitInflate_Y));
 			return r.Contains(x, y);
 		}
 

@@ -371,7 +371,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.ParamLibrary
 
 				ControlValue nextVal = sortedList.Values[ix];
 
-				if (val.Type == ControlValue.SegmentType.Linear
+				if (val.Type == ControlValue.SegmentType.Auto
 					|| val.Type == ControlValue.SegmentType.Adjustable
 					|| val.Type == ControlValue.SegmentType.SplitAdjustable)
 				{

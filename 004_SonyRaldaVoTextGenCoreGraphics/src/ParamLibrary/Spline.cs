@@ -156,7 +156,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.ParamLibrary
         {
             // Reuses a point that lies within PositionEpsilon of the position rather than adding a
             // near-duplicate key.
-            int index = Sony.RaldaVo.TextGen.CorePrimitives.Macro.FindIndexOf(this.sortedList.Keys, position, this.PositionEpsilon);
+            int index = Sony.RaldaVo.TextGen.CorePrimitives.Macro.FindIndexOf(this.sortedList.Keys, position, PositionEpsilon);
             if (index < 0)
             {
                 TCBValue newTCB = new TCBValue();

@@ -26,6 +26,10 @@ namespace Sony.RaldaVo.Controls
 		/// </summary>
 		public void FixBrokenImageLists( IntPtr hilStandard, IntPtr hilHot, IntPtr hilDisabled )
 		{
+			// Native image list handles exist only with the Windows common controls; elsewhere the
+			// toolbar keeps the managed ImageList it was given.
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+				return;
 			if( IntPtr.Zero != hilStandard )
 			{
 				SendMessage( this.Handle, TB_SETIMAGELIST, IntPtr.Zero, hilStandard);
@@ -120,6 +124,12 @@ namespace Sony.RaldaVo.Controls
 		// Intercepting the WndProc procedure to erase the background during a WM_PAINT event before the control redraws itself.
 		protected override void WndProc(ref Message m)
 		{
+			// The background erase below rests on user32's update region; Mono paints without it.
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+			{
+				base.WndProc(ref m);
+				return;
+			}
 			switch(m.Msg)
 			{
 				case WM_PAINT:

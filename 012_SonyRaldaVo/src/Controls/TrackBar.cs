@@ -90,6 +90,12 @@ namespace Sony.RaldaVo.Controls
 		// Intercepting the WndProc procedure to erase the background during a WM_PAINT event before the control redraws itself.
 		protected override void WndProc(ref Message m)
 		{
+			// The background erase below rests on user32's update region; Mono paints without it.
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+			{
+				base.WndProc(ref m);
+				return;
+			}
 			switch(m.Msg)
 			{
 				case WM_PAINT:

@@ -12,7 +12,7 @@ namespace Sony.RaldaVo.Tools
     /// skips the runtime stack walk on each User32 call.
     /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    public class BalloonToolTip : IDisposable
+    public partial class BalloonToolTip : IDisposable
     {
         //to show multiple balloon tooltip by using the win32 api
         //we need to create a TOOLTIPS_CLASS children window of the
@@ -220,6 +220,8 @@ namespace Sony.RaldaVo.Tools
         public BalloonToolTip(IntPtr hwndParent)
         {
             m_hwndParent = hwndParent;
+            if (!HasNativeToolTips)
+                return;
             m_toolTipWindow = new ToolTipWindow();
             m_toolTipWindow.LeftButtonDown +=
                 LeftButtonDownHandler;
@@ -282,6 +284,10 @@ namespace Sony.RaldaVo.Tools
                 if (m_active != value)
                 {
                     m_active = value;
+                    if (!HasNativeToolTips)
+                        ShowManagedToolTip(m_active);
+                    else
+                    {
 
                     // TTM_TRACKACTIVATE finds the tool by hwnd and uId, which must equal the
                     // values given to TTM_ADDTOOL in SetToolTip. Before any SetToolTip call both
@@ -316,6 +322,7 @@ namespace Sony.RaldaVo.Tools
                     finally
                     {
                         Marshal.FreeHGlobal(p);
+                    }
                     }
 
                     // Try to clean up if still active
@@ -477,6 +484,11 @@ namespace Sony.RaldaVo.Tools
         {
             // Remembered so that Active addresses this same tool. A later call replaces it.
             m_hwndTool = hwndTool;
+            if (!HasNativeToolTips)
+            {
+                SetManagedToolTip(tipPositionInScreenCoords, title, message, icon);
+                return;
+            }
 
             // send TTM_ADDTOOL 
             TOOLINFO ti = new TOOLINFO();
@@ -560,6 +572,7 @@ namespace Sony.RaldaVo.Tools
         /// </summary>
         public void Dispose()
         {
+            DisposeManagedToolTip();
             if (m_toolTipWindow != null)
             {
                 m_toolTipWindow.DestroyHandle();

@@ -72,7 +72,8 @@ namespace Sony.RaldaVo.Tools
 
         public string TypeName
         {
-            get { throw new NotSupportedException(); }
+            // No type name of its own (Mono reads it when making the proxy; null means the proxied type).
+            get { return null; }
             set { throw new NotSupportedException(); }
         }
 

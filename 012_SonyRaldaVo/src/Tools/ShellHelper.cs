@@ -15,7 +15,7 @@ namespace Sony.RaldaVo.Tools
     /// Skips the runtime's security stack walk on every unmanaged call made from this class.
     /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    public class ShellHelper
+    public partial class ShellHelper
     {
         private string m_initialPath;
 
@@ -815,6 +815,8 @@ namespace Sony.RaldaVo.Tools
         /// </summary>
         public Bitmap GetShellBitmapForPath(string path)
         {
+            if (!HasWindowsShell)
+                return ManagedShellBitmap(path, true, false);
             Bitmap icon = null;
             Win32Shell.SHFILEINFO shinfo = new Win32Shell.SHFILEINFO();
             IntPtr iconSmall = Win32Shell.SHGetFileInfo(path, 0, ref shinfo,
@@ -832,6 +834,8 @@ namespace Sony.RaldaVo.Tools
         /// </summary>
         public Bitmap GetShellLargeBitmapForPath(string path)
         {
+            if (!HasWindowsShell)
+                return ManagedShellBitmap(path, false, false);
             Bitmap icon = null;
             Win32Shell.SHFILEINFO shinfo = new Win32Shell.SHFILEINFO();
             IntPtr iconLarge = Win32Shell.SHGetFileInfo(path, 0, ref shinfo,
@@ -851,6 +855,8 @@ namespace Sony.RaldaVo.Tools
         /// </summary>
         public Bitmap GetShellLargeBitmapForExtension(string extension)
         {
+            if (!HasWindowsShell)
+                return ManagedShellBitmap(extension, false, true);
             Bitmap icon = null;
             Win32Shell.SHFILEINFO shinfo = new Win32Shell.SHFILEINFO();
             IntPtr iconLarge = Win32Shell.SHGetFileInfo(extension,
@@ -869,6 +875,8 @@ namespace Sony.RaldaVo.Tools
 
         public Bitmap GetShellBitmapForExtension(string extension)
         {
+            if (!HasWindowsShell)
+                return ManagedShellBitmap(extension, true, true);
             Bitmap icon = null;
             Win32Shell.SHFILEINFO shinfo = new Win32Shell.SHFILEINFO();
             IntPtr iconSmall = Win32Shell.SHGetFileInfo(extension,
@@ -888,6 +896,8 @@ namespace Sony.RaldaVo.Tools
 
         public Icon GetShellIconForExtension(String extension)
         {
+            if (!HasWindowsShell)
+                return ManagedShellIcon(extension);
             Icon icon = null;
             Win32Shell.SHFILEINFO shinfo = new Win32Shell.SHFILEINFO();
             IntPtr iconSmall = Win32Shell.SHGetFileInfo(extension,
@@ -1028,6 +1038,8 @@ namespace Sony.RaldaVo.Tools
         public DialogResult BrowseForFolder(IntPtr hwndParent, string title,
             string initialPath, BrowseFolderFlags flags, out string path)
         {
+            if (!HasWindowsShell)
+                return ManagedBrowseForFolder(hwndParent, title, initialPath, flags, out path);
             DialogResult retVal = DialogResult.Cancel;
             // Stored in a field because Callback reads it when the dialog sends BFFM_INITIALIZED.
             m_initialPath = initialPath;
@@ -1093,6 +1105,8 @@ namespace Sony.RaldaVo.Tools
         /// <returns></returns>
         public static bool ShellExecute(IntPtr hwnd, ShellVerb verb, string file, string parameters, string directory)
         {
+            if (!HasWindowsShell)
+                return ManagedShellExecute(verb, file, parameters, directory);
             string strVerb = string.Empty;
             if (verb == ShellVerb.Explore)
             {
@@ -1155,6 +1169,11 @@ namespace Sony.RaldaVo.Tools
         /// </summary>
         public static void SelectFileInExplorer(string fullPath)
         {
+            if (!HasWindowsShell)
+            {
+                ManagedSelectFile(fullPath);
+                return;
+            }
             ProcessStartInfo psi = new ProcessStartInfo();
             psi.FileName = "explorer";
             psi.UseShellExecute = true; //makes SHELL handle the file being "explorer.exe", instead of CreateProcess

@@ -6,7 +6,7 @@ namespace Sony.RaldaVo.Tools
     using System.Security;
 
     [SuppressUnmanagedCodeSecurity]
-    public class WindowsMouseHook
+    public partial class WindowsMouseHook
     {
         public event MouseUpEventHandler OnUp;
         public event MouseDownEventHandler OnDown;
@@ -94,6 +94,10 @@ namespace Sony.RaldaVo.Tools
             {
                 return 1;
             }
+            if (hHook == IntPtr.Zero)
+            {
+                return 0; // fed by the managed message filter: there is no hook chain
+            }
             return CallNextHookEx(hHook, nCode, wParam, lParam);
         }
 
@@ -106,6 +110,10 @@ namespace Sony.RaldaVo.Tools
         public bool Start()
         {
             bool flag = true;
+            if (!HasWindowsHooks)
+            {
+                return StartMessageFilter();
+            }
             if (this.m_hHook == IntPtr.Zero)
             {
                 this.m_MouseHookProcedure = new HookProc(this.MouseHookProc);
@@ -126,6 +134,10 @@ namespace Sony.RaldaVo.Tools
         public bool Stop()
         {
             bool flag = true;
+            if (!HasWindowsHooks)
+            {
+                return StopMessageFilter();
+            }
             if (this.m_hHook != IntPtr.Zero)
             {
                 flag = UnhookWindowsHookEx(this.m_hHook);

@@ -45,7 +45,10 @@ namespace Sony.RaldaVo.ExternalVideoDevice
               if (async.Control.Created)
               {
                 async.Method.DynamicInvoke(async.Args);
-                async.Control.EndInvoke(async.Result);
+                // The call is still running here, so its result is not complete yet; Mono's
+                // EndInvoke would wait for it forever on this very thread.
+                if (async.Result.IsCompleted)
+                  async.Control.EndInvoke(async.Result);
               }
             }
         }

@@ -161,7 +161,7 @@ namespace Sony.RaldaVo.ExternalVideoDevice
 			}
 		}
 
-		public Sony.RaldaVo.IMessage CaptureHandlerPrefs
+		public IMessage CaptureHandlerPrefs
 		{
 			set
 			{
@@ -232,7 +232,7 @@ namespace Sony.RaldaVo.ExternalVideoDevice
 		/// Callback from the native controller. Each message type is turned into its event-args
 		/// object and passed to the matching handler field.
 		/// </summary>
-		public void CaptureMessage(Sony.RaldaVo.IMessage msg)
+		public void CaptureMessage(IMessage msg)
 		{
 			// Every exception is swallowed, including those thrown by subscribers, so a failing
 			// handler never propagates back into the native caller. Message types that are not

@@ -140,7 +140,8 @@ namespace Sony.RaldaVo.ExternalVideoDevice
         {
             foreach (Object o in subdevices)
             {
-                Marshal.ReleaseComObject(o);
+                if (Marshal.IsComObject(o))
+                    Marshal.ReleaseComObject(o);
             }
         }
 
@@ -158,7 +159,8 @@ namespace Sony.RaldaVo.ExternalVideoDevice
                         info = new SubDeviceInfo(DeviceID, subDevice);
                         // The sub-device data has already been copied into info, so releasing the
                         // COM object here is allowed.
-                        Marshal.ReleaseComObject(subDevice);
+                        if (Marshal.IsComObject(subDevice))
+                            Marshal.ReleaseComObject(subDevice);
                     }
                 }
                 return info;

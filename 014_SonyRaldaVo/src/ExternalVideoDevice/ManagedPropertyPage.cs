@@ -50,7 +50,7 @@ namespace Sony.RaldaVo.ExternalVideoDevice
         /// </summary>
         public virtual void SetPageSite(IPropertyPageSite pSite)
         {
-            if ((null != this.PageSite) && (null == pSite))
+            if ((null != this.PageSite) && (null == pSite) && Marshal.IsComObject(this.PageSite))
             {
                 Marshal.ReleaseComObject(this.PageSite);
             }

@@ -417,7 +417,7 @@ namespace Sony.RaldaVo.ExternalVideoDevice
 		/// Device notification callback
 		/// </summary>
 		/// <param name="msg">device message</param>
-		public void DeviceMessage(Sony.RaldaVo.AMLib.IMessage msg)
+		public void DeviceMessage(IMessage msg)
 		{
 			try
 			{

@@ -8,6 +8,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
     using System.Drawing.Drawing2D;
     using System.Drawing;
     using System.ComponentModel;
+    using GraphicsState = Sony.RaldaVo.TextGen.CoreGraphics.GraphicsState;
 
     public class MetaTextCharacterNode : MetaTextSubNode
     {
@@ -140,7 +141,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
             get
             {
                 // return default if we position for effects is "upper left" & the text rendering strength is 100%
-                if (this.EdTransform.Center == EditableMatrix.CenterPosition.UpperLeft && RenderStrength > 0.99999)
+                if (this.EdTransform.Center == EditableMatrix.CenterPosition.NearTop && RenderStrength > 0.99999)
                 {
                     return this.EdTransform.GetMatrix();
                 }

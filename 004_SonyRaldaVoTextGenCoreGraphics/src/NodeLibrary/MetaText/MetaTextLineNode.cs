@@ -316,7 +316,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
             get
             {
                 // return default if we position for effects is "upper left" & the text rendering strength is 100%
-                if (this.EdTransform.Center == EditableMatrix.CenterPosition.UpperLeft && this.RenderStrength > 0.99999)
+                if (this.EdTransform.Center == EditableMatrix.CenterPosition.NearTop && this.RenderStrength > 0.99999)
                 {
                     return this.EdTransform.GetMatrix();
                 }
@@ -329,7 +329,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
             }
         }
 
-        public override Range GetHorizontalExtent(Boolean includeTrailingWhiteSpace, bool absolute)
+        public override Range GetHorizontalExtent(Boolean includeTrailingWhiteSpace, bool absolute = true)
         {
             Range bounds = new Range();
             for (int i = 0; i < this.words.Count; i++)

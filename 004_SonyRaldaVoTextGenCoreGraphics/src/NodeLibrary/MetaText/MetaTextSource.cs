@@ -79,7 +79,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
 			return -1;
 		}
 
-		public MetaTextSpan GetEditSpan(int textIndex, int selection)
+		public MetaTextSpan GetEditSpan(int textIndex, int selection = 0)
 		{
 			int offset;
 			int spanIx = GetEditSpanIndex(textIndex, selection, out offset);

@@ -11,8 +11,6 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
 
     using Drawing = System.Drawing;
     using DataBinding = Sony.RaldaVo.TextGen.CorePrimitives.DataBinding;
-    using Color = Sony.RaldaVo.TextGen.CorePrimitives.Color;
-    using ColorOrColors = Sony.RaldaVo.TextGen.CorePrimitives.ColorOrColors;
     using Macro = Sony.RaldaVo.TextGen.CorePrimitives.Macro;
     using NumberAttribute = CorePrimitives.NumberAttribute;
     using DisplayAttribute = CorePrimitives.DisplayAttribute;

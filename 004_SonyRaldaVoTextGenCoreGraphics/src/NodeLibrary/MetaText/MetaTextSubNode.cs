@@ -8,7 +8,6 @@ using System.Drawing.Imaging;
 using System.Drawing.Text;
 using Sony.RaldaVo.TextGen.CorePrimitives;
 using Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary;
-using Sony.RaldaVo.TextGen.CoreGraphics.TagExpansion;
 
 namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
 {
@@ -244,7 +243,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
             }
         }
 
-        public virtual Range GetHorizontalExtent(bool includeTrailingWhiteSpace, bool absolute)
+        public virtual Range GetHorizontalExtent(bool includeTrailingWhiteSpace, bool absolute = true)
         {
             throw new NotImplementedException("GetHorizontalExtent");
         }
@@ -479,7 +478,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
                         nodeBoundingRect = ModifyBoundingRectangle(node, nodeBoundingRect, status, gs.PixelAspect);
                         Rectangle r = Node.ConvertToBoundingRectangle(nodeBoundingRect);
                         // create a transparent bitmap to draw on
-                        using (Bitmap nodeBitmap = new Bitmap(r.Width, r.Height, PixelFormat.Format32bppPArgb))
+                        using (Bitmap nodeBitmap = new Bitmap(r.Width, r.Height, System.Drawing.Imaging.PixelFormat.Format32bppPArgb))
                         {
                             using (Graphics g = Graphics.FromImage(nodeBitmap))
                             {

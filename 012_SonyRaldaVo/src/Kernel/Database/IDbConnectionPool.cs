@@ -1,0 +1,20 @@
+using System;
+using System.Data;
+
+namespace Sony.RaldaVo.Kernel.Database
+{
+	public interface IDbConnectionPool
+	{
+		IDbConnection GetConnection();
+		void Flush();
+	}
+
+	/// <summary>
+	/// What a pooled connection wrapper tells its pool.
+	/// </summary>
+	public interface IDbConnectionPoolInternal
+	{
+		void OnConnectionClose(DbConnectionWrapper conn);
+		int DefaultCommandTimeoutInSeconds { get; }
+	}
+}
