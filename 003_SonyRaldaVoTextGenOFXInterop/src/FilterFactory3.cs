@@ -173,7 +173,7 @@ namespace Sony.RaldaVo.TextGen.OFXInterop
 			{
 				// The caller's COM stream reference is released here on every path, so callers
 				// must not use or release the stream after this returns.
-				Marshal.ReleaseComObject(stream);
+				if (Marshal.IsComObject(stream)) Marshal.ReleaseComObject(stream);
 			}
 
 			return obj;
@@ -214,7 +214,7 @@ namespace Sony.RaldaVo.TextGen.OFXInterop
 			{
 				// CopyStream releases the target COM stream, and Serialize releases the same
 				// stream again in its own finally block.
-				Marshal.ReleaseComObject(streamTarget);
+				if (Marshal.IsComObject(streamTarget)) Marshal.ReleaseComObject(streamTarget);
 			}
 		}
 
@@ -240,7 +240,7 @@ namespace Sony.RaldaVo.TextGen.OFXInterop
 				{
 					strm.Close();
 				}
-				Marshal.ReleaseComObject(stream);
+				if (Marshal.IsComObject(stream)) Marshal.ReleaseComObject(stream);
 			}
 		}
 		#endregion

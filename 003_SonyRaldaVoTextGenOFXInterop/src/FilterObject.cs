@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using Sony.RaldaVo.TextGen.CoreGraphics;
-using Sony.RaldaVo.TextGen.CoreGraphics.Timeline;
 using Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText;
 using Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary;
 using Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary;
@@ -165,7 +164,7 @@ namespace Sony.RaldaVo.TextGen.OFXInterop
 			finally
 			{
 				// always release stream, the host will not do so
-				Marshal.ReleaseComObject(stream);
+				if (Marshal.IsComObject(stream)) Marshal.ReleaseComObject(stream);
 			}
 		}
 		
@@ -204,9 +203,9 @@ namespace Sony.RaldaVo.TextGen.OFXInterop
 			finally
 			{
 				// always release stream, the host will not do so
-				Marshal.ReleaseComObject(strmOut);
-				Marshal.ReleaseComObject(strmFrom);
-				Marshal.ReleaseComObject(strmTo);
+				if (Marshal.IsComObject(strmOut)) Marshal.ReleaseComObject(strmOut);
+				if (Marshal.IsComObject(strmFrom)) Marshal.ReleaseComObject(strmFrom);
+				if (Marshal.IsComObject(strmTo)) Marshal.ReleaseComObject(strmTo);
 			}
 		}
 		
@@ -230,7 +229,7 @@ namespace Sony.RaldaVo.TextGen.OFXInterop
 			finally
 			{
 				// always release stream, the host will not do so
-				Marshal.ReleaseComObject(stream);
+				if (Marshal.IsComObject(stream)) Marshal.ReleaseComObject(stream);
 			}
 		}
 		/// <summary>
@@ -250,8 +249,8 @@ namespace Sony.RaldaVo.TextGen.OFXInterop
 			{
 				// Both wrappers point at host memory in 128-bit float ARGB. No lock is taken on
 				// this path.
-				RawBitmap rawsrc = new RawBitmap(scanSrc, cbScanSrc, width, height, Sony.RaldaVo.TextGen.CoreGraphics.PixelFormat.Format128ARGB_Float);
-				RawBitmap rawdst = new RawBitmap(scanDst, cbScanDst, width, height, Sony.RaldaVo.TextGen.CoreGraphics.PixelFormat.Format128ARGB_Float);
+				RawBitmap rawsrc = new RawBitmap(scanSrc, cbScanSrc, width, height, Sony.RaldaVo.TextGen.CoreGraphics.PixelFormat.PArgbFloat);
+				RawBitmap rawdst = new RawBitmap(scanDst, cbScanDst, width, height, Sony.RaldaVo.TextGen.CoreGraphics.PixelFormat.PArgbFloat);
 				
 				using (ImageLock srcToProcess = new ImageLock(rawsrc, ImageManager.LockType.ReadOnly, null))
 				{
@@ -387,7 +386,7 @@ public void OpenCLFormatExecute(IntPtr scanDst, IntPtr scanSrc, int width, int h
 				newNode.Visible = true;
 				titler.MetaTextNodes.Add(newNode);
 				// Prepare runs after the node is added to the titler.
-				newNode.Prepare();
+				((IPrepareForDisplay)newNode).Prepare();
 			}
 		}
 		
@@ -480,7 +479,7 @@ public void OpenCLFormatExecute(IntPtr scanDst, IntPtr scanSrc, int width, int h
 				CreateBaseNodeIfNeeded(titler);
 
 				Group p = RtfLibrary.ParseRtf(text);
-				Block block = TextFormat.TextFromRtf(p);
+				Rtf.Block block = TextFormat.TextFromRtf(p);
 
 				// Setting the RTF clears all the style
 				MetaTextSource ts = titler.MetaTextNodes[0].TextSource;
@@ -503,13 +502,13 @@ public void OpenCLFormatExecute(IntPtr scanDst, IntPtr scanSrc, int width, int h
 					    switch (span.State.Alignment)
 						{
 							case TextAlignment.LeftAligned:
-						        mtspan.Properties.LineAlignment = MetaTextSpanProperties.Alignment.Left;
+						        mtspan.Properties.LineAlignment = MetaTextSpanProperties.Alignment.Near;
 								break;
 							case TextAlignment.Centered:
 						        mtspan.Properties.LineAlignment = MetaTextSpanProperties.Alignment.Center;
 								break;
 							case TextAlignment.RightAligned:
-						        mtspan.Properties.LineAlignment = MetaTextSpanProperties.Alignment.Right;
+						        mtspan.Properties.LineAlignment = MetaTextSpanProperties.Alignment.Far;
 								break;
 						}
 						
@@ -668,38 +667,38 @@ public void OpenCLFormatExecute(IntPtr scanDst, IntPtr scanSrc, int width, int h
 					
 					switch(mtn.EdTransform.Center)
 					{
-						case EditableMatrix.CenterPosition.Left: // middle left
+						case EditableMatrix.CenterPosition.NearCenter: // middle left
 							locX = parameters.LocationX - parameters.LocationSizeX;
 							break;
 						
-						case EditableMatrix.CenterPosition.TopLeft: // top left
+						case EditableMatrix.CenterPosition.NearTop: // top left
 							locX = parameters.LocationX - parameters.LocationSizeX;
 							locY = parameters.LocationY - (parameters.LocationSizeY * distanceFromTop);
 							break;
 						
-						case EditableMatrix.CenterPosition.TopCenter: // top center
+						case EditableMatrix.CenterPosition.CenterTop: // top center
 							locY = parameters.LocationY - (parameters.LocationSizeY * distanceFromTop);
 							break;
 						
-						case EditableMatrix.CenterPosition.TopRight: // top right
+						case EditableMatrix.CenterPosition.FarTop: // top right
 							locX = parameters.LocationX + parameters.LocationSizeX;
 							locY = parameters.LocationY - (parameters.LocationSizeY * distanceFromTop);
 							break;
 						
-						case EditableMatrix.CenterPosition.Right: // middle right
+						case EditableMatrix.CenterPosition.FarCenter: // middle right
 							locX = parameters.LocationX + parameters.LocationSizeX;
 							break;
 						
-						case EditableMatrix.CenterPosition.BottomRight: // bottom right
+						case EditableMatrix.CenterPosition.FarBaseline: // bottom right
 							locX = parameters.LocationX + parameters.LocationSizeX;
 							locY = parameters.LocationY + parameters.LocationSizeY;
 							break;
 						
-						case EditableMatrix.CenterPosition.BottomCenter: // bottom center
+						case EditableMatrix.CenterPosition.CenterBaseline: // bottom center
 							locY = parameters.LocationY + parameters.LocationSizeY;
 							break;
 						
-						case EditableMatrix.CenterPosition.BottomLeft: // bottom left
+						case EditableMatrix.CenterPosition.NearBaseline: // bottom left
 							locX = parameters.LocationX - parameters.LocationSizeX;
 							locY = parameters.LocationY + parameters.LocationSizeY;
 							break;
@@ -764,10 +763,10 @@ public void OpenCLFormatExecute(IntPtr scanDst, IntPtr scanSrc, int width, int h
 		private void OffsetTimelineRow(Sony.RaldaVo.TextGen.CoreGraphics.Timeline.Row row, double offset, double offscreen_offset)
 		{
 			// Skip region invalid or not a value row
-			if (row == null || !(row is ValueRow))
+			if (row == null || !(row is Timeline.ValueRow))
 				return;
 			
-			ValueRow valueRow = (ValueRow)row;
+			Timeline.ValueRow valueRow = (Timeline.ValueRow)row;
 			if (valueRow.BlockContainer.Function is CompositeCurve)
 			{
 				CompositeCurve cc = (CompositeCurve)valueRow.BlockContainer.Function;
@@ -849,7 +848,7 @@ public void OpenCLFormatExecute(IntPtr scanDst, IntPtr scanSrc, int width, int h
 			node.Visible = true;
 			
 			// A reset node is centred, and that centre drives the anchor switch in setParameters.
-			node.EdTransform.Center = EditableMatrix.CenterPosition.MiddleCenter;
+			node.EdTransform.Center = EditableMatrix.CenterPosition.Center;
 			
 			titler.MetaTextNodes[ixPos] = node;
 			titler.MetaTextNodes[ixPos].BuildHierarchy(true);

@@ -11,9 +11,6 @@ using Sony.RaldaVo;
 using Sony.RaldaVo.Skins;
 using Sony.RaldaVo.Skins.StatesAndAttributes;
 using Sony.RaldaVo.ExternalVideoDevice;
-using Sony.RaldaVo.ExternalVideoDevice.Devices;
-using Sony.RaldaVo.ExternalVideoDevice.Operations.CaptureOps;
-using Sony.RaldaVo.ExternalVideoDevice.Operations.DeckControlOps;
 
 using Sony.Capture;
 using Sony.Capture.Controls;
@@ -130,7 +127,7 @@ namespace Sony.Capture
 
 
 			System.Windows.Forms.Label lb = MakeLabel(LRZ("Seek Frame:"));
-			TimecodeControl tc = new TimecodeControl(UpDownBase.SkinMode.Dialog, myController.Callback);
+			TimecodeControl tc = new TimecodeControl(Sony.RaldaVo.Skins.UpDownBase.SkinMode.Dialog, myController.Callback);
 
 			// Refreshes myCurrentTimecode so the dialog opens on the deck's current position.
 			GetCurrentTimecode();
@@ -160,7 +157,7 @@ namespace Sony.Capture
 
 			// Holds the controller's modify lock for the whole modal dialog and seek, and releases
 			// it even when the user cancels.
-			using ( myController.ModifyLocker() )
+			using ( myController.ModifyLocker )
 			{
 				SaveFocus();
 				DialogResult dr = fm.ShowDialog(this);
@@ -702,7 +699,7 @@ namespace Sony.Capture
 				}
 
 				// In must come strictly before Out; equal points count as an invalid length.
-				if ( -1 != clip.In.Compare(clip.Out) ) 
+				if ( -1 != (int)clip.In.Compare(clip.Out) ) 
 				{
 					if ( null == cex ) cex = new CaptureException();
 					cex.AddErrorDetails(LRZ("FmtInvalidClipLength"), clip.FilePath);

@@ -638,7 +638,7 @@ namespace Sony.Capture {
             }
         }
 
-        protected class ClipListViewItemComparer : IComparer
+        protected class ClipListViewItemComparer : System.Collections.IComparer
         {
             public int SortColumn = 0;
             public SortOrder Order = SortOrder.Ascending;

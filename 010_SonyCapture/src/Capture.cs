@@ -11,7 +11,6 @@ using Sony.RaldaVo;
 using Sony.RaldaVo.ExternalVideoDevice;
 using Sony.RaldaVo.Skins;
 using Sony.Capture.Controls;
-using Sony.Capture.Unmanaged;
 using ToolBar = Sony.RaldaVo.Skins.ToolBar;
 using ToolBarButton = Sony.RaldaVo.Skins.ToolBarButton;
 using Label = Sony.RaldaVo.Skins.Label;
@@ -23,6 +22,7 @@ using Button = System.Windows.Forms.Button;
 using TextBox = System.Windows.Forms.TextBox;
 using ListView = System.Windows.Forms.ListView;
 using Timer = System.Windows.Forms.Timer;
+using ContextMenu = Sony.RaldaVo.Skins.ContextMenu;
 
 namespace Sony.Capture
 {

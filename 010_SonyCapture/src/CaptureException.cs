@@ -45,7 +45,7 @@ namespace Sony.Capture
 
 		public CaptureException( Sony.RaldaVo.ExternalVideoDevice.CaptureErrorEventArgs args ) : base( RC.LRZ( "ExCaptureContext" ) )
 		{
-			Sony.RaldaVo.IMessage msg = args.Message;
+			Sony.RaldaVo.ExternalVideoDevice.IMessage msg = args.Message;
 			if ( null != msg )
 			{
 				ExtractAdditionalInfo( msg );
@@ -54,7 +54,7 @@ namespace Sony.Capture
 		}
 
 
-		protected bool ExtractAdditionalInfo( Sony.RaldaVo.IMessage msg )
+		protected bool ExtractAdditionalInfo( Sony.RaldaVo.ExternalVideoDevice.IMessage msg )
 		{
 			string structureName = null;
 			// A zero result means the string was found. A resource name is preferred and
@@ -75,7 +75,7 @@ namespace Sony.Capture
 			return false;
 		}
 
-		protected bool ExtractErrorDetails( Sony.RaldaVo.IMessage msg )
+		protected bool ExtractErrorDetails( Sony.RaldaVo.ExternalVideoDevice.IMessage msg )
 		{
 			string structureName = null;
 			// Same order as the additional info: the localized "DetailsName" first, then the raw

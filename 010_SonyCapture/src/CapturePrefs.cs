@@ -10,12 +10,6 @@ using Sony.Capture.Controls;
 
 namespace Sony.Capture
 {
-	public enum PrefPanel
-	{
-		General,
-        Device
-	}
-
 	/// <summary>
 	/// Two-tab preferences dialog. Edits are tracked per page with dirty flags, and only the dirty
 	/// pages are written back when OK or Apply is pressed.

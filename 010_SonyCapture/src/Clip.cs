@@ -28,7 +28,7 @@ namespace Sony.Capture
     /// Note that, once you create a Clip, you may move it between Lists
     /// and it is still the same Clip.
     /// </summary>
-    public class Clip : IComparable, ICloneable
+    public class Clip : System.IComparable, ICloneable
     {
         #region constructors
         // only allow client code to create Clip objects via a CaptureController
@@ -825,7 +825,7 @@ namespace Sony.Capture
 
                 // In must be strictly before Out, so equal timecodes fail. The check relies on
                 // Compare returning exactly -1 for less-than.
-                if (myIn.Compare(myOut) != -1)
+                if ((int)myIn.Compare(myOut) != -1)
                     return false;
                 
                 return true;
@@ -1112,7 +1112,7 @@ namespace Sony.Capture
             if (null == tc2)
                 return 1;
 
-            return tc1.Compare(tc2);
+            return (int)tc1.Compare(tc2);
         }
         #endregion
     }

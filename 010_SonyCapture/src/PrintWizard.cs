@@ -7,6 +7,11 @@ using Sony.RaldaVo;
 using Sony.RaldaVo.Skins;
 using Sony.RaldaVo.ExternalVideoDevice;
 using Sony.Capture.Controls;
+using Label = System.Windows.Forms.Label;
+using Button = System.Windows.Forms.Button;
+using ComboBox = System.Windows.Forms.ComboBox;
+using UpDownBase = Sony.RaldaVo.Skins.UpDownBase;
+using HorizontalRule = Sony.Capture.Controls.HorizontalRule;
 
 namespace Sony.Capture
 {

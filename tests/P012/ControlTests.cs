@@ -36,15 +36,30 @@ namespace Tests.P012
         [Fact]
         public void APromptTextBoxShowsItsPromptOnlyWhileEmpty()
         {
-            PromptTextBox box = new PromptTextBox();
-            box.PromptText = "Search";
+            using (Form form = new Form())
+            {
+                PromptTextBox box = new PromptTextBox();
+                box.PromptText = "Search";
+                box.TabIndex = 1;
+                TextBox other = new TextBox();
+                other.TabIndex = 0;
+                form.Controls.Add(box);
+                form.Controls.Add(other);
+                form.Show();
+                other.Focus();
+                Application.DoEvents();
 
-            Assert.Equal(string.Empty, box.Text);
-            Assert.Equal(0, box.TextLength);
-            box.Focus();
-            box.Text = "clips";
-            box.Blank();
-            Assert.Equal(string.Empty, box.Text);
+                Assert.Equal(string.Empty, box.Text);
+                Assert.Equal(box.PromptColor, box.ForeColor);
+                box.Focus();
+                Application.DoEvents();
+                box.Text = "clips";
+                Assert.Equal("clips", box.Text);
+                Assert.Equal(5, box.TextLength);
+                box.Blank();
+                Assert.Equal(string.Empty, box.Text);
+                Assert.Equal(0, box.TextLength);
+            }
         }
 
         [Fact]

@@ -105,3 +105,20 @@ namespace Tests.P012
         }
     }
 }
+
+namespace Tests.P012
+{
+    using System.Windows.Forms;
+
+    public class ShellTests
+    {
+        [Fact]
+        public void TheShellGivesAnIconBitmapForAFileType()
+        {
+            ShellHelper shell = new ShellHelper();
+
+            Assert.Equal(SystemInformation.SmallIconSize, shell.GetShellBitmapForExtension(".mxf").Size);
+            Assert.Equal(SystemInformation.IconSize, shell.GetShellLargeBitmapForExtension(".mxf").Size);
+        }
+    }
+}

@@ -55,7 +55,7 @@ namespace Tests.P016
         // Start blocks until a done or error event; a lost event would block it for ever.
         static void StartAndWait(CSfBdMux mux, string job, uint flags)
         {
-            Assert.True(Task.Run(() => StartAndWait(mux, job, flags)).Wait(30000));
+            Assert.True(Task.Run(() => mux.Start(job, flags)).Wait(30000));
         }
 
         static List<SfBdMuxStatusEvent> Drain(CSfBdMux mux)
@@ -138,7 +138,7 @@ namespace Tests.P016
             ManualResetEvent paused = new ManualResetEvent(false);
             cb.OnEvent = e => { if (!paused.WaitOne(0)) { mux.Pause(); paused.Set(); } };
             mux.Initialize(SfBdMuxReportMode.SFBDMUX_REPORTMODE_CALLBACK, cb);
-            Task start = Task.Run(() => StartAndWait(mux, MakeJob(300000), AllEvents));
+            Task start = Task.Run(() => mux.Start(MakeJob(300000), AllEvents));
 
             Assert.True(paused.WaitOne(10000));
             Thread.Sleep(700);

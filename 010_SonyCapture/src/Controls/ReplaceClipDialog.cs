@@ -18,10 +18,10 @@ namespace Sony.Capture.Controls
         protected PictureBox myFileIconView = new PictureBox();
         protected Label myFileSizeLabel = new Label();
         protected Label myFileInfoLabel = new Label();
-        protected Button myYesButton = new Button();
-        protected Button myYesToAllButton = new Button();
-        protected Button myNoButton = new Button();
-        protected Button myCancelButton = new Button();
+        protected System.Windows.Forms.Button myYesButton = new System.Windows.Forms.Button();
+        protected System.Windows.Forms.Button myYesToAllButton = new System.Windows.Forms.Button();
+        protected System.Windows.Forms.Button myNoButton = new System.Windows.Forms.Button();
+        protected System.Windows.Forms.Button myCancelButton = new System.Windows.Forms.Button();
 
         public ReplaceClipDialog(Clip clip)
         {

@@ -12,7 +12,7 @@ using Sony.RaldaVo.ExternalVideoDevice;
 
 namespace Sony.Capture.Controls
 {
-	public class TimecodeControl : UpDownBase
+	public class TimecodeControl : Sony.RaldaVo.Skins.UpDownBase
 	{
 
 		#region Construction and Dispose
@@ -122,7 +122,7 @@ namespace Sony.Capture.Controls
 			if ( null != ValueChanged ) { ValueChanged( this, args ); } 
 		}
 
-		public TextBox EditBox 
+		public System.Windows.Forms.TextBox EditBox 
 		{
 			get { return myEditBox; } 
 			set  
@@ -610,14 +610,14 @@ namespace Sony.Capture.Controls
 		{
 			// The base class adds its text box as a child; capturing it here is how EditBox gets
 			// set.
-			if ( args.Control is TextBox ) { EditBox = args.Control as TextBox; }
+			if ( args.Control is System.Windows.Forms.TextBox ) { EditBox = args.Control as System.Windows.Forms.TextBox; }
 			base.OnControlAdded(args);
 		}
 
 		protected override void OnControlRemoved( ControlEventArgs args )
 		{
 			base.OnControlRemoved(args);
-			if ( args.Control is TextBox ) { EditBox = null; }
+			if ( args.Control is System.Windows.Forms.TextBox ) { EditBox = null; }
 		}
 
 		protected void DPF( string fmt, params object [] objects )
@@ -634,7 +634,7 @@ namespace Sony.Capture.Controls
 		private IEditSMPTETimecode myValue = null;
 		private ISMPTETimecode myValueRO = null;
 
-		TextBox myEditBox = null;
+		System.Windows.Forms.TextBox myEditBox = null;
 
 		protected HandlerLock myIgnoreValidation = new HandlerLock();
 		protected HandlerLock myIgnoreTextDirty = new HandlerLock();

@@ -220,7 +220,7 @@ namespace Sony.Capture.Controls
         {
             // Holding the lock stops the Items.Clear and SelectedIndex changes from reaching
             // HandleSelectedDeviceChanged and tearing down the active page.
-            using( Lock ignoreEvents = myIgnoreDeviceChanges.Lock() )
+            using( HandlerLock ignoreEvents = myIgnoreDeviceChanges.Lock() )
             {
                 myDeviceComboBox.Items.Clear();
 
@@ -245,7 +245,7 @@ namespace Sony.Capture.Controls
         
         private void RefillSubDeviceCombo()
         {
-            using( Lock ignoreEvents = myIgnoreDeviceChanges.Lock() )
+            using( HandlerLock ignoreEvents = myIgnoreDeviceChanges.Lock() )
             {
                 mySubDeviceComboBox.Items.Clear();
 

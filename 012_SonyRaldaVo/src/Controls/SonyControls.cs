@@ -5,13 +5,17 @@ using System.Windows.Forms;
 namespace Sony.RaldaVo.Controls
 {
 	/// <summary>
-	/// Base of the suite's user controls: painted double-buffered.
+	/// Base of the suite's user controls. A control that paints itself turns on double buffering
+	/// from its constructor.
 	/// </summary>
 	public class SonyUserControl : UserControl
 	{
-		public SonyUserControl()
+		protected void EnableDoubleBuffering()
 		{
-			this.SetStyle(ControlStyles.OptimizedDoubleBuffer | ControlStyles.AllPaintingInWmPaint, true);
+			SetStyle(ControlStyles.UserPaint
+				| ControlStyles.AllPaintingInWmPaint
+				| ControlStyles.DoubleBuffer, true);
+			UpdateStyles();
 		}
 	}
 
@@ -70,7 +74,7 @@ namespace Sony.RaldaVo.Controls
 	/// <summary>
 	/// An etched line across the control: a separator.
 	/// </summary>
-	public class Etch : Control
+	public class Etch : UserControl
 	{
 		public Etch()
 		{

@@ -1120,6 +1120,10 @@ namespace Sony.RaldaVo.Tools
             {
                 strVerb = "play";
             }
+            else if (verb == ShellVerb.OpenWith)
+            {
+                strVerb = "openas";
+            }
 
             // Values above 32 mean success. Values of 32 or below are ShellExecute error codes.
             int nRet = PrivateShellExecute(hwnd, strVerb, file, parameters, directory, SW_SHOW).ToInt32();
@@ -1189,6 +1193,7 @@ namespace Sony.RaldaVo.Tools
             Open = 0,
             Explore,
             Play,
+            OpenWith,
         }
     }
 }

@@ -114,7 +114,7 @@ namespace Sony.RaldaVo.ExternalVideoDevice
 	/// Enumerates devices; implementations are also IEnumerable of IVideoDeviceInfo.
 	/// </summary>
 	[ComImport, Guid("0C3E6F21-8B44-4D1A-9A63-1E2F7B5C9D09"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-	public interface IEnumVideoDeviceInfo
+	public interface IEnumVideoDeviceInfo : System.Collections.IEnumerable
 	{
 		[PreserveSig]
 		int Next([In] uint count, out IVideoDeviceInfo device, out uint fetched);

@@ -3,7 +3,7 @@ using System.Data;
 
 namespace Sony.RaldaVo.Kernel.Database
 {
-	public interface IDbConnectionPool
+	public interface IDbConnectionPool : IDisposable
 	{
 		IDbConnection GetConnection();
 		void Flush();

@@ -217,7 +217,9 @@ namespace Syncfusion.Windows.Forms.Grid
             Rectangle inner = Layout(rowIndex, colIndex, style, cellBounds, out bb);
             GridMarginsInfo m = style.TextMargins;
             Rectangle client = Rectangle.FromLTRB(inner.Left + m.Left + 1, inner.Top + m.Top, Math.Max(inner.Left + m.Left + 1, inner.Right - m.Right - 1), Math.Max(inner.Top + m.Top, inner.Bottom - m.Bottom));
-            DrawImage(g, inner, style);
+            int imageWidth = DrawImage(g, inner, style);
+            if (imageWidth > 0)
+                client = Rectangle.FromLTRB(Math.Min(client.Right, client.Left + imageWidth + 2), client.Top, client.Right, client.Bottom);
             if (!(grid.CurrentCell.IsEditing && grid.CurrentCell.RowIndex == rowIndex && grid.CurrentCell.ColIndex == colIndex && grid.CurrentCell.Renderer == this && IsEditorShown))
                 OnDraw(g, client, rowIndex, colIndex, style);
             for (int i = 0; i < bb.Length && i < buttons.Count; i++)
@@ -236,12 +238,12 @@ namespace Syncfusion.Windows.Forms.Grid
                 g.FillRectangle(b, cellBounds);
         }
 
-        private void DrawImage(Graphics g, Rectangle inner, GridStyleInfo style)
+        private int DrawImage(Graphics g, Rectangle inner, GridStyleInfo style)
         {
             int index = style.ImageIndex;
             ImageList list = style.ImageList;
             if (index < 0 || list == null || index >= list.Images.Count)
-                return;
+                return 0;
             Image img = list.Images[index];
             Rectangle r;
             if (style.ImageSizeMode == GridImageSizeMode.SizeToFit)
@@ -252,6 +254,7 @@ namespace Syncfusion.Windows.Forms.Grid
             else
                 r = new Rectangle(inner.Left + 1, inner.Top + (inner.Height - img.Height) / 2, img.Width, img.Height);
             g.DrawImage(img, r);
+            return r.Width;
         }
 
         protected virtual void DrawBorders(Graphics g, Rectangle cellBounds, int rowIndex, int colIndex, GridStyleInfo style)

@@ -268,14 +268,22 @@ namespace Syncfusion.Windows.Forms.Grid
         internal bool RaiseCurrentCellValidating() { CancelEventArgs e = new CancelEventArgs(); if (CurrentCellValidating != null) CurrentCellValidating(this, e); return !e.Cancel; }
         internal void RaiseCurrentCellAcceptedChanges() { if (CurrentCellAcceptedChanges != null) CurrentCellAcceptedChanges(this, new CancelEventArgs()); }
 
-        /// <summary>Asks ClipboardCanCut whether the selected cells may be cut.</summary>
-        public bool CanCut()
+        /// <summary>Cuts the current cell's text to the clipboard, unless ClipboardCanCut refuses or the cell is read-only.</summary>
+        private void Cut()
         {
             GridCutPasteEventArgs e = new GridCutPasteEventArgs();
             e.Result = true;
             if (ClipboardCanCut != null)
                 ClipboardCanCut(this, e);
-            return e.Result;
+            if (!e.Result)
+                return;
+            GridStyleInfo style = model[currentCell.RowIndex, currentCell.ColIndex];
+            if (style.ReadOnly)
+                return;
+            string text = style.Text;
+            if (text.Length > 0)
+                Clipboard.SetText(text);
+            style.Text = string.Empty;
         }
 
         // ---------------- styles and renderers ----------------
@@ -909,6 +917,8 @@ namespace Syncfusion.Windows.Forms.Grid
             base.OnMouseMove(e);
         }
 
+        private ToolTip cellTip;
+
         private void TrackHover(Point pt)
         {
             int row, col;
@@ -923,6 +933,13 @@ namespace Syncfusion.Windows.Forms.Grid
                 hoverRenderer = hit ? GetCellRenderer(row, col) : null;
                 if (hoverRenderer != null)
                     hoverRenderer.RaiseMouseHoverEnter(row, col);
+                string tip = hit ? GetViewStyleInfo(row, col).CellTipText : string.Empty;
+                if (!string.IsNullOrEmpty(tip) || cellTip != null)
+                {
+                    if (cellTip == null)
+                        cellTip = new ToolTip();
+                    cellTip.SetToolTip(this, string.IsNullOrEmpty(tip) ? null : tip);
+                }
             }
             else if (hoverRenderer != null && hoverRenderer.ButtonList.Count > 0)
                 RefreshRange(GridRangeInfo.Cell(row, col));
@@ -1050,6 +1067,11 @@ namespace Syncfusion.Windows.Forms.Grid
                     break;
                 case Keys.Enter:
                     MoveByEnterKey();
+                    break;
+                case Keys.X:
+                    if (!e.Control || !currentCell.HasCurrentCell)
+                        return;
+                    Cut();
                     break;
                 default:
                     return;

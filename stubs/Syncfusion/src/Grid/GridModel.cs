@@ -156,13 +156,6 @@ namespace Syncfusion.Windows.Forms.Grid
                 control.RefreshRange(GridRangeInfo.Cell(rowIndex, colIndex));
         }
 
-        /// <summary>Drops all stored cell values.</summary>
-        public void ClearCells()
-        {
-            data.Clear();
-            Refresh();
-        }
-
         internal void OnStylesChanged()
         {
             Refresh();
@@ -325,18 +318,19 @@ namespace Syncfusion.Windows.Forms.Grid
                 for (int i = from; i <= to; i++)
                 {
                     int best = 0;
+                    // A cell range measures its own cells; whole rows/columns measure every cell across.
                     int oFrom = isRow ? cells.Left : cells.Top;
                     int oTo = isRow ? cells.Right : cells.Bottom;
-                    if (range.IsRows || range.IsCols || range.IsTable)
+                    if (!range.IsCells)
                     {
                         oFrom = 0;
                         oTo = isRow ? colCount : rowCount;
                     }
-                    for (int o = oFrom; o <= oTo; o++)
+                    bool withHeader = (options & (GridResizeToFitOptions.IncludeHeaders | GridResizeToFitOptions.IgnoreWidthsSmallerThanHeader)) != 0;
+                    for (int o = withHeader && oFrom > 0 ? -1 : oFrom; o <= oTo; o = o < 0 ? oFrom : o + 1)
                     {
-                        int r = isRow ? i : o, c = isRow ? o : i;
-                        if ((options & GridResizeToFitOptions.IgnoreWidthsSmallerThanHeader) == 0 && !isRow && r == 0 && (options & GridResizeToFitOptions.IncludeHeaders) == 0 && oFrom > 0)
-                            continue;
+                        int header = o < 0 ? 0 : o;
+                        int r = isRow ? i : header, c = isRow ? header : i;
                         GridStyleInfo style = model[r, c];
                         GridCellModelBase cm = model.CellModels[style.CellType];
                         if (cm == null)

@@ -28,7 +28,6 @@ namespace Syncfusion.Windows.Forms.Grid
         public static GridRangeInfo Rows(int top, int bottom) { return new GridRangeInfo(GridRangeInfoType.Rows, top, 0, bottom, 0); }
         public static GridRangeInfo Col(int col) { return new GridRangeInfo(GridRangeInfoType.Cols, 0, col, 0, col); }
         public static GridRangeInfo Cols(int left, int right) { return new GridRangeInfo(GridRangeInfoType.Cols, 0, left, 0, right); }
-        public static GridRangeInfo Table() { return new GridRangeInfo(GridRangeInfoType.Table, 0, 0, 0, 0); }
 
         public GridRangeInfoType RangeType { get { return type; } }
         public int Top { get { return top; } }
@@ -72,7 +71,7 @@ namespace Syncfusion.Windows.Forms.Grid
         }
 
         /// <summary>The cells within rowCount x colCount that this range covers, as a cell range.</summary>
-        public GridRangeInfo ExpandRange(int minRow, int minCol, int maxRow, int maxCol)
+        internal GridRangeInfo ExpandRange(int minRow, int minCol, int maxRow, int maxCol)
         {
             switch (type)
             {

@@ -160,17 +160,6 @@ namespace Syncfusion.Windows.Forms.Grid
             }
         }
 
-        public bool IsEmpty
-        {
-            get
-            {
-                foreach (string k in values.Keys)
-                    if (HasValue(k))
-                        return false;
-                return true;
-            }
-        }
-
         // ---- plain values ----
 
         public string BaseStyle
@@ -179,23 +168,13 @@ namespace Syncfusion.Windows.Forms.Grid
             set { Set("BaseStyle", value); }
         }
 
-        public bool HasBaseStyle { get { return HasValue("BaseStyle"); } }
-
         public object CellValue
         {
             get { return Get("CellValue", null); }
             set { Set("CellValue", value); }
         }
 
-        public bool HasCellValue { get { return HasValue("CellValue"); } }
-
-        public Type CellValueType
-        {
-            get { return (Type)Get("CellValueType", null); }
-            set { Set("CellValueType", value); }
-        }
-
-        public string Format
+        internal string Format
         {
             get { return (string)Get("Format", string.Empty); }
             set { Set("Format", value); }
@@ -218,15 +197,11 @@ namespace Syncfusion.Windows.Forms.Grid
             set { Set("CellValue", value); }
         }
 
-        public bool HasText { get { return HasValue("CellValue"); } }
-
         public string CellType
         {
             get { return (string)Get("CellType", "TextBox"); }
             set { Set("CellType", value); }
         }
-
-        public bool HasCellType { get { return HasValue("CellType"); } }
 
         public bool ReadOnly
         {
@@ -234,9 +209,7 @@ namespace Syncfusion.Windows.Forms.Grid
             set { Set("ReadOnly", value); }
         }
 
-        public bool HasReadOnly { get { return HasValue("ReadOnly"); } }
-
-        public bool Enabled
+        internal bool Enabled
         {
             get { return (bool)Get("Enabled", true); }
             set { Set("Enabled", value); }
@@ -247,8 +220,6 @@ namespace Syncfusion.Windows.Forms.Grid
             get { return Get("Tag", null); }
             set { Set("Tag", value); }
         }
-
-        public bool HasTag { get { return HasValue("Tag"); } }
 
         public string CellTipText
         {
@@ -290,9 +261,7 @@ namespace Syncfusion.Windows.Forms.Grid
             set { Set("BackColor", value); }
         }
 
-        public bool HasBackColor { get { return HasValue("BackColor"); } }
-
-        public Syncfusion.Drawing.BrushInfo Interior
+        internal Syncfusion.Drawing.BrushInfo Interior
         {
             get
             {
@@ -395,7 +364,7 @@ namespace Syncfusion.Windows.Forms.Grid
         }
 
         /// <summary>The text alignment as a StringFormat.</summary>
-        public StringFormat StringFormat
+        internal StringFormat StringFormat
         {
             get
             {
@@ -551,19 +520,6 @@ namespace Syncfusion.Windows.Forms.Grid
         public GridBorder Top { get { return (GridBorder)GetValue("Top", null); } set { SetValue("Top", value); } }
         public GridBorder Right { get { return (GridBorder)GetValue("Right", null); } set { SetValue("Right", value); } }
         public GridBorder Bottom { get { return (GridBorder)GetValue("Bottom", null); } set { SetValue("Bottom", value); } }
-
-        public GridBorder All
-        {
-            set
-            {
-                values["Left"] = value;
-                values["Top"] = value;
-                values["Right"] = value;
-                values["Bottom"] = value;
-                if (owner != null)
-                    owner.OnChanged(key);
-            }
-        }
     }
 
     /// <summary>The look of a progress bar cell ("ProgressBar" cell type).</summary>
@@ -610,7 +566,6 @@ namespace Syncfusion.Windows.Forms.Grid
             set { styleInfo = value; }
         }
 
-        public bool System { get; set; }
     }
 
     /// <summary>The grid's named base styles.</summary>

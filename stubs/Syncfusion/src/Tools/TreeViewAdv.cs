@@ -264,11 +264,8 @@ namespace Syncfusion.Windows.Forms.Tools
         private void UpdateScrollSize()
         {
             int width = 0;
-            using (Graphics g = CreateGraphics())
-            {
-                foreach (TreeNodeAdv n in Rows)
-                    width = Math.Max(width, TextLeft(n) + (int)g.MeasureString(n.Text, Font).Width + 4);
-            }
+            foreach (TreeNodeAdv n in Rows)
+                width = Math.Max(width, TextLeft(n) + TextRenderer.MeasureText(n.Text, Font).Width + 4);
             AutoScrollMinSize = new Size(width, Rows.Count * itemHeight);
         }
 
@@ -296,9 +293,7 @@ namespace Syncfusion.Windows.Forms.Tools
         {
             Rectangle r = RowBounds(row);
             int left = r.X + TextLeft(n);
-            int w;
-            using (Graphics g = CreateGraphics())
-                w = (int)g.MeasureString(n.Text, Font).Width + 4;
+            int w = TextRenderer.MeasureText(n.Text, Font).Width + 4;
             return new Rectangle(left, r.Y, w, itemHeight);
         }
 
