@@ -48,5 +48,26 @@ namespace Sony.Capture
 		CueOut,
 		StepRev,
 		StepFwd,
+
+		// The host toolbar icons the panel asks the host's image list for (see ImageIndexForIconID).
+		OpenPath,
+		ChangePath,
+		Prefs,
+		DeviceSetup,
+		CapMode,
+		CapRegion,
+		Tape,
+		RecBatch,
+		FRev,
+		Rev,
+		RevPlay,
+		FFwd,
+		Ffwd,
+		Eject,
+		TimecodePublish,
+		TimecodeSync,
+		AudioCapability,
+		Unattended,
+		Breaking,
 	}
 }

@@ -912,7 +912,7 @@ namespace Sony.Vegas
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IFileUtilities
     {
-        void CreateFileDlg(IntPtr handle, string title, string filter, string defaultFile, out string path, ref int filterIndex);
+        void CreateFileDlg(IntPtr handle, string title, string filter, string defaultFile, ref string path, ref int filterIndex);
         uint GetDiskFreeSpace(string path, uint divisor);
         uint GetDiskTotalSpace(string path, uint divisor);
         void SelectDirectoryDlg(IntPtr hwndOwner, string title, string defaultDir, bool useNet, out string path);

@@ -88,7 +88,7 @@ namespace Sony.Vegas {
     protected override string  ShowCreateFileDlg (string title, string filter, string defaultFile, ref int filterIndex) {
       string                path = null;
       filter = myVegas.FixupFileUtilityFilterString (filter);
-      myVegas.FileUtilities.CreateFileDlg (Handle, title, filter, defaultFile, out path, ref filterIndex);
+      myVegas.FileUtilities.CreateFileDlg (Handle, title, filter, defaultFile, ref path, ref filterIndex);
       return path;
     }
 

@@ -13,7 +13,10 @@ namespace OfxHostExample
     {
         const int Width = 64, Height = 64, Stride = Width * 4;
 
-        /// <summary>A frame: transparent, with an opaque white square in the middle.</summary>
+        /// <summary>
+        /// A frame: an opaque colour ramp (red across, green down) with a white square in the
+        /// middle and a transparent border of 8 pixels.
+        /// </summary>
         public static IntPtr NewFrame()
         {
             IntPtr p = Marshal.AllocHGlobal(Stride * Height);
@@ -22,8 +25,12 @@ namespace OfxHostExample
             {
                 for (int x = 0; x < Width; x++)
                 {
-                    byte v = (byte)(x >= 24 && x < 40 && y >= 24 && y < 40 ? 255 : 0);
-                    row[x * 4] = v; row[x * 4 + 1] = v; row[x * 4 + 2] = v; row[x * 4 + 3] = v;
+                    bool border = x < 8 || y < 8 || x >= Width - 8 || y >= Height - 8;
+                    bool square = x >= 24 && x < 40 && y >= 24 && y < 40;
+                    row[x * 4] = (byte)(border ? 0 : square ? 255 : 96);
+                    row[x * 4 + 1] = (byte)(border ? 0 : square ? 255 : y * 4);
+                    row[x * 4 + 2] = (byte)(border ? 0 : square ? 255 : x * 4);
+                    row[x * 4 + 3] = (byte)(border ? 0 : 255);
                 }
                 Marshal.Copy(row, 0, p + y * Stride, Stride);
             }
@@ -47,6 +54,40 @@ namespace OfxHostExample
                 int changed = 0;
                 for (int i = 0; i < before.Length; i++)
                     if (before[i] != after[i]) changed++;
+                return changed;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(src);
+                Marshal.FreeHGlobal(dst);
+            }
+        }
+
+        /// <summary>
+        /// Runs the filter's 128-bit float path (four floats a pixel, in the byte frame's channel
+        /// order, 0..1) and counts the values of the result that differ from the source.
+        /// </summary>
+        public static int FloatExecuteAndCount(IFilterObject filter)
+        {
+            IntPtr frame = NewFrame();
+            float[] source = new float[Width * Height * 4];
+            byte[] bytes = new byte[Stride * Height];
+            Marshal.Copy(frame, bytes, 0, bytes.Length);
+            Marshal.FreeHGlobal(frame);
+            for (int i = 0; i < source.Length; i++)
+                source[i] = bytes[i] / 255f;
+
+            IntPtr src = Marshal.AllocHGlobal(source.Length * 4), dst = Marshal.AllocHGlobal(source.Length * 4);
+            try
+            {
+                Marshal.Copy(source, 0, src, source.Length);
+                Marshal.Copy(new float[source.Length], 0, dst, source.Length);
+                ((IFilterFloatFormatExecute)filter).FloatFormatExecute(dst, Width * 16, src, Width * 16, Width, Height, 1.0, 0.5);
+                float[] result = new float[source.Length];
+                Marshal.Copy(dst, result, 0, result.Length);
+                int changed = 0;
+                for (int i = 0; i < result.Length; i++)
+                    if (Math.Abs(result[i] - source[i]) > 1e-4) changed++;
                 return changed;
             }
             finally
@@ -116,6 +157,9 @@ namespace OfxHostExample
                     return presets + " [" + string.Join(", ", d) + "]";
                 });
                 Step("Execute", () => ExecuteAndCount(filter) + " bytes differ from the source");
+                Step("FloatFormatExecute", () => FloatExecuteAndCount(filter) + " values differ from the source");
+                if (presets >= 1)
+                    Step("Execute preset 0", () => ExecuteAndCount(ifactory.CreateFilterEx(name, 0)) + " bytes differ from the source");
                 Step("Serialize/Deserialize", () =>
                 {
                     byte[] state = Save(filter);

@@ -79,6 +79,12 @@ namespace Sony.RaldaVo
 				sExt = string.Empty;
 			}
 			Bitmap img = (Bitmap)LargeFileTypeBitmaps[sExt];
+			if(img==null && Environment.OSVersion.Platform == PlatformID.Unix)
+			{
+				// Mono has no shell file info: the file's associated icon stands in.
+				img = Icon.ExtractAssociatedIcon(path).ToBitmap();
+				LargeFileTypeBitmaps[sExt] = img;
+			}
 			if(img==null)
 			{
 				SHFILEINFO shinfo = new SHFILEINFO();

@@ -389,7 +389,7 @@ namespace Syncfusion.Windows.Forms.Grid
     {
         [NonSerialized] internal GridStyleInfo owner;
         internal string key;
-        protected readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        protected Dictionary<string, object> values = new Dictionary<string, object>();
 
         internal bool IsChanged { get { return values.Count > 0; } }
 
@@ -417,8 +417,7 @@ namespace Syncfusion.Windows.Forms.Grid
         internal GridSubObject CloneFor(GridStyleInfo newOwner)
         {
             GridSubObject copy = (GridSubObject)MemberwiseClone();
-            typeof(GridSubObject).GetField("values", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .SetValue(copy, new Dictionary<string, object>(values));
+            copy.values = new Dictionary<string, object>(values);
             copy.owner = newOwner;
             return copy;
         }

@@ -16,34 +16,14 @@ namespace Syncfusion.Windows.Forms
         VS2005
     }
 
-    /// <summary>A push button with a visual style.</summary>
+    /// <summary>A push button (the stand-in draws it as a plain button).</summary>
     public class ButtonAdv : Button
     {
-        private VisualStyle appearance = VisualStyle.Default;
-
-        public VisualStyle Appearance
-        {
-            get { return appearance; }
-            set { appearance = value; Invalidate(); }
-        }
     }
 
     /// <summary>A menu item (the stand-in draws it as a plain menu item).</summary>
     public class MenuItem : System.Windows.Forms.MenuItem
     {
-        public MenuItem()
-        {
-        }
-
-        public MenuItem(string text)
-            : base(text)
-        {
-        }
-
-        public MenuItem(string text, EventHandler onClick)
-            : base(text, onClick)
-        {
-        }
     }
 
     /// <summary>A controller that takes the mouse over part of a control (resizing, selecting, dragging...).</summary>

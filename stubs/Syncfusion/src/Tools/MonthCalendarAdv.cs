@@ -19,6 +19,8 @@ namespace Syncfusion.Windows.Forms.Tools
         public MonthCalendarAdv()
         {
             calendar.MaxSelectionCount = 1;
+            // An explicit font: Mono's calendar leaves the day numbers out with the inherited default font.
+            calendar.Font = new Font(Control.DefaultFont.FontFamily, Control.DefaultFont.Size);
             calendar.ShowToday = false;
             calendar.Dock = DockStyle.Top;
             todayButton.Text = "Today";

@@ -192,13 +192,12 @@ namespace Syncfusion.Windows.Forms.Tools
         internal void OnNodeChanged(bool structure)
         {
             if (structure)
-                rowsValid = false;
-            if (updateCount == 0)
             {
-                if (structure)
-                    UpdateScrollSize();
-                Invalidate();
+                rowsValid = false;
+                scrollSizeValid = false;
             }
+            if (updateCount == 0)
+                Invalidate();
         }
 
         internal void OnNodeRemoved(TreeNodeAdv node)
@@ -230,12 +229,12 @@ namespace Syncfusion.Windows.Forms.Tools
         private void InvalidateRows()
         {
             rowsValid = false;
+            scrollSizeValid = false;
             if (updateCount == 0)
-            {
-                UpdateScrollSize();
                 Invalidate();
-            }
         }
+
+        private bool scrollSizeValid;
 
         private List<TreeNodeAdv> Rows
         {
@@ -263,6 +262,7 @@ namespace Syncfusion.Windows.Forms.Tools
 
         private void UpdateScrollSize()
         {
+            scrollSizeValid = true;
             int width = 0;
             foreach (TreeNodeAdv n in Rows)
                 width = Math.Max(width, TextLeft(n) + TextRenderer.MeasureText(n.Text, Font).Width + 4);
@@ -332,6 +332,8 @@ namespace Syncfusion.Windows.Forms.Tools
             int row = RowOf(node);
             if (row < 0)
                 return;
+            if (!scrollSizeValid)
+                UpdateScrollSize();
             int top = row * itemHeight, scroll = -AutoScrollPosition.Y;
             if (top < scroll)
                 AutoScrollPosition = new Point(-AutoScrollPosition.X, top);
@@ -343,6 +345,8 @@ namespace Syncfusion.Windows.Forms.Tools
 
         protected override void OnPaint(PaintEventArgs e)
         {
+            if (!scrollSizeValid)
+                UpdateScrollSize();
             Graphics g = e.Graphics;
             g.Clear(BackColor);
             List<TreeNodeAdv> r = Rows;

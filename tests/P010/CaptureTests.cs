@@ -1,0 +1,186 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using SimulatedDeck;
+using Sony.Capture;
+using Sony.RaldaVo;
+using Sony.RaldaVo.ExternalVideoDevice;
+using Xunit;
+
+namespace Tests.P010
+{
+    public class CaptureTests : IDisposable
+    {
+        readonly CaptureHarness h = new CaptureHarness();
+
+        public void Dispose()
+        {
+            h.Dispose();
+        }
+
+        [Fact]
+        public void ActivationLoadsFirstAvailableDeviceAndDeviceMenuSwitchesDevice()
+        {
+            TestCapturePanel panel = h.Open();
+            Assert.Equal(h.Deck.DeviceID, panel.SelectedDevice.DeviceID);
+            Assert.True(h.Deck.IsLoaded);
+
+            MenuItem item = panel.DeviceMenuItems().First(m => m.Text == "Simulated deck B");
+            item.PerformClick();
+            CaptureHarness.Pump(() => h.Deck2.IsLoaded && panel.DeviceLoaded);
+
+            Assert.Equal(h.Deck2.DeviceID, panel.SelectedDevice.DeviceID);
+            Assert.False(h.Deck.IsLoaded);
+        }
+
+        [Fact]
+        public void TransportMovesTapeAndTimecodeDisplayFollows()
+        {
+            TestCapturePanel panel = h.Open();
+            h.Deck.Speed = 4;
+            string before = panel.TimecodeText;
+
+            panel.Play();
+            CaptureHarness.Pump(() => DeckMode.Play == panel.CurrentDeckMode && h.Deck.PositionFrames > 30);
+            CaptureHarness.Pump(() => panel.TimecodeText != before && panel.TimecodeText.StartsWith("00:00:"));
+
+            panel.FastForward();
+            CaptureHarness.Pump(() => DeckMode.FastForward == panel.CurrentDeckMode);
+            panel.Stop();
+            CaptureHarness.Pump(() => DeckMode.Stop == panel.CurrentDeckMode);
+            long stopped = h.Deck.PositionFrames;
+            CaptureHarness.PumpFor(200);
+            Assert.Equal(stopped, h.Deck.PositionFrames);
+        }
+
+        [Fact]
+        public void ManualCaptureWritesFileAddsClipToLogAndPool()
+        {
+            TestCapturePanel panel = h.Open();
+            panel.ClipName = "Manual.simcap";
+            panel.Play();
+            panel.Record();
+            CaptureHarness.Pump(() => panel.ManualCaptureInProgress && h.CapturedFiles().Length == 1);
+            CaptureHarness.PumpFor(500);
+            panel.Stop();
+            CaptureHarness.Pump(() => !panel.CaptureInProgress);
+
+            string file = Path.Combine(h.Folder, "Manual.simcap");
+            Assert.True(File.Exists(file));
+            Assert.True(new FileInfo(file).Length > 4096);
+            Assert.Equal(new[] { file }, panel.Pool.ToArray());
+            Clip logged = (Clip)panel.Clips[0];
+            Assert.Equal(FileStatus.Online, logged.FileStatus);
+            Assert.Equal(-1, (int)logged.In.Compare(logged.Out));
+            Assert.Empty(h.Host.ErrorMessages);
+        }
+
+        [Fact]
+        public void ClipLogSavedAndOpenedRoundTrips()
+        {
+            TestCapturePanel panel = h.Open();
+            h.LogClip("One.simcap", "Tape 1", "00:01:00:00", "00:01:05:12");
+            h.LogClip("Two.simcap", "Tape 2", "00:02:00:00", "00:02:10:00");
+            string log = Path.Combine(h.Folder, "log.xml");
+            panel.NextSaveFile = log;
+            panel.SaveLog();
+            Assert.True(File.Exists(log));
+
+            panel.Clips.Clear();
+            panel.NextOpenFile = log;
+            panel.OpenLog();
+
+            Assert.Equal(2, panel.Clips.Count);
+            Clip two = (Clip)panel.Clips[1];
+            Assert.Equal(Path.Combine(h.Folder, "Two.simcap"), two.FilePath);
+            Assert.Equal("Tape 2", two.TapeName);
+            Assert.Equal("00:02:00:00", two.InString);
+            Assert.Equal("00:02:10:00", two.OutString);
+            Assert.Equal(log, panel.CapSettings.LastClipLogFile);
+        }
+
+        [Fact]
+        public void BatchCaptureOfLoggedClipCapturesItsSpan()
+        {
+            TestCapturePanel panel = h.Open();
+            h.Deck.Speed = 2;
+            panel.CapSettings.PrerollSeconds = 1;
+            Clip clip = h.LogClip("Batch.simcap", "Tape 1", "00:00:10:00", "00:00:11:00");
+            panel.CurrentTapeName = "Tape 1";
+
+            panel.CaptureAll();
+            CaptureHarness.Pump(() => h.Host.ProgressManager.IsBusy);
+            CaptureHarness.Pump(() => !h.Host.ProgressManager.IsBusy && !panel.CaptureInProgress, 30000);
+
+            Assert.Empty(h.Host.ErrorMessages);
+            Assert.True(clip.Succeeded);
+            Assert.Equal(0, (int)clip.ActualIn.Compare(clip.In));
+            Assert.Equal(0, (int)clip.ActualOut.Compare(clip.Out));
+            string file = Path.Combine(h.Folder, "Batch.simcap");
+            // 25 frames of 4096 bytes after the header
+            Assert.Equal(25 * 4096, new FileInfo(file).Length - File.ReadAllLines(file)[0].Length - 1);
+            Assert.Contains(file, panel.Pool);
+        }
+
+        [Fact]
+        public void PreferencesSavedOnCloseAreReloaded()
+        {
+            TestCapturePanel panel = h.Open();
+            panel.CapSettings.PrerollSeconds = 7;
+            panel.CapSettings["ShowVideoOnStop"].Value = false;
+            panel.DeviceMenuItems().First(m => m.Text == "Simulated deck B").PerformClick();
+            CaptureHarness.Pump(() => panel.DeviceLoaded && h.Deck2.IsLoaded);
+            panel.OnClosed(EventArgs.Empty);
+            panel.Dispose();
+            h.Form.Dispose();
+
+            TestCapturePanel reopened = h.Open(resetPrefs: false);
+            Assert.Equal(7u, reopened.CapSettings.PrerollSeconds);
+            Assert.False(reopened.CapSettings.ShowVideoOnStop);
+            Assert.Equal(h.Deck2.DeviceID, reopened.SelectedDevice.DeviceID);
+        }
+
+        [Fact]
+        public void BatchCaptureRejectsClipWhoseInIsNotBeforeOut()
+        {
+            TestCapturePanel panel = h.Open();
+            h.LogClip("Backwards.simcap", "Tape 1", "00:00:20:00", "00:00:10:00");
+
+            panel.CaptureAll();
+
+            Assert.Single(h.Host.ErrorMessages);
+            Assert.Contains(string.Format(RC.LRZ("FmtInvalidClipLength"), Path.Combine(h.Folder, "Backwards.simcap")), string.Join("\n", h.Host.ErrorDetails));
+            Assert.False(h.Host.ProgressManager.IsBusy);
+            Assert.Empty(h.CapturedFiles());
+        }
+
+        [Fact]
+        public void ManualCaptureWithoutDiskSpaceIsRefused()
+        {
+            TestCapturePanel panel = h.Open();
+            panel.FreeMegs = 0;
+
+            panel.Record();
+
+            Assert.False(panel.CaptureInProgress);
+            Assert.Single(h.Host.ErrorMessages);
+            Assert.Contains(string.Format(RC.LRZ("errNoDiskSpace"), h.Folder), h.Host.ErrorMessages[0]);
+            Assert.False(h.Deck.IsCapturing);
+        }
+
+        [Fact]
+        public void DeviceThatFailsToLoadLeavesTransportOffAndRefusesCapture()
+        {
+            h.Deck.FailToLoad = true;
+            TestCapturePanel panel = h.Open(waitLoaded: false);
+            CaptureHarness.PumpFor(500);
+
+            Assert.False(panel.DeviceLoaded);
+            Assert.False(panel.PlayEnabled);
+            panel.Record();
+            Assert.Single(h.Host.ErrorMessages);
+            Assert.Contains(RC.LRZ("errDeviceNotLoaded"), h.Host.ErrorMessages[0]);
+        }
+    }
+}
