@@ -101,8 +101,16 @@ namespace Sony.Monitor3D
             myCallback = callback;
             myHostApp = (IHostApplication)callback;
 
-            // Create text overlay.
-            RenderOverlay();
+            // Create text overlay. Where WPF is missing (Mono), RenderOverlay cannot even be
+            // compiled: that is the render failure its own catch stands for, so no overlay.
+            try
+            {
+                RenderOverlay();
+            }
+            catch (Exception)
+            {
+                myOverlayBitmap = null;
+            }
         }
 
         private Monitor3DSettings mySettings = new Monitor3DSettings();
@@ -186,7 +194,7 @@ namespace Sony.Monitor3D
             IntPtr scanPtr = bmData.Scan0;
             int stride = bmData.Stride;
             IntPtr destPtr = overlayBuffer.WritableImageBits();
-            int rowBytes = overlayBuffer.RowBytes().ToInt32();
+            int rowBytes = ((IntPtr)overlayBuffer.RowBytes()).ToInt32();
             // Copy the smaller of the two row sizes so no row overruns either buffer. For example,
             // a 100 pixel row is 400 bytes; if the destination pads rows to 416 bytes, 400 bytes
             // are copied.
@@ -555,7 +563,10 @@ namespace Sony.Monitor3D
             myMonitor.PushFrame(mediaBuffer, flags);
             // The host's COM reference is released here after the push, so the buffer must not be
             // used after this call returns.
-            Marshal.ReleaseComObject(mediaBuffer);
+            if (Marshal.IsComObject(mediaBuffer))
+            {
+                Marshal.ReleaseComObject(mediaBuffer);
+            }
         }
 
         /// <summary>
@@ -770,7 +781,7 @@ namespace Sony.Monitor3D
                 IVideoBuffer overlayBuffer;
                 ((ICreateVideoBuffer)myCallback).CreateFromVideoInfo(videoInfo, out overlayBuffer);
 
-                uint rowBytes = (uint)Math.Abs(overlayBuffer.RowBytes().ToInt32());
+                uint rowBytes = (uint)Math.Abs(((IntPtr)overlayBuffer.RowBytes()).ToInt32());
                 uint rows = (uint)overlayBuffer.RowCount();
                 uint join = rows * rowBytes;
                 // An empty Int32Rect copies the whole bitmap. The buffer size passed is the padded

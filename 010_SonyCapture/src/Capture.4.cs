@@ -1144,8 +1144,6 @@ namespace Sony.Capture
 
             if (BatchCaptureInProgress)
                 myCurrentBatchCaptureWorker.HandleCaptureFrameDropped(sender, args);
-            else if (CapSet.FailCaptureOnDroppedFrames)
-                clip.AddError(new CaptureException(LRZ("Dropped frame detected.")));
         }
 
         protected void HandleCaptureFailed(object sender, CaptureErrorEventArgs args)
@@ -1284,8 +1282,7 @@ namespace Sony.Capture
 
         #region Manual capture
         /// <summary>
-        /// Asks the device to capture into the current clip's folder under its name, between the
-        /// given timecodes (null for a manual capture, which runs until stopped). A cued capture
+        /// Asks the device to capture into the current clip's folder, between the given timecodes (null for a manual capture, which runs until stopped). A cued capture
         /// starts the deck playing first.
         /// </summary>
         public void StartCapture(ISMPTETimecode tcIn, ISMPTETimecode tcOut)
@@ -1297,7 +1294,11 @@ namespace Sony.Capture
             if (null != tcIn && IsDeckControlEnabled)
                 myDeckControl.Play();
 
+            // A batch clip is captured straight into its file. A manual capture goes to a
+            // qualified temp name and is renamed when it completes (RenameCaptureClip).
             string baseName = Path.GetFileNameWithoutExtension(clip.FilePath);
+            if (ManualCaptureInProgress)
+                baseName += "~" + clip.MediaIdentity.ToString("N").Substring(0, 8);
             myController.StartCapture(clip.Dir, baseName, clip.TapeName, clip.Comment, clip.Rating, tcIn, tcOut);
         }
 

@@ -11,11 +11,13 @@ namespace Sony.RaldaVo
 		}
 
 		/// <summary>
-		/// The full path in lower case, so that two spellings of one file compare equal.
+		/// The full path, in lower case where file names ignore case (Windows), so that two
+		/// spellings of one file compare equal; a case-sensitive file system keeps the case.
 		/// </summary>
 		public static string NormalizeFilePath(string filePath)
 		{
-			return Path.GetFullPath(filePath).ToLower();
+			string full = Path.GetFullPath(filePath);
+			return Path.DirectorySeparatorChar == '\\' ? full.ToLower() : full;
 		}
 
 		/// <summary>

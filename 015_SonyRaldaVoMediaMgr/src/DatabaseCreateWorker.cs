@@ -2,7 +2,6 @@ using System;
 
 using Sony.RaldaVo.Kernel;
 using Sony.RaldaVo.Kernel.Threading;
-using Sony.RaldaVo.Kernel.ExceptionHandling;
 using Sony.RaldaVo.MediaMgr.DataAccess;
 
 namespace Sony.RaldaVo.MediaMgr

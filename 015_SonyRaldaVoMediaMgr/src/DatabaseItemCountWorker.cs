@@ -9,7 +9,6 @@ using Sony.RaldaVo.Kernel.Threading;
 using Sony.RaldaVo.Tools;
 using Sony.RaldaVo.MediaMgr;
 using Sony.RaldaVo.MediaMgr.DataAccess;
-using Sony.RaldaVo.MediaMgr.MediaMetadata;
 
 
 namespace Sony.RaldaVo.MediaMgr

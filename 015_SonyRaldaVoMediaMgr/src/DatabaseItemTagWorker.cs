@@ -3,7 +3,6 @@ using log4net;
 using Sony.RaldaVo.Tools;
 using Sony.RaldaVo.Kernel;
 using Sony.RaldaVo.Kernel.Threading;
-using Sony.RaldaVo.MediaMgr.Querying;
 using Sony.RaldaVo.MediaMgr.DataAccess;
 
 namespace Sony.RaldaVo.MediaMgr

@@ -2,7 +2,6 @@ using System;
 using log4net;
 using Sony.RaldaVo.Kernel;
 using Sony.RaldaVo.Kernel.Threading;
-using Sony.RaldaVo.Kernel.Instrumentation.Prism;
 
 namespace Sony.RaldaVo.MediaMgr
 {

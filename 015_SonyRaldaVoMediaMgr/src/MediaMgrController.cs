@@ -14,7 +14,6 @@ using Sony.RaldaVo.Dialogs;
 using Sony.RaldaVo.Kernel;
 using Sony.RaldaVo.Kernel.Threading;
 using Sony.RaldaVo.MediaMgr.DataAccess;
-using Sony.RaldaVo.MediaMgr.ObjectModel;
 using Sony.RaldaVo.MediaMgr.UI.Resolver;
 using Sony.RaldaVo.Tools;
 

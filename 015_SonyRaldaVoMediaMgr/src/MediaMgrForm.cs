@@ -10,11 +10,9 @@ using System.Resources;
 using System.Security.AccessControl;
 
 using Syncfusion;
-using Syncfusion.Collections;
 using Syncfusion.Drawing;
 using Syncfusion.Windows.Forms;
 using Syncfusion.Windows.Forms.Grid;
-using Syncfusion.Windows.Forms.Grid.Grouping;
 using Syncfusion.Windows.Forms.Tools;
 
 

@@ -1,9 +1,6 @@
 using System;
 using Sony.RaldaVo.Kernel;
 using Sony.RaldaVo.Kernel.Threading;
-using Sony.RaldaVo.Kernel.Configuration;
-using Sony.RaldaVo.Implement.FileIOHost;
-using Sony.RaldaVo.Kernel.UI;
 using Sony.RaldaVo.MediaMgr.DataAccess;
 using Sony.RaldaVo.MediaMgr.UI;
 using log4net;

@@ -32,7 +32,7 @@ namespace Sony.RaldaVo.MediaMgr
 		/// </summary>
 		public const string LOCAL_SQLSERVER_HOST = "(LOCAL)";
 
-		private class MediaLibraryComparerByName : IComparer
+		private class MediaLibraryComparerByName : System.Collections.IComparer
 		{
 			#region IComparer Members
 

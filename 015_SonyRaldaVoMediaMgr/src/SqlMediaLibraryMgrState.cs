@@ -3,7 +3,6 @@ using System.IO;
 using log4net;
 using Sony.RaldaVo.Kernel;
 using Sony.RaldaVo.Kernel.Threading;
-using Sony.RaldaVo.Kernel.Instrumentation.Prism;
 
 namespace Sony.RaldaVo.MediaMgr
 {

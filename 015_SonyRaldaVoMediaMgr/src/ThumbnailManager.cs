@@ -3,10 +3,8 @@ using System.Collections;
 using System.Drawing;
 using System.Drawing.Imaging;
 
-using Sony.RaldaVo.Kernel.ErrorHandling;
 using Sony.RaldaVo.Kernel;
 using Sony.RaldaVo.Kernel.Threading;
-using Sony.RaldaVo.Kernel.Enums;
 
 using log4net;
 

@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Sony.MediaManager.Interface;
-using Sony.RaldaVo.AppLog;
 using Sony.RaldaVo.Controls;
 
 namespace Sony.RaldaVo.MediaMgr

@@ -6,7 +6,6 @@ namespace Sony.RaldaVo.MediaMgr
 	using System.Windows.Forms;
 	using Sony.RaldaVo.Controls;
 	using Sony.RaldaVo.Kernel;
-	using Sony.RaldaVo.CLRShared.ML;
 	using Sony.RaldaVo.MediaMgr.UI;
 
 	/// <summary>

@@ -11,6 +11,8 @@ using Sony.RaldaVo.Kernel;
 using Sony.RaldaVo.Kernel.Threading;
 using Sony.RaldaVo.Dialogs;
 using Sony.RaldaVo.Tools;
+using Button = System.Windows.Forms.Button;
+using LinkLabel = System.Windows.Forms.LinkLabel;
 
 namespace Sony.RaldaVo.MediaMgr
 {

@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Data;
 using log4net;
 using Sony.RaldaVo.Tools;
-using Sony.RaldaVo.MediaMgr.Querying;
 using Sony.RaldaVo.MediaMgr.DataAccess;
 
 

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 
 using Sony.Vegas;
 using Sony.RaldaVo.VideoEffectsUI.Rtf;
+using Sony.RaldaVo.TextGen.OFXInterop.Rtf;
 
 namespace Sony.RaldaVo.VideoEffectsUI {
 	public partial class AutomationTimeline : Control {

@@ -32,10 +32,10 @@ namespace Sony.Vegas
         void DebugOut(string sz);
         void ErrMsg(string msg);
         void Exit();
-        void GetAppDataPath(Environment.SpecialFolder baseFolder, out string t);
+        void GetAppDataPath(Environment.SpecialFolder baseFolder, out string value);
         int GetAppSkinColor(AppSkinColorID colorID);
         void GetBestThumbForFile(string filename, IntPtr scan0, long cx, long cy, out long lRealHR);
-        void GetBypassAllAudioFX(out bool t);
+        void GetBypassAllAudioFX(out bool value);
         void GetDefaultRenderClassID(int templateMRU, uint streamType, out Guid classGuid);
         int GetLanguageID();
         void GetLicenseInfo(string userSpecifiedLicense, out string serial, out uint maxHostsPerSerial, out uint maxUnrestrictedRenderers);
@@ -51,9 +51,9 @@ namespace Sony.Vegas
         void GetShellLink(out object comObj);
         void GetShortAppName(out string shortAppName);
         void GetSpecialPrefsPath(SpecialPrefsPathID specialPrefsPathID, out string prefsPath);
-        void GetTempFilesPath(out string t);
-        void GetUsingCustomAppColors(out bool t);
-        void GetVersionString(out string t);
+        void GetTempFilesPath(out string value);
+        void GetUsingCustomAppColors(out bool value);
+        void GetVersionString(out string value);
         void GetVideoDeviceController(out object device);
         void InvokeCommand(string section, string name);
         int IsInScript();
@@ -75,7 +75,7 @@ namespace Sony.Vegas
         void SetSettingsPath(SettingsPathID settingsPathID, string settingsFile);
         void SetSpecialPrefsPath(SpecialPrefsPathID specialPrefsPathID, string prefsPath);
         void ShowError(string msg, string details);
-        int ShowHelp(IntPtr handle, uint idH_IDD_UPLOADTOYOUTUBE);
+        int ShowHelp(IntPtr handle, uint helpID);
         void SignalNewListOfSyncFiles();
         void SubscribeEvent(VegasEventID id);
         void SuppressUndoBlockCheck(bool suppress);
@@ -128,12 +128,12 @@ namespace Sony.Vegas
         void FrameCountToNano(long value, out long nanos);
         void FreeClonedProject();
         void GetAudioCDFirstTrack(out uint trackNumber);
-        void GetAudioCDUPC(out string str);
+        void GetAudioCDUPC(out string value);
         void GetAudioResampleQuality(out uint q);
         void GetBusTrackCount(BusType busType, out int count);
         void GetBusTrackID(int index, out BusType type, out int id);
         void GetDefaultProjectPath(ProjectPathID projectPathID, bool createIfNeeded, out string renderPath);
-        void GetEventGroupCount(out int ret);
+        void GetEventGroupCount(out int value);
         void GetEventGroupID(int index, out uint groupID);
         int GetGenericMetadata(Guid dataID, IStream comStream);
         void GetGroupIDOfTrack(int indexOfTrack, out uint groupId);
@@ -158,7 +158,7 @@ namespace Sony.Vegas
         void GetSummaryItem(uint fcc, out string s);
         void GetTrackCount(out int count);
         void GetTrackGroupID(int index, out uint groupID);
-        void GetTrackGroupsCount(out int ret);
+        void GetTrackGroupsCount(out int value);
         void GetTrackID(int index, out uint id, out int type);
         void GetVideoDeinterlaceMethod(out int method);
         void GetVideoPreviewSize(out VideoPreviewSize size);
@@ -255,11 +255,11 @@ namespace Sony.Vegas
         void GetSolo(uint trackID, out bool solo);
         void GetTrackFadeBottomColor(uint trackID, out Sony.RaldaVo.SFDIBPIXEL value);
         void GetTrackFadeTopColor(uint trackID, out Sony.RaldaVo.SFDIBPIXEL value);
-        void GetTrackGroupCount(uint groupID, out int ret);
+        void GetTrackGroupCount(uint groupID, out int value);
         void GetTrackGroupItem(uint groupID, int index, out uint trackID, out int mediaType);
-        void GetTrackGroupMute(uint groupID, out bool ret);
-        void GetTrackGroupName(uint groupID, out string ret);
-        void GetTrackGroupSolo(uint groupID, out bool ret);
+        void GetTrackGroupMute(uint groupID, out bool value);
+        void GetTrackGroupName(uint groupID, out string value);
+        void GetTrackGroupSolo(uint groupID, out bool value);
         void GetTrackMotion3DCameraDepthAdjust(uint trackID, TrackMotionType motionType, out double val);
         void GetTrackMotion3DCameraLensSeparation(uint trackID, TrackMotionType motionType, out double val);
         void GetTrackMotionBlur(uint trackID, TrackMotionType type, uint sessionID, out double val);
@@ -647,7 +647,7 @@ namespace Sony.Vegas
         void GetKeyframeIndex(uint effectID, long position, out int retval);
         void GetKeyframePosition(uint effectID, int index, out long position);
         void GetKeyframeType(uint effectID, long position, out VideoKeyframeType retval);
-        void GetPrePostSwitch(uint sessionID, out bool retVal);
+        void GetPrePostSwitch(uint sessionID, out bool value);
         void GetSessionID(int index, out uint sessionID);
         void RemoveEffect(uint sessionID);
         int RemoveKeyframe(uint effectID, long position);
@@ -743,16 +743,16 @@ namespace Sony.Vegas
     {
         void GetBusTrackFadeBottomColor(int busID, out Sony.RaldaVo.SFDIBPIXEL value);
         void GetBusTrackFadeTopColor(int busID, out Sony.RaldaVo.SFDIBPIXEL value);
-        void GetBusTrackIndex(int busID, out int rval);
+        void GetBusTrackIndex(int busID, out int value);
         void GetBypass(int busID, out bool value);
-        void GetDescription(int busID, out string str);
+        void GetDescription(int busID, out string value);
         void GetEffectCOM(int busID, out IEffectCOM effectCOM);
         void GetEnvelopeCOM(int busID, out IEnvelopeCOM envelopeCOM);
         void GetMute(int busID, out bool onOff);
         void GetName(int busID, out string nAME);
         void GetPanType(int busID, out int index);
         void GetRenderEnabled(int busID, int mix, out bool onOff);
-        void GetRenderOrder(int busID, int mix, out int ordr);
+        void GetRenderOrder(int busID, int mix, out int value);
         void GetSolo(int busID, out bool onOff);
         void SetBusTrackFadeBottomColor(int busID, Sony.RaldaVo.SFDIBPIXEL value);
         void SetBusTrackFadeTopColor(int busID, Sony.RaldaVo.SFDIBPIXEL value);
@@ -772,7 +772,7 @@ namespace Sony.Vegas
     {
         void AddKeyframe(uint trackID, long eventID, VMKeyframeType listType, long addPosition, out int keyframeID);
         void GetFlags(uint trackID, long eventID, out uint flags);
-        void GetKeyframeAngle(uint trackID, long eventID, VMKeyframeType listType, int keyframeID, out double ret);
+        void GetKeyframeAngle(uint trackID, long eventID, VMKeyframeType listType, int keyframeID, out double value);
         void GetKeyframeBounds(uint trackID, long eventID, VMKeyframeType listType, int keyframeID, out float x, out float y, out float x2, out float y2, out float x3, out float y3, out float x4, out float y4);
         void GetKeyframeCount(uint trackID, long eventID, VMKeyframeType listType, out int n);
         void GetKeyframePosition(uint trackID, long eventID, VMKeyframeType listType, int keyframeID, out long nanos);
@@ -889,8 +889,8 @@ namespace Sony.Vegas
     {
         void Add(out uint groupID, out int addIndex);
         void AddTrackEvent(uint groupID, uint trackID, long eventID, out int addIndex);
-        void GetEventCount(uint groupID, out int ret);
-        void GetEventID(uint groupID, int index, out uint eventID, out long trackID, out int mediatype);
+        void GetEventCount(uint groupID, out int value);
+        void GetEventID(uint groupID, int index, out uint trackID, out long eventID, out int mediaType);
         void Remove(uint groupID);
         void RemoveTrackEvent(uint groupID, uint trackID, long eventID);
     }

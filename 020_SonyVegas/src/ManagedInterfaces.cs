@@ -189,3 +189,14 @@ namespace Sony.Vegas
         void GetTemplateData(out IStream iStream, out uint numBytes);
     }
 }
+
+namespace Sony.Vegas
+{
+    /// <summary>What the editor calls on the capture window to capture a list of logged clips.</summary>
+    [ComVisible(true)]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IBatchCapture
+    {
+        void BatchCapture(int count, Sony.RaldaVo.CaptureMediaInfo[] mediaList, Sony.RaldaVo.IVidCapFeedback feedback);
+    }
+}

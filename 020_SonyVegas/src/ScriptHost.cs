@@ -617,7 +617,7 @@ namespace Sony.Vegas {
                         break;
 
                     case ScriptEngineType.JScript:
-                        myProvider = new Microsoft.JScript.JScriptCodeProvider();
+                        myProvider = CreateJScriptCodeProvider();
                         break;
 
                     case ScriptEngineType.VBScript:
@@ -980,6 +980,18 @@ namespace Sony.Vegas {
         /// and the references must be added after it. The manager is always disposed in the finally
         /// block, even when compiling or running fails.
         /// </summary>
+        // The JScript engine types are named only in these two helpers, so a runtime without the
+        // JScript assembly (Mono) fails only when a JScript script is run, not for C# scripts.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private ScriptManager CreateJScriptManager() {
+            return new JScriptManager(this);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static CodeDomProvider CreateJScriptCodeProvider() {
+            return new Microsoft.JScript.JScriptCodeProvider();
+        }
+
         private void RunScript(bool fCompileOnly) {
             try {
                 LoadScriptText();
@@ -1001,7 +1013,7 @@ namespace Sony.Vegas {
                 else if (ScriptEngineType.CSharp == myScriptEngineType)
                     myScriptManager = new CodeDomScriptManager(this);
                 else if (ScriptEngineType.JScript == myScriptEngineType)
-                    myScriptManager = new JScriptManager(this);
+                    myScriptManager = CreateJScriptManager();
                 else
                     throw new NotSupportedException(Vegas.LRZ("errScriptLangNotSupported"));
                 if (null != settings) {

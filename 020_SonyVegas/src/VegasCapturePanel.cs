@@ -5,12 +5,9 @@ using System.Runtime.InteropServices;
 using Sony.Vegas;
 using Sony.RaldaVo;
 using Sony.RaldaVo.ExternalVideoDevice;
-#if SONY_CAPTURE
 using Sony.Capture;
-#endif
 
 namespace Sony.Vegas {
-#if SONY_CAPTURE
   /// <summary>
   /// Adapts the capture panel to the host. File dialogs, disk space, undo, media pool, project
   /// paths and owner windows go through myVegas, Vegas.COM or myDockWnd.
@@ -388,7 +385,6 @@ namespace Sony.Vegas {
       }
   }
 
-#endif
   /// <summary>
   /// Equality comes from the base class, but hashing uses myUniqueID. Instances that compare equal
   /// must share myUniqueID for use as hash keys.

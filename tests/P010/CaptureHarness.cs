@@ -63,10 +63,11 @@ namespace Tests.P010
         public void SaveLog() { HandleSaveClipLog(null, null); }
         public void OpenLog() { HandleOpenClipLog(null, null); }
         public void CaptureAll() { HandleCaptureAllClips(null, null); }
+        public void ShowCapturePrefs() { HandleShowCapturePrefs(null, null); }
         public bool DeviceLoaded { get { return IsLoaded; } }
         public bool PlayEnabled { get { return myPlayButton.Enabled; } }
         public string TimecodeText { get { return myLocationDisplay.Text; } }
-        public string ClipName { set { myClipNameBox.Text = value; } }
+        public string ClipName { get { return myClipNameBox.Text; } set { myClipNameBox.Text = value; } }
 
         public MenuItem[] DeviceMenuItems()
         {
@@ -102,7 +103,7 @@ namespace Tests.P010
         /// <summary>
         /// Builds, shows, loads and activates a panel; with waitLoaded it waits for the device.
         /// </summary>
-        public TestCapturePanel Open(bool resetPrefs = true, bool waitLoaded = true)
+        public TestCapturePanel Open(bool resetPrefs = true, bool waitLoaded = true, System.Xml.XmlDocument project = null)
         {
             Form = new Form();
             Form.ClientSize = new System.Drawing.Size(900, 500);
@@ -111,7 +112,7 @@ namespace Tests.P010
             Panel.Owner = Form;
             Panel.InitCaptureController(Controller);
             Panel.InitSettings(SettingsFile, resetPrefs);
-            Panel.SetProjectSettings(null);
+            Panel.SetProjectSettings(project);
             Host.Owner = Panel;
             Panel.Dock = DockStyle.Fill;
             Form.Controls.Add(Panel);

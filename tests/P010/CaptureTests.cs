@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -58,7 +59,7 @@ namespace Tests.P010
         public void ManualCaptureWritesFileAddsClipToLogAndPool()
         {
             TestCapturePanel panel = h.Open();
-            panel.ClipName = "Manual.simcap";
+            panel.ClipName = "manual.simcap";
             panel.Play();
             panel.Record();
             CaptureHarness.Pump(() => panel.ManualCaptureInProgress && h.CapturedFiles().Length == 1);
@@ -66,7 +67,7 @@ namespace Tests.P010
             panel.Stop();
             CaptureHarness.Pump(() => !panel.CaptureInProgress);
 
-            string file = Path.Combine(h.Folder, "Manual.simcap");
+            string file = Path.Combine(h.Folder, "manual.simcap");
             Assert.True(File.Exists(file));
             Assert.True(new FileInfo(file).Length > 4096);
             Assert.Equal(new[] { file }, panel.Pool.ToArray());
@@ -101,6 +102,24 @@ namespace Tests.P010
         }
 
         [Fact]
+        public void ClipLogAndEditClipTravelWithTheProject()
+        {
+            TestCapturePanel panel = h.Open();
+            h.LogClip("One.simcap", "Tape 1", "00:01:00:00", "00:01:05:12");
+            panel.ClipName = "Next.simcap";
+            System.Xml.XmlDocument project = panel.GetProjectSettings();
+            panel.OnClosed(EventArgs.Empty);
+            panel.Dispose();
+            h.Form.Dispose();
+
+            TestCapturePanel reopened = h.Open(project: project);
+
+            Assert.Equal("Tape 1", ((Clip)reopened.Clips[0]).TapeName);
+            Assert.Equal("00:01:05:12", ((Clip)reopened.Clips[0]).OutString);
+            Assert.Equal("Next.simcap", reopened.ClipName);
+        }
+
+        [Fact]
         public void BatchCaptureOfLoggedClipCapturesItsSpan()
         {
             TestCapturePanel panel = h.Open();
@@ -123,12 +142,102 @@ namespace Tests.P010
             Assert.Contains(file, panel.Pool);
         }
 
+        class Feedback : IVidCapFeedback
+        {
+            public readonly List<string> Calls = new List<string>();
+            public void MediaCaptureBeginning() { Calls.Add("begin"); }
+            public void MediaCaptureEnded() { Calls.Add("end"); }
+            public void MediaCaptured(Guid mediaIdentity, string fileName) { Calls.Add(mediaIdentity + " " + fileName); }
+            public void LeagcyMediaCaptured(uint mediaIdentity, string fileName) { }
+            public void MediaRenamedByCaptureApp(Guid mediaIdentity, string oldFileName, string newFileName) { }
+        }
+
+        [Fact]
+        public void HostRecaptureOfOfflineMediaCapturesAndReportsIt()
+        {
+            Feedback feedback = new Feedback();
+            h.Host.VidCapFeedback = feedback;
+            TestCapturePanel panel = h.Open();
+            h.Deck.Speed = 4;
+            panel.CapSettings.PrerollSeconds = 1;
+            panel.CurrentTapeName = "Tape 9";
+            CaptureHarness.Pump(() => null != panel.CurrentTimecode);
+            string file = Path.Combine(h.Folder, "offline.simcap");
+            CaptureMediaInfo media = new CaptureMediaInfo();
+            media.fileName = (file + "\0\0").ToCharArray();
+            media.tapeName = "Tape 9\0".ToCharArray();
+            media.ntStart = 5 * 10000000L;
+            media.ntLength = 10000000L;
+            media.mediaIdentity = Guid.NewGuid();
+
+            panel.BatchCaptureMediaList = new CaptureMediaInfo[] { media };
+            CaptureHarness.Pump(() => h.Host.ProgressManager.IsBusy);
+            CaptureHarness.Pump(() => !h.Host.ProgressManager.IsBusy && !panel.CaptureInProgress, 30000);
+
+            Assert.Empty(h.Host.ErrorMessages);
+            Assert.True(File.Exists(file));
+            Assert.Equal(new[] { "begin", media.mediaIdentity + " " + file, "end" }, feedback.Calls.ToArray());
+            Assert.Equal(media.mediaIdentity, ((Clip)panel.Clips[0]).MediaIdentity);
+        }
+
+        [Fact]
+        public void BatchCaptureAsksBeforeReplacingAnOnlineClipAndNoKeepsIt()
+        {
+            TestCapturePanel panel = h.Open();
+            string file = Path.Combine(h.Folder, "kept.simcap");
+            File.WriteAllText(file, "already captured");
+            h.LogClip("kept.simcap", "Tape 1", "00:00:10:00", "00:00:11:00");
+            string asked = null;
+            using (Timer timer = new Timer())
+            {
+                timer.Interval = 100;
+                timer.Tick += delegate
+                {
+                    foreach (Form form in Application.OpenForms)
+                    {
+                        if (!(form is Sony.Capture.Controls.ReplaceClipDialog) || !form.Visible)
+                            continue;
+                        timer.Stop();
+                        asked = form.Text;
+                        form.DialogResult = DialogResult.No;
+                        return;
+                    }
+                };
+                timer.Start();
+                panel.CaptureAll();
+            }
+
+            Assert.Equal(RC.LRZ("titleReplaceClipDialog"), asked);
+            Assert.False(h.Host.ProgressManager.IsBusy);
+            Assert.Equal("already captured", File.ReadAllText(file));
+        }
+
         [Fact]
         public void PreferencesSavedOnCloseAreReloaded()
         {
             TestCapturePanel panel = h.Open();
             panel.CapSettings.PrerollSeconds = 7;
-            panel.CapSettings["ShowVideoOnStop"].Value = false;
+            // The preferences dialog: untick "show video while stopped" and press OK.
+            using (Timer timer = new Timer())
+            {
+                timer.Interval = 100;
+                timer.Tick += delegate
+                {
+                    foreach (Form form in Application.OpenForms)
+                    {
+                        if (!(form is CapturePrefs) || !form.Visible)
+                            continue;
+                        timer.Stop();
+                        CheckedListBox options = (CheckedListBox)FindControl(form, typeof(CheckedListBox));
+                        options.SetItemChecked(1, false);
+                        ((Button)form.AcceptButton).PerformClick();
+                        return;
+                    }
+                };
+                timer.Start();
+                panel.ShowCapturePrefs();
+            }
+            Assert.False(panel.CapSettings.ShowVideoOnStop);
             panel.DeviceMenuItems().First(m => m.Text == "Simulated deck B").PerformClick();
             CaptureHarness.Pump(() => panel.DeviceLoaded && h.Deck2.IsLoaded);
             panel.OnClosed(EventArgs.Empty);
@@ -139,6 +248,19 @@ namespace Tests.P010
             Assert.Equal(7u, reopened.CapSettings.PrerollSeconds);
             Assert.False(reopened.CapSettings.ShowVideoOnStop);
             Assert.Equal(h.Deck2.DeviceID, reopened.SelectedDevice.DeviceID);
+        }
+
+        static Control FindControl(Control parent, Type type)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if (type.IsInstanceOfType(child))
+                    return child;
+                Control found = FindControl(child, type);
+                if (null != found)
+                    return found;
+            }
+            return null;
         }
 
         [Fact]

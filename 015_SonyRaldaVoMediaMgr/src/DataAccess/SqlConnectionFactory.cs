@@ -130,9 +130,9 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 				// exposes only the server name and settings.
 				string connectionString = 
 					"Application Name=MediaMgr;" +
-					"Network Library=dbmslpcn;" +
+					(Environment.GetEnvironmentVariable("MEDIAMGR_SQLSERVER") ?? ("Network Library=dbmslpcn;" +
 					"Server=" + serverHostName + "\\" + serverInstanceName + ";" +					
-					"Integrated Security=true;" + 
+					"Integrated Security=true")) + ";" + 
 					"Connect Timeout=" + connectTimeoutString;
 
 				connectionString += UNPOOLED_CONNECTION_OPTION;
@@ -178,9 +178,9 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 				string connectTimeoutString = m_connectTimeoutInSeconds.ToString();
 				string connectionString = 
 					"Application Name=MediaMgr;" +
-					"Network Library=dbmslpcn;" +
+					(Environment.GetEnvironmentVariable("MEDIAMGR_SQLSERVER") ?? ("Network Library=dbmslpcn;" +
 					"Server=" + lib.ServerHostName + "\\" + lib.ServerInstanceName + ";"  +
-					"Integrated Security=true;" + 
+					"Integrated Security=true")) + ";" + 
 					"Connect Timeout=" + connectTimeoutString;
 
 				connectionString += UNPOOLED_CONNECTION_OPTION;

@@ -8,7 +8,7 @@ namespace Sony.RaldaVo.MediaMgr.UI
   /// FolderInfoComparer compares two FolderInfo items, allowing you
   /// to sort them by the Path, NewFiles, or TotalFiles.
   /// </summary>
-  public class FolderInfoComparer : IComparer
+  public class FolderInfoComparer : System.Collections.IComparer
   {
     private ListSortDirection m_dir;    
     private CompareField m_cf;

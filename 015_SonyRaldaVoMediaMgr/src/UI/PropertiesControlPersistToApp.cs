@@ -1,6 +1,5 @@
 using System;
 using Sony.RaldaVo.Kernel;
-using Sony.RaldaVo.Kernel.Interfaces;
 using Sony.RaldaVo.Tools;
 
 namespace Sony.RaldaVo.MediaMgr.UI

@@ -5,8 +5,6 @@ using System.Windows.Forms;
 using Syncfusion.Windows.Forms.Tools;
 
 using Sony.RaldaVo.Kernel;
-using Sony.RaldaVo.Kernel.Enums;
-using Sony.RaldaVo.Kernel.ErrorHandling;
 
 using log4net;
 

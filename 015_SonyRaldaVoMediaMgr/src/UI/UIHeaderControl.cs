@@ -9,7 +9,6 @@ namespace Sony.RaldaVo.MediaMgr.UI
 	using Sony.RaldaVo.Kernel;
 	using Sony.RaldaVo.Tools;
 	using Sony.RaldaVo.Controls;
-	using Sony.RaldaVo.ArchiveCatalog.Versioning;
 
 
 	/// <summary>

@@ -8,7 +8,6 @@ namespace Sony.RaldaVo.MediaMgr.UI
 
 	using Sony.RaldaVo.Tools;
 	using Sony.RaldaVo.Kernel;
-	using Sony.RaldaVo.ArchiveCatalog.Versioning;
 
 	/// <summary>
 	/// Dialog that creates a new library in a local folder and makes it the active one. A failed OK

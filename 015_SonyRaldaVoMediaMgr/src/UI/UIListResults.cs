@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using Sony.RaldaVo.MediaMgr.UI.Resolver;
 using Sony.RaldaVo.MediaMgr.UI;
 using Sony.RaldaVo.Controls;
-using Sony.RaldaVo.Controls.Dialogs;
 using System.ComponentModel;
 using Sony.RaldaVo.Kernel;
 using Sony.RaldaVo.Tools;

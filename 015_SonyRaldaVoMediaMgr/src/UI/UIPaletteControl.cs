@@ -5,8 +5,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using Sony.RaldaVo.Controls;
-using Sony.RaldaVo.MediaMgr.DAL;
-using Sony.RaldaVo.MediaMgr.DAL.Engine;
 using Sony.RaldaVo.Kernel;
 
 

@@ -8,8 +8,6 @@ namespace Sony.RaldaVo.MediaMgr.UI
 	using System.Runtime.Remoting.Lifetime;
 	using System.Windows.Forms;
 	using System.Text;
-	using Sony.RaldaVo.CLRShared;
-	using Sony.RaldaVo.CLRShared.ML;
 	using Sony.RaldaVo.Controls;
 	using Sony.RaldaVo.Kernel;
 

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using log4net;
 
 using Sony.RaldaVo.Kernel;
-using Sony.RaldaVo.KernelInterface;
 using Sony.RaldaVo.Controls;
 using Sony.RaldaVo.MediaMgr.UI;
 using Sony.RaldaVo.MediaMgr.UI.Editors;

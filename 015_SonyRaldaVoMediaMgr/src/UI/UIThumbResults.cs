@@ -15,7 +15,6 @@ using Syncfusion.Windows.Forms;
 using Sony.RaldaVo.Controls;
 using Sony.RaldaVo.Tools;
 using Sony.RaldaVo.MediaMgr.UI.Resolver;
-using Sony.Vegas.Series.Interfaces;
 
 using Sony.RaldaVo.Kernel;
 
@@ -93,7 +92,7 @@ namespace Sony.RaldaVo.MediaMgr.UI
 		ThumbnailManager m_TM;
 		VScrollBarWithHistory vScrollBar1;
 		SonyPanel panel1;
-		TrackBar trackBar1;
+		Sony.RaldaVo.Controls.TrackBar trackBar1;
 		SonyPanel panel2;
 		ThumbnailZoomManager m_ThumbZoomManager;
 		CheckBox checkBoxDetails;

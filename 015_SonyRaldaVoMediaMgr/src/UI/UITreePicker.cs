@@ -11,15 +11,12 @@ using log4net;
 
 using Syncfusion.Windows.Forms;
 using Syncfusion.Windows.Forms.Grid;
-using Syncfusion.Windows.Forms.Grid.GridFieldNameTokens;
 using Syncfusion.Windows.Forms.Tools;
 
 using Sony.RaldaVo.Kernel;
 using Sony.RaldaVo.Tools;
 using NullableTypes;
 
-using Sony.RaldaVo.MediaMgr.Manager;
-using Sony.RaldaVo.MediaMgr.Items;
 
 namespace Sony.RaldaVo.MediaMgr.UI
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Collections;
-using Sony.RaldaVo.MediaMgr.DAL.Engine;
 using System.Drawing;
 
 namespace Sony.RaldaVo.MediaMgr.UI

@@ -33,7 +33,7 @@ namespace SimulatedDeck
         /// <summary>
         /// No native UI fonts here: zero makes the caller fall back to its default font.
         /// </summary>
-        public IntPtr GetUIFont(FontID fontID)
+        public virtual IntPtr GetUIFont(FontID fontID)
         {
             return IntPtr.Zero;
         }
@@ -48,7 +48,7 @@ namespace SimulatedDeck
             myProgressManager.Queue((IProgressManagerWorker)worker);
         }
 
-        public void ShowErrMsgBox(IntPtr hwndOwner, uint style, string message, bool isWarning)
+        public virtual void ShowErrMsgBox(IntPtr hwndOwner, uint style, string message, bool isWarning)
         {
             lock (ErrorMessages)
                 ErrorMessages.Add(message);

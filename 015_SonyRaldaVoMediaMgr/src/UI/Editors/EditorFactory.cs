@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using Sony.RaldaVo.Kernel;
-using Sony.RaldaVo.Enums;
-using Sony.RaldaVo.Properties;
 using System.Windows.Forms;
 
 namespace Sony.RaldaVo.MediaMgr.UI.Editors 

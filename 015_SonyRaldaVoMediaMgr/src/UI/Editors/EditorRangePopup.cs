@@ -7,7 +7,6 @@ using System.Resources;
 
 using Sony.RaldaVo.Tools;
 using Sony.RaldaVo.Kernel;
-using Sony.RaldaVo.Kernel.Instrumentation;
 
 namespace Sony.RaldaVo.MediaMgr.UI.Editors
 {
@@ -512,7 +511,7 @@ namespace Sony.RaldaVo.MediaMgr.UI.Editors
         private void ApplyTextBoxToTrackBar()
         {
             int val = 0;
-            if (m_erpi.EditorRangeInfo.IRangeHelper.GetEditorRangeHelperNative (textBox1.Text, out val))
+            if (m_erpi.EditorRangeInfo.IRangeHelper.GetEditorRangeHelperNative (textBox1.Text, ref val))
             {
                 trackBar1.Value = val;
             }
@@ -528,7 +527,7 @@ namespace Sony.RaldaVo.MediaMgr.UI.Editors
             {
                 // Test the format.
                 int val = 0;
-                if (m_erpi.EditorRangeInfo.IRangeHelper.GetEditorRangeHelperNative (textBox1.Text, out val))
+                if (m_erpi.EditorRangeInfo.IRangeHelper.GetEditorRangeHelperNative (textBox1.Text, ref val))
                 {           
                     // we're good.
                     m_balloonToolTip.Active = false;

@@ -34,7 +34,7 @@ namespace Sony.RaldaVo.MediaMgr.UI.Resolver
     /// Orders OMRItem rows by column: 0 operation, 1 offline path, 2 resolved file. Any other
     /// column compares as equal.
     /// </summary>
-    class OMRItemInstanceSortHelper : IComparer
+    class OMRItemInstanceSortHelper : System.Collections.IComparer
     {
         public OMRItemInstanceSortHelper(int col, bool isAscending)
         {
