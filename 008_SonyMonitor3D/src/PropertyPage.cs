@@ -9,9 +9,10 @@ namespace Sony.Monitor3D
     /// <summary>
     /// The preview page of the device preferences: which display shows the preview, and the
     /// Monitor3DSettings options. The host hands it the settings from GetProperties through
-    /// SetObjects, and Apply writes the controls back into them.
+    /// SetObjects, and Apply writes the controls back into them. Changes made by another writer
+    /// (the preferences' Default button) are shown as they happen.
     /// </summary>
-    public class PropertyPage : ManagedPropertyPage
+    public class PropertyPage : ManagedPropertyPage, IMessageRecipient
     {
         private class DisplayItem
         {
@@ -127,9 +128,14 @@ namespace Sony.Monitor3D
         /// </summary>
         public override void SetObject(object obj)
         {
+            if (null != mySettings)
+            {
+                mySettings.EndNotifications(this);
+            }
             mySettings = obj as Monitor3DSettings;
             if (null != mySettings)
             {
+                mySettings.BeginNotifications(this);
                 using (IDisposable l = myIgnorePageDirty.Lock())
                 {
                     ReadSettings(mySettings);
@@ -146,6 +152,19 @@ namespace Sony.Monitor3D
             WriteSettings(mySettings);
 
             base.Apply();
+        }
+
+        public void ReceiveMessage(IMessage msg)
+        {
+            // Our own writes in Apply are not read back.
+            if (null == mySettings || myIgnoreSettingsMsgs.Locked)
+            {
+                return;
+            }
+            using (IDisposable l = myIgnorePageDirty.Lock())
+            {
+                ReadSettings(mySettings);
+            }
         }
 
         private void ReadSettings(Monitor3DSettings settings)
@@ -171,21 +190,25 @@ namespace Sony.Monitor3D
 
         private void WriteSettings(Monitor3DSettings settings)
         {
-            DisplayItem display = myDisplayCombo.SelectedItem as DisplayItem;
-            if (null != display)
+            using (IDisposable l = myIgnoreSettingsMsgs.Lock())
             {
-                settings.DisplayID = display.DeviceName;
+                DisplayItem display = myDisplayCombo.SelectedItem as DisplayItem;
+                if (null != display)
+                {
+                    settings.DisplayID = display.DeviceName;
+                }
+                settings.ScaleToFit = myScaleToFitBox.Checked;
+                settings.EnableDeinterlace = myDeinterlaceBox.Checked;
+                settings.AdjustLevels = myAdjustLevelsBox.Checked;
+                settings.EnableVSync = myVSyncBox.Checked;
+                settings.EnableHostGLSharing = myHostGLSharingBox.Checked;
+                settings.LatencyBias = (uint)myBiasBox.Value;
             }
-            settings.ScaleToFit = myScaleToFitBox.Checked;
-            settings.EnableDeinterlace = myDeinterlaceBox.Checked;
-            settings.AdjustLevels = myAdjustLevelsBox.Checked;
-            settings.EnableVSync = myVSyncBox.Checked;
-            settings.EnableHostGLSharing = myHostGLSharingBox.Checked;
-            settings.LatencyBias = (uint)myBiasBox.Value;
         }
 
         private Monitor3DSettings mySettings;
         private bool myLoaded;
+        private HandlerLock myIgnoreSettingsMsgs = new HandlerLock();
 
         private TableLayoutPanel myLayoutPanel = new TableLayoutPanel();
         private ComboBox myDisplayCombo = new ComboBox();

@@ -4,7 +4,7 @@ using Sony.Vegas;
 
 namespace Sony.RaldaVo.Archive {
 	public class ArchiveModule : ICustomCommandModule {
-		protected Vegas m_Vegas;
+		protected Vegas.Vegas m_Vegas;
 
 		/// <summary>
 		/// Registers the "vegas" type before building the commands, so the export command can read
@@ -21,7 +21,7 @@ namespace Sony.RaldaVo.Archive {
 			};
 		}
 
-		void ICustomCommandModule.InitializeModule(Vegas vegas) {
+		void ICustomCommandModule.InitializeModule(Vegas.Vegas vegas) {
 			m_Vegas = vegas;
 		}
 	}

@@ -12,7 +12,7 @@ namespace Sony.RaldaVo.Archive
 	/// </summary>
 	public class Steps
 	{
-		private readonly Vegas m_vegas;
+		private readonly Vegas.Vegas m_vegas;
 		private readonly IProgressDisplay m_progress;
 		private readonly ArchiveLogger m_logger;
 		private readonly ArchiveChoices m_choices;
@@ -47,7 +47,7 @@ namespace Sony.RaldaVo.Archive
 
 		public event StepsCompletedHandler Completed;
 
-		public Steps(Vegas vegas, IProgressDisplay progress, ArchiveChoices choices, ArchiveLogger logger)
+		public Steps(Vegas.Vegas vegas, IProgressDisplay progress, ArchiveChoices choices, ArchiveLogger logger)
 		{
 			m_vegas = vegas;
 			m_progress = progress;
@@ -60,7 +60,7 @@ namespace Sony.RaldaVo.Archive
 		public ArchiveLogger Logger { get { return m_logger; } }
 		public ArchiveChoices Choices { get { return m_choices; } }
 		public ProjectMediaRenamer Namer { get { return m_namer; } }
-		public Vegas Vegas { get { return m_vegas; } }
+		public Vegas.Vegas Vegas { get { return m_vegas; } }
 		
 		public void AddStage(Stage stage) {
 			if (stage.Step == null)

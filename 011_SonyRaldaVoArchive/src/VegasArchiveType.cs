@@ -11,9 +11,9 @@ namespace Sony.RaldaVo.Archive {
 	class VegasArchiveType : IArchiveType, IArchiveTypeHelpProvider {
 		private const UInt32 IDH_IDD_EXPORT_VEGASARCHIVE = 90081;
 
-		private readonly Vegas myVegas;
+		private readonly Vegas.Vegas myVegas;
 
-		internal VegasArchiveType(Vegas vegas) {
+		internal VegasArchiveType(Vegas.Vegas vegas) {
 			myVegas = vegas;
 		}
 

@@ -507,7 +507,7 @@ namespace Sony.RaldaVo.MediaMgr
                     rf.GetString("msgBoxTitle"),
                     e == null ? string.Empty : e.ToString(), 
                     null,
-                    out unusedDontShowAgain,
+                    ref unusedDontShowAgain,
                     MessageBoxCustomButtons.OK,
                     MessageBoxCustomIcon.Information,
                     MessageBoxCustomMode.FreeFormText);
@@ -1192,7 +1192,7 @@ namespace Sony.RaldaVo.MediaMgr
                         rf.GetString("msgBoxTitle"),
                         sb.ToString(),
                         string.Empty,
-                        out unused,
+                        ref unused,
                         MessageBoxCustomButtons.OK,
                         MessageBoxCustomIcon.Warning,
                         MessageBoxCustomMode.FreeFormText);
@@ -1214,7 +1214,7 @@ namespace Sony.RaldaVo.MediaMgr
                         rf.GetString("msgBoxTitle"),
                         sb.ToString(),
                         string.Empty,
-                        out unused,
+                        ref unused,
                         MessageBoxCustomButtons.OK,
                         MessageBoxCustomIcon.Warning,
                         MessageBoxCustomMode.FreeFormText);
@@ -1236,7 +1236,7 @@ namespace Sony.RaldaVo.MediaMgr
                         rf.GetString("msgBoxTitle"),
                         sb.ToString(),
                         string.Empty,
-                        out unused,
+                        ref unused,
                         MessageBoxCustomButtons.OK,
                         MessageBoxCustomIcon.Warning,
                         MessageBoxCustomMode.FreeFormText);
@@ -1258,7 +1258,7 @@ namespace Sony.RaldaVo.MediaMgr
                         rf.GetString("msgBoxTitle"),
                         sb.ToString(),
                         string.Empty,
-                        out unused,
+                        ref unused,
                         MessageBoxCustomButtons.OK,
                         MessageBoxCustomIcon.Warning,
                         MessageBoxCustomMode.FreeFormText);
@@ -1420,7 +1420,7 @@ namespace Sony.RaldaVo.MediaMgr
                 MessageBoxCustom.Show(GetInstance().AppFrameWindow, 
                     rf.GetString("updatingItemsFailed"), rf.GetString("msgBoxTitle"),
                     worker.CompleteEventArgs.WorkerException.ToString(), null, 
-                    out unused, 
+                    ref unused, 
                     MessageBoxCustomButtons.OK, 
                     MessageBoxCustomIcon.Information, 
                     MessageBoxCustomMode.FreeFormText);

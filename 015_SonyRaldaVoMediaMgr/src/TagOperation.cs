@@ -8,6 +8,8 @@ namespace Sony.RaldaVo.MediaMgr
         /// <summary>The tag was deleted.</summary>
         Delete = 1,
         /// <summary>The tag was changed.</summary>
-        Dirty = 2
+        Dirty = 2,
+        /// <summary>The tag is new and is to be stored.</summary>
+        New = 3
     }
 }

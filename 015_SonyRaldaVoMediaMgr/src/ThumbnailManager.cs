@@ -740,7 +740,7 @@ namespace Sony.RaldaVo.MediaMgr
 				}
 
 				// multi item preview continues with the next item.
-				if (reason == PreviewStopReason.Completed && m_itemList.Count > 1)
+				if (reason == PreviewStopReason.EndOfMedia && m_itemList.Count > 1)
 				{
 					m_ixCurrentItem = (m_ixCurrentItem + 1) % m_itemList.Count;
 					Start();

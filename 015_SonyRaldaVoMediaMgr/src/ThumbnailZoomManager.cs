@@ -2,12 +2,15 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
+using Sony.RaldaVo.MediaMgr.UI;
+
 namespace Sony.RaldaVo.MediaMgr
 {
 	/// <summary>
 	/// Shows an enlarged copy of the thumbnail under the pointer once the pointer has rested on it
 	/// for the zoom delay of the preferences (UIState). The mapper tells which item lies under a
-	/// screen point; keyboard activity or StopAnyZoomerActivity hides the zoomer.
+	/// screen point; keyboard activity or StopAnyZoomerActivity hides the zoomer. The zoomer
+	/// window (UIThumbnailZoom) grows out of the thumbnail and shrinks back when it closes.
 	/// </summary>
 	public class ThumbnailZoomManager : IDisposable
 	{
@@ -16,75 +19,10 @@ namespace Sony.RaldaVo.MediaMgr
 		/// </summary>
 		private const float ZoomFactor = 2.0f;
 
-		/// <summary>
-		/// The borderless top-most window that draws the zoomed thumbnail.
-		/// </summary>
-		private class Zoomer : Form
-		{
-			private ThumbnailZoomManagerItem m_item;
-
-			public Zoomer()
-			{
-				FormBorderStyle = FormBorderStyle.None;
-				ShowInTaskbar = false;
-				TopMost = true;
-				StartPosition = FormStartPosition.Manual;
-				SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint | ControlStyles.OptimizedDoubleBuffer, true);
-			}
-
-			protected override bool ShowWithoutActivation
-			{
-				get { return true; }
-			}
-
-			public ThumbnailZoomManagerItem Item
-			{
-				get { return m_item; }
-				set { m_item = value; Invalidate(); }
-			}
-
-			protected override void OnPaint(PaintEventArgs e)
-			{
-				Graphics g = e.Graphics;
-				g.Clear(SystemColors.Window);
-				if (m_item == null)
-					return;
-				Rectangle r = ClientRectangle;
-				if (m_item.Image != null)
-				{
-					Rectangle dest = r;
-					if (m_item.MediaTypeImage)
-					{
-						// a media type image keeps its own size, centred
-						Size sz = m_item.Image.Size;
-						dest = new Rectangle(r.X + (r.Width - sz.Width) / 2, r.Y + (r.Height - sz.Height) / 2, sz.Width, sz.Height);
-					}
-					g.DrawImage(m_item.Image, dest);
-				}
-				if (m_item.IsSelected)
-				{
-					using (Brush b = new SolidBrush(m_item.SelectionColor))
-						g.FillRectangle(b, r);
-				}
-				if (m_item.DisplayDetails && m_item.Item != null)
-				{
-					string text = m_item.Item.DisplayName;
-					using (Brush bg = new SolidBrush(Color.FromArgb(160, Color.Black)))
-					{
-						SizeF ts = g.MeasureString(text, Font, r.Width);
-						g.FillRectangle(bg, r.X, r.Bottom - ts.Height, r.Width, ts.Height);
-						g.DrawString(text, Font, Brushes.White, new RectangleF(r.X, r.Bottom - ts.Height, r.Width, ts.Height));
-					}
-				}
-				using (Pen p = new Pen(m_item.IsOffline ? Color.Red : SystemColors.WindowFrame))
-					g.DrawRectangle(p, r.X, r.Y, r.Width - 1, r.Height - 1);
-			}
-		}
-
 		private IPointToItemMapper m_mapper;
 		private Timer m_delayTimer;
 		private Timer m_trackTimer;
-		private Zoomer m_zoomer;
+		private UIThumbnailZoom m_zoomer;
 		private Size m_thumbSizeOnControl = new Size(160, 120);
 		private Point m_lastPoint;
 
@@ -123,7 +61,7 @@ namespace Sony.RaldaVo.MediaMgr
 			if (!state.ThumbnailZoomEnabled)
 				return;
 
-			if (m_zoomer != null && m_zoomer.Visible && m_zoomer.Bounds.Contains(ptScreen))
+			if (m_zoomer != null && !m_zoomer.IsDisposed && m_zoomer.Bounds.Contains(ptScreen))
 				return;
 
 			HideZoomer();
@@ -144,7 +82,7 @@ namespace Sony.RaldaVo.MediaMgr
 		/// </summary>
 		public bool IsThisAZoomer(IntPtr hWnd)
 		{
-			return hWnd != IntPtr.Zero && m_zoomer != null && m_zoomer.IsHandleCreated && m_zoomer.Handle == hWnd;
+			return hWnd != IntPtr.Zero && m_zoomer != null && !m_zoomer.IsDisposed && m_zoomer.IsHandleCreated && m_zoomer.Handle == hWnd;
 		}
 
 		public void Dispose()
@@ -152,11 +90,6 @@ namespace Sony.RaldaVo.MediaMgr
 			StopAnyZoomerActivity();
 			m_delayTimer.Dispose();
 			m_trackTimer.Dispose();
-			if (m_zoomer != null)
-			{
-				m_zoomer.Dispose();
-				m_zoomer = null;
-			}
 		}
 
 		private void DelayTimer_Tick(object sender, EventArgs e)
@@ -170,7 +103,7 @@ namespace Sony.RaldaVo.MediaMgr
 
 		private void TrackTimer_Tick(object sender, EventArgs e)
 		{
-			if (m_zoomer == null || !m_zoomer.Visible)
+			if (m_zoomer == null || m_zoomer.IsDisposed)
 			{
 				m_trackTimer.Stop();
 				return;
@@ -181,7 +114,7 @@ namespace Sony.RaldaVo.MediaMgr
 
 			bool keepManaging;
 			ThumbnailZoomManagerItem item = m_mapper.MapPointToItem(pt, out keepManaging);
-			if (item == null || item.Item != m_zoomer.Item.Item)
+			if (item == null || item.Item != m_zoomer.Item)
 			{
 				HideZoomer();
 				if (item != null || keepManaging)
@@ -191,21 +124,34 @@ namespace Sony.RaldaVo.MediaMgr
 
 		private void ShowZoomer(ThumbnailZoomManagerItem item)
 		{
-			if (m_zoomer == null)
-				m_zoomer = new Zoomer();
-			Size size = new Size((int)(m_thumbSizeOnControl.Width * ZoomFactor), (int)(m_thumbSizeOnControl.Height * ZoomFactor));
-			m_zoomer.Item = item;
-			m_zoomer.Bounds = new Rectangle(item.ScreenCenter.X - size.Width / 2, item.ScreenCenter.Y - size.Height / 2, size.Width, size.Height);
-			if (!m_zoomer.Visible)
-				m_zoomer.Show();
+			HideZoomer();
+			Control owner = m_mapper as Control;
+			Form ownerForm = owner != null ? owner.FindForm() : null;
+			m_zoomer = new UIThumbnailZoom(ownerForm, item.Image, item.Item, item.IsSelected,
+				item.DisplayDetails, !item.MediaTypeImage, item.IsOffline);
+			m_zoomer.SelectedColor = item.SelectionColor;
+			m_zoomer.ZoomedThumbSize = new Size((int)(m_thumbSizeOnControl.Width * ZoomFactor), (int)(m_thumbSizeOnControl.Height * ZoomFactor));
+			m_zoomer.StartOpening(item.ScreenCenter, m_thumbSizeOnControl);
 			m_trackTimer.Start();
 		}
 
+		/// <summary>
+		/// The zoomer shrinks back and closes itself.
+		/// </summary>
 		private void HideZoomer()
 		{
 			m_trackTimer.Stop();
-			if (m_zoomer != null && m_zoomer.Visible)
-				m_zoomer.Hide();
+			if (m_zoomer != null)
+			{
+				if (!m_zoomer.IsDisposed)
+				{
+					if (MediaMgrController.GetInstance().UIState.ThumbnailZoomAnimation)
+						m_zoomer.StartClosing();
+					else
+						m_zoomer.Close();
+				}
+				m_zoomer = null;
+			}
 		}
 	}
 }

@@ -26,7 +26,7 @@ namespace Sony.RaldaVo.XDCAMExp
             get {
                 if (m_fullPath == null) {
                     // For example, a clip named C0001 on root D:\ gives D:\Clip\C0001.MXF.
-                    m_fullPath = Path.Combine(m_disc.RootPath, @"Clip\" + Name + ".MXF");
+                    m_fullPath = Path.Combine(m_disc.RootPath, @"Clip/" + Name + ".MXF");
                 }
                 return m_fullPath;
             }
@@ -35,7 +35,7 @@ namespace Sony.RaldaVo.XDCAMExp
         public string ProxyFullPath {
             get {
                 if (m_proxyFullPath == null) {
-                    m_proxyFullPath = Path.Combine (m_disc.RootPath, @"Sub\" + ProxyName + ".MXF");
+                    m_proxyFullPath = Path.Combine (m_disc.RootPath, @"Sub/" + ProxyName + ".MXF");
                 }
                 return m_proxyFullPath;
             }
@@ -44,7 +44,7 @@ namespace Sony.RaldaVo.XDCAMExp
         public string NonRealTimeMetadataFullPath {
             get {
                 if (m_nrtMetadataFullPath == null) {
-                    m_nrtMetadataFullPath = Path.Combine(m_disc.RootPath, @"Clip\" + Name + "M01.XML");
+                    m_nrtMetadataFullPath = Path.Combine(m_disc.RootPath, @"Clip/" + Name + "M01.XML");
                 }
                 return m_nrtMetadataFullPath;
             }
@@ -80,17 +80,17 @@ namespace Sony.RaldaVo.XDCAMExp
 
         private bool DoesNewCandidateNameCollide (string candidateNewName) {
             string path;
-            path = Path.Combine(m_disc.RootPath, @"Clip\" + candidateNewName + ".MXF");
+            path = Path.Combine(m_disc.RootPath, @"Clip/" + candidateNewName + ".MXF");
             if (File.Exists(path)) {
                 return true;
             }
             // The proxy name is checked with the S01 suffix, matching what RenameToAvoidCollision
             // assigns.
-            path = Path.Combine(m_disc.RootPath, @"Sub\" + candidateNewName + "S01.MXF");
+            path = Path.Combine(m_disc.RootPath, @"Sub/" + candidateNewName + "S01.MXF");
             if (File.Exists(path)) {
                 return true;
             }
-            path = Path.Combine(m_disc.RootPath, @"Clip\" + candidateNewName + "M01.XML");
+            path = Path.Combine(m_disc.RootPath, @"Clip/" + candidateNewName + "M01.XML");
             if (File.Exists(path)) {
                 return true;
             }

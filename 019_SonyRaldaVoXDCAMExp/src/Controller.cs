@@ -9,7 +9,6 @@ using Sony.RaldaVo.Kernel;
 using Sony.RaldaVo.Kernel.Threading;
 using Sony.RaldaVo.Tools;
 using Sony.RaldaVo.Dialogs;
-using Sony.RaldaVo.Timecode;
 using Sony.RaldaVo.Skins;
 using Sony.RaldaVo.IO;
 using log4net;
@@ -43,7 +42,7 @@ namespace Sony.RaldaVo.XDCAMExp
 
         private static string ConfigRepositoryID = "XDCAMExplorer";
         public static string ConfigDirPerUser = null;   // local
-        public static readonly string VersionIndependentConfigDirPerUser = System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Sony\Vegas Pro";
+        public static readonly string VersionIndependentConfigDirPerUser = System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"/Sony/Vegas Pro";
 
         // Disc event handling
         public class DiscEventArgs : EventArgs
@@ -188,7 +187,7 @@ namespace Sony.RaldaVo.XDCAMExp
                 fileAppender.AppendToFile = true;
                 fileAppender.ImmediateFlush = true;
                 fileAppender.Layout = layout;
-                fileAppender.File = hostLocalDataPath + @"\XDCAMExp.log";
+                fileAppender.File = hostLocalDataPath + @"/XDCAMExp.log";
                 fileAppender.ActivateOptions();
 
                 log4net.Config.BasicConfigurator.Configure(fileAppender);
@@ -767,7 +766,7 @@ namespace Sony.RaldaVo.XDCAMExp
                 if (result == DialogResult.OK)
                 {
                     string sourceFilePath = null;
-                    string destFileName = @"Clip\" + printUI.NextClipFileName;
+                    string destFileName = @"Clip/" + printUI.NextClipFileName;
 
                     if (printUI.Source == UIPrintToDisc.InputSource.RenderFromTimeline)
                     {
@@ -968,7 +967,7 @@ namespace Sony.RaldaVo.XDCAMExp
 
                 // Original on-disc names take precedence when known, since local clip files may
                 // have been renamed.
-                if (clipTypeToGet == OfflineClip.ClipType.HighRes) // CR-305: For high-res, we want the original disc source names
+                if (clipTypeToGet == OfflineClip.ClipType.FullRes) // CR-305: For high-res, we want the original disc source names
                 {
                     if (c.OriginalNameOnDisc != null)
                     {

@@ -14,8 +14,6 @@ namespace Sony.RaldaVo.XDCAMExp
 	using Sony.RaldaVo.Kernel.Threading;
 	
 	
-	using Sony.RaldaVo.DataCaptureDiagnostics;
-	using Sony.RaldaVo.HostContracts.External;
 	
 	
 
@@ -221,7 +219,7 @@ public class DiscOrderWorker : WorkerBase
 			{
 				try
 				{
-					string sourceClipPath = DiscParser.GetDirNameForClipType(order.ClipType) + "\\" +
+					string sourceClipPath = DiscParser.GetDirNameForClipType(order.ClipType) + "/" +
 						DiscParser.GetClipFileName(order.SourceClipBaseFileName);
 						
 					if (order.DestClipFullPath == null)
@@ -337,7 +335,7 @@ public class DiscOrderWorker : WorkerBase
 			);
 		string finishedFilePath = Path.Combine(
 			discRootPath,
-			DiscParser.GetDirNameForClipType(order.ClipType) + "\\" + finishedFileName
+			DiscParser.GetDirNameForClipType(order.ClipType) + "/" + finishedFileName
 			);
 		return finishedFilePath;
 	}

@@ -2,8 +2,6 @@ namespace Sony.RaldaVo.XDCAMExp
 {
 	using System;
 	using System.Resources;
-	using Sony.RaldaVo.DataCaptureDiagnostics;
-	using Sony.RaldaVo.HostContracts.External;
 	using Sony.RaldaVo.Kernel;
 	using Sony.RaldaVo.Kernel.Threading;
 	

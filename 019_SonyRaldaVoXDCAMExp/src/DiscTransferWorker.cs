@@ -13,8 +13,6 @@ namespace Sony.RaldaVo.XDCAMExp
 	using Sony.RaldaVo.Kernel;
 	using Sony.RaldaVo.Kernel.Threading;
 	
-	using Sony.RaldaVo.DataCaptureDiagnostics;
-	using Sony.RaldaVo.HostContracts.External;
 
 /// <summary>
 /// Copies the selected kinds of files from a disc into localPath, reporting one overall percentage

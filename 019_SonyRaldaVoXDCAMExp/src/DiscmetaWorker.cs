@@ -39,9 +39,9 @@ namespace Sony.RaldaVo.XDCAMExp
             string tempDir = FileSystemUtils.CreateTempDirectory(Controller.ConfigDirPerUser, @"DiscMetaSave-{0}");
             try {
                 // DISCMETA.XML is required. A missing file propagates out of this method.
-                m_transferMgr.GetDiscFile ("DISCMETA.XML", tempDir + @"\DISCMETA.XML", m_callbackDelegate);
+                m_transferMgr.GetDiscFile ("DISCMETA.XML", tempDir + @"/DISCMETA.XML", m_callbackDelegate);
                 try {
-                    m_transferMgr.GetDiscFile ("INDEX.XML", tempDir + @"\INDEX.XML", m_callbackDelegate);
+                    m_transferMgr.GetDiscFile ("INDEX.XML", tempDir + @"/INDEX.XML", m_callbackDelegate);
                 } catch (FileNotFoundException) {} // INDEX.XML optional.
 
                 // MEDIAPRO.XML (mpro14.xml for SxS) is also optional.  We read it in some cases (r_mpro14 for SxS)
@@ -49,12 +49,12 @@ namespace Sony.RaldaVo.XDCAMExp
                 // It is not uploaded because in the XDCAM side, it is often quite old, so we loose data we need to
                 // update in the XDCAMEX folder if we overwrite it.
                 try {
-                    m_transferMgr.GetDiscFile("MEDIAPRO.XML", tempDir + @"\MEDIAPRO.XML", m_callbackDelegate);
+                    m_transferMgr.GetDiscFile("MEDIAPRO.XML", tempDir + @"/MEDIAPRO.XML", m_callbackDelegate);
                 } catch (FileNotFoundException) {}
                 DiscParser dp = new DiscParser(m_controller.FileIOHost);
                 Disc d = dp.ParseDisc (tempDir);
                 // The GUID name avoids clashing with anything already under General.
-                string testDir = @"General\" + Guid.NewGuid().ToString();
+                string testDir = @"General/" + Guid.NewGuid().ToString();
                 try {
                     m_transferMgr.CreateDirectory (testDir);
                     m_transferMgr.DeleteDirectory (testDir);

@@ -19,7 +19,7 @@ namespace Sony.RaldaVo.XDCAMExp
         public string FullPath {
             get {
                 if (m_fullPath == null) {
-                    m_fullPath = Path.Combine(m_disc.RootPath, @"Edit\" + m_name + "E01.SMI");
+                    m_fullPath = Path.Combine(m_disc.RootPath, @"Edit/" + m_name + "E01.SMI");
                 }
                 return m_fullPath;
             }
@@ -28,7 +28,7 @@ namespace Sony.RaldaVo.XDCAMExp
         public string MetaFullPath {
             get {
                 if (m_metaFullPath == null) {
-                    m_metaFullPath = Path.Combine(m_disc.RootPath, @"Edit\" + m_name + "M01.XML");
+                    m_metaFullPath = Path.Combine(m_disc.RootPath, @"Edit/" + m_name + "M01.XML");
                 }
                 return m_metaFullPath;
             }

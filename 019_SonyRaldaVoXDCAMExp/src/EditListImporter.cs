@@ -419,7 +419,7 @@ namespace Sony.RaldaVo.XDCAMExp
             }
         }
 
-        private void AddAudioEvent(Vegas scriptingAPI, Timecode tcClipBegin, Timecode tcClipEnd, Timecode tcBegin, Media media, TrackEventGroup eventGroup)
+        private void AddAudioEvent(Sony.Vegas.Vegas scriptingAPI, Timecode tcClipBegin, Timecode tcClipEnd, Timecode tcBegin, Media media, TrackEventGroup eventGroup)
         {
             // Tracks are created on first use and then reused, so every item of one importer
             // instance lands on the same single video and audio track.
@@ -469,7 +469,7 @@ namespace Sony.RaldaVo.XDCAMExp
             }
         }
 
-        private void CreateAudioTrack(Vegas scriptingAPI)
+        private void CreateAudioTrack(Sony.Vegas.Vegas scriptingAPI)
         {
         	// The new track takes the index equal to the current count, so it is appended after
         	// every existing track.
@@ -478,7 +478,7 @@ namespace Sony.RaldaVo.XDCAMExp
             scriptingAPI.Project.Tracks.Add(m_theAudioTrack);
         }
 
-        private void AddVideoEvent(Vegas scriptingAPI, Timecode tcClipBegin, Timecode tcClipEnd, Timecode tcBegin, Media media, TrackEventGroup eventGroup)
+        private void AddVideoEvent(Sony.Vegas.Vegas scriptingAPI, Timecode tcClipBegin, Timecode tcClipEnd, Timecode tcBegin, Media media, TrackEventGroup eventGroup)
         {
             if ((VideoTrack)null == m_theVideoTrack)
             {
@@ -509,7 +509,7 @@ namespace Sony.RaldaVo.XDCAMExp
         /// <summary>
         /// Create a new VSP video track using the VEGAS Wrapper
         /// </summary>
-        private void CreateVideoTrack(Vegas scriptingAPI)
+        private void CreateVideoTrack(Sony.Vegas.Vegas scriptingAPI)
         {
         	m_theVideoTrack = new VideoTrack(scriptingAPI.Project, scriptingAPI.Project.Tracks.Count, null);
         	

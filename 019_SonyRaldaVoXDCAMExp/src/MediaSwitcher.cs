@@ -58,7 +58,7 @@ namespace Sony.RaldaVo.XDCAMExp
             List<DiscOrder> discOrderList = new List<DiscOrder>();
             cExistingMediaUsed = 0;
             OfflineDiscDatabase offlineDiscDatabase = m_controller.OfflineDiscDatabase;
-            Vegas v = m_controller.VegasApp;
+            Sony.Vegas.Vegas v = m_controller.VegasApp;
             foreach (Media media in v.Project.MediaPool)
             {
                 UMID clipUMID = media.GetUMID();

@@ -97,11 +97,11 @@ namespace Sony.RaldaVo.XDCAMExp
 					// "Sub\C0001.MXF".
 					if (Type == ClipType.FullRes)
 					{
-						m_relativePath = "Clip\\" + BaseFileName + ".MXF";
+						m_relativePath = "Clip/" + BaseFileName + ".MXF";
 					}
 					else
 					{
-						m_relativePath = "Sub\\" + BaseFileName + ".MXF";
+						m_relativePath = "Sub/" + BaseFileName + ".MXF";
 					}
 				}
 				return m_relativePath;

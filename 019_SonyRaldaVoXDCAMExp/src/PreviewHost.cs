@@ -1,5 +1,4 @@
 using System;
-using Sony.RaldaVo.Common;
 using System.Windows.Forms;
 using System.Collections;
 using Sony.RaldaVo.Skins;

@@ -235,7 +235,7 @@ namespace Sony.RaldaVo.XDCAMExp
 
         // When a clip ends and there are several markers, preview moves to the next marker and
         // wraps: with 3 markers, index 2 goes to 0.
-        if ((PreviewStopReason.EndOfClip == reason) && (m_markerList.Count > 1))
+        if ((PreviewStopReason.EndOfMedia == reason) && (m_markerList.Count > 1))
         {
           // autoloop
           m_ixCurrentMarker = (m_ixCurrentMarker+1) % m_markerList.Count; 

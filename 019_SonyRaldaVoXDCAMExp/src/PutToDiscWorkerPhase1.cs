@@ -117,7 +117,7 @@ namespace Sony.RaldaVo.XDCAMExp
         {               
           // A GUID name keeps the write probe from clashing with an existing folder. It is deleted
           // right away.
-          string testDir = "General\\" + Guid.NewGuid().ToString();
+          string testDir = "General/" + Guid.NewGuid().ToString();
           // this does an exception if no write or no device
           try 
           {

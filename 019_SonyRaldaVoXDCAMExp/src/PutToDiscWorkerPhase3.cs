@@ -124,11 +124,11 @@ namespace Sony.RaldaVo.XDCAMExp
           // Now verify the transfer on the remote device
           if (false == IsCancelRequested())
           {
-            // "Clip\C0013.MXF" splits into dir "Clip" and file "C0013.MXF". A path without a
-            // backslash is looked up in the root "\".
-            string dirname = "\\";
+            // "Clip/C0013.MXF" splits into dir "Clip" and file "C0013.MXF". A path without a
+            // slash is looked up in the root "/".
+            string dirname = "/";
             string filename = m_relativeDiscPath;
-            int ixlastslash = m_relativeDiscPath.LastIndexOf('\\');
+            int ixlastslash = m_relativeDiscPath.LastIndexOf('/');
             if (-1 != ixlastslash)
             {
               dirname = m_relativeDiscPath.Substring(0, ixlastslash);

@@ -27,7 +27,7 @@ namespace Sony.RaldaVo.XDCAMExp
             get { 
                 if (m_fullPath == null) {
                     string fileName = DiscParser.GetClipFileName(m_clipName, m_startFrameIndex, m_frameCount);
-                    m_fullPath = Path.Combine(m_disc.RootPath, @"Clip\" + fileName);
+                    m_fullPath = Path.Combine(m_disc.RootPath, @"Clip/" + fileName);
                 }
                 return m_fullPath; 
             }

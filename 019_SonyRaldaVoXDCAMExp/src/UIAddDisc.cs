@@ -8,7 +8,6 @@ using System.Text;
 using Sony.Vegas;
 using Sony.RaldaVo.Tools;
 using Sony.RaldaVo.Kernel;
-using Sony.RaldaVo.XDCAMExp.Resources;
 
 namespace Sony.RaldaVo.XDCAMExp
 {

@@ -2,12 +2,13 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Sony.RaldaVo.Controls;
-using Sony.RaldaVo.ExternalVideoDevice.DeviceSupport;
 using Sony.RaldaVo.Kernel;
 using Sony.RaldaVo.Skins;
 using Sony.RaldaVo.Tools;
 using Sony.RaldaVo.ExternalVideoDevice;
 using System;
+using Button = System.Windows.Forms.Button;
+using Label = System.Windows.Forms.Label;
 
 namespace Sony.RaldaVo.XDCAMExp
 {

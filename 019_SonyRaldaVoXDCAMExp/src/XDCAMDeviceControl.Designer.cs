@@ -1,4 +1,3 @@
-using Sony.RaldaVo.SkinsManager;
 namespace Sony.RaldaVo.XDCAMExp
 {
     partial class XDCAMDeviceControl

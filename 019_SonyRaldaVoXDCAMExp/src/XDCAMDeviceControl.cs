@@ -173,7 +173,7 @@ namespace Sony.RaldaVo.XDCAMExp
                 Handle,
                 resourceFactory.GetString("browseForRootDiscPath"),
                 tbFileAccessModePath.Text,
-                ShellHelper.BrowseFolderFlags.ReturnOnlyFileSystemDirectories | ShellHelper.BrowseFolderFlags.DontGoBelowDomain,
+                ShellHelper.BrowseFolderFlags.Default,
                 out path);
 
             if (result == DialogResult.OK)

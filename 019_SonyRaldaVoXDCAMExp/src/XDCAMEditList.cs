@@ -258,7 +258,7 @@ namespace Sony.RaldaVo.XDCAMExp
 				// Any clip type other than Real or Proxy also leaves the result null.
 				switch (clipType)
 				{
-					case ( OfflineClip.ClipType.Real):
+					case ( OfflineClip.ClipType.FullRes):
 						strFilePath = clip.FullPath;
 						break;
 					case ( OfflineClip.ClipType.Proxy):

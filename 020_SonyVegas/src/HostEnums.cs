@@ -21,8 +21,7 @@ namespace Sony.Vegas
     }
 
     public enum RulerFormat {
-        Unknown = 0, Samples, Time, Seconds, TimeAndFrames, AbsoluteFrames, MeasuresAndBeats, FeetAndFrames16mm,
-        FeetAndFrames35mm, Smpte, SmpteFilmSync, SmpteFilmSyncIVTC, SmpteNonDrop, SmpteDrop, SmpteEBU, Smpte30,
+        Unknown = 0, Samples, Time, Smpte, SmpteFilmSync, SmpteFilmSyncIVTC, SmpteNonDrop, SmpteDrop, SmpteEBU, Smpte30,
         Smpte24, Smpte25, Smpte30Drop, SmpteDF, SmpteHHMMSSFF, Timecode, TimecodeWithFrames,
         NonDropFrameTimecode, DropFrameTimecode
     }
@@ -32,7 +31,7 @@ namespace Sony.Vegas
         UncaughtErrorCanceled, UnknownException, InvalidArgument, NoFramesRendered, OK = Complete
     }
 
-    public enum RenderTemplateStatus { INVALID = -1, VALID = 0 }
+    public enum RenderTemplateStatus { INVALID = -1 }
 
     public enum TrackMotionType { Invalid = -1, Motion = 0, Shadow, Glow, ParentMotion, ParentShadow, ParentGlow }
 
@@ -47,7 +46,7 @@ namespace Sony.Vegas
         LeftAndRight, Difference, Blend
     }
 
-    public enum Stereo3DInputMode { Off = 0, SideBySideHalf, SideBySideFull, TopBottomHalf, TopBottomFull, LineAlternate, Pair }
+    public enum Stereo3DInputMode { Off = 0 }
 
     /// <summary>The host events a managed subscriber can hook (the id the host fires them by).</summary>
     public enum VegasEventID {
@@ -58,7 +57,7 @@ namespace Sony.Vegas
         PlaybackStarted, PlaybackStopped, RenderStarted, RenderProgress, RenderFinished, StatusLogVideoPlayback
     }
 
-    public enum CurveType { Invalid = -1, Linear = 0, Fast, Slow, Smooth, Sharp, None }
+    public enum CurveType { Invalid = -1, Linear = 0, Fast, Slow, Smooth, Sharp }
 
     /// <summary>
     /// Command categories. System and Scripts are the lowest and highest valid values (CustomCommand
@@ -66,8 +65,8 @@ namespace Sony.Vegas
     /// </summary>
     public enum CommandCategory { Unknown = -1, System = 0, File, Edit, View, Tools, Web, Script, Scripts }
 
-    public enum VMKeyframeType { Position = 0, Linear, Hold, Smooth, Fast, Slow, Sharp }
-    public enum VideoKeyframeType { Hold = 0, Linear, Fast, Slow, Smooth, Sharp, Manual, Split }
+    public enum VMKeyframeType { Position = 0 }
+    public enum VideoKeyframeType { Linear = 1 }
 
     public enum ProjectPathID { Render = 0, Capture = 1 }
     public enum SpecialPrefsPathID { YouTubeUserPrefs = 0 }
@@ -76,7 +75,7 @@ namespace Sony.Vegas
     [Flags]
     public enum NormalizeFlags { None = 0, Norm = 1, Gain = 2 }
 
-    public enum CompositeMode { Custom = 0, SourceAlpha, Add, Subtract, Multiply, Cut, Screen, Overlay, HardLight, Dodge, Burn, Darken, Lighten, Difference, DifferenceSquared }
+    public enum CompositeMode { }
 
     public enum AppSkinColorID {
         ButtonFace = 0, ButtonText, ButtonShadow, ButtonHighlight, ControlDark, ControlDarkDark, ControlLight,
@@ -85,7 +84,7 @@ namespace Sony.Vegas
 
     public enum ChannelRemapping { None = 0, Stereo = None, Left, Right, LeftRight, RightLeft, MuteLeft, MuteRight }
 
-    public enum ProjectSaveType { Normal = 0, VegasMediaNetworkTemp, VegasMediaNetworkTempAudio, VegasMediaNetworkTempVideo }
+    public enum ProjectSaveType { VegasMediaNetworkTemp = 1, VegasMediaNetworkTempAudio, VegasMediaNetworkTempVideo }
 
     [Flags]
     public enum ArchiveProjectFlags { None = 0, SuppressMediaPathIndependenceWarning = 1 }
@@ -93,37 +92,37 @@ namespace Sony.Vegas
     public enum AudioBusMode { Stereo = 0, Surround }
     public enum BusType { Unknown = -1, All = 0, SubBus, FXBus, VideoBus }
     public enum DockWindowStyle : uint { Docked = 0, Floating = 1 }
-    public enum ImageFileFormat { Unknown = 0, JPEG, PNG }
+    public enum ImageFileFormat { Unknown = 0 }
     public enum MediaBinNodeType { Unknown = 0, Bin, MediaRef }
     public enum MetaPathType { Invalid = -1, Subclip = 0, Generator, Sequence }
     public enum OFXParameterType { Unknown = 0, Boolean, Choice, Custom, Double, Double2D, Double3D, Integer, Integer2D, Integer3D, RGB, RGBA, String }
-    public enum OFXInterpolationType { Unknown = 0, Linear, Manual, Split }
-    public enum OFXControlPointType { Left = 0, Right }
-    public enum OFXEffectType { Unknown = 0, Filter, Generator, Transition }
+    public enum OFXInterpolationType { Unknown = 0, Manual = 2, Split = 3 }
+    public enum OFXControlPointType { }
+    public enum OFXEffectType { }
     public enum OwnerType { EventFadeIn = 0, EventFadeOut }
-    public enum PanType { Mono = 0, Stereo }
+    public enum PanType { Mono = 0 }
     public enum PixelFormat { Int8Bit = 0, Float32Bit }
     public enum PlugInType { Root = 0, AudioAll, VideoFilter, VideoTransition, VideoGenerator, Video2to1 }
     public enum ShowDialogOption { Default = 0, Always, Never }
     public enum VertexID { TopLeft = 0, TopRight, BottomLeft, BottomRight, Center }
-    public enum VideoAlphaType { Undefined = 0, None, Straight, Premultiplied }
-    public enum VideoDeinterlaceMethod { None = 0, BlendFields, InterpolateFields }
+    public enum VideoAlphaType { None = 1, Straight = 2 }
+    public enum VideoDeinterlaceMethod { None = 0 }
     public enum VideoFieldOrder { Unknown = 0, ProgressiveScan, UpperFieldFirst, LowerFieldFirst, Progressive = ProgressiveScan }
-    public enum VideoOutputRotation { None = 0, Rotate90, Rotate180, Rotate270 }
-    public enum VideoPreviewSize { Auto = 0, Full, Half, Quarter }
-    public enum MotionBlurType { Gaussian = 0, Pyramid, Box }
-    public enum AudioResampleQuality { Draft = 0, Good, Best }
-    public enum LowPassFilterQuality { Draft = 0, Good, Best }
-    public enum BeatValue { Whole = 1, Half = 2, Quarter = 4, Eighth = 8 }
+    public enum VideoOutputRotation { None = 0 }
+    public enum VideoPreviewSize { Auto = 0, Full }
+    public enum MotionBlurType { }
+    public enum AudioResampleQuality { }
+    public enum LowPassFilterQuality { }
+    public enum BeatValue { }
     [Flags]
-    public enum AudioChannelFlags { None = 0, Mono = 1, Stereo = 2, Multichannel = 4 }
-    public enum AutomationControlAutomationState { Off = 0, Read, Touch, Latch }
-    public enum AutomationReadWriteState { Off = 0, Read, Write }
-    public enum AutomationWritingMode { Off = 0, Touch, Latch }
-    public enum UMIDType { BASIC = 0, EXTENDED }
+    public enum AudioChannelFlags { }
+    public enum AutomationControlAutomationState { }
+    public enum AutomationReadWriteState { }
+    public enum AutomationWritingMode { }
+    public enum UMIDType { BASIC = 0 }
     [Flags]
-    public enum ScriptExitFlags { None = 0, ExitApplication = 1, ResumePlayback = 2, UnloadScriptDomain = 4 }
-    public enum MediaFileType { Unknown = 0, Media, AuxiliaryData }
+    public enum ScriptExitFlags { ExitApplication = 1, ResumePlayback = 2, UnloadScriptDomain = 4 }
+    public enum MediaFileType { AuxiliaryData = 2 }
 }
 
 namespace Sony.Vegas
@@ -136,5 +135,5 @@ namespace Sony.Vegas
 {
     /// <summary>The streams a render writes (the codes of Renderer's SFFIO_STREAM_TYPE_* masks).</summary>
     [Flags]
-    public enum StreamType : uint { None = 0, Audio = 0x01, Video = 0x02 }
+    public enum StreamType : uint { Audio = 0x01, Video = 0x02 }
 }

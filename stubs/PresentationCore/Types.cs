@@ -181,3 +181,17 @@ namespace System.Windows.Media.TextFormatting
     {
     }
 }
+
+namespace System.Windows.Media.Imaging
+{
+    public abstract class BitmapSource
+    {
+        public virtual int PixelWidth { get { throw new NotSupportedException(); } }
+        public virtual int PixelHeight { get { throw new NotSupportedException(); } }
+        public virtual void CopyPixels(System.Windows.Int32Rect sourceRect, IntPtr buffer, int bufferSize, int stride) { throw new NotSupportedException(); }
+    }
+
+    public sealed class RenderTargetBitmap : BitmapSource
+    {
+    }
+}

@@ -96,7 +96,7 @@ namespace Tests.P001
                 ComboBox[] combos = Find<ComboBox>(page);        // video, audio, timecode source
                 NumericUpDown offset = Find<NumericUpDown>(page).Single();
                 Assert.Equal("HD_720_5994p", combos[0].Text);
-                Assert.Equal("VITC (in the picture)", combos[2].Text);
+                Assert.Equal("VITC (video)", combos[2].Text);
                 Assert.Equal(3m, offset.Value);
                 Assert.Contains(Find<Label>(page), l => l.Text == "Capture format");
                 Assert.Equal(1, ((IPropertyPage)page).IsPageDirty());   // S_FALSE: reading is no edit

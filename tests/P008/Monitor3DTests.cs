@@ -158,9 +158,19 @@ namespace Tests.P008
                 Assert.Equal(1, page.IsPageDirty());
 
                 deinterlace.Checked = true;
+                Assert.Equal(0, page.IsPageDirty());
+                page.Apply();
+                Assert.True(((Monitor3DSettings)props).EnableDeinterlace);
+
+                // The preferences' Default button resets the settings under the open page.
+                props.SetDefaults((uint)DeviceModeFlags.Preview);
+                Assert.False(vsync.Checked);
+                Assert.Equal(0m, bias.Value);
+                Assert.Null(displays.SelectedItem);
+                vsync.Checked = true;
+                deinterlace.Checked = true;
                 bias.Value = 3;
                 displays.SelectedIndex = 0;
-                Assert.Equal(0, page.IsPageDirty());
                 page.Apply();
                 page.Deactivate();
             }

@@ -76,7 +76,7 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
         /// Must be called inside a transaction! This function executes SQL to do a bulk delete of a IList of RelationType values.
         /// </summary>
         /// <param name="relationTypes"></param>
-        void BulkRelationDelete(RelationType[] relationTypes);
+        void BulkRelationDelete(params RelationType[] relationTypes);
 
 
         /// <summary>CompareDateTime</summary>

@@ -4,6 +4,7 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 	using System.Data;
 	using System.Text;
 	using System.Collections;
+	using ValueType = Sony.RaldaVo.MediaMgr.ValueType;
 
 	public class PropertyDbCommandFactory : DbCommandFactory
 	{

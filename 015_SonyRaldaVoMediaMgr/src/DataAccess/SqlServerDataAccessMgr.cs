@@ -972,7 +972,7 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 			}
 		}
 
-		public void BulkRelationDelete( RelationType[] relationTypes )
+		public void BulkRelationDelete( params RelationType[] relationTypes )
 		{
 			try
 			{

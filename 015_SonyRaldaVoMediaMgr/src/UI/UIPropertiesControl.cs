@@ -1,5 +1,6 @@
 namespace Sony.RaldaVo.MediaMgr.UI {
     using System;
+    using ValueType = Sony.RaldaVo.MediaMgr.ValueType;
     using System.Collections;
     using System.ComponentModel;
     using System.Drawing;

@@ -1,6 +1,7 @@
 namespace Sony.RaldaVo.MediaMgr.UI
 {
 	using System;
+	using ValueType = Sony.RaldaVo.MediaMgr.ValueType;
 	using System.ComponentModel;
 	using System.Drawing;
 	using System.Drawing.Imaging;

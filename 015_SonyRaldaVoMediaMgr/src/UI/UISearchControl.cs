@@ -1261,7 +1261,7 @@ namespace Sony.RaldaVo.MediaMgr.UI
             m_ignoreCheckEvents++;
             ClearSearchControls();
             SearchNode node = vectorInfo.SearchNodeVector;
-            if (vectorInfo.VectorInvoker == VectorEventInvoker.MetadataGrid)
+            if (vectorInfo.VectorInvoker == VectorEventInvoker.Spinoff)
             {
                 advancedSearchControl1.AddEditor(
                     vectorInfo.EditorPropertyType,

@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Diagnostics.CodeAnalysis;
 using log4net;
+using Sony.RaldaVo.Kernel;
 
 namespace Sony.RaldaVo.MediaMgr.UI
 {
@@ -1186,7 +1187,7 @@ namespace Sony.RaldaVo.MediaMgr.UI
       SetFoundItems(foundItems);
       this.SelectedItems = selectedItems;
 
-      IPreviewManager  previewManager = m_Controller.PreviewManager;
+      IPreviewMgr  previewManager = m_Controller.PreviewManager;
       IItem previewingItem = previewManager.PreviewingItem; 
       if (previewingItem != null)
       {

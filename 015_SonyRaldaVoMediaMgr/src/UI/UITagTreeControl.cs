@@ -1969,8 +1969,8 @@ namespace Sony.RaldaVo.MediaMgr.UI
 					e.Handled = true;
 					break;
 				case Keys.Insert:
-					TreeNodeAdv selectedNodeAdv = treeViewAdv1.SelectedNode;
-					CreateANewNodeEditable( selectedNodeAdv );
+					TreeNodeAdv insertNodeAdv = treeViewAdv1.SelectedNode;
+					CreateANewNodeEditable( insertNodeAdv );
 					e.Handled = true;
 					break;
 				case Keys.Multiply:
@@ -2719,7 +2719,7 @@ namespace Sony.RaldaVo.MediaMgr.UI
 			if ( e.Effect == DragDropEffects.Copy ||
 				e.Effect == DragDropEffects.Move )
 			{
-				if ( m_Controller.UIState.TagMode == TagMode.Add )
+				if ( m_Controller.UIState.TagMode == TagOperation.Add )
 				{
 					Cursor.Current = m_tagAddCursor;
 				}

@@ -116,7 +116,7 @@ namespace Sony.RaldaVo.MediaMgr.UI
 
                 // Title Text
                 ResourceFactory    rf   =   ResourceFactory.GetInstance();
-                if (TagOperation.ADDTAGS == to)
+                if (TagOperation.Add == to)
                 {
                     Text    =   rf.GetString("treePickerAddTag");
                     label1.Text = rf.GetString("treePickerAddTip");

@@ -10,6 +10,8 @@ namespace Sony.RaldaVo.MediaMgr.UI
         /// <summary>Cut operation</summary>
         Cut = 1,
         /// <summary>Copy operation</summary>
-        Copy = 2
+        Copy = 2,
+        /// <summary>Not set by a cut or a copy: what a drag inside the tag tree carries.</summary>
+        Unknown = DND
     }
 }

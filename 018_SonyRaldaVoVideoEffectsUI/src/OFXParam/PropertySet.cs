@@ -85,10 +85,10 @@ namespace Sony.RaldaVo.VideoEffectsUI.OFXParam
         public delegate void ValueChangedDelegate(string variable);
         public delegate void ValueChangedDoubleDelegate(string variable, double newvalue);
         public delegate void ValueChangedDouble2DDelegate(string variable, double newvalueX, double newvalueY);
-        public delegate void ValueChangedDouble3DDelegate(string variable, double newvalueX, double newvalueY);
+        public delegate void ValueChangedDouble3DDelegate(string variable, double newvalueX, double newvalueY, double newvalueZ);
         public delegate void ValueChangedIntDelegate(string variable, int newvalue);
         public delegate void ValueChangedInt2DDelegate(string variable, int newvalueX, int newvalueY);
-        public delegate void ValueChangedInt3DDelegate(string variable, int newvalueX, int newvalueY);
+        public delegate void ValueChangedInt3DDelegate(string variable, int newvalueX, int newvalueY, int newvalueZ);
         public delegate void ValueChangedEnumDelegate(string variable, int selectionidx, string selectionstr);
         public delegate void ValueChangedStringDelegate(string variable, string selectionstr);
         public delegate void ValueChangedImageDelegate(string variable, Image img);
@@ -232,7 +232,7 @@ namespace Sony.RaldaVo.VideoEffectsUI.OFXParam
                 PropertyTypes.Add(variable, ParamTypeEnum.Double3D);
             }
 
-            if (ValueChangedDouble3D != null) ValueChangedDouble3D(variable, newvalueX, newvalueY);
+            if (ValueChangedDouble3D != null) ValueChangedDouble3D(variable, newvalueX, newvalueY, newvalueZ);
             if (ValueChanged != null) ValueChanged(variable);
         }
 
@@ -355,7 +355,7 @@ namespace Sony.RaldaVo.VideoEffectsUI.OFXParam
                 PropertyTypes.Add(variable, ParamTypeEnum.Int3D);
             }
 
-            if (ValueChangedInt3D != null) ValueChangedInt3D(variable, newvalueX, newvalueY);
+            if (ValueChangedInt3D != null) ValueChangedInt3D(variable, newvalueX, newvalueY, newvalueZ);
             if (ValueChanged != null) ValueChanged(variable);
         }
 

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
+using Sony.RaldaVo.Kernel;
 using Sony.RaldaVo.Tools;
 
 namespace Sony.RaldaVo.MediaMgr.UI.Editors

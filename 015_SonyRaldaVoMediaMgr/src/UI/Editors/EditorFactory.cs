@@ -174,7 +174,7 @@ namespace Sony.RaldaVo.MediaMgr.UI.Editors
                         // numeric FileFormat value.
                         leaf.PropertyValue = (int)eValue;
                         EditorEnumItem enumItem = new EditorEnumItem();
-                        enumItem.Text = namer.GetDisplayNameForEnum((Enum)eValue);
+                        enumItem.Text = namer.GetDisplayNameForEnum(eValue);
                         enumItem.SearchNode = leaf;
                         // The initial value here is the display string, so the selection is found
                         // by comparing text; a value that is not a string throws

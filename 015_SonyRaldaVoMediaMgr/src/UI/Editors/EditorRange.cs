@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using Sony.RaldaVo.Kernel;
 using Sony.RaldaVo.Tools;
 
 namespace Sony.RaldaVo.MediaMgr.UI.Editors
@@ -117,7 +118,7 @@ namespace Sony.RaldaVo.MediaMgr.UI.Editors
 			pop.Done -= new EditorRangePopupEventHandler(pop_Done);
 			pop.Changed -= new EditorRangePopupEventHandler(pop_Changed);
 
-			if (((IComparable)m_eri.ValueMin).CompareTo(m_eri.ValueMax) > 0)
+			if (((System.IComparable)m_eri.ValueMin).CompareTo(m_eri.ValueMax) > 0)
 			{
 				if (e.EditorRangePopupInfo.Location == EditorRangePopupLocation.From)
 				{

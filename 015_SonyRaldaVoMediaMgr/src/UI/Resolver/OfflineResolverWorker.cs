@@ -151,7 +151,7 @@ namespace Sony.RaldaVo.MediaMgr.UI.Resolver
 						IDictionary tmpFollowOnTagLinks;
 
 						TagTreeNode tmpResolvedItemInferredTagTree;
-						Item tmpItem = 
+						IItem tmpItem = 
 							m_ItemFactory.CreateFromFile(omrItem.ResolvedFile, creationParams, out tmpResolvedItemInferredTagTree, out tmpFollowOnTagLinks);
 						
 						if( tmpItem != null )
@@ -163,7 +163,7 @@ namespace Sony.RaldaVo.MediaMgr.UI.Resolver
 							// If the resolved file is already in the library, the user chooses
 							// between deleting that entry so the offline item can take over its
 							// path, or skipping this item.
-							Item existingItem = m_ItemMgr.FindItem(tmpItem.FullPath);
+							IItem existingItem = m_ItemMgr.FindItem(tmpItem.FullPath);
 							if( existingItem != null )
 							{
 								if( !(mbCustomResult == MessageBoxCustomResult.YesAll || 

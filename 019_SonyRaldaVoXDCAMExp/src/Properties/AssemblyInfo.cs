@@ -1,0 +1,10 @@
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Sony.RaldaVo.Kernel;
+
+[assembly: AssemblyTitle("Sony.RaldaVo.XDCAMExp")]
+[assembly: AssemblyProduct("XDCAMExp")]
+[assembly: AssemblyVersion("1.0.0.0")]
+[assembly: ComVisible(false)]
+// The explorer's strings, read through ResourceFactory (res/Strings.resx).
+[assembly: ResourceFile("Sony.RaldaVo.XDCAMExp", "Strings")]
