@@ -23,12 +23,14 @@ namespace Sony.Vegas.Publish
         private const string SourceApplicationName = "Sony-Vegas-Pro";
 
         private const string YouTubeServiceName    = "youtube";
-        private const string ClientLoginURL        = "https://www.google.com/youtube/accounts/ClientLogin";
-        private const string UploadVideoURL        = "https://uploads.gdata.youtube.com/feeds/api/users/default/uploads";
-        private const string UnlockCaptchaURL      = "https://www.google.com/accounts/DisplayUnlockCaptcha";
+        // The site's address is one setting (VIDEOSITE_URL, the local stand-in), read where each URL is used.
+        private static string SiteURL              { get { return Environment.GetEnvironmentVariable("VIDEOSITE_URL") ?? "http://127.0.0.1:8480"; } }
+        private static string ClientLoginURL       { get { return SiteURL + "/youtube/accounts/ClientLogin"; } }
+        private static string UploadVideoURL       { get { return SiteURL + "/feeds/api/users/default/uploads"; } }
+        private static string UnlockCaptchaURL     { get { return SiteURL + "/accounts/DisplayUnlockCaptcha"; } }
         private const string MediaCategoriesREZ    = "Sony.Vegas.Publish.YouTubeCategories.xml";
 
-        private const string UpdateDataURL         = "https://gdata.youtube.com";
+        private static string UpdateDataURL        { get { return SiteURL; } }
         private const string DeveloperTagScheme    = "http://gdata.youtube.com/schemas/2007/developertags.cat";
 
         private const string AppXmlns              = "http://www.w3.org/2007/app";
@@ -2243,7 +2245,7 @@ namespace Sony.Vegas.Publish
 
                 AutoResetEvent resetEvent   = new AutoResetEvent(false);
                 WebClient webClient   = new WebClient();
-                Uri categoriesUri     = new Uri(LRZ("ytMediaCategoryScheme"));
+                Uri categoriesUri     = new Uri(new Uri(SiteURL), LRZ("ytMediaCategoryScheme"));
                 webClient.OpenReadCompleted += new OpenReadCompletedEventHandler(CompleteReadCategories);
                 webClient.OpenReadAsync(categoriesUri, resetEvent);
 
@@ -2368,7 +2370,7 @@ namespace Sony.Vegas.Publish
                 // offered.
                 if(null != categoryElt["assignable", YouTubeXmlns])
                 {
-                    if(null == categoryElt["depricated", YouTubeXmlns])
+                    if(null == categoryElt["deprecated", YouTubeXmlns])
                     {
                         string term    = categoryElt.GetAttribute("term");
                         // Categories with an empty term or label are skipped. For duplicate terms,

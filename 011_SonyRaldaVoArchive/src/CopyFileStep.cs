@@ -29,7 +29,7 @@ namespace Sony.RaldaVo.Archive
 
 		public bool IsFailureTolerable { get; set; }
 		
-		private void CopyFileStep_DoWork(Sony.Vegas.ProgressWorker worker, Sony.Vegas.ProgressEventArgs args) {
+		private void CopyFileStep_DoWork(object worker, Sony.Vegas.ProgressEventArgs args) {
 			try {
 				if (Steps.IsCancelled()) { return; }
 				FileRoutines.CopyFile(new FileInfo(m_oldPath), new FileInfo(m_newPath), CopyFileOptions.All, this.CopyFileExCallback);

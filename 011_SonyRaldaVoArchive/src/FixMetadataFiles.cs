@@ -56,7 +56,7 @@ namespace Sony.RaldaVo.Archive
 
 
 
-            void FixMetadataFilesDeep_DoWork(ProgressWorker worker, ProgressEventArgs args)
+            void FixMetadataFilesDeep_DoWork(object worker, ProgressEventArgs args)
                 {
                 Dictionary<string, string> allPaths;
 

@@ -139,9 +139,9 @@ insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLengt
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (10, N'Subject', 1, 0, 450);
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (11, N'Title', 1, 0, 450);
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (12, N'Format Type', 6, 1, null);
-insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (13, N'Tags', 1, 1, null);
+insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (13, N'Tags', 1, 1, 450);
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (14, N'Name', 1, 0, 450);
-insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (15, N'Path', 1, 1, null);
+insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (15, N'Path', 1, 1, 260);
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (16, N'Has Video', 2, 1, null);
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (17, N'Bit Rate', 5, 1, null);
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (18, N'Has Audio', 2, 1, null);
@@ -164,8 +164,8 @@ insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLengt
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (35, N'Album', 1, 0, 450);
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (36, N'Composer', 1, 0, 450);
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (37, N'Year', 5, 0, null);
-insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (38, N'Format', 1, 1, null);
-insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (39, N'Extension', 1, 1, null);
+insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (38, N'Format', 1, 1, 255);
+insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (39, N'Extension', 1, 1, 50);
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (40, N'Offline', 2, 1, null);
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (41, N'Frame Width', 5, 1, null);
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (42, N'Frame Height', 5, 1, null);
@@ -177,8 +177,8 @@ insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLengt
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (48, N'Alpha Channel', 6, 1, null);
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (49, N'Pixel Aspect Ratio', 4, 1, null);
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (50, N'Date Taken', 3, 1, null);
-insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (52, N'Camera Make', 1, 1, null);
-insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (53, N'Camera Model', 1, 1, null);
+insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (52, N'Camera Make', 1, 1, 450);
+insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (53, N'Camera Model', 1, 1, 450);
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (54, N'Flash Fired', 2, 1, null);
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (55, N'Thumbnail Frame', 5, 1, null);
 insert into propertyType (nameEnum, displayName, valueType, isReadOnly, maxLength) values (56, N'Frame Count', 5, 1, null);

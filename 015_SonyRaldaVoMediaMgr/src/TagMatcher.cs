@@ -34,6 +34,14 @@ namespace Sony.RaldaVo.MediaMgr
 			m_Controller = controller;
 			m_tagPatterns = new AutoTagPatterns();
 			m_filePath = Path.Combine(MediaMgrController.StandardMediaLibraryDir, FILENAME );
+
+			// the default patterns are written out on first use, then the file is read
+			if( !File.Exists( m_filePath ) )
+			{
+				Directory.CreateDirectory( MediaMgrController.StandardMediaLibraryDir );
+				ExtractAutoTagPatternsFromResources();
+			}
+			XmlLoad();
 		}//ctor
 
 		#endregion

@@ -281,13 +281,13 @@ namespace Sony.RaldaVo.XDCAMExp
 
             if (m_fileIOHost != null)
             {
-                Marshal.ReleaseComObject(m_fileIOHost);
+                if (Marshal.IsComObject(m_fileIOHost)) Marshal.ReleaseComObject(m_fileIOHost);
                 m_fileIOHost = null;
             }
 
             if (m_generalHost != null)
             {
-                Marshal.ReleaseComObject(m_generalHost);
+                if (Marshal.IsComObject(m_generalHost)) Marshal.ReleaseComObject(m_generalHost);
                 m_generalHost = null;
             }
 
@@ -1072,7 +1072,7 @@ namespace Sony.RaldaVo.XDCAMExp
             {
                 // The COM stream handed in by the host is released here on every path, success or
                 // failure, so callers must not use it after this method returns.
-                Marshal.FinalReleaseComObject(stream);
+                if (Marshal.IsComObject(stream)) Marshal.FinalReleaseComObject(stream);
                 stream = null;
             }
         }
@@ -1134,7 +1134,7 @@ namespace Sony.RaldaVo.XDCAMExp
             {
                 // As with writing, the host's stream is always released once, whatever the
                 // outcome.
-                Marshal.FinalReleaseComObject(stream);
+                if (Marshal.IsComObject(stream)) Marshal.FinalReleaseComObject(stream);
                 stream = null;
             }
         }

@@ -381,7 +381,7 @@ namespace Sony.RaldaVo.XDCAMExp
 
         public void Dispose()
         {
-            while (Marshal.ReleaseComObject(m_ftpComObject) > 0) ;
+            while (Marshal.IsComObject(m_ftpComObject) && Marshal.ReleaseComObject(m_ftpComObject) > 0) ;
             m_ftpComObject = null;
         }
 

@@ -87,7 +87,7 @@ namespace Sony.RaldaVo.XDCAMExp
 				// clip across markers.
 				if ( reader != null )
 				{
-					Marshal.ReleaseComObject( reader );
+					if (Marshal.IsComObject( reader )) Marshal.ReleaseComObject( reader );
 					reader = null;
 				}
 

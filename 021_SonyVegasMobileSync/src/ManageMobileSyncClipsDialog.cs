@@ -6,6 +6,8 @@ using System.Linq;
 using System.Windows.Forms;
 using System.IO;
 using Sony.RaldaVo.Skins;
+using Button = System.Windows.Forms.Button;
+using ListView = System.Windows.Forms.ListView;
 
 namespace Sony.Vegas.MobileSync
 {

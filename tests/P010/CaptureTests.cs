@@ -250,6 +250,46 @@ namespace Tests.P010
             Assert.Equal(h.Deck2.DeviceID, reopened.SelectedDevice.DeviceID);
         }
 
+        [Fact]
+        public void DeviceTabHostsTheDevicesPropertyPageAndOkAppliesItsSettings()
+        {
+            TestCapturePanel panel = h.Open();
+            bool pageShown = false;
+            using (Timer timer = new Timer())
+            {
+                timer.Interval = 100;
+                timer.Tick += delegate
+                {
+                    foreach (Form form in Application.OpenForms)
+                    {
+                        if (!(form is CapturePrefs) || !form.Visible)
+                            continue;
+                        TabControl tabs = (TabControl)FindControl(form, typeof(TabControl));
+                        tabs.SelectedIndex = 1;
+                        Control selector = FindControl(form, typeof(Sony.Capture.Controls.VideoDeviceSelector));
+                        Control page = null == selector ? null : typeof(Sony.Capture.Controls.VideoDeviceSelector)
+                            .GetField("myDevicePage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                            .GetValue(selector) as Sony.RaldaVo.Decklink.PropertyPage;
+                        if (null == page)
+                            return;
+                        timer.Stop();
+                        pageShown = true;
+                        ((NumericUpDown)FindControl(page, typeof(NumericUpDown))).Value = 12;
+                        ((Button)form.AcceptButton).PerformClick();
+                        return;
+                    }
+                };
+                timer.Start();
+                panel.ShowCapturePrefs();
+            }
+            Assert.True(pageShown);
+            Sony.RaldaVo.ISettings settings;
+            h.Deck.GetProps(DeviceModeFlags.Capture, out settings);
+            int offset;
+            ((ISettingsEx)settings).GetInt32("CaptureTimecodeOffsetFrames", 4, out offset);
+            Assert.Equal(12, offset);
+        }
+
         static Control FindControl(Control parent, Type type)
         {
             foreach (Control child in parent.Controls)

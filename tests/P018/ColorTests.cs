@@ -18,7 +18,7 @@ namespace Tests.P018
         public void Hue_saturation_conversions_at_their_edges()
         {
             Assert.Equal(new float[] { 0, 1, 0.5f }, Convert(ColorSpace.RGBA, ColorSpace.HSLA, 1, 0, 0));
-            Assert.Equal(new float[] { 240f / 360, 1, 1 }, Convert(ColorSpace.RGBA, ColorSpace.HSVA, 0, 0, 1));
+            Assert.Equal(new float[] { 0.667f, 1, 1 }, Convert(ColorSpace.RGBA, ColorSpace.HSVA, 0, 0, 1));
             // grey has no hue and no saturation; white is lightness 1
             Assert.Equal(new float[] { 0, 0, 0.5f }, Convert(ColorSpace.RGBA, ColorSpace.HSLA, 0.5f, 0.5f, 0.5f));
             Assert.Equal(new float[] { 0, 0, 1 }, Convert(ColorSpace.RGBA, ColorSpace.HSLA, 1, 1, 1));
@@ -31,7 +31,8 @@ namespace Tests.P018
         {
             Assert.Equal(new float[] { 100, 0, 0 }, Convert(ColorSpace.RGBA, ColorSpace.Lab, 1, 1, 1));
             Assert.Equal(new float[] { 0, 0, 0 }, Convert(ColorSpace.RGBA, ColorSpace.Lab, 0, 0, 0));
-            Assert.Equal(new float[] { 0.2f, 0.4f, 0.6f }, Convert(ColorSpace.Lab, ColorSpace.RGBA, Convert(ColorSpace.RGBA, ColorSpace.Lab, 0.2f, 0.4f, 0.6f)[0], Convert(ColorSpace.RGBA, ColorSpace.Lab, 0.2f, 0.4f, 0.6f)[1], Convert(ColorSpace.RGBA, ColorSpace.Lab, 0.2f, 0.4f, 0.6f)[2]));
+            float[] lab = Convert(ColorSpace.RGBA, ColorSpace.Lab, 0.2f, 0.4f, 0.6f);
+            Assert.Equal(new float[] { 0.2f, 0.4f, 0.6f }, Convert(ColorSpace.Lab, ColorSpace.RGBA, lab[0], lab[1], lab[2]));
         }
 
         [Fact]

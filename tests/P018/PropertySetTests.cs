@@ -30,7 +30,7 @@ namespace Tests.P018
             Assert.Equal("Two", back.GetEnumStr("e"));
             Assert.True(back.GetBool("b"));
             Assert.Equal(0.4, back.GetColor("c").A);
-            Assert.Equal(ParamTypeEnum.String, back.GetPropertyType("s"));
+            Assert.Equal(Sony.RaldaVo.VideoEffectsUI.OFXParam.ParamTypeEnum.String, back.GetPropertyType("s"));
         }
 
         [Fact]

@@ -133,7 +133,7 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 					}
 
 					// Create hash of field data to store data for all classes.
-					IDictionary fieldTable = new Hashtable(currClass.@field.Length);
+					IDictionary fieldTable = new System.Collections.Specialized.OrderedDictionary(currClass.@field.Length);
 					FieldData pkFieldData = null;
 					FieldData versionFieldData = null;
 					bool foundPK = false;
@@ -396,7 +396,7 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 			IDictionary dict = (IDictionary) m_classFieldData[objectType.FullName];
 			if (dict != null)
 			{
-				// The order of the values follows Hashtable, not the order of the mapping file.
+				// The values keep the order of the mapping file, which the IDataReader constructors read by.
 				return dict.Values;
 			}
 			else

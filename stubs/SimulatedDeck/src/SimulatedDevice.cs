@@ -9,6 +9,8 @@ using System.Text;
 using System.Threading;
 using Sony.RaldaVo;
 using Sony.RaldaVo.ExternalVideoDevice;
+using Sony.RaldaVo.Decklink;
+using System.Globalization;
 
 namespace SimulatedDeck
 {
@@ -517,9 +519,45 @@ namespace SimulatedDeck
         public void GetSubDevices(IObjectList subDevices) { }
         public void GetSubDevice(out IVideoSubDevice subDevice) { subDevice = null; }
         public void SetSubDevice(IVideoSubDevice subDevice) { }
-        public void GetPropPages(DeviceMode mode, IObjectList pages) { }
-        public void GetProps(DeviceModeFlags modeFlags, out ISettings settings) { settings = null; }
-        public void SetProps(DeviceModeFlags modeFlags, ISettings settings) { }
+        // The deck's property page is part 001's SDI page, handed this device's settings as the
+        // card's device module did.
+        public void GetPropPages(DeviceMode mode, IObjectList pages)
+        {
+            PropertyPage page = new PropertyPage();
+            page.Initialize(CultureInfo.CurrentUICulture.LCID, mode);
+            foreach (SDIVideoConfigID id in new SDIVideoConfigID[] { SDIVideoConfigID.SD_5000i, SDIVideoConfigID.SD_5994i, SDIVideoConfigID.HD_1080_5000i })
+                page.AddVideoConfigID(id);
+            if (mode != DeviceMode.Preview)
+            {
+                page.AddAudioConfigID(SDIAudioConfigID.Hz48000_16_2);
+                page.AddAudioConfigID(SDIAudioConfigID.Hz48000_24_2);
+            }
+            page.Enable10Bit(true);
+            pages.AddObject(page);
+        }
+        public void GetProps(DeviceModeFlags modeFlags, out ISettings settings) { settings = mySettings; }
+        public void SetProps(DeviceModeFlags modeFlags, ISettings settings) { mySettings = (Settings)settings; }
+
+        private Settings mySettings = CreateSettings();
+
+        private static Settings CreateSettings()
+        {
+            Settings s = new Settings();
+            s.InitInt32("PreviewVideoFormatID", 1, (int)SDIVideoConfigID.SD_5000i);
+            s.InitBool("PreviewFormatLock", 1, false);
+            s.InitBool("PreviewUse10Bit", 1, false);
+            s.InitUInt32("PreviewBias", 1, 0);
+            s.InitInt32("PrintVideoFormatID", 2, (int)SDIVideoConfigID.SD_5000i);
+            s.InitInt32("PrintAudioFormatID", 2, (int)SDIAudioConfigID.Hz48000_16_2);
+            s.InitBool("PrintUse10Bit", 2, false);
+            s.InitDouble("RecEngageDelay", 2, 0);
+            s.InitInt32("CaptureVideoFormatID", 4, (int)SDIVideoConfigID.SD_5000i);
+            s.InitInt32("CaptureAudioFormatID", 4, (int)SDIAudioConfigID.Hz48000_16_2);
+            s.InitBool("CaptureUse10Bit", 4, false);
+            s.InitInt32("CaptureTimecodeSource", 4, (int)TimecodeSource.VITC);
+            s.InitInt32("CaptureTimecodeOffsetFrames", 4, 0);
+            return s;
+        }
         #endregion
 
         #region IDeckControl

@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using Sony.RaldaVo.VideoEffectsUI;
+using Xunit;
+
+namespace Tests.P018
+{
+    /// <summary>
+    /// Keyframes on the automation timeline through its mouse and key handling. The timeline is
+    /// 500x200: lanes start at x 144 and are 340 wide for 10 s, row 0 is y 22..42.
+    /// </summary>
+    public class AutomationTimelineTests : IDisposable
+    {
+        class Timeline : AutomationTimeline
+        {
+            public void Down(int x, int y) { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); }
+            public void Move(int x, int y) { OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, x, y, 0)); }
+            public void Up(int x, int y) { OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); }
+            public void DoubleClick(int x, int y) { OnMouseDoubleClick(new MouseEventArgs(MouseButtons.Left, 2, x, y, 0)); }
+            public void Key(Keys k) { OnKeyDown(new KeyEventArgs(k)); }
+        }
+
+        const long Second = AutomationTimeline.TicksPerSecond;
+        static int X(double seconds) { return 144 + (int)Math.Round(seconds * 34); }
+        const int Row0 = 32;
+
+        Form form = new Form();
+        Timeline timeline = new Timeline();
+        AutomationParameterDouble opacity = new AutomationParameterDouble("Opacity");
+        List<string> log = new List<string>();
+
+        public AutomationTimelineTests()
+        {
+            AutomationParameterSet set = new AutomationParameterSet();
+            set.Add(opacity);
+            timeline.Size = new Size(500, 200);
+            timeline.AutomationInformation = set;
+            timeline.SetLength(10 * Second);
+            form.Controls.Add(timeline);
+            form.Show();
+            timeline.OnKeyframeInserted += (t, p, time) => log.Add("insert " + p.Name + " " + time / Second);
+            timeline.OnKeyframeDeleted += (t, p, time) => log.Add("delete " + p.Name + " " + time / Second);
+            timeline.OnSelectionMovedTo += (t, p, from, to) => log.Add("move " + p.Name + " " + from / Second + " " + to / Second);
+        }
+
+        public void Dispose()
+        {
+            form.Dispose();
+        }
+
+        KeyframePointDouble Key(double seconds, double value)
+        {
+            KeyframePointDouble k = new KeyframePointDouble(opacity, (long)(seconds * Second), value);
+            opacity.InsertKeyframe(k);
+            return k;
+        }
+
+        [Fact]
+        public void A_double_click_on_a_lane_adds_a_keyframe_with_the_curves_value()
+        {
+            Key(0, 0);
+            Key(4, 1);
+            timeline.DoubleClick(X(2), Row0);
+            Assert.Equal(new[] { "insert Opacity 2" }, log);
+            Assert.Equal(3, opacity.Keyframes.Count);
+            Assert.Equal(0.5, ((KeyframePointDouble)opacity.Keyframes[1]).Value, 6);
+            Assert.Contains(opacity.Keyframes[1], timeline.SelectedKeyframes);
+        }
+
+        [Fact]
+        public void Dragging_a_keyframe_moves_it_and_swallows_a_key_it_lands_on()
+        {
+            KeyframePointDouble a = Key(2, 0);
+            Key(3, 1);
+            Key(8, 1);
+            timeline.Down(X(2), Row0);
+            timeline.Move(X(2) + 10, Row0);
+            timeline.Move(X(3), Row0);
+            timeline.Up(X(3), Row0);
+
+            Assert.Equal(new[] { "move Opacity 2 3" }, log);
+            Assert.Equal(3 * Second, a.TimeCode);
+            Assert.Equal(2, opacity.Keyframes.Count);
+            Assert.Same(a, opacity.Keyframes[0]);
+            Assert.Equal(3 * Second, timeline.CursorTimeCode);
+        }
+
+        [Fact]
+        public void Escape_during_a_drag_puts_the_keyframe_back()
+        {
+            KeyframePointDouble a = Key(2, 0);
+            timeline.Down(X(2), Row0);
+            timeline.Move(X(2) + 10, Row0);
+            timeline.Move(X(5), Row0);
+            Assert.Equal(5 * Second, a.TimeCode);
+            timeline.Key(Keys.Escape);
+            Assert.Equal(2 * Second, a.TimeCode);
+            Assert.Equal(DraggingMode.None, timeline.DragMode);
+        }
+
+        [Fact]
+        public void Delete_removes_the_selected_keyframe()
+        {
+            Key(1, 0);
+            KeyframePointDouble b = Key(6, 1);
+            timeline.Down(X(6), Row0);
+            timeline.Up(X(6), Row0);
+            timeline.Key(Keys.Delete);
+            Assert.Equal(new[] { "delete Opacity 6" }, log);
+            Assert.Single(opacity.Keyframes);
+            Assert.DoesNotContain(b, opacity.Keyframes);
+        }
+
+        [Fact]
+        public void Values_between_keyframes_follow_the_earlier_keys_interpolation()
+        {
+            KeyframePointDouble a = Key(0, 0);
+            Key(10, 1);
+            Assert.Equal(0.25, opacity.GetValueAt((long)(2.5 * Second)), 6);
+            a.Interpolation = InterpolationType.Hold;
+            Assert.Equal(0, opacity.GetValueAt(9 * Second));
+            a.Interpolation = InterpolationType.Smooth;
+            Assert.Equal(0.5, opacity.GetValueAt(5 * Second), 6);
+            Assert.True(opacity.GetValueAt(1 * Second) < 0.1);
+            a.Interpolation = InterpolationType.Fast;
+            Assert.True(opacity.GetValueAt(1 * Second) > 0.1);
+            // before the first and after the last key the curve holds
+            Assert.Equal(1, opacity.GetValueAt(20 * Second));
+        }
+    }
+}
