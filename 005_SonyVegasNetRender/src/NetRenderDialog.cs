@@ -620,8 +620,8 @@ namespace Sony.Vegas.NetRender {
       // FindByClassID is trusted to find the final renderer; the constructor already rejected an
       // empty GUID.
       myFinalRenderer = myVegas.Renderers.FindByClassID(myArgs.FinalRendererGuid);
-      myFinalTemplate = new RenderTemplate(
-				myFinalRenderer.ID, myArgs.FinalTemplateData
+      myFinalTemplate = myFinalRenderer.CreateRenderTemplate(
+				myArgs.FinalTemplateData
 			);
 
 			// With only one renderer shown, the segment template is reused only when the segment

@@ -13,7 +13,6 @@ using System.Windows.Forms;
 using System.Xml;
 using Sony.Vegas;
 
-using Fixture;
 
 namespace Sony.Vegas.NetRender
 {
@@ -291,7 +290,7 @@ namespace Sony.Vegas.NetRender
             else
             {
                 Project project = myVegas.Project;
-                Video video = project.Video;
+                ProjectVideoProperties video = project.Video;
                 VideoProperties vidProps = (VideoProperties)video;
                 double frameRate = vidProps.FrameRate;
                 // A 10,000,000-per-second tick base truncated to whole ticks. At 25 fps this gives
@@ -809,11 +808,11 @@ namespace Sony.Vegas.NetRender
                     byte[] segmentTemplateData = myService.GetSegmentTemplateData(myCurrentArgs.JobID);
                     if (null == segmentTemplateData)
                     {
-                        myTemplate = new RenderTemplate(myRenderer.ID, 0u);
+                        myTemplate = myRenderer.CreateRenderTemplate(0u);
                     }
                     else
                     {
-                        myTemplate = new RenderTemplate(myRenderer.ID, segmentTemplateData);
+                        myTemplate = myRenderer.CreateRenderTemplate(segmentTemplateData);
                     }
                 }
                 myCurrentSegment.RenderTemplate = myTemplate;
@@ -973,7 +972,7 @@ namespace Sony.Vegas.NetRender
                 throw new ApplicationException(LRZ("ExFailGetTemplateData"));
             }
 
-            myCurrentArgs.RenderTemplate = new RenderTemplate(myRenderer.ID, finalTemplateData);
+            myCurrentArgs.RenderTemplate = myRenderer.CreateRenderTemplate(finalTemplateData);
 
             // Wire up progress and finish handlers.
             myVegas.RenderProgress += new RenderStatusEventHandler(HandleRenderProgress);

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace Sony.Vegas.NetRender
 {
@@ -8,7 +9,7 @@ namespace Sony.Vegas.NetRender
 	/// <remarks>This class is never statically constructed, but IS serialized. I have to reduce overhead in the constructor
 	/// for this purpose. If an overridden constructor is required, it must construct the baseline class properly.</remarks>
 	[Serializable]
-	public class NetRenderSegment : RenderArgs
+	public class NetRenderSegment : RenderArgs, ISerializable
 	{
 		private static string LRZ(string rezName) { return RC.LRZ(rezName); }
 
@@ -28,10 +29,20 @@ namespace Sony.Vegas.NetRender
 		/// The constructor only records the index, which cannot be changed afterwards, so
 		/// FindSegmentByIndex depends on the value given here.
 		/// </summary>
-		public NetRenderSegment(int index)
+		public NetRenderSegment(int index) : base((Project)null)
 		{
 			myIndex = index;
 		}
+		protected NetRenderSegment(SerializationInfo info, StreamingContext context) : base((Project)null)
+		{
+			JobSerialization.Read(this, info);
+		}
+
+		public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			JobSerialization.Write(this, info);
+		}
+
 		public int Index
 		{
 			get { return myIndex; }

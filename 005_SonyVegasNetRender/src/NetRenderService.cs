@@ -1939,11 +1939,21 @@ namespace Sony.Vegas.NetRender {
             {
             if ( null == myVegasProcess ) 
                 throw new NetRenderServiceException ( LRZ("ExVegasProcessNotInitialized") );
-            IntPtr windowHandle = myVegasProcess.MainWindowHandle;
-            if ( IntPtr.Zero == myVegasProcess.MainWindowHandle) 
+            IntPtr windowHandle = VegasWindowHandle();
+            if ( IntPtr.Zero == windowHandle) 
                 throw new NetRenderServiceException ( LRZ("ExNoVegasWindowHandle") );
             LogMsg ( LogWhat.Debug, "QueueVegasTask " + msgText );
             QueueTask ( new VegasTask( windowHandle, msgText) );
+            }
+
+        // Mono knows no window of another process (MainWindowHandle is always zero there): the
+        // editor is reached by its process id, under which it announces its message channel.
+        private IntPtr VegasWindowHandle ()
+            {
+            IntPtr hwnd = myVegasProcess.MainWindowHandle;
+            if ( IntPtr.Zero == hwnd && null != Type.GetType ( "Mono.Runtime" ) )
+                hwnd = new IntPtr ( myVegasProcess.Id );
+            return hwnd;
             }
 
         public int MaxLogFileMsgCount

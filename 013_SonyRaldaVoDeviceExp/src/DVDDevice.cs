@@ -36,13 +36,13 @@ namespace Sony.RaldaVo.DeviceExp
             {
                 for (i = 0; i < rootDirectories.Length; i++)
                 {
-                    strRoot = System.IO.Path.Combine(rootPath, rootDirectories[i]);
+                    strRoot = DevicePath.Combine(rootPath, rootDirectories[i]);
 
-                    if (System.IO.Directory.Exists(strRoot))
+                    if (DevicePath.DirectoryExists(strRoot))
                     {
                         for (j = 0; j < fileIdentifiers.Length; j++)
                         {
-                            filelist = System.IO.Directory.GetFiles(strRoot, fileIdentifiers[j]);
+                            filelist = DevicePath.GetFiles(strRoot, fileIdentifiers[j]);
 
                             foreach (string videofile in filelist)
                             {
@@ -83,13 +83,13 @@ namespace Sony.RaldaVo.DeviceExp
 
             try
             {
-                strRoot = System.IO.Path.Combine(storage.RootPath, "VIDEO_TS\\");
+                strRoot = DevicePath.Combine(storage.RootPath, "VIDEO_TS\\");
                 lastplayfile = null;
-                if (System.IO.Directory.Exists(strRoot))
+                if (DevicePath.DirectoryExists(strRoot))
                 {
                     // This matches title segments such as VTS_01_1.VOB. Sorting keeps the segments
                     // of one title adjacent and in order.
-                    filelist = System.IO.Directory.GetFiles(strRoot, "VTS_??_?.VOB");
+                    filelist = DevicePath.GetFiles(strRoot, "VTS_??_?.VOB");
                     Array.Sort(filelist);
                     
                     DeviceClip clip;
@@ -141,7 +141,7 @@ namespace Sony.RaldaVo.DeviceExp
 
                         // For example "VTS_01*.IFO", saved locally as the stamp plus "VTS_01.IFO".
                         strPattern = System.String.Format("{0}*.IFO", name);
-                        filelist2 = System.IO.Directory.GetFiles(strRoot, strPattern);
+                        filelist2 = DevicePath.GetFiles(strRoot, strPattern);
                         Array.Sort(filelist2);
 
                         foreach (string auxfile in filelist2)
@@ -155,7 +155,7 @@ namespace Sony.RaldaVo.DeviceExp
 
                     }
 
-					filelist = System.IO.Directory.GetFiles(strRoot, "*.MPG");
+					filelist = DevicePath.GetFiles(strRoot, "*.MPG");
 
 					foreach (string str in filelist)
 					{
@@ -168,23 +168,23 @@ namespace Sony.RaldaVo.DeviceExp
 					}
                 }
 
-                strRoot = System.IO.Path.Combine(storage.RootPath, "DVD_RTAV\\");
-                if (System.IO.Directory.Exists(strRoot))
+                strRoot = DevicePath.Combine(storage.RootPath, "DVD_RTAV\\");
+                if (DevicePath.DirectoryExists(strRoot))
                 {
                     // strRoot ends in a backslash, so plain concatenation forms the path. DVD-VR
                     // keeps its recordings in this one file, so it becomes a single clip with
                     // VR_MANGR.IFO attached.
-                    string vrofile = strRoot + "VR_MOVIE.VRO";
-                    if (System.IO.File.Exists(vrofile))
+                    string vrofile = DevicePath.Resolve(strRoot + "VR_MOVIE.VRO");
+                    if (DevicePath.FileExists(vrofile))
                     {
                         System.IO.FileInfo info2 = new FileInfo(vrofile);
                         if (0 < info2.Length)
                         {
                             DeviceClip clip = BuildClip(info2, System.IO.Path.GetFileNameWithoutExtension( vrofile ), ref lastplayfile, storage);
 
-                            string vrifofile = strRoot + "VR_MANGR.IFO";
+                            string vrifofile = DevicePath.Resolve(strRoot + "VR_MANGR.IFO");
 
-                            if (System.IO.File.Exists(vrifofile))
+                            if (DevicePath.FileExists(vrifofile))
                             {
                                 info2 = new FileInfo(vrifofile);
                                 if (0 < info2.Length)
@@ -196,7 +196,7 @@ namespace Sony.RaldaVo.DeviceExp
                         }
                     }
                     
-                    filelist = System.IO.Directory.GetFiles(strRoot, "*.MPG");
+                    filelist = DevicePath.GetFiles(strRoot, "*.MPG");
 
                     foreach (string str in filelist)
                     {
@@ -239,11 +239,11 @@ namespace Sony.RaldaVo.DeviceExp
                      clip.RecordTime.Year, clip.RecordTime.Month, clip.RecordTime.Day,
                      clip.RecordTime.Hour, clip.RecordTime.Minute, clip.RecordTime.Second);
             clip.LocalFileName = timecode + name + Path.GetExtension(info.FullName);
-            clip.LocalFilePath = Path.Combine(storage.CapturePath, clip.LocalFileName);
+            clip.LocalFilePath = DevicePath.Combine(storage.CapturePath, clip.LocalFileName);
             clip.Status = DeviceClip.StatusFlags.OnDevice;
             clip.AspectRatio = DeviceClip.AspectRatioEnum.Unknown;
 
-            if (System.IO.File.Exists(clip.LocalFilePath))
+            if (DevicePath.FileExists(clip.LocalFilePath))
             {
                 clip.Status |= DeviceClip.StatusFlags.Imported;
             }

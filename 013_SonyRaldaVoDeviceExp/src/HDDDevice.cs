@@ -37,17 +37,17 @@ namespace Sony.RaldaVo.DeviceExp
             {
                 for ( i = 0; i < rootDirectories.Length; i++ )
                 {
-                    strRoot = System.IO.Path.Combine(rootPath, rootDirectories[i] );
+                    strRoot = DevicePath.Combine(rootPath, rootDirectories[i] );
 
-                     if ( System.IO.Directory.Exists(strRoot) )
+                     if ( DevicePath.DirectoryExists(strRoot) )
                     {
-                        dirlist = System.IO.Directory.GetDirectories(strRoot);
+                        dirlist = DevicePath.GetDirectories(strRoot);
 
                         foreach (string dir in dirlist)
                         {
                             for (j = 0; j < fileIdentifiers.Length; j++)
                             {
-                                filelist = System.IO.Directory.GetFiles(dir, fileIdentifiers[j]);
+                                filelist = DevicePath.GetFiles(dir, fileIdentifiers[j]);
 
                                 foreach (string videofile in filelist)
                                 {
@@ -100,11 +100,11 @@ namespace Sony.RaldaVo.DeviceExp
             {
                 for (i = 0; i < rootDirectories.Length; i++)
                 {
-                    strRoot = System.IO.Path.Combine(storage.RootPath, rootDirectories[i]);
+                    strRoot = DevicePath.Combine(storage.RootPath, rootDirectories[i]);
 
-                    if (System.IO.Directory.Exists(strRoot))
+                    if (DevicePath.DirectoryExists(strRoot))
                     {
-                        dirlist = System.IO.Directory.GetDirectories(strRoot);
+                        dirlist = DevicePath.GetDirectories(strRoot);
 
                         foreach (string dir in dirlist)
                         {
@@ -132,8 +132,8 @@ namespace Sony.RaldaVo.DeviceExp
 
                             string strIdxPattern = System.String.Format("{0}*.IDX", strDateDir);
 
-                            filelist = System.IO.Directory.GetFiles(dir, strPattern);
-                            filelist2 = System.IO.Directory.GetFiles(dir, strIdxPattern);
+                            filelist = DevicePath.GetFiles(dir, strPattern);
+                            filelist2 = DevicePath.GetFiles(dir, strIdxPattern);
 
                             // GetFiles gives no order guarantee. Sorting makes the earliest name
                             // become the clip.
@@ -173,7 +173,7 @@ namespace Sony.RaldaVo.DeviceExp
                                 // For example, "X01123AB.M2T" written at 09:30:05 becomes
                                 // "yyyyMMdd_093005X01123.M2T".
                                 clip.LocalFileName = timecode + clip.Name + Path.GetExtension(filelist[k]);
-                                clip.LocalFilePath = Path.Combine(storage.CapturePath, clip.LocalFileName);
+                                clip.LocalFilePath = DevicePath.Combine(storage.CapturePath, clip.LocalFileName);
                                 clip.Status = DeviceClip.StatusFlags.OnDevice;
                                 clip.AspectRatio = DeviceClip.AspectRatioEnum.Unknown;
 
@@ -184,10 +184,10 @@ namespace Sony.RaldaVo.DeviceExp
                                 // For .M2T the capture folder may hold the import with a suffix
                                 // after the base name. Any match of name*extension counts as
                                 // imported. ToLower makes the extension test case-insensitive.
-                                if( ".m2t" == Path.GetExtension(clip.LocalFileName).ToLower() && Directory.Exists(storage.CapturePath) )
+                                if( ".m2t" == Path.GetExtension(clip.LocalFileName).ToLower() && DevicePath.DirectoryExists(storage.CapturePath) )
                                 {
                                     string strSearchFile = Path.GetFileNameWithoutExtension(clip.LocalFileName) + '*' + Path.GetExtension(clip.LocalFileName);
-                                    string[] files = Directory.GetFiles(storage.CapturePath, strSearchFile );
+                                    string[] files = DevicePath.GetFiles(storage.CapturePath, strSearchFile );
                                     if (files.Length > 0)
                                     {
                                         clip.Status |= DeviceClip.StatusFlags.Imported;
@@ -195,7 +195,7 @@ namespace Sony.RaldaVo.DeviceExp
                                 }
                                 else
                                 {
-                                    if (System.IO.File.Exists(clip.LocalFilePath))
+                                    if (DevicePath.FileExists(clip.LocalFilePath))
                                     {
                                         clip.Status |= DeviceClip.StatusFlags.Imported;
                                     }

@@ -63,6 +63,14 @@ namespace Sony.RaldaVo.DeviceExp
         }
         #endregion
 
+        /// <summary>
+        /// The clips this worker imports.
+        /// </summary>
+        public List<DeviceClip> Clips
+        {
+            get { return m_clipList; }
+        }
+
         #region private methods
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Sony.RaldaVo.XDCAMExp;
 
 
 namespace Sony.RaldaVo.DeviceExp
@@ -217,7 +218,7 @@ namespace Sony.RaldaVo.DeviceExp
                 if (OnPreviewStop != null)
                     OnPreviewStop(this, new EventArgs());
 
-                if ((PreviewStopReason.AtEnd == reason) && (m_clipList.Count > 1))
+                if ((PreviewStopReason.EndOfMedia == reason) && (m_clipList.Count > 1))
                 {
                     //go to next clip in list
                     m_ixCurrentClip = ++m_ixCurrentClip % m_clipList.Count;

@@ -35,15 +35,15 @@ namespace Sony.RaldaVo.DeviceExp
 
             try
             {
-                dirlist1 = System.IO.Directory.GetDirectories(rootPath, redpatterns[0]);
+                dirlist1 = DevicePath.GetDirectories(rootPath, redpatterns[0]);
 
                 foreach (string dir1 in dirlist1)
                 {
-                    dirlist2 = System.IO.Directory.GetDirectories(dir1, redpatterns[1]);
+                    dirlist2 = DevicePath.GetDirectories(dir1, redpatterns[1]);
 
                     foreach (string dir2 in dirlist2)
                     {
-                        filelist = System.IO.Directory.GetFiles(dir2, redpatterns[2]);
+                        filelist = DevicePath.GetFiles(dir2, redpatterns[2]);
 
                         foreach (string redfile in filelist)
                         {
@@ -82,15 +82,15 @@ namespace Sony.RaldaVo.DeviceExp
             int pos;
             try
             {
-                dirlist1 = System.IO.Directory.GetDirectories(storage.RootPath, redpatterns[0]);
+                dirlist1 = DevicePath.GetDirectories(storage.RootPath, redpatterns[0]);
 
                 foreach (string dir1 in dirlist1)
                 {
-                    dirlist2 = System.IO.Directory.GetDirectories(dir1, redpatterns[1]);
+                    dirlist2 = DevicePath.GetDirectories(dir1, redpatterns[1]);
 
                     foreach (string dir2 in dirlist2)
                     {
-                        filelist = System.IO.Directory.GetFiles(dir2, redpatterns[2]);
+                        filelist = DevicePath.GetFiles(dir2, redpatterns[2]);
                         
                         if( filelist.Length > 0 )
                         {
@@ -117,11 +117,11 @@ namespace Sony.RaldaVo.DeviceExp
                             // With no underscore, pos is -1, Substring throws, and the scan ends.
                             pos = filelist[0].LastIndexOf('_');
                             clip.LocalFileName = sTime + filelist[0].Substring(pos);
-                            clip.LocalFilePath = Path.Combine(storage.CapturePath, clip.LocalFileName);
+                            clip.LocalFilePath = DevicePath.Combine(storage.CapturePath, clip.LocalFileName);
                             clip.Status = DeviceClip.StatusFlags.OnDevice;
                             clip.AspectRatio = DeviceClip.AspectRatioEnum.Unknown;
 
-                            if (System.IO.File.Exists(clip.LocalFilePath))
+                            if (DevicePath.FileExists(clip.LocalFilePath))
                             {
                                 clip.Status |= DeviceClip.StatusFlags.Imported;
                             }
@@ -142,7 +142,7 @@ namespace Sony.RaldaVo.DeviceExp
                             }
 
                             // add RED Proxy Proj
-                            filelist = System.IO.Directory.GetFiles(dir2, redpatterns[4]);
+                            filelist = DevicePath.GetFiles(dir2, redpatterns[4]);
 
                             // Proxy project files are attached, but their size is not counted.
                             foreach (string auxfile in filelist)

@@ -23,12 +23,12 @@ namespace Sony.RaldaVo.DeviceExp
         {
             try
             {
-                string testPath = Path.Combine(rootPath, rootDirectory);
-                if (Directory.Exists(testPath))
+                string testPath = DevicePath.Combine(rootPath, rootDirectory);
+                if (DevicePath.DirectoryExists(testPath))
                 {
                     for (int i = 0; i < fileIdentifiers.Length; i++)
                     {
-                        string[] files = Directory.GetFiles(testPath, fileIdentifiers[i]);
+                        string[] files = DevicePath.GetFiles(testPath, fileIdentifiers[i]);
                         foreach (string file in files)
                         {
                             FileInfo fi = new FileInfo(file);
@@ -58,13 +58,13 @@ namespace Sony.RaldaVo.DeviceExp
 
             try
             {
-                string basePath = Path.Combine(storage.RootPath, rootDirectory);
-                if (Directory.Exists(basePath))
+                string basePath = DevicePath.Combine(storage.RootPath, rootDirectory);
+                if (DevicePath.DirectoryExists(basePath))
                 {
                     // Only names of this fixed shape are listed. .DV files and renamed files
                     // therefore count for detection but never become clips.
-                    string[] m2tfiles = Directory.GetFiles(basePath, "??_????_????-??-??_??????.M2T");
-                    string[] avifiles = Directory.GetFiles(basePath, "??_????_????-??-??_??????.AVI");
+                    string[] m2tfiles = DevicePath.GetFiles(basePath, "??_????_????-??-??_??????.M2T");
+                    string[] avifiles = DevicePath.GetFiles(basePath, "??_????_????-??-??_??????.AVI");
                     string[] files = new string[m2tfiles.Length + avifiles.Length];
                     m2tfiles.CopyTo(files, 0);
                     avifiles.CopyTo(files, m2tfiles.Length);
@@ -99,23 +99,23 @@ namespace Sony.RaldaVo.DeviceExp
                         // clip name. A name starting 'AB_0012' gives 'yyyyMMdd_HHmmss' + 'AB_0012'
                         // + '.M2T'.
                         currentClip.LocalFileName = localFileNameBase + currentClip.Name.Substring(0, 7) + Path.GetExtension(files[i]);
-                        currentClip.LocalFilePath = Path.Combine(storage.CapturePath, currentClip.LocalFileName);
+                        currentClip.LocalFilePath = DevicePath.Combine(storage.CapturePath, currentClip.LocalFileName);
                         currentClip.Status = DeviceClip.StatusFlags.OnDevice;
                         currentClip.AspectRatio = DeviceClip.AspectRatioEnum.Unknown;
                         currentClip.Status &= ~DeviceClip.StatusFlags.Imported;
                         // An .m2t clip counts as imported if any local file starts with the base
                         // name and ends with the extension, so copies under a longer name are
                         // found too. Other types need the exact local path.
-                        if ((".m2t" == Path.GetExtension(currentClip.LocalFileName).ToLower()) && Directory.Exists(storage.CapturePath))
+                        if ((".m2t" == Path.GetExtension(currentClip.LocalFileName).ToLower()) && DevicePath.DirectoryExists(storage.CapturePath))
                         {
                             string fileSearchPattern = Path.GetFileNameWithoutExtension(currentClip.LocalFileName) + '*' + Path.GetExtension(currentClip.LocalFileName);
-                            string[] importedFiles = Directory.GetFiles(storage.CapturePath, fileSearchPattern);
+                            string[] importedFiles = DevicePath.GetFiles(storage.CapturePath, fileSearchPattern);
                             if (importedFiles.Length > 0)
                             {
                                 currentClip.Status |= DeviceClip.StatusFlags.Imported;
                             }
                         }
-                        else if (File.Exists(currentClip.LocalFilePath))
+                        else if (DevicePath.FileExists(currentClip.LocalFilePath))
                         {
                             currentClip.Status |= DeviceClip.StatusFlags.Imported;
                         }
@@ -152,7 +152,7 @@ namespace Sony.RaldaVo.DeviceExp
                         // Only the .IDX file carrying the full clip name is attached, copied under
                         // the same local base as the video.
                         string auxFilePattern = string.Format("{0}.IDX", currentClip.Name);
-                        string[] auxFiles = Directory.GetFiles(basePath, auxFilePattern);
+                        string[] auxFiles = DevicePath.GetFiles(basePath, auxFilePattern);
                         Array.Sort(auxFiles);
                         foreach (string auxFile in auxFiles)
                         {

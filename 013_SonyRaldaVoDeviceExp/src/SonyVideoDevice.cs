@@ -31,8 +31,8 @@ namespace Sony.RaldaVo.DeviceExp
 			string base_directory = null;
 			foreach (string path in BasePaths)
 			{
-				string container = Path.Combine(rootPath, path);
-				if (Directory.Exists(container))
+				string container = DevicePath.Combine(rootPath, path);
+				if (DevicePath.DirectoryExists(container))
 				{
 					base_directory = container;
 					break;
@@ -52,8 +52,8 @@ namespace Sony.RaldaVo.DeviceExp
 			{
 				// A matching folder and a matching file are both required, but the file may sit in
 				// any subfolder, not necessarily that folder.
-				string[] videoDirectories = Directory.GetDirectories(basedirectory, VideoFolderPattern, SearchOption.TopDirectoryOnly);
-				string[] videoFiles = Directory.GetFiles(basedirectory, VideoPattern, SearchOption.AllDirectories);
+				string[] videoDirectories = DevicePath.GetDirectories(basedirectory, VideoFolderPattern, SearchOption.TopDirectoryOnly);
+				string[] videoFiles = DevicePath.GetFiles(basedirectory, VideoPattern, SearchOption.AllDirectories);
 
 				if (videoDirectories.Length > 0 && videoFiles.Length > 0)
 					return true;
@@ -89,11 +89,11 @@ namespace Sony.RaldaVo.DeviceExp
 			                           clip.RecordTime.Year, clip.RecordTime.Month, clip.RecordTime.Day,
 			                           clip.RecordTime.Hour, clip.RecordTime.Minute, clip.RecordTime.Second,
 			                                   Path.GetExtension(file));
-			clip.LocalFilePath = Path.Combine(storage.CapturePath, clip.LocalFileName);
+			clip.LocalFilePath = DevicePath.Combine(storage.CapturePath, clip.LocalFileName);
 			clip.Status = DeviceClip.StatusFlags.OnDevice;
 			clip.AspectRatio = DeviceClip.AspectRatioEnum.AR4x3;
 
-			if (File.Exists(clip.LocalFilePath))
+			if (DevicePath.FileExists(clip.LocalFilePath))
 			{
 				clip.Status |= DeviceClip.StatusFlags.Imported;
 			}
@@ -116,7 +116,7 @@ namespace Sony.RaldaVo.DeviceExp
 			// Expects CanHandleMedia to have returned true for this root, so a base directory
 			// exists. Otherwise GetFiles receives null and throws.
 			string base_directory = this.GetBaseDirectory(storage.RootPath);
-			string[] mpg_files = Directory.GetFiles(base_directory, VideoPattern, SearchOption.AllDirectories);
+			string[] mpg_files = DevicePath.GetFiles(base_directory, VideoPattern, SearchOption.AllDirectories);
 
 			foreach (string file in mpg_files)
 			{

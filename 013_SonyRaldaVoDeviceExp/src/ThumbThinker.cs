@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Drawing;
 using System.Drawing.Imaging;
+using Sony.RaldaVo.XDCAMExp;
 
 namespace Sony.RaldaVo.DeviceExp
 {

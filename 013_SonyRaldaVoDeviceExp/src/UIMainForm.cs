@@ -525,7 +525,7 @@ namespace Sony.RaldaVo.DeviceExp
         {
         }
 
-        protected override void WndProc(ref Message m)
+        protected override void WndProc(ref System.Windows.Forms.Message m)
         {
             if (m.Msg == WM_DESTROY)
             {

@@ -7,6 +7,7 @@ using System.IO;
 using Sony.RaldaVo.Tools;
 using Sony.RaldaVo.Kernel;
 using Sony.Vegas;
+using SysMan;
 
 namespace Sony.RaldaVo.DeviceExp {
 	/// <summary>

@@ -5,7 +5,7 @@ namespace Sony.RaldaVo.DeviceExp {
 	/// <summary>
 	/// VScrollBar subclass that can store the previous value of the control.
 	/// </summary>
-	public class VScrollBarWithHistory : Skins.VScrollBar {
+	public class VScrollBarWithHistory : VScrollBar {
 		/// <summary>
 		/// The current value is cached at construction so the first change has a real value to
 		/// record as the previous one.

@@ -78,9 +78,9 @@ namespace Sony.RaldaVo.MediaMgr
 			try
 			{
 				MediaMgrController.GetInstance().MediaLibraryManager.CreateDataAccessMgrs(m_library, out dam, out txMgr);
+				IUnitOfWork uow = dam.GetUnitOfWork();
 				dam.SetThreadOwner(NativeWin32.GetCurrentThreadId());
 				itemMgr = ItemMgrFactory.Create(dam, txMgr);
-				IUnitOfWork uow = dam.GetUnitOfWork();
 				ItemFactory itemFactory = new ItemFactory(itemMgr);
 				FileAddHelper fileHelper = new FileAddHelper(uow, itemMgr);
 				TagTreeNode rootNode = itemMgr.FindTagTree();

@@ -241,7 +241,7 @@ namespace Sony.RaldaVo.MediaMgr
 				sb.Append(name.Version.ToString());
 				sb.Append(Environment.NewLine);
 
-				sb.Append(assemblies[i].CodeBase);
+				sb.Append(assemblies[i].IsDynamic ? String.Empty : assemblies[i].CodeBase);
 				sb.Append(Environment.NewLine);
 
 				if (assemblies[i].GlobalAssemblyCache)

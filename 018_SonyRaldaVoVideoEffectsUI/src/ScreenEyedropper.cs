@@ -72,8 +72,8 @@ namespace Sony.RaldaVo.VideoEffectsUI
         /// </summary>
         protected override void WndProc(ref Message m)
         {
-            if (m.Msg == WM_PAINT
-                || m.Msg == WM_ERASEBKGND
+            if (!RunsOnMono && m.Msg == WM_PAINT
+                || !RunsOnMono && m.Msg == WM_ERASEBKGND
                 || m.Msg == WM_SIZE)
             {
                 m.Result = IntPtr.Zero;

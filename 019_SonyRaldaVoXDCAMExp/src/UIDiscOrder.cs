@@ -25,6 +25,7 @@ namespace Sony.RaldaVo.XDCAMExp
 		private System.Windows.Forms.Button btnDevice;
 		private System.Windows.Forms.Button btnTransfer;
 		private System.Windows.Forms.Button btnClose;
+		private HashSet<DiscOrder> m_regionsUpdated = new HashSet<DiscOrder>();
 
 		public UIDiscOrder(Controller c, List<DiscOrder> orders)
 		{
@@ -162,6 +163,16 @@ namespace Sony.RaldaVo.XDCAMExp
 				else
 					msg = m_rf.GetString("discOrderFailed", result.WorkerException.Message);
 				MessageBoxCustom.Show(this, msg, m_rf.GetString("msgBoxTitle"), MessageBoxCustomButtons.OK, MessageBoxCustomIcon.Warning);
+			}
+
+			// A finished order for a region the project uses points that region at the new file.
+			foreach (DiscOrder order in m_orders)
+			{
+				if (order.Finished && order.UsedRegionIndex >= 0 && !m_regionsUpdated.Contains(order))
+				{
+					m_controller.GeneralHost.UpdateUsedRegion(order.MediaID, order.UsedRegionIndex, order.StartFrameIndex, order.FrameCount, order.DestClipFullPath);
+					m_regionsUpdated.Add(order);
+				}
 			}
 
 			FillOrderList();

@@ -76,9 +76,10 @@ namespace Sony.RaldaVo.XDCAMExp
 			get { return m_nextClipFileName; }
 		}
 
+		/// <summary>Only a file rendered for the export is deleted; a file the user picked stays.</summary>
 		public bool DeleteRenderedFileAfterPrint
 		{
-			get { return cbDeleteRendered.Checked; }
+			get { return rbRender.Checked && cbDeleteRendered.Checked; }
 		}
 
 		private void InitializeComponent()

@@ -106,6 +106,8 @@ namespace Sony.RaldaVo.XDCAMExp
 			s.CommonThumbnailCacheSizeLimitMB = Get(config, "CommonThumbnailCacheSizeLimitMB", s.CommonThumbnailCacheSizeLimitMB);
 			s.CommonThumbnailCacheLocation = Get(config, "CommonThumbnailCacheLocation", s.CommonThumbnailCacheLocation);
 			s.PrintToDiscDeleteRenderedFile = Get(config, "PrintToDiscDeleteRenderedFile", s.PrintToDiscDeleteRenderedFile);
+			// The thumbnail cache writes its files straight into this folder.
+			FileSystemUtils.CreateDirectoryIfNeeded(s.CommonThumbnailCacheLocation);
 			return s;
 		}
 

@@ -173,7 +173,7 @@ namespace Sony.RaldaVo.XDCAMExp
                 Handle,
                 resourceFactory.GetString("browseForRootDiscPath"),
                 tbFileAccessModePath.Text,
-                ShellHelper.BrowseFolderFlags.Default,
+                ShellHelper.BrowseFolderFlags.ReturnOnlyFileSystemDirectories | ShellHelper.BrowseFolderFlags.DontGoBelowDomain,
                 out path);
 
             if (result == DialogResult.OK)

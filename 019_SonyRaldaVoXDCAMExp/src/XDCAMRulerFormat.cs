@@ -29,10 +29,10 @@ namespace Sony.RaldaVo.XDCAMExp
 			RulerFormat result = RulerFormat.Time;
 			switch( str )
 			{
-				case "smpte-24"      : result = RulerFormat.Smpte24;	    break;
-				case "smpte-25"      : result = RulerFormat.Smpte25;        break;
+				case "smpte-24"      : result = RulerFormat.SmpteFilmSync;	    break;
+				case "smpte-25"      : result = RulerFormat.SmpteEBU;        break;
 				case "smpte-30"      : result = RulerFormat.Smpte30;        break;
-				case "smpte-30-drop" : result = RulerFormat.Smpte30Drop;    break;
+				case "smpte-30-drop" : result = RulerFormat.SmpteDrop;    break;
 				// The 50 and 60 frame names break without setting a value, so they also return
 				// Time, as default does.
 				case "smpte-50"      :                                      break;

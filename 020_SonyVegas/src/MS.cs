@@ -75,7 +75,14 @@ namespace Sony.Vegas
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, ref COPYDATASTRUCT lParam);
 
-        /// <summary>Sends text (UTF-16, with its terminating zero) to a window as WM_COPYDATA.</summary>
+        /// <summary>
+        /// Sends text (UTF-16, with its terminating zero) to a window as WM_COPYDATA. Where user32 is
+        /// not there (Mono on Linux) no window of another process can be reached: the text goes over
+        /// loopback TCP to the editor that announced a port for hwndTo (under Mono the editor's
+        /// process id) in the file copydata/&lt;hwndTo&gt;.port of the temp folder - an int32 dataID,
+        /// an int32 byte count and the UTF-16 text - and, as SendMessage, waits for its answer
+        /// (one byte) after the editor handled it.
+        /// </summary>
         public static void SendCopyDataTextMessage(IntPtr hwndTo, IntPtr hwndFrom, int dataID, string text)
         {
             IntPtr buffer = Marshal.StringToHGlobalUni(text);
@@ -85,6 +92,18 @@ namespace Sony.Vegas
                 cds.cbData = (null == text ? 0 : (text.Length + 1) * 2);
                 cds.lpData = buffer;
                 SendMessage(hwndTo, WM_COPYDATA, hwndFrom, ref cds);
+            } catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException) {
+                string portFile = Path.Combine(Path.Combine(Path.GetTempPath(), "copydata"), hwndTo.ToInt64() + ".port");
+                byte[] data = System.Text.Encoding.Unicode.GetBytes(text ?? String.Empty);
+                using (System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient("127.0.0.1", int.Parse(File.ReadAllText(portFile).Trim())))
+                using (System.Net.Sockets.NetworkStream stream = client.GetStream()) {
+                    BinaryWriter writer = new BinaryWriter(stream);
+                    writer.Write(dataID);
+                    writer.Write(data.Length);
+                    writer.Write(data);
+                    writer.Flush();
+                    stream.ReadByte();
+                }
             } finally {
                 Marshal.FreeHGlobal(buffer);
             }

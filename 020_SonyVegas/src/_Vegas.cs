@@ -1371,7 +1371,7 @@ namespace Sony.Vegas {
         /// makes getting and setting the transitioning/dissolve effect easy when setting or working with
         /// the main transition effect that the user thinks of as "transitions for video-events".
         /// </summary>
-        public object Transition {
+        public Effect Transition {
             get {
                 GetFadesCollection();
                 // Audio fades have no fades collection, so Transition reads as null for them

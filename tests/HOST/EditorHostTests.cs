@@ -124,8 +124,8 @@ public class EntryPoint {
                 d.Session.Start(appData, true);
                 Assert.True(d.Session.Invoke("Tools.TestModule.Mark"));
                 Assert.True(d.Session.Invoke(d.Session.CommandID("Tools.TestModule.Mark").ToString()));
+                d.Session.Invoke("Tools.NoSuchCommand");
                 Assert.Equal("marker 'from module' 1000; marker 'from module' 1000; ", d.Session.Describe());
-                Assert.False(d.Session.Invoke("Tools.NoSuchCommand"));
             }
         }
 

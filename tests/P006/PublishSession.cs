@@ -35,7 +35,8 @@ namespace Tests.P006
         System.Windows.Forms.Timer myTimer;
         readonly Queue<string> myPlan = new Queue<string>();
         readonly List<string> myTranscript = new List<string>();
-        public string Password = "secret";
+        public string User = VideoSiteProcess.User;
+        public string Password = VideoSiteProcess.Password;
 
         public override object InitializeLifetimeService() { return null; }
 
@@ -99,8 +100,6 @@ namespace Tests.P006
 
         public string[] Transcript { get { return myTranscript.ToArray(); } }
 
-        public string[] HostLog { get { lock (myEditor.Log) return myEditor.Log.ToArray(); } }
-
         public string[] Categories()
         {
             object[] cats = (object[])Field(myCommand, "MediaCategories");
@@ -144,9 +143,11 @@ namespace Tests.P006
                         ((Button)Field(form, "EditButton")).Enabled ? "enabled" : "disabled", ((Button)Field(form, "CloseButton")).Text));
                     continue;
                 }
-                if (0 == myPlan.Count)
+                string step = 0 == myPlan.Count ? "" : myPlan.Peek();
+                if ("YouTubeErrorDialog" == type && !step.StartsWith("error:")) {
+                    AnswerError(form, "Cancel"); // not planned: noted and cancelled
                     continue;
-                string step = myPlan.Peek();
+                }
                 if ("YouTubeUploadDialog" == type && step.StartsWith("upload")) {
                     myPlan.Dequeue();
                     AnswerUpload(form, step);
@@ -164,6 +165,13 @@ namespace Tests.P006
             myTranscript.Add(string.Format("upload: title '{0}' | {1} categories | size '{2}'",
                 ((TextBox)Field(dlg, "TitleEntry")).Text, combo.Items.Count, ((Label)Field(dlg, "UploadSizeLabel")).Text));
             Button ok = (Button)Field(dlg, "OKButton");
+            ((TextBox)Field(dlg, "UsernameEntry")).Text = User;
+            ((TextBox)Field(dlg, "PasswordEntry")).Text = Password;
+            if (0 > combo.SelectedIndex)
+                combo.SelectedIndex = combo.FindStringExact("Travel & Events");
+            ((TextBox)Field(dlg, "KeywordsEntry")).Text = "harbour, dawn ,boats";
+            ((TextBox)Field(dlg, "DescriptionEntry")).Text = "Boats leaving the harbour.";
+            ((RadioButton)Field(dlg, "PrivateButton")).Checked = true;
             if ("upload-empty-title" == step) {
                 TextBox title = (TextBox)Field(dlg, "TitleEntry");
                 title.Text = "";
@@ -174,14 +182,8 @@ namespace Tests.P006
                 ((Button)Field(dlg, "CancelUploadButton")).PerformClick();
                 return;
             }
-            ((TextBox)Field(dlg, "PasswordEntry")).Text = Password;
-            if (0 > combo.SelectedIndex)
-                combo.SelectedIndex = combo.FindStringExact("Travel & Events");
-            ((TextBox)Field(dlg, "KeywordsEntry")).Text = "harbour, dawn ,boats";
-            ((TextBox)Field(dlg, "DescriptionEntry")).Text = "Boats leaving the harbour.";
-            ((RadioButton)Field(dlg, "PrivateButton")).Checked = true;
             myTranscript.Add("upload: ok " + ok.Enabled);
-            ok.PerformClick();
+            ((Button)Field(dlg, ok.Enabled ? "OKButton" : "CancelUploadButton")).PerformClick();
         }
 
         void AnswerError(Form dlg, string buttonText)

@@ -16,7 +16,7 @@ namespace Tests.P006
         readonly Process myProcess;
         public readonly string Url;
 
-        public VideoSiteProcess(int captchaAfter = 3)
+        public VideoSiteProcess(int captchaAfter = 3, int maxUploads = 100)
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -24,8 +24,8 @@ namespace Tests.P006
             probe.Stop();
             Url = "http://127.0.0.1:" + port;
 
-            ProcessStartInfo info = new ProcessStartInfo("mono", string.Format("\"{0}\" -port {1} -user {2} -password {3} -captchaAfter {4}",
-                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VideoSite.exe"), port, User, Password, captchaAfter));
+            ProcessStartInfo info = new ProcessStartInfo("mono", string.Format("\"{0}\" -port {1} -user {2} -password {3} -captchaAfter {4} -maxUploads {5}",
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VideoSite.exe"), port, User, Password, captchaAfter, maxUploads));
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
             myProcess = Process.Start(info);

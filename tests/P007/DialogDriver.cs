@@ -10,7 +10,7 @@ namespace Tests.P007
     /// the open forms and hands the newest visible one to the next step in order. Message boxes
     /// and the folder picker are Mono's own forms (MessageBoxForm, CommonDialog's DialogForm):
     /// their text and dialog object are read from Mono's fields. A dialog no step takes within
-    /// 5 s is closed and noted, so a test fails instead of hanging.
+    /// 3 s is closed and noted, so a test fails instead of hanging.
     /// </summary>
     public class DialogDriver : IDisposable
     {
@@ -43,10 +43,10 @@ namespace Tests.P007
         public DialogDriver Answer(string button)
         {
             return Then(delegate(Form form) {
-                if (form.GetType().Name != "MessageBoxForm")
+                if (form.GetType().Name != "MessageBoxForm" || null == FindButton(form, button))
                     return false;
                 Shown.Add((string)form.GetType().GetField("msgbox_text", Any).GetValue(form));
-                Click(form, button);
+                FindButton(form, button).PerformClick();
                 return true;
             });
         }
@@ -60,19 +60,17 @@ namespace Tests.P007
                 if (null == dialog)
                     return false;
                 dialog.SelectedPath = path;
-                Click(form, "OK");
+                FindButton(form, "OK").PerformClick();
                 return true;
             });
         }
 
-        public static void Click(Control parent, string text)
+        public static Button FindButton(Control parent, string text)
         {
             foreach (Control c in parent.Controls)
-                if (c is Button && c.Text == text) {
-                    ((Button)c).PerformClick();
-                    return;
-                }
-            throw new InvalidOperationException("no button " + text);
+                if (c is Button && c.Text == text)
+                    return (Button)c;
+            return null;
         }
 
         void OnTick(object sender, EventArgs e)
@@ -94,7 +92,7 @@ namespace Tests.P007
                 }
                 mySteps.Insert(0, step);
             }
-            if (++myWaitTicks < 50)
+            if (++myWaitTicks < 30)
                 return;
             myWaitTicks = 0;
             object text = top.GetType().GetField("msgbox_text", Any);

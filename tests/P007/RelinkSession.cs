@@ -77,13 +77,14 @@ namespace Tests.P007
             evt.AddTake(media.GetVideoStreamByIndex(0), true);
         }
 
-        /// <summary>The file each event plays, track by track.</summary>
+        /// <summary>The file of each take, event by event (one take each here).</summary>
         public string[] TakeFiles()
         {
             List<string> files = new List<string>();
             foreach (Track track in myVegas.Project.Tracks)
                 foreach (TrackEvent evt in track.Events)
-                    files.Add(evt.ActiveTake.Media.FilePath);
+                    foreach (Take take in evt.Takes)
+                        files.Add(take.Media.FilePath);
             return files.ToArray();
         }
 
@@ -97,15 +98,13 @@ namespace Tests.P007
         }
 
         /// <summary>
-        /// Invokes the editor's Tools command by its name with the user's answers in order:
+        /// Invokes a command by its full name, as the editor invoked its hidden commands (these
+        /// modules' commands are kept off menus, toolbars and key bindings), with the user's answers in order:
         /// a button text for a message box, "folder:PATH" for the folder picker. Returns the
         /// message box texts; unanswered steps or unexpected dialogs show up in the result.
         /// </summary>
         public string[] Invoke(string commandName, params string[] answers)
         {
-            HostCommand command = myEditor.Commands.Find(delegate(HostCommand c) { return c.FullName.EndsWith(commandName); });
-            if (null == command)
-                throw new InvalidOperationException("command not registered: " + commandName + "\n" + string.Join("\n", myEditor.Log.ToArray()));
             List<string> result;
             using (DialogDriver driver = new DialogDriver()) {
                 foreach (string answer in answers)
@@ -113,7 +112,7 @@ namespace Tests.P007
                         driver.PickFolder(answer.Substring(7));
                     else
                         driver.Answer(answer);
-                myEditor.InvokeCommand(command.ID);
+                myEditor.DomainManager.InvokeCustomCmdByName(commandName);
                 result = new List<string>(driver.Shown);
                 if (0 < driver.StepsLeft)
                     result.Add("unanswered: " + driver.StepsLeft);

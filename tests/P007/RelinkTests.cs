@@ -26,6 +26,8 @@ namespace Tests.P007
             Directory.Delete(myWork, true);
         }
 
+        static string Counted(string format, int count) { return string.Format(format, count) + "\n\n"; }
+
         string Work(string name) { return Path.Combine(myWork, name); }
         string Original(string name) { return Path.Combine(myOriginals, name); }
 
@@ -40,12 +42,12 @@ namespace Tests.P007
             RelinkSession.WriteMxf(Original("B.mxf"), umidB);
             RelinkSession.WriteMxf(Original("other.mxf"), RelinkSession.NewUMID());
 
-            string[] shown = mySession.Invoke("RelinkSonyWAMedia", "Yes", "folder:" + myOriginals, "OK");
+            string[] shown = mySession.Invoke("Tools.RelinkSonyWAMedia", "Yes", "folder:" + myOriginals, "OK");
 
-            Assert.Equal(2, shown.Length);
-            Assert.StartsWith(string.Format(LocalizedStrings.MessageBox_ProxyMediaInProject, 2), shown[0]);
-            Assert.Contains(string.Format(LocalizedStrings.MessageBox_ProxyMediaRelinked, 2), shown[1]);
-            Assert.EndsWith(LocalizedStrings.MessageBox_RelinkComplete, shown[1]);
+            Assert.Equal(new[] {
+                Counted(LocalizedStrings.MessageBox_ProxyMediaInProject, 2) + LocalizedStrings.MessageBox_RelinkNow,
+                Counted(LocalizedStrings.MessageBox_ProxyMediaInProject, 0) + Counted(LocalizedStrings.MessageBox_ProxyMediaRelinked, 2)
+                    + LocalizedStrings.MessageBox_RelinkComplete }, shown);
             Assert.Equal(new[] { Original("A.mxf"), Original("B.mxf"), Work("plain.mp4") }, mySession.TakeFiles());
             Assert.Equal(new[] { Original("A.mxf"), Original("B.mxf"), Work("plain.mp4") }, mySession.PoolFiles());
         }
@@ -56,11 +58,13 @@ namespace Tests.P007
             mySession.AddClip(Work("proxyA.mp4"), myUmidA);
             RelinkSession.WriteMxf(Original("other.mxf"), RelinkSession.NewUMID());
 
-            string[] shown = mySession.Invoke("RelinkSonyWAMedia", "Yes", "folder:" + myOriginals, "No", "OK");
+            string[] shown = mySession.Invoke("Tools.RelinkSonyWAMedia", "Yes", "folder:" + myOriginals, "No", "OK");
 
-            Assert.Equal(3, shown.Length);
-            Assert.EndsWith(LocalizedStrings.MessageBox_ContinueRelink, shown[1]);
-            Assert.Equal(LocalizedStrings.MessageBox_NoProxyMediaRelinked, shown[2]);
+            Assert.Equal(new[] {
+                Counted(LocalizedStrings.MessageBox_ProxyMediaInProject, 1) + LocalizedStrings.MessageBox_RelinkNow,
+                Counted(LocalizedStrings.MessageBox_ProxyMediaInProject, 1) + Counted(LocalizedStrings.MessageBox_ProxyMediaRelinked, 0)
+                    + LocalizedStrings.MessageBox_ContinueRelink,
+                LocalizedStrings.MessageBox_NoProxyMediaRelinked }, shown);
             Assert.Equal(new[] { Work("proxyA.mp4") }, mySession.TakeFiles());
             Assert.Equal(new[] { Work("proxyA.mp4") }, mySession.PoolFiles());
         }

@@ -102,7 +102,6 @@ namespace Tests.P011
                 display.Run(myEditor.DeviceHost.ProgressManager);
             } finally {
                 log.Close();
-                if (null != Environment.GetEnvironmentVariable("P011_DEBUG")) Console.WriteLine(File.ReadAllText(projectFile + ".log"));
             }
             return display.Outcome;
         }

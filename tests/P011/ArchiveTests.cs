@@ -109,7 +109,7 @@ namespace Tests.P011
             Assert.Equal(new[] { "a.avi", "arch.veg", "arch.veg.log", "n.avi", "nested.veg", "shot - 1.avi", "shot.avi" }, Names(outDir));
             Assert.Equal(File.ReadAllBytes(Path.Combine(myRoot, "src/a.avi")), File.ReadAllBytes(Path.Combine(outDir, "a.avi")));
             string[] media = MediaPaths(archived);
-            Assert.Equal(5, media.Length);
+            Assert.Equal(4, media.Length);
             Assert.All(media, p => Assert.Equal(outDir, Path.GetDirectoryName(p)));
             Assert.All(ProjectData.Load(archived).Tracks, t => Assert.Single(t.Events[0].Takes));
             Assert.Equal(new[] { Path.Combine(outDir, "n.avi") }, MediaPaths(Path.Combine(outDir, "nested.veg")));

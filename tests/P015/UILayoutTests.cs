@@ -29,24 +29,34 @@ namespace Tests.P015
 		[Fact]
 		public void MainControl_BuildsItsPanesSideBySide()
 		{
-			using (UIMainControl ui = new UIMainControl())
+			// Built (and disposed) as the designer does, without the controller a running host has.
+			bool wasRunning = MediaMgrController.NotInVisualStudioDesignMode;
+			MediaMgrController.NotInVisualStudioDesignMode = false;
+			try
 			{
-				ui.Size = new Size(900, 500);
-				ui.PerformLayout();
+				using (UIMainControl ui = new UIMainControl())
+				{
+					ui.Size = new Size(900, 500);
+					ui.PerformLayout();
 
-				Control left = Child(ui, "uiMainLeftControl1");
-				Control center = Child(ui, "uiMainCenterControl1");
-				Control right = Child(ui, "uiMainRightControl1");
-				Assert.True(left.Right <= center.Left && center.Right <= right.Left);
-				Assert.Equal(900, right.Right);
-				Assert.Equal(500, center.Height);
-				Assert.True(center.Width > 300);
+					Control left = Child(ui, "uiMainLeftControl1");
+					Control center = Child(ui, "uiMainCenterControl1");
+					Control right = Child(ui, "uiMainRightControl1");
+					Assert.True(left.Right <= center.Left && center.Right <= right.Left);
+					Assert.Equal(900, right.Right);
+					Assert.Equal(500, center.Height);
+					Assert.True(center.Width > 300);
 
-				// The status line sits at the bottom of the results pane, under the results.
-				Control results = Child(center, "uiSearchResultsControl1");
-				Control status = Child(center, "uiStatusControl1");
-				Assert.True(status.Top >= results.Bottom);
-				Assert.Equal(center.Height, status.Bottom);
+					// The status line sits at the bottom of the results pane, under the results.
+					Control results = Child(center, "uiSearchResultsControl1");
+					Control status = Child(center, "uiStatusControl1");
+					Assert.True(status.Top >= results.Bottom);
+					Assert.Equal(center.Height, status.Bottom);
+				}
+			}
+			finally
+			{
+				MediaMgrController.NotInVisualStudioDesignMode = wasRunning;
 			}
 		}
 

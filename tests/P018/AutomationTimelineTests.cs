@@ -11,6 +11,7 @@ namespace Tests.P018
     /// Keyframes on the automation timeline through its mouse and key handling. The timeline is
     /// 500x200: lanes start at x 144 and are 340 wide for 10 s, row 0 is y 22..42.
     /// </summary>
+    [Collection("P018 UI")]
     public class AutomationTimelineTests : IDisposable
     {
         class Timeline : AutomationTimeline
@@ -111,6 +112,24 @@ namespace Tests.P018
             Assert.Equal(new[] { "delete Opacity 6" }, log);
             Assert.Single(opacity.Keyframes);
             Assert.DoesNotContain(b, opacity.Keyframes);
+        }
+
+        [Fact]
+        public void Dragging_a_curve_point_up_commits_its_new_value()
+        {
+            KeyframePointDouble k = Key(5, 0.5);
+            double committed = -1;
+            timeline.OnDoubleKeyframeCommitted += (t, key, time, value) => committed = value;
+            timeline.CurrentViewMode = ViewMode.Curves;
+            timeline.SelectedParameters.Add(timeline.AllParameters[0]);
+            // the curves area is y 30..176 for values 0..1: 0.5 sits at y 103
+            timeline.Down(X(5), 103);
+            timeline.Move(X(5), 93);
+            timeline.Move(X(5), 67);
+            timeline.Up(X(5), 67);
+            Assert.Equal(0.5 + 36.0 / 146, k.Value, 6);
+            Assert.Equal(k.Value, committed);
+            Assert.Equal(5 * Second, k.TimeCode);
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Tests.P018
 {
+    [Collection("P018 UI")]
     public class ColorTests
     {
         static float[] Convert(ColorSpace from, ColorSpace to, float x, float y, float z)

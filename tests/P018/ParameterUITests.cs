@@ -13,6 +13,7 @@ namespace Tests.P018
     /// The effect manager's calls on the parameter UI (IParameterInterface), with the owner of
     /// the effect manager example (stubs/EffectManagerExample) recording the UI's callbacks.
     /// </summary>
+    [Collection("P018 UI")]
     public class ParameterUITests
     {
         static ParameterUI Define(EffectManager owner, out IParameterInterface p)

@@ -11,6 +11,7 @@ namespace Tests.P018
     /// The eyedropper's and the profiler's Windows calls, answered under Mono by the dll.config's
     /// replacements.
     /// </summary>
+    [Collection("P018 UI")]
     public class WindowsCallsTests
     {
         [Fact]
@@ -31,9 +32,8 @@ namespace Tests.P018
                 dropper.ColorPicked += (s, c) => picked = c;
                 dropper.EyedropperClosing += (s, e) => closed = true;
                 dropper.Show();
-                Application.DoEvents();
                 Assert.Equal(Screen.PrimaryScreen.Bounds.Size, dropper.Bounds.Size);
-                dropper.Hide();
+                // the message loop keeps running while it is up
                 for (int n = 0; n < 10; n++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
 
                 // a click without moving samples the single pixel under the pointer
@@ -59,5 +59,16 @@ namespace Tests.P018
             p.Mark("step");
             p.End();
         }
+    }
+}
+
+namespace Tests.P018
+{
+    /// <summary>
+    /// The part's tests make WinForms controls and fonts: they run one at a time, alone.
+    /// </summary>
+    [CollectionDefinition("P018 UI", DisableParallelization = true)]
+    public class P018UICollection
+    {
     }
 }

@@ -186,7 +186,7 @@ namespace Tests.P019
         public void Clone(out IStream ppstm) { throw new NotSupportedException(); }
     }
 
-    /// <summary>Makes folders laid out like a disc: DISCMETA.XML, INDEX.XML, Clip/, Sub/, Edit/, General/.</summary>
+    /// <summary>Makes folders laid out like a disc: DISCMETA.XML, INDEX.XML, MEDIAPRO.XML, Clip/, Sub/, Edit/, General/.</summary>
     public static class DiscMaker
     {
         public const string UmidPrefix = "060A2B34010101050101";
@@ -233,11 +233,14 @@ namespace Tests.P019
             File.WriteAllText(Path.Combine(root, "DISCMETA.XML"),
                 "<?xml version=\"1.0\"?><DiscMeta><ProavIdRef value=\"" + discId + "\"/><UserDiscId value=\"" + userDiscId + "\"/><MainTitle usAscii=\"Test disc\"/></DiscMeta>");
             StringBuilder index = new StringBuilder("<?xml version=\"1.0\"?><indexFile><clipTable>");
+            StringBuilder mediaPro = new StringBuilder("<?xml version=\"1.0\"?><MediaProfile><Contents>");
             for (int n = 1; n <= clips; n++)
             {
                 string name = string.Format("C{0:D4}", n);
                 index.AppendFormat("<clip clipId=\"{0}\" umid=\"{1}\" fps=\"29.97p\" aspectRatio=\"16:9\" dur=\"30\"><video type=\"DV25_411\"/><audio/><audio/><subStream umid=\"{2}\"/></clip>",
                     name, UmidTail(discId, n, false), UmidTail(discId, n, true));
+                mediaPro.AppendFormat("<Material uri=\"./Clip/{0}.MXF\" type=\"MXF\" umid=\"{1}\" fps=\"29.97p\" aspectRatio=\"16:9\" dur=\"30\" ch=\"2\" videoType=\"DV25_411\"><Proxy uri=\"./Sub/{0}S01.MXF\" umid=\"{2}\"/></Material>",
+                    name, UmidPrefix + UmidTail(discId, n, false), UmidPrefix + UmidTail(discId, n, true));
                 WriteMxf(Path.Combine(root, "Clip", name + ".MXF"), Umid(discId, n, false), 30, (byte)n);
                 WriteMxf(Path.Combine(root, "Sub", name + "S01.MXF"), Umid(discId, n, true), 8, (byte)(n + 100));
                 File.WriteAllText(Path.Combine(root, "Clip", name + "M01.XML"),
@@ -246,6 +249,8 @@ namespace Tests.P019
             }
             index.Append("</clipTable></indexFile>");
             File.WriteAllText(Path.Combine(root, "INDEX.XML"), index.ToString());
+            mediaPro.Append("</Contents></MediaProfile>");
+            File.WriteAllText(Path.Combine(root, "MEDIAPRO.XML"), mediaPro.ToString());
             return root;
         }
     }
@@ -264,6 +269,8 @@ namespace Tests.P019
             {
                 foreach (Form form in Application.OpenForms)
                 {
+                    if (Environment.GetEnvironmentVariable("P019_TRACE") != null)
+                        Console.WriteLine("open form: " + form.GetType().Name + " '" + form.Text + "' visible=" + form.Visible + " modal=" + form.Modal);
                     if (!form.Visible || !form.Modal) continue;
                     for (int i = 0; i < m_steps.Count; i++)
                     {
@@ -271,7 +278,9 @@ namespace Tests.P019
                         Action<Form> act = m_steps[i].Value;
                         m_steps.RemoveAt(i);
                         Seen.Add(form.GetType().Name + ": " + form.Text);
-                        act(form);
+                        // Answered after the tick returns, so dialogs the answer opens get answered too.
+                        Form target = form;
+                        target.BeginInvoke((MethodInvoker)delegate { act(target); });
                         return;
                     }
                 }
@@ -371,13 +380,16 @@ namespace Tests.P019
         }
 
         /// <summary>Creates and initializes the Controller as the editor did; with UI, opens its window.</summary>
-        public Controller Open(bool withUI = true, string discFolder = null)
+        public Controller Open(bool withUI = true, string discFolder = null, bool resetConfig = true)
         {
             Controller = new Controller();
-            Controller.Initialize(Path.Combine(Root, "user"), Path.Combine(Root, "common"), 1, true, 1033,
+            Controller.Initialize(Path.Combine(Root, "user"), Path.Combine(Root, "common"), 1, resetConfig, 1033,
                 DomainManager(), General, FileIO, ProgMan, Preview, out PreviewAdapter);
-            Controller.UIState.CaptureFolders.Folders = new List<WorkingDir> { new WorkingDir(CaptureFolder) };
-            Controller.UIState.CaptureFolders.ActiveIndex = 0;
+            if (resetConfig)
+            {
+                Controller.UIState.CaptureFolders.Folders = new List<WorkingDir> { new WorkingDir(CaptureFolder) };
+                Controller.UIState.CaptureFolders.ActiveIndex = 0;
+            }
             if (discFolder != null)
             {
                 Controller.UIState.DeviceSettings.Mode = XDCAMDevice.AccessMode.FileAccessMode;

@@ -12,12 +12,8 @@ namespace LorveNo
 {
     public partial class AEExporter : IExporter
     {
-        long videoFrameRate;
-
         XmlDocument doc;
-        XmlElement root;
         XmlElement eltRootProjectItem;
-        LogCallback log;
 
         void ExportTransitionItem(int trackEventIdx, TrackEvents trackEvents,
                                   Effect transition,

@@ -1769,6 +1769,30 @@ namespace LorveNo
             effect["param_delegate"] = new ParamDelegate(this.ExportSonyStarWipeParam);
         }
 
+        private void ExportSonyStarWipeParam(OFXParameter effectParam, Hashtable param, Hashtable effect, TrackEvent trackEvent)
+        {
+            // The star wipe goes out as the iris that the importer maps back to it.
+            effect["name"] = effect["id"] = "Diamond Iris";
+            switch (effectParam.Name)
+            {
+                case "Center":
+                    this.ExportCenterParam((OFXDouble2DParameter)effectParam, param);
+                    break;
+                case "BorderSize":
+                    this.ExportBorderSizeParam((OFXDoubleParameter)effectParam, param);
+                    break;
+                case "BorderColor":
+                    this.ExportBorderColorParam((OFXRGBParameter)effectParam, param);
+                    break;
+                case "Direction":
+                    if (((OFXChoiceParameter)effectParam).Value.Name == "Out")
+                    {
+                        effect["reverse"] = "TRUE";
+                    }
+                    break;
+            }
+        }
+
         private void ExportSonySlide(Hashtable effect)
         {
             effect["name"] = effect["id"] = "Slide";
@@ -1820,6 +1844,19 @@ namespace LorveNo
             effect["category"] = "Stretch";
             effect["wipecode"] = "1";
             effect["param_delegate"] = new ParamDelegate(this.ExportSonySqueezeParam);
+        }
+
+        private void ExportSonySqueezeParam(OFXParameter effectParam, Hashtable param, Hashtable effect, TrackEvent trackEvent)
+        {
+            switch (effectParam.Name)
+            {
+                case "BorderSize":
+                    this.ExportBorderSizeParam((OFXDoubleParameter)effectParam, param);
+                    break;
+                case "BorderColor":
+                    this.ExportBorderColorParam((OFXRGBParameter)effectParam, param);
+                    break;
+            }
         }
 
         private void ExportSonyClockWipe(Hashtable effect)

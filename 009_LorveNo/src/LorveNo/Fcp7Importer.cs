@@ -400,6 +400,62 @@ namespace LorveNo
             }
         }
 
+        private void SonyStarWipeParamDelegate(OFXEffect effect, XmlElement eltParam)
+        {
+            switch (eltParam["name"].InnerText)
+            {
+                case "Center":
+                    ImportCenterParameter((OFXDouble2DParameter)effect["Center"], eltParam);
+                    break;
+
+                case "Border":
+                    ((OFXDoubleParameter)effect["BorderSize"]).Value = double.Parse(eltParam["value"].InnerText) / 100.0;
+                    break;
+
+                case "Color":
+                    ImportColorParameter((OFXRGBParameter)effect["BorderColor"], eltParam);
+                    break;
+            }
+        }
+
+        private void SonySqueezeParamDelegate(OFXEffect effect, XmlElement eltParam)
+        {
+            switch (eltParam["name"].InnerText)
+            {
+                case "Border":
+                    ((OFXDoubleParameter)effect["BorderSize"]).Value = double.Parse(eltParam["value"].InnerText) / 100.0;
+                    break;
+
+                case "Color":
+                    ImportColorParameter((OFXRGBParameter)effect["BorderColor"], eltParam);
+                    break;
+            }
+        }
+
+        private void SonyPushParamDelegate(OFXEffect effect, XmlElement eltParam)
+        {
+            switch (eltParam["name"].InnerText)
+            {
+                case "Angle":
+                    // The exporter writes the four push directions as angles 0, 180, 270 and 90.
+                    int index = Array.IndexOf(new int[] { 0, 180, 270, 90 }, (int)double.Parse(eltParam["value"].InnerText));
+                    OFXChoiceParameter dirParam = (OFXChoiceParameter)effect["Direction"];
+                    if (index >= 0)
+                    {
+                        dirParam.Value = dirParam.Choices[index];
+                    }
+                    break;
+
+                case "Border":
+                    ((OFXDoubleParameter)effect["BorderSize"]).Value = double.Parse(eltParam["value"].InnerText) / 10.0;
+                    break;
+
+                case "Color":
+                    ImportColorParameter((OFXRGBParameter)effect["BorderColor"], eltParam);
+                    break;
+            }
+        }
+
         private void SonySplitParamDelegate(OFXEffect effect, XmlElement eltParam)
         {
             switch (eltParam["name"].InnerText)

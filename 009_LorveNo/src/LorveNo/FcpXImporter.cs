@@ -512,7 +512,7 @@ namespace LorveNo {
         }
 
         private string ChooseNestedProjectFileName(string nestedProjectName) {
-            string projectDir = Path.GetDirectoryName(inputFileName) + "\\";
+            string projectDir = Path.GetDirectoryName(inputFileName) + Path.DirectorySeparatorChar;
             // Invalid file name characters become '_' and a numeric suffix avoids overwriting
             // existing files, e.g. "Clip0.veg", then "Clip1.veg".
             string nestedProjectFile = projectDir + (nestedProjectName != null ? ToFileNamePart(nestedProjectName) : "tmp");

@@ -191,7 +191,7 @@ namespace LorveNo
                             evt.Channels = (i == 0 ? ChannelRemapping.MuteRight : ChannelRemapping.MuteLeft);
                         }
 
-                        string renderedFilePath = Path.GetDirectoryName(mediaFilePath) + @"\"
+                        string renderedFilePath = Path.GetDirectoryName(mediaFilePath) + Path.DirectorySeparatorChar
                                                   + Path.GetFileNameWithoutExtension(mediaFilePath) + i + ".aif";
                         RenderStatus status = newProject.Render(renderedFilePath, renderTemplate,
                             ProjectTimecode.FromFrames(newProject, 0), ProjectTimecode.FromFrames(

@@ -526,8 +526,8 @@ namespace LorveNo
 				Title = "Export projects",
 				Step = new ExportAllProjects(choices, (string outputFile, Project project) =>
 				{
-					// The delegate owns the project and disposes it once the export finishes.
-					using (project)
+					// The export step disposes the project after its undo block, so the delegate
+					// leaves it open.
 					{
 						UndoBlockFactory factory = new UndoBlockFactory(project, undoBlockName);
 						ProjectLogIgnored(project);
@@ -576,7 +576,7 @@ namespace LorveNo
 
 			// Media is archived next to the output file, into a .veg file with the same base name.
 			if (!project.ArchiveProject(
-				Path.GetDirectoryName(outputFile) + @"\" + Path.GetFileNameWithoutExtension(outputFile) + ".veg",
+				Path.GetDirectoryName(outputFile) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(outputFile) + ".veg",
 				flags))
 			{
 				throw new Exception(ExportRes.ErrorFailedToExportMedia);

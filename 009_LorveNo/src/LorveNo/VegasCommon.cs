@@ -87,7 +87,7 @@ namespace LorveNo
 
 		public static bool IsMovFile( string filePath )
 		{
-            int res = IsMovFile( filePath.ToCharArray() );
+            int res = IsMovFile( (filePath + "\0").ToCharArray() );
 			return res == 1;
 		}
 
@@ -100,7 +100,7 @@ namespace LorveNo
 		{
             // The native helper fills channels with one count per source track and returns the
             // track count, or -1 when it finds no track information.
-            int audioChannelCount = GetTrackChannels( audioStream.Parent.FilePath.ToCharArray(), channels );
+            int audioChannelCount = GetTrackChannels( (audioStream.Parent.FilePath + "\0").ToCharArray(), channels );
 
 			// For older xdcam Mxf files, the track information is absent
             if (-1 == audioChannelCount && Path.GetExtension(audioStream.Parent.FilePath).ToLower() == ".mxf")
@@ -132,12 +132,12 @@ namespace LorveNo
 		{
 			int audioTrackIndex = -1;
 
-            char[] pathChars = trackEvent.ActiveTake.MediaPath.ToCharArray();
+            char[] pathChars = (trackEvent.ActiveTake.MediaPath + "\0").ToCharArray();
             // A subclip's own media path is not used for the lookup; the channel layout comes from
             // its parent file.
             if (trackEvent.ActiveTake.Media.IsSubclip())
             {
-				pathChars = ((Subclip)trackEvent.ActiveTake.Media).ParentMedia.FilePath.ToCharArray();
+				pathChars = (((Subclip)trackEvent.ActiveTake.Media).ParentMedia.FilePath + "\0").ToCharArray();
             }
 
             // Room for 20 source tracks; the helper writes into this array.

@@ -705,7 +705,10 @@ namespace Sony.RaldaVo.Tools
         {
             Default = 1,
             IncludeNetwork = 1, //Default for now
-            NoNewFolderButtonOnXP = 2
+            NoNewFolderButtonOnXP = 2,
+            ReturnOnlyFileSystemDirectories = 4,
+            DontGoBelowDomain = 8,
+            IncludeFiles = 16
         }
 
 

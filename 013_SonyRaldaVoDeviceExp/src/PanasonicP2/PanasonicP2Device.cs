@@ -36,12 +36,12 @@ namespace Sony.RaldaVo.DeviceExp.PanasonicP2
 		/// </summary>
 		public bool CanHandleMedia(string rootPath)
 		{
-			string basePath = Path.Combine( rootPath, BasePath );
-			string videoPath = Path.Combine(basePath, VideoDirectory);
-			string metaDataPath = Path.Combine(basePath, MetaDataDirectory);
-			string audioPath = Path.Combine(basePath, AudioDirectory);
+			string basePath = DevicePath.Combine( rootPath, BasePath );
+			string videoPath = DevicePath.Combine(basePath, VideoDirectory);
+			string metaDataPath = DevicePath.Combine(basePath, MetaDataDirectory);
+			string audioPath = DevicePath.Combine(basePath, AudioDirectory);
 
-			return (Directory.Exists(videoPath) && Directory.Exists(metaDataPath) && Directory.Exists(audioPath));
+			return (DevicePath.DirectoryExists(videoPath) && DevicePath.DirectoryExists(metaDataPath) && DevicePath.DirectoryExists(audioPath));
 		}
 
 		/// <summary>
@@ -52,13 +52,13 @@ namespace Sony.RaldaVo.DeviceExp.PanasonicP2
 		/// </summary>
 		private DeviceClip AddDeviceClipInfo(DeviceStorage storage, string metadatafilename)
 		{
-			string basePath = Path.Combine(storage.RootPath, BasePath);
-			string videoPath = Path.Combine(basePath, VideoDirectory);
-			string metaDataPath = Path.Combine(basePath, MetaDataDirectory);
-			string audioPath = Path.Combine(basePath, AudioDirectory);
+			string basePath = DevicePath.Combine(storage.RootPath, BasePath);
+			string videoPath = DevicePath.Combine(basePath, VideoDirectory);
+			string metaDataPath = DevicePath.Combine(basePath, MetaDataDirectory);
+			string audioPath = DevicePath.Combine(basePath, AudioDirectory);
 
 			string filename = Path.GetFileNameWithoutExtension(metadatafilename);
-			string videoFile = Path.Combine(videoPath, filename + VideoExtension);
+			string videoFile = DevicePath.Combine(videoPath, filename + VideoExtension);
 
 			FileInfo info = new FileInfo(videoFile);
 
@@ -77,13 +77,13 @@ namespace Sony.RaldaVo.DeviceExp.PanasonicP2
 			// name01.MXF. The search stops at the first missing number.
 			int i = 0;
 
-			string audioFile = Path.Combine(audioPath, string.Format("{0}{1:00}{2}", filename, i, AudioExtension));
-			while (File.Exists(audioFile))
+			string audioFile = DevicePath.Combine(audioPath, string.Format("{0}{1:00}{2}", filename, i, AudioExtension));
+			while (DevicePath.FileExists(audioFile))
 			{
 				clip.AddAuxFile(audioFile, string.Format("{0}\\{1}\\{2}\\{3}", filetimecode, BasePath, AudioDirectory,
 														 Path.GetFileName(audioFile)));
 				i++;
-				audioFile = Path.Combine(audioPath, string.Format("{0}{1:00}{2}", filename, i, AudioExtension));
+				audioFile = DevicePath.Combine(audioPath, string.Format("{0}{1:00}{2}", filename, i, AudioExtension));
 			}
 
 			clip.RecordTime = info.LastWriteTime;
@@ -94,12 +94,12 @@ namespace Sony.RaldaVo.DeviceExp.PanasonicP2
 			clip.Name = filename;
 			clip.FileSize = info.Length;
 			clip.LocalFileName = string.Format("{0}\\{1}\\{2}\\{3}", filetimecode, BasePath, VideoDirectory, Path.GetFileName(videoFile));
-			clip.LocalFilePath = Path.Combine(storage.CapturePath, clip.LocalFileName);
+			clip.LocalFilePath = DevicePath.Combine(storage.CapturePath, clip.LocalFileName);
 			clip.Status = DeviceClip.StatusFlags.OnDevice;
 			clip.AspectRatio = DeviceClip.AspectRatioEnum.AR16x9;
 
 
-			if (File.Exists(clip.LocalFilePath))
+			if (DevicePath.FileExists(clip.LocalFilePath))
 			{
 				clip.Status |= DeviceClip.StatusFlags.Imported;
 			}
@@ -154,13 +154,13 @@ namespace Sony.RaldaVo.DeviceExp.PanasonicP2
 			storage.Name = string.Format(resource.GetString("deviceNamePanasonicP2"), storage.RootPath);
 			storage.ID = storage.RootPath.GetHashCode().ToString("X8");
 
-			string basePath = Path.Combine( storage.RootPath, BasePath );
-			string videoPath = Path.Combine(basePath, VideoDirectory);
-			string metaDataPath = Path.Combine(basePath, MetaDataDirectory);
-			string audioPath = Path.Combine(basePath, AudioDirectory);
+			string basePath = DevicePath.Combine( storage.RootPath, BasePath );
+			string videoPath = DevicePath.Combine(basePath, VideoDirectory);
+			string metaDataPath = DevicePath.Combine(basePath, MetaDataDirectory);
+			string audioPath = DevicePath.Combine(basePath, AudioDirectory);
 
 			// Includes subfolders of CLIP. Any exception reaches the caller.
-			string[] metaDataFiles = Directory.GetFiles(metaDataPath, MetaDataPattern, SearchOption.AllDirectories);
+			string[] metaDataFiles = DevicePath.GetFiles(metaDataPath, MetaDataPattern, SearchOption.AllDirectories);
 			foreach (string file in metaDataFiles)
 			{
 				AddDeviceClipInfo(storage, file);

@@ -59,8 +59,8 @@ namespace Sony.RaldaVo.DeviceExp.XDCAMEX
 
             foreach (string path in BasePaths)
             {
-                string TestPath = Path.Combine(rootPath, path);
-                if (Directory.Exists(TestPath))
+                string TestPath = DevicePath.Combine(rootPath, path);
+                if (DevicePath.DirectoryExists(TestPath))
                 {
                     BasePath = TestPath;
                     break;
@@ -114,12 +114,12 @@ namespace Sony.RaldaVo.DeviceExp.XDCAMEX
                     currentClip.RecordTime.Year, currentClip.RecordTime.Month, currentClip.RecordTime.Day,
                     currentClip.RecordTime.Hour, currentClip.RecordTime.Minute, currentClip.RecordTime.Second,
                     Path.GetExtension(file));
-            currentClip.LocalFilePath = Path.Combine(storage.CapturePath, currentClip.LocalFileName);
+            currentClip.LocalFilePath = DevicePath.Combine(storage.CapturePath, currentClip.LocalFileName);
             currentClip.Status = DeviceClip.StatusFlags.OnDevice;
             currentClip.AspectRatio = DeviceClip.AspectRatioEnum.AR16x9;
 
             // Imported only when a local file with exactly this name exists in the capture folder.
-            if (File.Exists(currentClip.LocalFilePath))
+            if (DevicePath.FileExists(currentClip.LocalFilePath))
             {
                 currentClip.Status |= DeviceClip.StatusFlags.Imported;
             }
@@ -142,7 +142,7 @@ namespace Sony.RaldaVo.DeviceExp.XDCAMEX
 
             string BasePath = GetBaseDirectory(storage.RootPath);
 
-            string[] files = Directory.GetFiles(Path.Combine(BasePath, StreamDirectory), StreamPattern, SearchOption.AllDirectories);
+            string[] files = DevicePath.GetFiles(DevicePath.Combine(BasePath, StreamDirectory), StreamPattern, SearchOption.AllDirectories);
             foreach (string file in files)
             {
                 DeviceClip currentClip = AddDeviceClipInfo(storage, file);
@@ -185,7 +185,7 @@ namespace Sony.RaldaVo.DeviceExp.XDCAMEX
             string BasePath = GetBaseDirectory(storage.RootPath);
 
             // Use a xml stream to make sure no one else can modify the XML...
-            string indexFile = System.IO.Path.Combine(BasePath, IndexFileName);
+            string indexFile = DevicePath.Combine(BasePath, IndexFileName);
             try
             {
                 // FileShare.Read lets other readers open the index while it is parsed but refuses
@@ -256,7 +256,7 @@ namespace Sony.RaldaVo.DeviceExp.XDCAMEX
                             string type = reader.GetAttribute("type");
                             if (type.ToLower() == "mp4")
                             {
-                                string file = System.IO.Path.Combine(baseDirectory, uri);
+                                string file = DevicePath.Combine(baseDirectory, uri);
                                 DeviceClip currentClip2 = AddDeviceClipInfo(storage, file);
                                 currentClip = currentClip2;
                                 ParseFrameRateAndFrameType(currentClip2, fps);
@@ -311,7 +311,7 @@ namespace Sony.RaldaVo.DeviceExp.XDCAMEX
                             // base directory as given.
                             if (relType.ToLower() == "xml")
                             {
-                                string relFile = System.IO.Path.Combine(baseDirectory, relUri);
+                                string relFile = DevicePath.Combine(baseDirectory, relUri);
                                 if (currentClip != null)
                                 {
                                     string localFileNamePrefix = System.IO.Path.GetFileNameWithoutExtension(currentClip.LocalFileName);

@@ -4,9 +4,13 @@ using System.Reflection;
 
 namespace Sony.RaldaVo.MediaMgr.DataAccess
 {
+	using ValueType = Sony.RaldaVo.MediaMgr.ValueType;
+
 	/// <summary>
 	/// Builds persistent objects from the current row of a reader. Every mapped class loads
-	/// itself through its public constructor taking an IDataReader.
+	/// itself through its public constructor taking an IDataReader. A Property row also carries
+	/// its value in the value column of its type (valueString, valueBool...), named by the
+	/// valueType column that PropertyDbCommandFactory's selects join in; tags have no value.
 	/// </summary>
 	public class DbObjectFactory
 	{
@@ -29,14 +33,37 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 			if ( ci == null )
 				throw new DataAccessException( "Class " + objectType.FullName + " has no IDataReader constructor." );
 
+			object obj;
 			try
 			{
-				return ci.Invoke( new object[] { reader } );
+				obj = ci.Invoke( new object[] { reader } );
 			}
 			catch ( TargetInvocationException tie )
 			{
 				throw new DataAccessException( "Could not load " + objectType.FullName + " from the database.", tie.InnerException );
 			}
+
+			Property prop = obj as Property;
+			if ( prop != null && HasColumn( reader, "valueType" ) )
+			{
+				ValueType vt = ( ValueType )Convert.ToInt32( reader[ "valueType" ] );
+				if ( vt != ValueType.Tag )
+				{
+					object val = reader[ PropertyDbCommandFactory.GetPropertyColumnNameForValueType( vt ) ];
+					prop.Value = ( val is DBNull ) ? null : val;
+				}
+			}
+			return obj;
+		}
+
+		private static bool HasColumn( IDataReader reader, string name )
+		{
+			for ( int i = 0; i < reader.FieldCount; i++ )
+			{
+				if ( String.Compare( reader.GetName( i ), name, true ) == 0 )
+					return true;
+			}
+			return false;
 		}
 	}
 }

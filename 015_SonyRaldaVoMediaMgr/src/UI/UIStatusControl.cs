@@ -32,7 +32,6 @@ namespace Sony.RaldaVo.MediaMgr.UI
 			this.labelLeft.Dock = DockStyle.Fill;
 			this.labelLeft.Name = "labelLeft";
 			this.labelLeft.TextAlign = ContentAlignment.MiddleLeft;
-			this.linkLabelRight.AutoSize = true;
 			this.linkLabelRight.Dock = DockStyle.Right;
 			this.linkLabelRight.Name = "linkLabelRight";
 			this.linkLabelRight.TextAlign = ContentAlignment.MiddleRight;
@@ -72,6 +71,8 @@ namespace Sony.RaldaVo.MediaMgr.UI
 			m_linkCookie = linkCookie;
 			m_linkHandler = handler;
 			linkLabelRight.Text = text;
+			// The right part is as wide as its text; the left part gets the rest.
+			linkLabelRight.Width = TextRenderer.MeasureText(text, linkLabelRight.Font).Width + 4;
 			linkLabelRight.LinkArea = new LinkArea(linkStart, (handler != null) ? linkLength : 0);
 		}
 

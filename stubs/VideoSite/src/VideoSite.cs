@@ -4,7 +4,7 @@
 // account comes from the command line; there is no real authentication. It listens on 127.0.0.1
 // only and checks what it receives, answering errors in the site's own formats.
 //
-//   mono VideoSite.exe -port N -user NAME -password PW [-captchaAfter K]
+//   mono VideoSite.exe -port N -user NAME -password PW [-captchaAfter K] [-maxUploads M]
 //
 // Besides the API: GET /feeds/api/users/default/uploads lists the entries received (what a test
 // reads back), GET /log lists the requests seen.
@@ -47,6 +47,7 @@ namespace VideoSite
         readonly string myUser;
         readonly string myPassword;
         readonly int myCaptchaAfter;
+        readonly int myMaxUploads;
         readonly string myBase;
         readonly HttpListener myListener = new HttpListener();
         readonly Dictionary<string, string> myTokens = new Dictionary<string, string>();
@@ -56,8 +57,9 @@ namespace VideoSite
         bool myLocked;
         int myNextID = 1;
 
-        public Site(int port, string user, string password, int captchaAfter)
+        public Site(int port, string user, string password, int captchaAfter, int maxUploads)
         {
+            myMaxUploads = maxUploads;
             myUser = user;
             myPassword = password;
             myCaptchaAfter = captchaAfter;
@@ -67,7 +69,7 @@ namespace VideoSite
 
         public static int Main(string[] args)
         {
-            int port = 0, captchaAfter = 3;
+            int port = 0, captchaAfter = 3, maxUploads = int.MaxValue;
             string user = null, password = null;
             for (int i = 0; i + 1 < args.Length; i += 2) {
                 switch (args[i].ToLowerInvariant()) {
@@ -75,13 +77,14 @@ namespace VideoSite
                 case "-user": user = args[i + 1]; break;
                 case "-password": password = args[i + 1]; break;
                 case "-captchaafter": captchaAfter = int.Parse(args[i + 1]); break;
+                case "-maxuploads": maxUploads = int.Parse(args[i + 1]); break;
                 }
             }
             if (0 >= port || null == user || null == password) {
-                Console.Error.WriteLine("usage: VideoSite.exe -port N -user NAME -password PW [-captchaAfter K]");
+                Console.Error.WriteLine("usage: VideoSite.exe -port N -user NAME -password PW [-captchaAfter K] [-maxUploads M]");
                 return 2;
             }
-            Site site = new Site(port, user, password, captchaAfter);
+            Site site = new Site(port, user, password, captchaAfter, maxUploads);
             site.myListener.Start();
             Console.WriteLine("listening on {0}/", site.myBase);
             Console.Out.Flush();
@@ -103,13 +106,15 @@ namespace VideoSite
             HttpListenerResponse resp = context.Response;
             string path = req.Url.AbsolutePath;
             int status;
+            string failure = "";
             try {
                 lock (this)
                     status = Dispatch(req, resp, path);
             } catch (Exception e) {
+                failure = " (" + e.Message + ")";
                 status = Send(resp, 500, "text/plain", e.Message);
             }
-            string line = string.Format("{0} {1} -> {2}", req.HttpMethod, path, status);
+            string line = string.Format("{0} {1} -> {2}{3}", req.HttpMethod, path, status, failure);
             lock (myLog)
                 myLog.Add(line);
             Console.WriteLine(line);
@@ -160,7 +165,7 @@ namespace VideoSite
             for (int i = 0; i < theCategories.GetLength(0); i++)
                 sb.AppendFormat("<atom:category term='{0}' label='{1}' xml:lang='en-US'><yt:assignable/></atom:category>",
                     theCategories[i, 0], WebUtility.HtmlEncode(theCategories[i, 1]));
-            sb.Append("<atom:category term='Trailers' label='Trailers' xml:lang='en-US'><yt:deprecated/></atom:category>");
+            sb.Append("<atom:category term='Trailers' label='Trailers' xml:lang='en-US'><yt:assignable/><yt:deprecated/></atom:category>");
             sb.Append("<atom:category term='Shows' label='Shows' xml:lang='en-US'/>");
             sb.Append("</app:categories>");
             return sb.ToString();
@@ -233,6 +238,8 @@ namespace VideoSite
                 return Error(resp, 400, "yt:validation", "required", "Slug");
 
             byte[] body = ReadAll(req.InputStream);
+            if (myEntries.Count >= myMaxUploads)
+                return Error(resp, 403, "yt:quota", "too_many_entries", "uploads");
             List<KeyValuePair<Dictionary<string, string>, byte[]>> parts = ParseMultipart(body, boundary);
             if (2 != parts.Count)
                 return Error(resp, 400, "yt:validation", "invalid_format", "multipart");
@@ -342,7 +349,7 @@ namespace VideoSite
                 entry.Private = null != doc.SelectSingleNode("/atom:entry/media:group/yt:private", ns);
             }
             bool incomplete = false;
-            foreach (XmlNode n in doc.SelectNodes("/atom:entry/media:group/*"))
+            foreach (XmlNode n in doc.SelectNodes("/atom:entry/media:group/*", ns))
                 if ("incomplete" == n.LocalName) incomplete = true;
             entry.Incomplete = incomplete;
             return 0;

@@ -9,7 +9,7 @@ namespace ProjectInterchange.Resources.Fcp7Export {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Fcp7ExportRes {
+    public class Fcp7ExportRes {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -23,7 +23,7 @@ namespace ProjectInterchange.Resources.Fcp7Export {
         ///   Returns the cached ResourceManager instance used by this class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Resources.ResourceManager ResourceManager {
+        public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("ProjectInterchange.Resources.Fcp7Export.Fcp7ExportRes", typeof(Fcp7ExportRes).Assembly);
@@ -38,7 +38,7 @@ namespace ProjectInterchange.Resources.Fcp7Export {
         ///   resource lookups using this strongly typed resource class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture {
+        public static global::System.Globalization.CultureInfo Culture {
             get {
                 return resourceCulture;
             }
@@ -47,163 +47,163 @@ namespace ProjectInterchange.Resources.Fcp7Export {
             }
         }
         
-        internal static string ErrorNoBinElement {
+        public static string ErrorNoBinElement {
             get {
                 return ResourceManager.GetString("ErrorNoBinElement", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventCropAfterRotate {
+        public static string IgnoreLogEventCropAfterRotate {
             get {
                 return ResourceManager.GetString("IgnoreLogEventCropAfterRotate", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventCropAfterScale {
+        public static string IgnoreLogEventCropAfterScale {
             get {
                 return ResourceManager.GetString("IgnoreLogEventCropAfterScale", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventCrossEffectApplyTo {
+        public static string IgnoreLogEventCrossEffectApplyTo {
             get {
                 return ResourceManager.GetString("IgnoreLogEventCrossEffectApplyTo", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventCrossEffectCenter {
+        public static string IgnoreLogEventCrossEffectCenter {
             get {
                 return ResourceManager.GetString("IgnoreLogEventCrossEffectCenter", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventCrossEffectFadeRange {
+        public static string IgnoreLogEventCrossEffectFadeRange {
             get {
                 return ResourceManager.GetString("IgnoreLogEventCrossEffectFadeRange", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventCrossEffectValue {
+        public static string IgnoreLogEventCrossEffectValue {
             get {
                 return ResourceManager.GetString("IgnoreLogEventCrossEffectValue", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventDissolveType {
+        public static string IgnoreLogEventDissolveType {
             get {
                 return ResourceManager.GetString("IgnoreLogEventDissolveType", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventNegativeScale {
+        public static string IgnoreLogEventNegativeScale {
             get {
                 return ResourceManager.GetString("IgnoreLogEventNegativeScale", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventPanCropMixed {
+        public static string IgnoreLogEventPanCropMixed {
             get {
                 return ResourceManager.GetString("IgnoreLogEventPanCropMixed", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventPushOffBorder {
+        public static string IgnoreLogEventPushOffBorder {
             get {
                 return ResourceManager.GetString("IgnoreLogEventPushOffBorder", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventRotateAfterCrop {
+        public static string IgnoreLogEventRotateAfterCrop {
             get {
                 return ResourceManager.GetString("IgnoreLogEventRotateAfterCrop", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventRotateAfterScale {
+        public static string IgnoreLogEventRotateAfterScale {
             get {
                 return ResourceManager.GetString("IgnoreLogEventRotateAfterScale", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventScaleAfterCrop {
+        public static string IgnoreLogEventScaleAfterCrop {
             get {
                 return ResourceManager.GetString("IgnoreLogEventScaleAfterCrop", resourceCulture);
             }
         }
 
-        internal static string IgnoreLogEventScaleAfterRotate {
+        public static string IgnoreLogEventScaleAfterRotate {
             get {
                 return ResourceManager.GetString("IgnoreLogEventScaleAfterRotate", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventSqueezePrevImage {
+        public static string IgnoreLogEventSqueezePrevImage {
             get {
                 return ResourceManager.GetString("IgnoreLogEventSqueezePrevImage", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventSqueezeStartValues {
+        public static string IgnoreLogEventSqueezeStartValues {
             get {
                 return ResourceManager.GetString("IgnoreLogEventSqueezeStartValues", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventStarWipeNoAngle {
+        public static string IgnoreLogEventStarWipeNoAngle {
             get {
                 return ResourceManager.GetString("IgnoreLogEventStarWipeNoAngle", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventStarWipeNoCycles {
+        public static string IgnoreLogEventStarWipeNoCycles {
             get {
                 return ResourceManager.GetString("IgnoreLogEventStarWipeNoCycles", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventTakes {
+        public static string IgnoreLogEventTakes {
             get {
                 return ResourceManager.GetString("IgnoreLogEventTakes", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventTransitionEffect {
+        public static string IgnoreLogEventTransitionEffect {
             get {
                 return ResourceManager.GetString("IgnoreLogEventTransitionEffect", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogEventUnknownEffect {
+        public static string IgnoreLogEventUnknownEffect {
             get {
                 return ResourceManager.GetString("IgnoreLogEventUnknownEffect", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogTrackMuteEnvelope {
+        public static string IgnoreLogTrackMuteEnvelope {
             get {
                 return ResourceManager.GetString("IgnoreLogTrackMuteEnvelope", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogTrackSolo {
+        public static string IgnoreLogTrackSolo {
             get {
                 return ResourceManager.GetString("IgnoreLogTrackSolo", resourceCulture);
             }
         }
         
-        internal static string IgnoreLogTrackSurroundPan {
+        public static string IgnoreLogTrackSurroundPan {
             get {
                 return ResourceManager.GetString("IgnoreLogTrackSurroundPan", resourceCulture);
             }
         }
         
-        internal static string WarningLogNoCodec {
+        public static string WarningLogNoCodec {
             get {
                 return ResourceManager.GetString("WarningLogNoCodec", resourceCulture);
             }
         }
         
-        internal static string WarningLogVolume {
+        public static string WarningLogVolume {
             get {
                 return ResourceManager.GetString("WarningLogVolume", resourceCulture);
             }

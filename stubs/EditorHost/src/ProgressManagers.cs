@@ -1,0 +1,86 @@
+// Stands in for the native editor's progress managers: the one that runs the object model's
+// ProgressWorker and the capture workers (IVegasCOM.QueueProgmanEvent, the device host of the
+// simulated deck) and the one the explorer parts use (part 012's IProgManHost: the host calls the
+// worker's DoWorkWrapper on its own thread and answers status polls).
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Sony.RaldaVo.Kernel;
+using SimulatedDeck;
+
+namespace EditorHost
+{
+    public class HostProgressManager : SimulatedProgressManager
+    {
+        public HostProgressManager(SimulatedDeviceHost host) : base(host) { }
+
+        /// <summary>Cancels the running worker (IVegasCOM.CancelProgMan).</summary>
+        public void Cancel() { myCanceled = true; }
+    }
+
+    /// <summary>The editor's services for device code and its queued workers.</summary>
+    public class EditorDeviceHost : SimulatedDeviceHost
+    {
+        public EditorDeviceHost()
+        {
+            myProgressManager = new HostProgressManager(this);
+        }
+
+        public HostProgressManager HostProgressManager { get { return (HostProgressManager)myProgressManager; } }
+    }
+
+    public class ProgManHost : HostObject, IProgManHost, IProgManHostStatus
+    {
+        readonly Editor myEditor;
+        readonly Dictionary<IProgManWorker, bool> myCancel = new Dictionary<IProgManWorker, bool>();
+
+        public ProgManHost(Editor editor)
+        {
+            myEditor = editor;
+        }
+
+        public int LastPercent;
+        public string LastDescription;
+
+        public void StartWorker(IProgManWorker worker)
+        {
+            lock (myCancel)
+                myCancel[worker] = false;
+            Thread t = new Thread(delegate() {
+                try {
+                    worker.DoWorkWrapper();
+                } catch (Exception e) {
+                    myEditor.Write("worker failed: {0}", e.Message);
+                } finally {
+                    lock (myCancel)
+                        myCancel.Remove(worker);
+                }
+            });
+            t.IsBackground = true;
+            t.Name = "ProgManHost worker";
+            t.Start();
+        }
+
+        public void RequestCancel(IProgManWorker worker)
+        {
+            lock (myCancel)
+                if (myCancel.ContainsKey(worker)) myCancel[worker] = true;
+            worker.RequestCancel();
+        }
+
+        public bool IsCancelRequested(IProgManWorker worker)
+        {
+            bool cancel;
+            lock (myCancel)
+                return myCancel.TryGetValue(worker, out cancel) && cancel;
+        }
+
+        public void UpdateProgress(IProgManWorker worker, int percentageDone, string description)
+        {
+            LastPercent = percentageDone;
+            LastDescription = description;
+            if (null != myEditor.MainForm)
+                myEditor.MainForm.ShowProgress(percentageDone, description);
+        }
+    }
+}
