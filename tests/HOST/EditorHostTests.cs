@@ -177,6 +177,15 @@ public class EntryPoint {
         }
 
         [Fact]
+        public void Capture_dock_window_opened_by_the_editor_loads_its_device()
+        {
+            using (HostDomain d = new HostDomain()) {
+                d.Session.Start(HostDomain.NewAppData(), false);
+                Assert.True(d.Session.OpenCaptureLoadsTheDeck());
+            }
+        }
+
+        [Fact]
         public void Host_events_reach_subscribers_and_a_render_writes_the_events_and_reports_status()
         {
             string appData = HostDomain.NewAppData();

@@ -201,6 +201,21 @@ public class EmptyModule : ICustomCommandModule {
         public bool NewProject() { return Vegas.NewProject(false, false); }
         public bool OpenProject(string path) { return Vegas.OpenProject(path); }
 
+        /// <summary>Opens the capture dock window as -DOCKVIEW does; true once its panel has loaded the deck.</summary>
+        public bool OpenCaptureLoadsTheDeck()
+        {
+            myEditor.DomainManager.LoadDockView("Sony.Vegas.CaptureDockWnd");
+            object controller;
+            myEditor.VegasCOM.GetVideoDeviceController(out controller);
+            SimulatedDeck.SimulatedDevice deck = ((SimulatedDeck.SimulatedDeviceController)controller).Devices[0];
+            DateTime until = DateTime.Now.AddSeconds(20);
+            while (!deck.IsLoaded && DateTime.Now < until) {
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            return deck.IsLoaded;
+        }
+
         /// <summary>The open dock windows with where they are ("name style x,y,w,h").</summary>
         public string[] DockWindows()
         {

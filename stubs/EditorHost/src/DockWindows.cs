@@ -79,6 +79,12 @@ namespace EditorHost
                 w.Container.Controls.Add(c);
             }
             view.InvokeCreateControl();
+            // The editor tells a dock view when focus enters and leaves its window, and a window
+            // just opened takes the focus.
+            w.Container.Enter += delegate { view.SetFocus(); };
+            w.Container.Leave += delegate { view.KillFocus(); };
+            w.Container.Select();
+            view.SetFocus();
             myEditor.Write("dock window {0} opened ({1})", view.InstanceName, displayName);
             return w;
         }
