@@ -5,6 +5,7 @@ namespace Sony.RaldaVo.MediaMgr
 	/// <summary>
 	/// Root of this application's errors; catching it also catches every data-layer error.
 	/// </summary>
+	[System.Serializable]
 	public class MediaMgrException : ApplicationException 
 	{
 		public MediaMgrException() {}

@@ -126,6 +126,8 @@ namespace Tests.P009
                 default: importer = new AafImporter(); break;
             }
             myVegas.NewProject(false, false);
+            // Files the exported document names without a folder are found beside it.
+            Directory.SetCurrentDirectory(Path.GetDirectoryName(file));
             List<string> log = new List<string>();
             UndoBlock undo = new UndoBlock(myVegas.Project, "import");
             try {

@@ -210,5 +210,20 @@ namespace Tests.P013
             Assert.Contains(EditorHost.Editor.Current.Project.Media, m => m.Path == stem + "-2.VOB");
             Assert.Equal(DeviceClip.StatusFlags.Imported, title.Status & DeviceClip.StatusFlags.Imported);
         }
+    
+        [Fact]
+        public void ClipGoneFromTheCardIsNotMarkedImported()
+        {
+            DeviceStorage card = h.AddAndSelect(DeviceMaker.XdcamEx(h.Folder("card"), "431_0001_01", "431_0002_01"));
+            File.Delete(card.ClipList[0].FilePath);
+
+            h.Click("toolBarButtonImport");
+            DeviceHarness.Pump(() => h.Controller.GetActiveWorker() == null);
+
+            Assert.False(File.Exists(card.ClipList[0].LocalFilePath));
+            Assert.Equal(DeviceClip.StatusFlags.OnDevice, card.ClipList[0].Status);
+            Assert.DoesNotContain(EditorHost.Editor.Current.Project.Media, m => m.Path == card.ClipList[0].LocalFilePath);
+            Assert.True(File.Exists(card.ClipList[1].LocalFilePath));
+        }
     }
 }

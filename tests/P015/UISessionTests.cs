@@ -72,6 +72,7 @@ namespace Tests.P015
 		public void ResultViews_ShowTheFoundItems_AndKeepTheSelection()
 		{
 			IItem a = NewItem("View A"), b = NewItem("View B"), c = NewItem("View C");
+			m_fx.Controller.WaitForWorkerQueueToEmpty();
 			try
 			{
 				UISearchResultsControl results = m_fx.Controller.UIObjects.SearchResultsControl;
@@ -97,6 +98,7 @@ namespace Tests.P015
 					m_fx.Controller.UnitOfWork.RegisterDeleted(item);
 				}
 				m_fx.Controller.UnitOfWork.Commit();
+				m_fx.Controller.WaitForWorkerQueueToEmpty();
 			}
 		}
 
@@ -118,6 +120,8 @@ namespace Tests.P015
 				Find<Button>(dialog, "buttonOK").PerformClick();
 			});
 			grid.ShowCustomProperties();
+			// The grid's library refresh runs on the worker queue; read back once it is done.
+			m_fx.Controller.WaitForWorkerQueueToEmpty();
 
 			bool saved = false;
 			foreach (PropertyType pt in m_fx.Controller.ItemManager.FindAllUserDefinedPropertyTypes())
@@ -145,6 +149,7 @@ namespace Tests.P015
 			UISearchControl search = m_fx.Controller.UIObjects.SearchControl;
 			typeof(UISearchControl).GetMethod("menuItemNewPalette_Click", BindingFlags.Instance | BindingFlags.NonPublic)
 				.Invoke(search, new object[] { null, EventArgs.Empty });
+			m_fx.Controller.WaitForWorkerQueueToEmpty();
 
 			TagPalette saved = null;
 			foreach (TagPalette palette in m_fx.Controller.ItemManager.FindAllTagPalettes())
@@ -177,6 +182,7 @@ namespace Tests.P015
 			IItem item = m_fx.Controller.ItemManager.FindItem(oldPath);
 			Assert.NotNull(item);
 			File.Move(oldPath, newPath);
+			m_fx.Controller.WaitForWorkerQueueToEmpty();
 
 			OMRItem omr = null;
 			using (UIOMRMatchUp dialog = new UIOMRMatchUp(new ArrayList(new object[] { item })))
@@ -221,6 +227,7 @@ namespace Tests.P015
 				Find<Button>(dialog, "buttonOK").PerformClick();
 			});
 			typeof(UITagTreeControl).GetMethod("EditANodeDlg", priv).Invoke(tree, new object[] { node });
+			m_fx.Controller.WaitForWorkerQueueToEmpty();
 			Assert.Equal(name, node.Text);
 
 			// read back through a session of its own

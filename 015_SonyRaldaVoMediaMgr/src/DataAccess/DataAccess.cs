@@ -6,6 +6,7 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 	/// No parameterless constructor here or in its subclasses, so every data-layer error carries a
 	/// message.
 	/// </summary>
+	[System.Serializable]
 	public class DataAccessException : MediaMgrException
 	{
 		public DataAccessException(string msg)
@@ -16,6 +17,7 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 			: base(msg, cause)
 		{}
 	}
+	[System.Serializable]
 	public class DataUniquenessException : DataAccessException
 	{
 		public DataUniquenessException(string msg)
@@ -30,6 +32,7 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 	/// <summary>
 	/// Catch this before DataAccessException; the broader catch would otherwise take it first.
 	/// </summary>
+	[System.Serializable]
 	public class TxDeadlockVictimException : DataAccessException
 	{
 		public TxDeadlockVictimException(string msg)
@@ -41,6 +44,7 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 		{}
 	}
 
+	[System.Serializable]
 	public class DiskSpaceException : DataAccessException
 	{
 		public DiskSpaceException(string msg)

@@ -7,6 +7,7 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 	/// since they have loaded that row of data.
 	/// A typical scenario under which we expect this exception to be thrown is that you load an object, modify it, then try to save it.
 	/// </summary>
+	[System.Serializable]
 	public class OptimisticLockException : DataAccessException
 	{
 		/// <summary>
@@ -85,6 +86,7 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 	/// This exception is thrown when the data access layer tries to access
 	/// a file which it does not find on disk.
 	/// </summary>
+	[System.Serializable]
 	public class DbFileNotFoundException : DataAccessException
 	{
 		/// <summary>

@@ -13,7 +13,6 @@ namespace EditorHost
         public void CreateVidcapFileCOM(out IVidcapFileCOM vidcapFile) { throw new NotSupportedException("IVegasCOM.CreateVidcapFileCOM"); }
         public void GetBestThumbForFile(string filename, IntPtr scan0, long cx, long cy, out long lRealHR) { lRealHR = PropsOf().Get<long>(Props.Key("BestThumbForFile", filename, scan0, cx, cy)); }
         public void GetBypassAllAudioFX(out bool value) { value = PropsOf().Get<bool>(Props.Key("BypassAllAudioFX")); }
-        public void GetProductID(ref uint productID) { throw new NotSupportedException("IVegasCOM.GetProductID"); }
         public void GetSettingsPath(SettingsPathID settingsPathID, out string settingsPath) { settingsPath = PropsOf().Get<string>(Props.Key("SettingsPath", settingsPathID)); }
         public void GetShellLink(out object comObj) { comObj = PropsOf().Get<object>(Props.Key("ShellLink")); }
         public void GetSpecialPrefsPath(SpecialPrefsPathID specialPrefsPathID, out string prefsPath) { prefsPath = PropsOf().Get<string>(Props.Key("SpecialPrefsPath", specialPrefsPathID)); }

@@ -31,22 +31,23 @@ namespace EditorHost
         public Sony.RaldaVo.MediaMgr.IPreviewAdapter MediaPreviewAdapter;
         public IRelationAdapter RelationAdapter;
         Process mySqlServer;
+        string mySqlSetting;
 
         public MediaManagerHost(Editor editor) : base(editor) { }
 
         /// <summary>Creates the media manager as the editor did and gives back the control it docks.</summary>
         public static Control Open(Editor editor)
         {
-            return Open(editor, editor.AppDataPath(Environment.SpecialFolder.LocalApplicationData)).UI;
+            return Open(editor, editor.AppDataPath(Environment.SpecialFolder.LocalApplicationData), false).UI;
         }
 
-        public static MediaManagerHost Open(Editor editor, string localData)
+        public static MediaManagerHost Open(Editor editor, string localData, bool resetConfig)
         {
             MediaManagerHost host = new MediaManagerHost(editor);
             host.StartSqlServer(localData);
             AssemblyLoad load = new AssemblyLoad();
             host.Load = load;
-            load.Initialize(558, false, 1033);
+            load.Initialize(558, resetConfig, 1033);
             if (null != editor.MainForm)
                 load.SetAppFrame(editor.MainForm.Handle);
             host.MediaPreviewAdapter = load.HandShakeIPreviewHost(host);
@@ -83,7 +84,8 @@ namespace EditorHost
                 string line = mySqlServer.StandardOutput.ReadLine();
                 if (null == line || !line.Contains("listening"))
                     throw new InvalidOperationException("the SQL Server stand-in did not start: " + line);
-                Environment.SetEnvironmentVariable("MEDIAMGR_SQLSERVER", "Server=127.0.0.1," + port + ";User ID=sa;Password=x");
+                mySqlSetting = "Server=127.0.0.1," + port + ";User ID=sa;Password=x";
+                Environment.SetEnvironmentVariable("MEDIAMGR_SQLSERVER", mySqlSetting);
                 AppDomain.CurrentDomain.ProcessExit += delegate { StopSqlServer(); };
                 AppDomain.CurrentDomain.DomainUnload += delegate { StopSqlServer(); };
                 myEditor.Write("SQL server on port {0}", port);
@@ -130,13 +132,10 @@ namespace EditorHost
             bool audio = 0 <= Array.IndexOf(Extensions[0].Split(';'), "*" + ext);
             bool image = 0 <= Array.IndexOf(Extensions[2].Split(';'), "*" + ext);
             setter.SetString(PropertyTypeEnum.Title, Path.GetFileNameWithoutExtension(fileName));
-            setter.SetString(PropertyTypeEnum.FileExtension, ext);
-            setter.SetInt64(PropertyTypeEnum.SizeInBytes, fi.Length);
-            setter.SetDateTime(PropertyTypeEnum.LastModifiedUtc, fi.LastWriteTimeUtc);
             setter.SetBoolean(PropertyTypeEnum.HasAudio, !image);
             setter.SetBoolean(PropertyTypeEnum.HasVideo, !audio && !image);
             setter.SetBoolean(PropertyTypeEnum.HasImage, image);
-            realHR = 7;
+            realHR = 4;
         }
 
         /// <summary>The editor wrote no properties back into media files.</summary>
@@ -190,7 +189,8 @@ namespace EditorHost
             if (null == server)
                 return;
             try { server.Kill(); server.WaitForExit(5000); } catch (InvalidOperationException) { }
-            Environment.SetEnvironmentVariable("MEDIAMGR_SQLSERVER", null);
+            if (mySqlSetting == Environment.GetEnvironmentVariable("MEDIAMGR_SQLSERVER"))
+                Environment.SetEnvironmentVariable("MEDIAMGR_SQLSERVER", null);
         }
 
         public void ProjectSaving(ProjectData project) { }

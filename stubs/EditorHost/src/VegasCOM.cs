@@ -187,7 +187,20 @@ namespace EditorHost
         public void LoadWindowLayoutFile(string windowLayoutFile) { myEditor.Write("window layout {0}", windowLayoutFile); }
 
         public void UpdateUI() { myEditor.UpdateUI(); }
-        public void WaitForIdle() { }
+        /// <summary>
+        /// Returns once the progress manager has run every queued worker; it keeps pumping meanwhile,
+        /// since a worker may call back onto this thread.
+        /// </summary>
+        public void WaitForIdle()
+        {
+            while (myEditor.DeviceHost.ProgressManager.IsBusy) {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+        }
+
+        /// <summary>The stand-in's product number (the editor answered its own).</summary>
+        public void GetProductID(ref uint productID) { productID = 1; }
         public void ResetFPU() { }
         public void Exit() { if (null != myEditor.MainForm) myEditor.MainForm.BeginInvoke(new MethodInvoker(myEditor.MainForm.Close)); }
 
