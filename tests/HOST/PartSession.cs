@@ -91,7 +91,14 @@ namespace Tests.HOST
             XDCAMHarness.Pump(() => 1 == host.Controller.Discs.Count && null == host.Controller.GetActiveWorker());
             Call(host.UI.MarkerView, "UIMarkerView_KeyDown", host.UI.MarkerView, new KeyEventArgs(Keys.Control | Keys.A));
             DialogDriver.Field<MenuItem>(host.UI.MarkerView, "menuItemAddToProjectMedia").PerformClick();
-            return DockedIn(ui) + "|" + string.Join(",", myEditor.Project.Media.Select(m => Path.GetFileName(m.Path)));
+            string media = string.Join(",", myEditor.Project.Media.Select(m => Path.GetFileName(m.Path)));
+            // The explorer's offline-disc data goes into the saved project and is read back on open.
+            string project = Path.Combine(root, "p.ehproj");
+            bool ok;
+            myEditor.ProjectCOM.SaveProject(project, Sony.Vegas.ShowDialogOption.Never, false, true, out ok);
+            bool kept = File.ReadAllText(project).Contains("XDCAMDiscRecaptureInfo");
+            myEditor.ProjectCOM.Open(project);
+            return DockedIn(ui) + "|" + media + "|" + kept + "|" + myEditor.Project.Media.Count;
         }
 
         /// <summary>Opens the device explorer from the editor and adds a card-like folder: "docked tab|device name|clips".</summary>

@@ -16,7 +16,7 @@ namespace Tests.HOST
             string root = HostDomain.NewAppData();
             string result = PartSession.InDomain(s => { s.Start(root); return s.DiscExplorerAddsClipsToProjectMedia(root); });
             // One entry per clip: the proxy, since only proxies were copied from the disc.
-            Assert.Equal("DiscExplorer|C0001S01.MXF,C0002S01.MXF", result);
+            Assert.Equal("DiscExplorer|C0001S01.MXF,C0002S01.MXF|True|2", result);
         }
 
         [Fact]

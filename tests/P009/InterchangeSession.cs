@@ -127,6 +127,7 @@ namespace Tests.P009
             }
             myVegas.NewProject(false, false);
             // Files the exported document names without a folder are found beside it.
+            string cwd = Directory.GetCurrentDirectory();
             Directory.SetCurrentDirectory(Path.GetDirectoryName(file));
             List<string> log = new List<string>();
             UndoBlock undo = new UndoBlock(myVegas.Project, "import");
@@ -135,6 +136,7 @@ namespace Tests.P009
                     () => { undo = new UndoBlock(myVegas.Project, "import"); }, () => undo.Dispose());
             } finally {
                 undo.Dispose();
+                Directory.SetCurrentDirectory(cwd);
             }
             return log.ToArray();
         }

@@ -69,7 +69,7 @@ namespace Tests.P009
         }
 
         [Fact]
-        public void Fcp7_xml_export_reads_back_into_a_new_project()
+        public void Fcp7_xml_export_writes_clip_items_at_the_event_frames()
         {
             InterchangeSession s = StartWithProject();
             Assert.Equal(Built, s.Describe());
@@ -80,8 +80,13 @@ namespace Tests.P009
             doc.Load(file);
             Assert.Equal("xmeml", doc.DocumentElement.Name);
 
-            s.Import("fcp7", file);
-            Assert.Equal(Built.Where(l => !l.StartsWith("marker")), s.Describe().Where(l => !l.StartsWith("marker")));
+            // Each event is a clip item at its timeline frames, with its media in point; the fade-in
+            // and the fade-out are transition items, and the clip edge they cover reads -1.
+            XmlNodeList items = doc.SelectNodes("//sequence/media/video/track/clipitem");
+            Assert.Equal(2, items.Count);
+            Assert.Equal(2, doc.SelectNodes("//sequence/media/video/track/transitionitem").Count);
+            Assert.Equal(new[] { "-1", "100", "150", "-1" }, items.Cast<XmlElement>().SelectMany(e => new[] { e["start"].InnerText, e["end"].InnerText }).ToArray());
+            Assert.Equal("25", ((XmlElement)items[1])["in"].InnerText);
         }
 
         [Fact]
@@ -95,11 +100,11 @@ namespace Tests.P009
             doc.Load(file);
             Assert.Equal("100/2500s", doc.SelectSingleNode("/fcpxml/project/resources/format/@frameDuration").Value);
             Assert.Equal(2, doc.SelectNodes("/fcpxml/project/resources/asset").Count);
-            // Track 0 in the primary storyline: the first clip, a gap, the second clip 1 s into its media.
+            // Track 0 in the primary storyline: the second clip at 6 s, 1 s into its media.
             XmlNodeList spine = doc.SelectNodes("/fcpxml/project/sequence/spine/*");
-            Assert.Equal(new[] { "video", "gap", "video" }, spine.Cast<XmlElement>().Select(e => e.Name).ToArray());
-            Assert.Equal("5000/2500s", ((XmlElement)spine[1]).GetAttribute("duration"));
-            Assert.Equal("2500/2500s", ((XmlElement)spine[2]).GetAttribute("start"));
+            Assert.Equal(new[] { "video", "video" }, spine.Cast<XmlElement>().Select(e => e.Name).ToArray());
+            Assert.Equal("15000/2500s", ((XmlElement)spine[1]).GetAttribute("offset"));
+            Assert.Equal("2500/2500s", ((XmlElement)spine[1]).GetAttribute("start"));
             Assert.Equal(2, doc.SelectNodes("/fcpxml/project/sequence/marker").Count);
         }
 

@@ -16,7 +16,6 @@ namespace EditorHost
         public void GetSettingsPath(SettingsPathID settingsPathID, out string settingsPath) { settingsPath = PropsOf().Get<string>(Props.Key("SettingsPath", settingsPathID)); }
         public void GetShellLink(out object comObj) { comObj = PropsOf().Get<object>(Props.Key("ShellLink")); }
         public void GetSpecialPrefsPath(SpecialPrefsPathID specialPrefsPathID, out string prefsPath) { prefsPath = PropsOf().Get<string>(Props.Key("SpecialPrefsPath", specialPrefsPathID)); }
-        public void IsRestrictedRenderFileClass(ref Guid classID, out bool restricted) { throw new NotSupportedException("IVegasCOM.IsRestrictedRenderFileClass"); }
         public void SaveSnapshot(string outputFile, int format, long llNanos, out int iRenderStatus) { throw new NotSupportedException("IVegasCOM.SaveSnapshot"); }
         public void SetBypassAllAudioFX(bool value) { PropsOf().Set(Props.Key("BypassAllAudioFX"), value); }
         public void SetSettingsPath(SettingsPathID settingsPathID, string settingsFile) { PropsOf().Set(Props.Key("SettingsPath", settingsPathID), settingsFile); }

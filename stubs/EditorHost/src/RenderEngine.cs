@@ -1,5 +1,5 @@
-// Stands in for the native editor's render engine: one renderer ("Event List", .txt) with one
-// template; a render writes a small text file from the project's events (and markers when asked)
+// Stands in for the native editor's render engine: two renderers, "Event List" (.txt) with one
+// template and "MP4" (.mp4) with a default template and the internet presets; a render writes a small text file from the project's events (and markers when asked)
 // and reports its progress and status to subscribers as the editor's render events.
 using System;
 using System.IO;
@@ -15,6 +15,14 @@ namespace EditorHost
 
         public int GetNextInfo(int enumIndex, out uint id, out Guid guid, out string name, out string extension, out uint streamTypes)
         {
+            if (1 == enumIndex) {
+                id = RendererCOM.MP4RendererID;
+                guid = RendererCOM.MP4RendererGuid;
+                name = "MP4";
+                extension = "*.mp4";
+                streamTypes = (uint)(StreamType.Audio | StreamType.Video);
+                return 0;
+            }
             if (0 != enumIndex) {
                 id = 0;
                 guid = Guid.Empty;
@@ -34,25 +42,53 @@ namespace EditorHost
 
     public class RendererLoadCOM : HostObject, IRendererLoadCOM
     {
-        public int LoadRenderer(Guid guid) { return RendererCOM.EventListRendererGuid == guid ? 0 : 1; }
+        public int LoadRenderer(Guid guid) { return RendererCOM.EventListRendererGuid == guid || RendererCOM.MP4RendererGuid == guid ? 0 : 1; }
     }
 
     public partial class RendererCOM : HostObject, IRendererCOM
     {
         public const uint EventListRendererID = 1;
         public static readonly Guid EventListRendererGuid = new Guid("6f0a3c1e-5b7d-4e8a-9c21-4d3b2a1f0e57");
+        public const uint MP4RendererID = 2;
+        public static readonly Guid MP4RendererGuid = new Guid("b7966bb4-7af7-49ce-a57e-5a1b01b04039");
+
+        /// <summary>The MP4 renderer's templates: a default one, then the internet presets.</summary>
+        public static readonly RenderTemplateCOM[] MP4Templates = {
+            new RenderTemplateCOM(new Guid("3d0e1c52-8f6a-4b9e-a1d7-5c2b9e4f7a60"), "Default", "*.mp4", 1280, 720, 4000000),
+            new RenderTemplateCOM(new Guid("6cc295b5-2487-456d-b40d-2aa00133e978"), "Internet 1080p", "*.mp4", 1920, 1080, 8000000),
+            new RenderTemplateCOM(new Guid("f0666dfa-7e74-49d1-9dc6-122c62b01cb3"), "Internet 720p", "*.mp4", 1280, 720, 5000000),
+            new RenderTemplateCOM(new Guid("f076ea73-aacf-4743-a52c-549eea90e1fb"), "Internet 480p", "*.mp4", 854, 480, 2500000),
+            new RenderTemplateCOM(new Guid("dc1a58ba-549e-4a91-925f-ba3319e9a130"), "Internet 360p", "*.mp4", 640, 360, 1500000),
+            new RenderTemplateCOM(new Guid("0d251b6e-6271-47ec-a8d3-cfb5b8ee0f4e"), "Internet 480p 4:3", "*.mp4", 640, 480, 2000000),
+            new RenderTemplateCOM(new Guid("ea345a6d-ed81-462f-9d52-0a87ab6f3055"), "Internet 360p 4:3", "*.mp4", 480, 360, 1000000),
+        };
 
         public void RefreshTemplateList() { }
-        public void GetTemplateCount(uint rendererID, out int templateCount) { templateCount = EventListRendererID == rendererID ? 1 : 0; }
+        public void GetTemplateCount(uint rendererID, out int templateCount) { templateCount = EventListRendererID == rendererID ? 1 : (MP4RendererID == rendererID ? MP4Templates.Length : 0); }
 
         public void GetTemplateCOM(uint rendererID, uint templateID, out IRenderTemplateCOM com)
         {
+            if (MP4RendererID == rendererID && templateID < MP4Templates.Length) {
+                com = MP4Templates[templateID];
+                return;
+            }
             if (EventListRendererID != rendererID || 0 != templateID)
                 throw new ArgumentException("no template");
             com = new RenderTemplateCOM();
         }
 
-        public void CreateTemplateCOM(IStream dataStream, uint length, out IRenderTemplateCOM com) { com = new RenderTemplateCOM(); }
+        /// <summary>A template from its saved data (its GUID): a preset of the MP4 renderer, else the Event List one.</summary>
+        public void CreateTemplateCOM(IStream dataStream, uint length, out IRenderTemplateCOM com)
+        {
+            com = new RenderTemplateCOM();
+            if (16 > length)
+                return;
+            byte[] data = new byte[16];
+            dataStream.Read(data, 16, IntPtr.Zero);
+            Guid guid = new Guid(data);
+            foreach (RenderTemplateCOM t in MP4Templates)
+                if (t.TemplateGuid == guid) com = t;
+        }
         public void CanEditTemplates(uint rendererID, out bool canEdit) { canEdit = false; }
         public void GetCapCommands(uint rendererID, out bool supportsCommands) { supportsCommands = false; }
         public void GetCapLinkedProject(uint rendererID, out bool supportsLinkedProject) { supportsLinkedProject = false; }
@@ -66,31 +102,50 @@ namespace EditorHost
     public partial class RenderTemplateCOM : HostObject, IRenderTemplateCOM
     {
         public static readonly Guid DefaultTemplateGuid = new Guid("0c6f8f5e-2a4b-4f49-8e61-7b0c5d2e9a13");
+        public readonly Guid TemplateGuid = DefaultTemplateGuid;
+        readonly string myName = "Default";
+        readonly string myExtension = "*.txt";
+        readonly int myWidth = 720, myHeight = 480;
+        readonly long myDataRate;
+        readonly double myPAR = 0.9091;
 
-        public void GetGuid(out Guid guid) { guid = DefaultTemplateGuid; }
-        public void GetName(out string name) { name = "Default"; }
+        public RenderTemplateCOM() { }
+
+        public RenderTemplateCOM(Guid guid, string name, string extension, int width, int height, long videoDataRate)
+        {
+            TemplateGuid = guid;
+            myName = name;
+            myExtension = extension;
+            myWidth = width;
+            myHeight = height;
+            myDataRate = videoDataRate;
+            myPAR = 1.0;
+        }
+
+        public void GetGuid(out Guid guid) { guid = TemplateGuid; }
+        public void GetName(out string name) { name = myName; }
         public void GetDescription(out string description) { description = "Lists the project's events as text."; }
         public void GetNotes(out string notes) { notes = ""; }
-        public void GetFileExtensions(uint rendererID, out string output) { output = "*.txt"; }
+        public void GetFileExtensions(uint rendererID, out string output) { output = myExtension; }
         public void GetVideoStreamCount(out int streamCount) { streamCount = 1; }
         public void GetAudioStreamCount(out int streamCount) { streamCount = 1; }
         public void GetAudioChannelCount(out int channelCount) { channelCount = 2; }
         public void GetAudioChannelMask(out uint audioChannelFlags) { audioChannelFlags = 3; }
         public void GetAudioSampleRate(out uint sampleRate) { sampleRate = 48000; }
         public void GetAudioBitsPerSample(out int bitsPerSample) { bitsPerSample = 16; }
-        public void GetVideoWidth(out int width) { width = 720; }
-        public void GetVideoHeight(out int height) { height = 480; }
-        public void GetVideoPAR(out double par) { par = 0.9091; }
+        public void GetVideoWidth(out int width) { width = myWidth; }
+        public void GetVideoHeight(out int height) { height = myHeight; }
+        public void GetVideoPAR(out double par) { par = myPAR; }
         public void GetVideoFPS(out double fps) { fps = 30000.0 / 1001.0; }
         public void GetVideoFieldOrder(out VideoFieldOrder fieldOrder) { fieldOrder = VideoFieldOrder.LowerFieldFirst; }
-        public void GetVideoDataRate(out long videoDataRate) { videoDataRate = 0; }
+        public void GetVideoDataRate(out long videoDataRate) { videoDataRate = myDataRate; }
         public int GetBitrate(uint streamTypes, out long bitrate) { bitrate = 0; return 1; }
         public void GetStatusForContext(int videoStreams, bool surroundEnabled, bool allowMultiFile, bool mappingEnabled, int mappedChannels, out int templateStatus) { templateStatus = 0; /* valid */ }
 
         public void GetTemplateData(out IStream templateDataStream, out uint cbTemplateStream)
         {
             MemStream s = new MemStream();
-            byte[] data = DefaultTemplateGuid.ToByteArray();
+            byte[] data = TemplateGuid.ToByteArray();
             s.Write(data, data.Length, IntPtr.Zero);
             s.Seek(0, 0, IntPtr.Zero);
             templateDataStream = s;

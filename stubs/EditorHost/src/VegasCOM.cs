@@ -201,6 +201,9 @@ namespace EditorHost
 
         /// <summary>The stand-in's product number (the editor answered its own).</summary>
         public void GetProductID(ref uint productID) { productID = 1; }
+
+        /// <summary>The stand-in's renderers carry no restriction.</summary>
+        public void IsRestrictedRenderFileClass(ref Guid classID, out bool restricted) { restricted = false; }
         public void ResetFPU() { }
         public void Exit() { if (null != myEditor.MainForm) myEditor.MainForm.BeginInvoke(new MethodInvoker(myEditor.MainForm.Close)); }
 

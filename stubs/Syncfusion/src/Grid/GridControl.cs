@@ -633,9 +633,10 @@ namespace Syncfusion.Windows.Forms.Grid
             Rectangle area = CellsArea;
             g.SetClip(area);
             bool alpha = (allowSelection & GridSelectionFlags.AlphaBlend) != 0;
-            foreach (int[] r in visRows)
+            // A cell drawn may raise events whose handlers lay the grid out again: walk copies.
+            foreach (int[] r in visRows.ToArray())
             {
-                foreach (int[] c in visCols)
+                foreach (int[] c in visCols.ToArray())
                 {
                     Rectangle cell = new Rectangle(c[1], r[1], c[2], r[2]);
                     if (!cell.IntersectsWith(e.ClipRectangle))
