@@ -31,7 +31,6 @@ namespace EditorHost
     public partial class ProjectCOM
     {
         public void ArchiveProject(string fileName, uint flags, out bool ok) { throw new NotSupportedException("IProjectCOM.ArchiveProject"); }
-        public void CreateVideoMotionCOM(out IVideoMotionCOM com) { throw new NotSupportedException("IProjectCOM.CreateVideoMotionCOM"); }
         public void GetAudioCDFirstTrack(out uint trackNumber) { trackNumber = PropsOf().Get<uint>(Props.Key("AudioCDFirstTrack")); }
         public void GetAudioCDUPC(out string value) { value = PropsOf().Get<string>(Props.Key("AudioCDUPC")); }
         public void GetAudioResampleQuality(out uint q) { q = PropsOf().Get<uint>(Props.Key("AudioResampleQuality")); }
@@ -47,7 +46,7 @@ namespace EditorHost
         public void GetProject3DMode(out Stereo3DOutputMode mode) { mode = PropsOf().Get<Stereo3DOutputMode>(Props.Key("Project3DMode")); }
         public void GetProject3DSwap(Stereo3DOutputMode mode, out bool swap) { swap = PropsOf().Get<bool>(Props.Key("Project3DSwap", mode)); }
         public void GetRecordedFilesFolder(out string path) { path = PropsOf().Get<string>(Props.Key("RecordedFilesFolder")); }
-        public void GetSummaryItem(uint fcc, out string s) { s = PropsOf().Get<string>(Props.Key("SummaryItem", fcc)); }
+        public void GetSummaryItem(uint fcc, out string s) { s = PropsOf().Get<string>(Props.Key("SummaryItem", fcc)) ?? ""; }
         public void GetTrackGroupID(int index, out uint groupID) { groupID = PropsOf().Get<uint>(Props.Key("TrackGroupID", index)); }
         public void GetTrackGroupsCount(out int value) { value = PropsOf().Get<int>(Props.Key("TrackGroupsCount")); }
         public void GetVideoDeinterlaceMethod(out int method) { method = PropsOf().Get<int>(Props.Key("VideoDeinterlaceMethod")); }
@@ -136,8 +135,8 @@ namespace EditorHost
         public void GetTrackMotionSclY(uint trackID, TrackMotionType type, uint sessionID, out double value) { value = PropsOf(trackID).Get<double>(Props.Key("TrackMotionSclY", type, sessionID)); }
         public void GetTrackMotionSclZ(uint trackID, TrackMotionType type, uint sessionID, out double value) { value = PropsOf(trackID).Get<double>(Props.Key("TrackMotionSclZ", type, sessionID)); }
         public int InsertTrackIntoGroup(uint groupID, uint trackID, int ixWhereToInsert) { throw new NotSupportedException("ITrackCOM.InsertTrackIntoGroup"); }
-        public void IsCompositingChild(uint trackID, out bool value) { throw new NotSupportedException("ITrackCOM.IsCompositingChild"); }
-        public void IsCompositingParent(uint trackID, out bool value) { throw new NotSupportedException("ITrackCOM.IsCompositingParent"); }
+        public void IsCompositingChild(uint trackID, out bool value) { value = false; }
+        public void IsCompositingParent(uint trackID, out bool value) { value = false; }
         public int RemoveTrackMotionKeyframe(uint trackID, TrackMotionType type, uint sessionID) { throw new NotSupportedException("ITrackCOM.RemoveTrackMotionKeyframe"); }
         public void SetAudioPanCenterTrim(uint trackID, float value) { PropsOf(trackID).Set(Props.Key("AudioPanCenterTrim"), value); }
         public void SetAudioPanX(uint trackID, float value) { PropsOf(trackID).Set(Props.Key("AudioPanX"), value); }
@@ -186,8 +185,8 @@ namespace EditorHost
         public int SetTrackMotionSclY(uint trackID, TrackMotionType type, uint sessionID, double value) { PropsOf(trackID).Set(Props.Key("TrackMotionSclY", type, sessionID), value); return 0; }
         public int SetTrackMotionSclZ(uint trackID, TrackMotionType type, uint sessionID, double value) { PropsOf(trackID).Set(Props.Key("TrackMotionSclZ", type, sessionID), value); return 0; }
         public void SetVideoCompositeLevel(uint trackID, float value) { PropsOf(trackID).Set(Props.Key("VideoCompositeLevel"), value); }
-        public void TrackMotionHasData(uint trackID, TrackMotionType type, out bool val) { throw new NotSupportedException("ITrackCOM.TrackMotionHasData"); }
-        public void TrackMotionInitialize(uint trackID, TrackMotionType motionType) { throw new NotSupportedException("ITrackCOM.TrackMotionInitialize"); }
+        public void TrackMotionHasData(uint trackID, TrackMotionType type, out bool val) { val = false; }
+        public void TrackMotionInitialize(uint trackID, TrackMotionType motionType) { }
     }
 
     public partial class EventCOM
@@ -204,7 +203,7 @@ namespace EditorHost
         public void GetSnapOffset(uint trackID, long eventID, out long nanos) { nanos = PropsOf(trackID, eventID).Get<long>(Props.Key("SnapOffset")); }
         public void GetSourceFirstChannel(uint trackID, long eventID, out uint firstChannel) { firstChannel = PropsOf(trackID, eventID).Get<uint>(Props.Key("SourceFirstChannel")); }
         public void GetSourceNumOfChannels(uint trackID, long eventID, out uint numOfChannels) { numOfChannels = PropsOf(trackID, eventID).Get<uint>(Props.Key("SourceNumOfChannels")); }
-        public void GetSyncEventID(uint trackID, long eventID, out uint syncTrackID, out long syncEventID, out MediaType syncMediaType) { throw new NotSupportedException("IEventCOM.GetSyncEventID"); }
+        public void GetSyncEventID(uint trackID, long eventID, out uint syncTrackID, out long syncEventID, out MediaType syncMediaType) { syncTrackID = 0; syncEventID = -1; syncMediaType = MediaType.Unknown; }
         public void GetSyncOffset(uint trackID, long eventID, out long nanos) { nanos = PropsOf(trackID, eventID).Get<long>(Props.Key("SyncOffset")); }
         public void SetChannelRemapping(uint trackID, long eventID, ChannelRemapping value) { PropsOf(trackID, eventID).Set(Props.Key("ChannelRemapping"), value); }
         public void SetInvertPhase(uint trackID, long eventID, bool value) { PropsOf(trackID, eventID).Set(Props.Key("InvertPhase"), value); }
@@ -250,7 +249,7 @@ namespace EditorHost
         public void GetStreamVideo3DSwap(uint mediaID, uint streamID, out bool swap) { swap = PropsOf(mediaID).Get<bool>(Props.Key("StreamVideo3DSwap", streamID)); }
         public void GetStreamVideoBackgroundColor(uint mediaID, uint streamID, out uint color) { color = PropsOf(mediaID).Get<uint>(Props.Key("StreamVideoBackgroundColor", streamID)); }
         public void GetStreamVideoDataRate(uint mediaID, uint streamID, out long rate) { rate = PropsOf(mediaID).Get<long>(Props.Key("StreamVideoDataRate", streamID)); }
-        public void GetStreamVideoFormat(uint mediaID, uint streamID, out string format) { format = PropsOf(mediaID).Get<string>(Props.Key("StreamVideoFormat", streamID)); }
+        public void GetStreamVideoFormat(uint mediaID, uint streamID, out string format) { format = PropsOf(mediaID).Get<string>(Props.Key("StreamVideoFormat", streamID)) ?? ""; }
         public void GetStreamVideoRotation(uint mediaID, uint streamID, out VideoOutputRotation rotation) { rotation = PropsOf(mediaID).Get<VideoOutputRotation>(Props.Key("StreamVideoRotation", streamID)); }
         public void GetSubClipParent(uint mediaID, out uint mediaID2) { mediaID2 = PropsOf(mediaID).Get<uint>(Props.Key("SubClipParent")); }
         public void GetSubClipReversed(uint mediaID, out bool reversed) { reversed = PropsOf(mediaID).Get<bool>(Props.Key("SubClipReversed")); }

@@ -131,7 +131,9 @@ namespace EditorHost
                     return;
                 }
             }
-            throw new ArgumentOutOfRangeException("index");
+            // No such stream: stream id 0, which the object model reads as none.
+            streamID = 0;
+            containerStreamIndex = -1;
         }
 
         public void GetStreamByRawIndex(uint mediaID, int index, out uint streamID, out MediaType type)

@@ -264,7 +264,7 @@ namespace EditorHost
             if (negative)
                 text = text.Substring(1);
             long nanos;
-            string[] parts = text.Split(':');
+            string[] parts = text.Split(':', ';');
             if (4 == parts.Length) {
                 long frames = ((long.Parse(parts[0], CultureInfo.InvariantCulture) * 60 + long.Parse(parts[1], CultureInfo.InvariantCulture)) * 60 + long.Parse(parts[2], CultureInfo.InvariantCulture)) * (long)Math.Round(fps) + long.Parse(parts[3], CultureInfo.InvariantCulture);
                 nanos = (long)Math.Round(frames * 10000000.0 / fps);

@@ -306,7 +306,7 @@ namespace EditorHost
 
         public int GetMultichannelAudioInfo(uint trackID, long eventID, int takeID, out int sourceChannel, out int sourceChannelIndex, out int sourceChannelCount)
         {
-            sourceChannel = 0;
+            sourceChannel = 2;
             sourceChannelIndex = 0;
             sourceChannelCount = 2;
             return 1;
