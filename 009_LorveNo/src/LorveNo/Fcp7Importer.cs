@@ -402,20 +402,8 @@ namespace LorveNo
 
         private void SonyStarWipeParamDelegate(OFXEffect effect, XmlElement eltParam)
         {
-            switch (eltParam["name"].InnerText)
-            {
-                case "Center":
-                    ImportCenterParameter((OFXDouble2DParameter)effect["Center"], eltParam);
-                    break;
-
-                case "Border":
-                    ((OFXDoubleParameter)effect["BorderSize"]).Value = double.Parse(eltParam["value"].InnerText) / 100.0;
-                    break;
-
-                case "Color":
-                    ImportColorParameter((OFXRGBParameter)effect["BorderColor"], eltParam);
-                    break;
-            }
+            // The star wipe has the zoom's parameters: center, border size and border colour.
+            SonyZoomParamDelegate(effect, eltParam);
         }
 
         private void SonySqueezeParamDelegate(OFXEffect effect, XmlElement eltParam)
