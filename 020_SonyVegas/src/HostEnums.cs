@@ -11,9 +11,9 @@ namespace Sony.Vegas
         Unknown = 0,
         // track and bus envelopes
         Volume, Pan, Mute, TrackMute, Composite, FadeToColor, MotionBlur, MotionBlurLength,
-        VideoSupersampling, VideoLevel, Opacity,
-        // event envelopes
-        Velocity, PlaybackRate, PlayRate = PlaybackRate, Event, Fade, TransitionProgress,
+        VideoSupersampling, VideoLevel = Composite, Opacity = Composite,
+        // event envelopes (Event and Fade: other names of the track volume and composite level envelopes)
+        Velocity = 12, PlaybackRate, PlayRate = PlaybackRate, Event = Volume, Fade = Composite, TransitionProgress = 16,
         // bus and effect sends: a range each, the first and last named
         BusA = 0x100, BusZ = BusA + 25, Bus1 = 0x200, Bus32 = Bus1 + 31, SubMix1 = 0x300,
         FX1 = 0x400,
@@ -28,7 +28,7 @@ namespace Sony.Vegas
 
     public enum RenderStatus {
         Unknown = 0, NotStarted, Pending, Rendering, Stitching, Complete, Canceled, Failed,
-        UncaughtErrorCanceled, UnknownException, InvalidArgument, NoFramesRendered, OK = Complete
+        UncaughtErrorCanceled, UnknownException, InvalidArgument, NoFramesRendered, OK = Pending
     }
 
     public enum RenderTemplateStatus { INVALID = -1 }

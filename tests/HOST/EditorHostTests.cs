@@ -195,8 +195,8 @@ public class EntryPoint {
                 d.Session.Subscribe();
                 d.Session.AddVideoTrack("V");
                 d.Session.AddEvent(0, 1, 2);
-                Assert.Equal("OK", d.Session.Render(output));
-                Assert.Equal(new string[] { "TrackCountChanged", "RenderProgress 100", "RenderFinished OK" }, d.Session.Events());
+                Assert.Equal("Complete", d.Session.Render(output));
+                Assert.Equal(new string[] { "TrackCountChanged", "RenderProgress 100", "RenderFinished Complete" }, d.Session.Events());
             }
             Assert.Contains("track 1 Video: 'ev' 00:00:01.000 - 00:00:03.000", File.ReadAllText(output));
         }

@@ -55,7 +55,7 @@ namespace Tests.P006
             myEditor.DeviceHost.Owner = myOwner;
 
             DomainManager dm = new DomainManager();
-            dm.Initialize(Overlays.Vegas(myEditor, myOwner));
+            dm.Initialize(myEditor.VegasCOM);
             dm.AppInitialized(IntPtr.Zero, IntPtr.Zero);
             myEditor.DomainManager = dm;
             dm.InitCustomCommands(Editor.FirstCustomCommandID, Editor.LastCustomCommandID, false);

@@ -89,8 +89,8 @@ namespace Tests.P006
         public void Renders_the_project_with_the_site_preset_and_uploads_the_file()
         {
             // A 720x480 project at pixel aspect 0.9091 is 4:3: standard quality takes the 360p 4:3
-            // preset (800 kbit/s + 16 kbit/s audio for 10 s in the estimate).
-            Assert.Equal("upload: title 'Harbour at dawn' | 15 categories | size 'Length: 00:00:10.000   Estimated size: 8.2 MB'", myFlow.Transcript[0]);
+            // preset (1000 kbit/s + 16 kbit/s audio for 10 s in the estimate).
+            Assert.Equal("upload: title 'Harbour at dawn' | 15 categories | size 'Length: 00:00:10.000   Estimated size: 10.2 MB'", myFlow.Transcript[0]);
             Assert.EndsWith(".mp4", myFlow.UploadFile);
             Assert.True(0 < myFlow.UploadBytes);
             XmlElement upload = (XmlElement)myFlow.Entry.SelectSingleNode("*[local-name()='upload']");

@@ -87,6 +87,10 @@ namespace Tests.P009
             Assert.Equal(2, doc.SelectNodes("//sequence/media/video/track/transitionitem").Count);
             Assert.Equal(new[] { "-1", "100", "150", "-1" }, items.Cast<XmlElement>().SelectMany(e => new[] { e["start"].InnerText, e["end"].InnerText }).ToArray());
             Assert.Equal("25", ((XmlElement)items[1])["in"].InnerText);
+
+            // Read back: the stereo event comes back as one clip item per channel.
+            s.Import("fcp7", file);
+            Assert.Equal(new[] { Built[0], Built[1], Built[2], Built[2], Built[3], Built[4] }, s.Describe());
         }
 
         [Fact]
@@ -106,6 +110,10 @@ namespace Tests.P009
             Assert.Equal("15000/2500s", ((XmlElement)spine[1]).GetAttribute("offset"));
             Assert.Equal("2500/2500s", ((XmlElement)spine[1]).GetAttribute("start"));
             Assert.Equal(2, doc.SelectNodes("/fcpxml/project/sequence/marker").Count);
+
+            // Read back: one event per audio channel; the importer reads no markers.
+            s.Import("fcpx", file);
+            Assert.Equal(new[] { Built[0], Built[1], Built[2], Built[2] }, s.Describe());
         }
 
         [Fact]
@@ -119,6 +127,35 @@ namespace Tests.P009
             // AAF carries audio as mono tracks: the stereo event comes back as one event per channel.
             s.Import("aaf", file);
             Assert.Equal(new[] { Built[0], Built[1], Built[2], Built[2], Built[3], Built[4] }, s.Describe());
+        }
+
+        [Fact]
+        public void After_Effects_export_reads_back_into_a_new_project()
+        {
+            InterchangeSession s = StartWithProject();
+            string file = Path.Combine(myRoot, "out.prproj");
+            string log = s.Export("premiere", file);
+            Assert.True(File.Exists(file), log);
+            // The pan envelope's point at 2 s (0.5) is written 0..1 on the audio item's panner.
+            XmlDocument doc = new XmlDocument();
+            doc.Load(file);
+            Assert.Contains(",0.75,", doc.SelectSingleNode("//AudioComponentParam[Name='Pan']/Keyframes").InnerText);
+
+            s.Import("ae", file);
+            Assert.Equal(Built, s.Describe());
+        }
+
+        [Fact]
+        public void Pro_Tools_aaf_export_reads_back_into_a_new_project()
+        {
+            InterchangeSession s = StartWithProject();
+            string file = Path.Combine(myRoot, "pt.aaf");
+            string log = s.Export("protools", file);
+            Assert.True(File.Exists(file), log);
+
+            // Audio only: each channel of the stereo event is rendered to a mono AIFF file of its own.
+            s.Import("aaf", file);
+            Assert.Equal(new[] { "audio 0 100 0 0 0 a0.aif", "audio 0 100 0 0 0 a1.aif", Built[3], Built[4] }, s.Describe());
         }
 
         [Fact]

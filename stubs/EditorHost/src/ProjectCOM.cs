@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices.ComTypes;
+using System.Threading;
 using Sony.Vegas;
 
 namespace EditorHost
@@ -394,9 +395,19 @@ namespace EditorHost
         //----------------------------------------------------------------------
         // Render.
 
+        /// <summary>
+        /// Renders at once when the args wait for idle (Project.Render); else answers Pending and
+        /// renders after returning, on the caller's message loop (a pool thread without one).
+        /// </summary>
         public void Render(RenderArgs args, out int renderStatus)
         {
-            renderStatus = (int)new RenderEngine(myEditor, this).Render(args);
+            RenderEngine engine = new RenderEngine(myEditor, this);
+            if (args.WaitForIdle) {
+                renderStatus = (int)engine.Render(args);
+                return;
+            }
+            (SynchronizationContext.Current ?? new SynchronizationContext()).Post(delegate { engine.Render(args); }, null);
+            renderStatus = (int)RenderStatus.Pending;
         }
 
         public void GetNumberOfMappedAudioChannels(out int numChannels) { numChannels = 2; }

@@ -349,6 +349,8 @@ namespace EditorHost
                 a.ID = streamID++;
                 a.Type = MediaType.Audio;
                 m.Streams.Add(a);
+                if (".aif" == ext)
+                    m.Props.Set(Props.Key("StreamCodecFourCC", a.ID), "AIFF");
             }
             Media.Add(m);
             RootBin.Media.Add(m.ID);

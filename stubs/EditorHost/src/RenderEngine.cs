@@ -1,5 +1,5 @@
-// Stands in for the native editor's render engine: two renderers, "Event List" (.txt) with one
-// template and "MP4" (.mp4) with a default template and the internet presets; a render writes a small text file from the project's events (and markers when asked)
+// Stands in for the native editor's render engine: three renderers, "Event List" (.txt) with one
+// template, "MP4" (.mp4) with a default template and the internet presets, and "AIFF" (.aif) with a mono template; a render writes a small text file from the project's events (and markers when asked)
 // and reports its progress and status to subscribers as the editor's render events.
 using System;
 using System.IO;
@@ -15,6 +15,14 @@ namespace EditorHost
 
         public int GetNextInfo(int enumIndex, out uint id, out Guid guid, out string name, out string extension, out uint streamTypes)
         {
+            if (2 == enumIndex) {
+                id = RendererCOM.AIFRendererID;
+                guid = Renderer.CLSID_CSfAIFRenderFileClass;
+                name = "AIFF";
+                extension = "*.aif";
+                streamTypes = (uint)StreamType.Audio;
+                return 0;
+            }
             if (1 == enumIndex) {
                 id = RendererCOM.MP4RendererID;
                 guid = RendererCOM.MP4RendererGuid;
@@ -42,7 +50,7 @@ namespace EditorHost
 
     public class RendererLoadCOM : HostObject, IRendererLoadCOM
     {
-        public int LoadRenderer(Guid guid) { return RendererCOM.EventListRendererGuid == guid || RendererCOM.MP4RendererGuid == guid ? 0 : 1; }
+        public int LoadRenderer(Guid guid) { return RendererCOM.EventListRendererGuid == guid || RendererCOM.MP4RendererGuid == guid || Renderer.CLSID_CSfAIFRenderFileClass == guid ? 0 : 1; }
     }
 
     public partial class RendererCOM : HostObject, IRendererCOM
@@ -51,6 +59,8 @@ namespace EditorHost
         public static readonly Guid EventListRendererGuid = new Guid("6f0a3c1e-5b7d-4e8a-9c21-4d3b2a1f0e57");
         public const uint MP4RendererID = 2;
         public static readonly Guid MP4RendererGuid = new Guid("b7966bb4-7af7-49ce-a57e-5a1b01b04039");
+        public const uint AIFRendererID = 3;
+        public static readonly RenderTemplateCOM AIFTemplate = new RenderTemplateCOM(new Guid("5e0b6c2d-31a4-4f7e-9d58-0c7a2e6b4f19"), "48 kHz, 16 Bit, Mono", "*.aif", 0, 0, 0) { AudioChannels = 1 };
 
         /// <summary>The MP4 renderer's templates: a default one, then the internet presets.</summary>
         public static readonly RenderTemplateCOM[] MP4Templates = {
@@ -64,12 +74,16 @@ namespace EditorHost
         };
 
         public void RefreshTemplateList() { }
-        public void GetTemplateCount(uint rendererID, out int templateCount) { templateCount = EventListRendererID == rendererID ? 1 : (MP4RendererID == rendererID ? MP4Templates.Length : 0); }
+        public void GetTemplateCount(uint rendererID, out int templateCount) { templateCount = EventListRendererID == rendererID || AIFRendererID == rendererID ? 1 : (MP4RendererID == rendererID ? MP4Templates.Length : 0); }
 
         public void GetTemplateCOM(uint rendererID, uint templateID, out IRenderTemplateCOM com)
         {
             if (MP4RendererID == rendererID && templateID < MP4Templates.Length) {
                 com = MP4Templates[templateID];
+                return;
+            }
+            if (AIFRendererID == rendererID && 0 == templateID) {
+                com = AIFTemplate;
                 return;
             }
             if (EventListRendererID != rendererID || 0 != templateID)
@@ -108,6 +122,7 @@ namespace EditorHost
         readonly int myWidth = 720, myHeight = 480;
         readonly long myDataRate;
         readonly double myPAR = 0.9091;
+        public int AudioChannels = 2;
 
         public RenderTemplateCOM() { }
 
@@ -129,7 +144,7 @@ namespace EditorHost
         public void GetFileExtensions(uint rendererID, out string output) { output = myExtension; }
         public void GetVideoStreamCount(out int streamCount) { streamCount = 1; }
         public void GetAudioStreamCount(out int streamCount) { streamCount = 1; }
-        public void GetAudioChannelCount(out int channelCount) { channelCount = 2; }
+        public void GetAudioChannelCount(out int channelCount) { channelCount = AudioChannels; }
         public void GetAudioChannelMask(out uint audioChannelFlags) { audioChannelFlags = 3; }
         public void GetAudioSampleRate(out uint sampleRate) { sampleRate = 48000; }
         public void GetAudioBitsPerSample(out int bitsPerSample) { bitsPerSample = 16; }
