@@ -287,7 +287,9 @@ namespace Sony.RaldaVo.XDCAMExp
             // 
             this.toolBar2.Appearance = System.Windows.Forms.ToolBarAppearance.Flat;
             this.toolBar2.Divider = false;
-            this.toolBar2.Dock = System.Windows.Forms.DockStyle.Fill;
+            // Top, not Fill: Mono's toolbar sizes itself to its buttons (26 high) while Fill sizes it
+            // to the panel (28), and the two relayout it back and forth for seconds at a time.
+            this.toolBar2.Dock = System.Windows.Forms.DockStyle.Top;
             this.toolBar2.ShowToolTips = true;
             this.toolBar2.Buttons.AddRange(new System.Windows.Forms.ToolBarButton[] {
                 this.toolBarButtonAddDisc, this.toolBarButtonCaptureFolders, this.toolBarButtonDeleteDisc});

@@ -146,9 +146,12 @@ namespace Tests.P019
     public class ProgManHostDouble : IProgManHost, IProgManHostStatus
     {
         private readonly HashSet<IProgManWorker> m_cancel = new HashSet<IProgManWorker>();
+        /// <summary>Workers whose DoWork has not returned yet.</summary>
+        public int Running;
         public void StartWorker(IProgManWorker worker)
         {
-            Thread t = new Thread(worker.DoWorkWrapper);
+            Interlocked.Increment(ref Running);
+            Thread t = new Thread(() => { worker.DoWorkWrapper(); Interlocked.Decrement(ref Running); });
             t.IsBackground = true;
             t.Start();
         }
@@ -406,6 +409,9 @@ namespace Tests.P019
                 UI = (UIMainForm)Control.FromHandle(hwnd);
                 UI.Dock = DockStyle.Fill;
                 Form.Controls.Add(UI);
+                // Opening the window starts the parse of the capture folders; a disc added while it
+                // runs could be found half copied by it as well.
+                Pump(() => ProgMan.Running == 0);
             }
             return Controller;
         }
@@ -434,7 +440,7 @@ namespace Tests.P019
             {
                 Application.DoEvents();
                 Thread.Sleep(10);
-                if (watch.ElapsedMilliseconds > timeoutMs)
+                if (watch.ElapsedMilliseconds > timeoutMs && !done())
                     throw new TimeoutException();
             }
         }
