@@ -32,5 +32,15 @@ namespace Sony.RaldaVo.Skins
                 return result;
             }
         }
+
+        // Where no native STATIC class draws the line (Mono), it is drawn here in the scheme.
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            using (System.Drawing.Pen shadow = new System.Drawing.Pen(Skins.Colors.ButtonShadow), light = new System.Drawing.Pen(Skins.Colors.ButtonHighlight))
+            {
+                e.Graphics.DrawLine(shadow, 0, 0, Width, 0);
+                e.Graphics.DrawLine(light, 0, 1, Width, 1);
+            }
+        }
     }
 }

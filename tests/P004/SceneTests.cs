@@ -57,6 +57,34 @@ namespace Tests.P004
         }
 
         [Fact]
+        public void An_image_node_draws_its_image_file_into_its_rectangle()
+        {
+            string file = Path.GetTempFileName() + ".png";
+            using (Bitmap red = new Bitmap(4, 4))
+            {
+                using (Graphics g = Graphics.FromImage(red))
+                    g.Clear(Color.Red);
+                red.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+            }
+            CanvasNode canvas = new CanvasNode();
+            canvas.Visible = true;
+            ImageNode image = new ImageNode();
+            image.Visible = true;
+            image.ImagePath = file;
+            image.RectfDst = new RectangleF(10, 5, 8, 8);
+            canvas.Add(image);
+
+            using (ImageLock img = Render(canvas))
+            {
+                Assert.Equal(new[] { 255, 255, 0, 0 }, ImageHelper.Px(img, 14, 9));
+                Assert.Equal(0, ImageHelper.Px(img, 5, 9)[0]);
+                Assert.Equal(0, ImageHelper.Px(img, 14, 20)[0]);
+            }
+            image.Image = null;
+            File.Delete(file);
+        }
+
+        [Fact]
         public void Svg_import_builds_nodes_that_render()
         {
             string file = Path.GetTempFileName() + ".svg";

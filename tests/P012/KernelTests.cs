@@ -120,5 +120,35 @@ namespace Tests.P012
             Assert.Equal(SystemInformation.SmallIconSize, shell.GetShellBitmapForExtension(".mxf").Size);
             Assert.Equal(SystemInformation.IconSize, shell.GetShellLargeBitmapForExtension(".mxf").Size);
         }
+
+        [Fact]
+        public void TheShellOpensAFileShowsItsFolderAndBrowsesForAFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "p012shell-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            // The desktop's opener (xdg-open, which Mono's shell execute calls) noting what it is asked to open.
+            string log = Path.Combine(dir, "opened.txt");
+            File.WriteAllText(Path.Combine(dir, "xdg-open"), "#!/bin/sh\necho \"$@\" >> '" + log + "'\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(dir, "xdg-open")).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", dir + ":" + Environment.GetEnvironmentVariable("PATH"));
+            string clip = Path.Combine(dir, "clip 01.mxf");
+            File.WriteAllText(clip, "mxf");
+
+            Assert.True(ShellHelper.ShellExecute(IntPtr.Zero, ShellHelper.ShellVerb.Open, clip, null, null));
+            ShellHelper.SelectFileInExplorer(clip);
+            for (int i = 0; i < 200 && (!File.Exists(log) || File.ReadAllLines(log).Length < 2); i++)
+                System.Threading.Thread.Sleep(100);
+            string path;
+            DialogResult picked;
+            using (Tests.P007.DialogDriver driver = new Tests.P007.DialogDriver().PickFolder(dir))
+                picked = new ShellHelper().BrowseForFolder("Choose a folder", null, false, out path);
+
+            string[] opened = File.ReadAllLines(log);
+            Array.Sort(opened);
+            Assert.Equal(new[] { dir, clip }, opened);
+            Assert.Equal(DialogResult.OK, picked);
+            Assert.Equal(dir, path);
+            Directory.Delete(dir, true);
+        }
     }
 }

@@ -59,6 +59,9 @@ namespace Tests.P013
                 Tuple.Create(DeviceMaker.Dvd(h.Folder("dvd")), "DVDDevice", 1),
                 Tuple.Create(DeviceMaker.SonyVideo(h.Folder("ms")), "SonyVideoDevice", 1),
                 Tuple.Create(DeviceMaker.P2(h.Folder("p2")), "PanasonicP2Device", 1),
+                Tuple.Create(DeviceMaker.Xavc(h.Folder("xavc")), "XAVCDevice", 1),
+                Tuple.Create(DeviceMaker.Red(h.Folder("red")), "REDDevice", 1),
+                Tuple.Create(DeviceMaker.Srmu(h.Folder("srmu")), "SRMUDevice", 1),
             };
             foreach (var l in layouts)
             {

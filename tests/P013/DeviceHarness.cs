@@ -60,6 +60,34 @@ namespace Tests.P013
             return root;
         }
 
+        /// <summary>XAVC card: XDROOT/MEDIAPRO.XML indexing XDROOT/Clip/C0001.MXF and its metadata XML.</summary>
+        public static string Xavc(string root)
+        {
+            File(root, "XDROOT/Clip/C0001.MXF", "mxf video");
+            File(root, "XDROOT/Clip/C0001M01.XML", "<meta/>");
+            File(root, "XDROOT/MEDIAPRO.XML", "<?xml version=\"1.0\"?><MediaProfile><Contents>"
+                + "<Material uri=\"./Clip/C0001.MXF\" type=\"MXF\" dur=\"600\" fps=\"59.94i\" aspectRatio=\"16:9\" ch=\"2\">"
+                + "<RelevantInfo uri=\"./Clip/C0001M01.XML\" type=\"XML\"/></Material></Contents></MediaProfile>");
+            return root;
+        }
+
+        /// <summary>RED card: reel folder .RDM, clip folder .RDC, the clip spanned over two .R3D files.</summary>
+        public static string Red(string root)
+        {
+            File(root, "A001_0101AB.RDM/A001_C001_0101AB.RDC/A001_C001_0101AB_001.R3D", "r3d part one");
+            File(root, "A001_0101AB.RDM/A001_C001_0101AB.RDC/A001_C001_0101AB_002.R3D", "r3d part two");
+            return root;
+        }
+
+        /// <summary>SRMU recorder: VIDEO/HVR/ with one clip spanned over two M2T files, and its IDX.</summary>
+        public static string Srmu(string root)
+        {
+            File(root, "VIDEO/HVR/AB_0012_2008-01-01_120000.M2T", "m2t part one");
+            File(root, "VIDEO/HVR/AB_0012_2008-01-01_120500.M2T", "m2t part two");
+            File(root, "VIDEO/HVR/AB_0012_2008-01-01_120000.IDX", "index");
+            return root;
+        }
+
         /// <summary>P2 card: CONTENTS/VIDEO, CLIP (metadata XML), AUDIO.</summary>
         public static string P2(string root)
         {

@@ -291,6 +291,21 @@ namespace Tests.P017
         }
 
         [Fact]
+        public void HorizontalRule_DrawsAnEtchedLineInTheScheme()
+        {
+            OnUiThread(() =>
+            {
+                SkinColors colors = UsePinkScheme();
+                var rule = new HorizontalRule { Bounds = new Rectangle(10, 10, 100, 2) };
+                using (Screen screen = new Screen(rule))
+                {
+                    AssertColor(colors.ButtonShadow, screen.At(rule, 50, 0));
+                    AssertColor(colors.ButtonHighlight, screen.At(rule, 50, 1));
+                }
+            });
+        }
+
+        [Fact]
         public void TabControl_PaintsItsStripAndPagesInTheScheme()
         {
             OnUiThread(() =>

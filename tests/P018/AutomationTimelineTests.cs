@@ -150,3 +150,49 @@ namespace Tests.P018
         }
     }
 }
+
+namespace Tests.P018
+{
+    /// <summary>
+    /// The timeline's zoom slider, 181x18 over 0..1000 (as SetLength sets it): track x 18..118,
+    /// zoom in 136..154, zoom dragger 154..162, zoom out 162..180.
+    /// </summary>
+    [Collection("P018 UI")]
+    public class ZoomSliderTests
+    {
+        class Zoom : ZoomSlider
+        {
+            public void Down(int x) { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, 9, 0)); }
+            public void Move(int x) { OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, x, 9, 0)); }
+            public void Up(int x) { OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, 9, 0)); }
+            public void DoubleClick(int x) { OnMouseDoubleClick(new MouseEventArgs(MouseButtons.Left, 2, x, 9, 0)); }
+        }
+
+        [Fact]
+        public void Zooming_in_centres_the_view_on_the_cursor_and_a_double_click_zooms_full_out()
+        {
+            using (Form form = new Form())
+            {
+                Zoom zoom = new Zoom();
+                zoom.Size = new Size(181, 18);
+                form.Controls.Add(zoom);
+                form.Show();
+                zoom.DoZoomFullOut();
+                List<string> changes = new List<string>();
+                zoom.ValueChanged += (z, value, range) => changes.Add(value + "+" + range);
+                zoom.CursorLocation = 600;
+
+                zoom.Down(145);
+                zoom.Up(145);
+                zoom.Down(158);
+                zoom.Move(149);
+                zoom.Up(149);
+                zoom.DoubleClick(50);
+
+                // the button halves the range; dragging the dragger 9 px left (of half the 181 px
+                // width) takes 95 more off, both centred on the cursor at 600
+                Assert.Equal(new[] { "350+500", "398+405", "0+1000" }, changes);
+            }
+        }
+    }
+}

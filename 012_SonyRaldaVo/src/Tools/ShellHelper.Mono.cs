@@ -8,7 +8,7 @@ namespace Sony.RaldaVo.Tools
 {
     /// <summary>
     /// Where the Windows shell is not there (Mono), the shell helpers go through WinForms and
-    /// the desktop's own "open" (shell execute of the runtime): a folder browser dialog, the
+    /// the desktop's own "open" (xdg-open): a folder browser dialog, the
     /// system's generic document icon, and opening the folder of a file to show it.
     /// </summary>
     public partial class ShellHelper
@@ -45,11 +45,12 @@ namespace Sony.RaldaVo.Tools
         {
             try
             {
-                ProcessStartInfo psi = new ProcessStartInfo(file);
-                psi.UseShellExecute = true;
+                // Mono's own shell execute runs only programs, so the desktop's opener opens the file.
+                ProcessStartInfo psi = new ProcessStartInfo("xdg-open", "\"" + file + "\"");
+                psi.UseShellExecute = false;
                 if (parameters != null)
                 {
-                    psi.Arguments = parameters;
+                    psi.Arguments += " " + parameters;
                 }
                 if (directory != null && directory.Length > 0)
                 {
