@@ -19,7 +19,7 @@ namespace Sony.RaldaVo.DeviceExp
     /// docks the window CreateUI gives. It keeps the devices, the active one, the worker queue
     /// and the host objects.
     /// </summary>
-    public class Controller : IDeviceExp, IDisposable
+    public class Controller : IDeviceExp, IDisposable, IWorkerQueue
     {
         private DeviceStorage                   m_activeDevice;
         private PreviewMgr                      m_previewMgr;
@@ -57,8 +57,7 @@ namespace Sony.RaldaVo.DeviceExp
         public event DeviceEventHandler DeviceAdded;
         public event DeviceEventHandler DeviceDeleted;
 
-        public delegate void WorkerQueueChangeHandler(object sender, EventArgs e);
-        public event WorkerQueueChangeHandler WorkerQueueChange;
+        public event XDCAMExp.Controller.WorkerQueueChangeHandler WorkerQueueChange;
 
         public event EventHandler ActiveDeviceChanged;
 

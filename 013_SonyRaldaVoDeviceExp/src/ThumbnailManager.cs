@@ -6,6 +6,7 @@ using log4net;
 using Sony.RaldaVo.Dialogs;
 using Sony.RaldaVo.Kernel;
 using Sony.RaldaVo.Kernel.Threading;
+using Sony.RaldaVo.XDCAMExp;
 
 namespace Sony.RaldaVo.DeviceExp
 {
@@ -19,7 +20,7 @@ namespace Sony.RaldaVo.DeviceExp
         /// In-memory cache, and file system cache.   When created, get cached Thumbnails, or try to create a new set from 
         /// the underlying media.   When done, set new Thumbnail images of those clips in the cache.
         /// </summary>
-        private ThumbnailCollectionCache m_Cache;
+        private ThumbnailCollectionCache<DeviceClip, ThumbnailCollection> m_Cache;
 
         private ThumbnailFileCache m_FileCache;
 
@@ -56,7 +57,7 @@ namespace Sony.RaldaVo.DeviceExp
             // by this manager.
             m_log = LogManager.GetLogger(GetType());
             m_controller = c;
-            m_Cache = new ThumbnailCollectionCache();
+            m_Cache = new ThumbnailCollectionCache<DeviceClip, ThumbnailCollection>();
             m_FileCache = new ThumbnailFileCache(m_controller.UIState);
             m_fio = m_controller.FileIOHost;
             m_CurrentClipsToWorkOn = new LinkedHashSet();

@@ -1,5 +1,5 @@
 // 013's form of part 019's ThumbnailWorker: the same loop over DeviceClips (013's Thumbnail and
-// progress arguments are in ThumbThinker.cs).
+// progress arguments are in ThumbThinker.cs), reading the clip's own file where 019's prefers the proxy.
 using System;
 using System.Runtime.InteropServices;
 
@@ -89,32 +89,5 @@ namespace Sony.RaldaVo.DeviceExp
 			wce.WasCanceled = IsCancelRequested();
 			return wce;
 		}
-	}
-
-	/// <summary>
-	/// Worker that empties the thumbnail file cache bucket (as part 019's, over 013's UIState).
-	/// </summary>
-	public class StrategyBucketEmptyWorker : WorkerBase
-	{
-		public StrategyBucketEmptyWorker( UIState state, string fileCachePath )
-		{
-			m_state = state;
-			m_fileCachePath = fileCachePath;
-		}
-
-		protected override WorkerCompleteEventArgs DoWork(bool cancelRequested, object genericArg)
-		{
-			DispatchProgressEvent( new WorkerProgressEventArgs(0, 0, -1) );
-			if ( !cancelRequested )
-			{
-				FileCacheStategyBucket fcsb = new FileCacheStategyBucket( m_state );
-				fcsb.PurgeBucket( this, m_fileCachePath );
-			}
-			WorkerCompleteEventArgs retVal = new WorkerCompleteEventArgs(null);
-			retVal.WasCanceled = IsCancelRequested();
-			return retVal;
-		}
-		private string m_fileCachePath;
-		private UIState m_state;
 	}
 }

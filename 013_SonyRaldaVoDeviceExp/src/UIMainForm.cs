@@ -11,6 +11,7 @@ using Sony.RaldaVo.ExternalVideoDevice;
 using Sony.RaldaVo.Skins;
 using Sony.RaldaVo.Kernel;
 using Sony.RaldaVo.Tools;
+using Sony.RaldaVo.XDCAMExp;
 using log4net;
 
 namespace Sony.RaldaVo.DeviceExp

@@ -16,7 +16,7 @@ namespace Sony.RaldaVo.DeviceExp
 	/// The device explorer's settings, kept per user in its configuration repository (the same
 	/// scheme as part 019's UIState).
 	/// </summary>
-	public class UIState
+	public class UIState : XDCAMExp.IThumbnailCacheState
 	{
 		private const string KeyPrefix = "DeviceExp.UIState.";
 
@@ -25,9 +25,9 @@ namespace Sony.RaldaVo.DeviceExp
 		public ClipViewChoice ClipViewFilter = ClipViewChoice.AllClips;
 		/// <summary>The folder a new device's clips are imported to.</summary>
 		public string CaptureFolder;
-		public bool LimitCommonThumbnailCacheSize = true;
-		public long CommonThumbnailCacheSizeLimitMB = 100;
-		public string CommonThumbnailCacheLocation;
+		public bool LimitCommonThumbnailCacheSize { get; set; } = true;
+		public long CommonThumbnailCacheSizeLimitMB { get; set; } = 100;
+		public string CommonThumbnailCacheLocation { get; set; }
 
 		public UIState()
 		{

@@ -16,7 +16,7 @@ using Sony.Vegas;
 
 namespace Sony.RaldaVo.XDCAMExp
 {
-    public class Controller : IXDCAMExp, IDisposable
+    public class Controller : IXDCAMExp, IDisposable, IWorkerQueue
     {
         private bool                            m_xpThemeMode;
         private Disc                            m_activeDisc;

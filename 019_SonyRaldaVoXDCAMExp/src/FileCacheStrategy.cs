@@ -19,7 +19,7 @@ namespace Sony.RaldaVo.XDCAMExp
   public class FileCacheStategyBucket : StrategyBase, IThumbnailFileCachePrimatives
   {
     
-    public FileCacheStategyBucket( UIState state )
+    public FileCacheStategyBucket( IThumbnailCacheState state )
     {
       // store the ui state
       m_state = state;
@@ -217,7 +217,7 @@ namespace Sony.RaldaVo.XDCAMExp
     }
 
     private static string m_bucketFileName = "thumbnailcache.dat";
-    private UIState m_state;
+    private IThumbnailCacheState m_state;
   }
 
   /// <summary>
@@ -225,7 +225,7 @@ namespace Sony.RaldaVo.XDCAMExp
   /// </summary>
   public class StrategyBucketEmptyWorker : WorkerBase
   {
-    public StrategyBucketEmptyWorker( UIState state, string fileCachePath )
+    public StrategyBucketEmptyWorker( IThumbnailCacheState state, string fileCachePath )
     {
       m_state = state;
       m_fileCachePath = fileCachePath;
@@ -250,6 +250,6 @@ namespace Sony.RaldaVo.XDCAMExp
       return retVal;
     }
     private string m_fileCachePath;
-    private UIState m_state;
+    private IThumbnailCacheState m_state;
   }
 }

@@ -6,7 +6,7 @@ using Sony.RaldaVo.Kernel;
 
 namespace Sony.RaldaVo.XDCAMExp
 {
-	public class ThumbnailCollectionCache
+	public class ThumbnailCollectionCache<TKey, TCollection> where TCollection : class, System.IDisposable
 	{
 		IDictionary m_hashTable;
 		LRUDictionary m_cache;
@@ -24,17 +24,17 @@ namespace Sony.RaldaVo.XDCAMExp
 			m_targetCapacity = 350;
 		}
 
-		public ThumbnailCollection Get( Marker marker )
+		public TCollection Get( TKey marker )
 		{
-			ThumbnailCollection tc = null;
+			TCollection tc = null;
 			lock ( this )
 			{
-				tc = (ThumbnailCollection)m_cache[ marker ];
+				tc = (TCollection)m_cache[ marker ];
 			}
 			return tc;
 		}
 
-		public void Set( Marker marker, ThumbnailCollection tc )
+		public void Set( TKey marker, TCollection tc )
 		{
 			lock ( this )
 			{
@@ -48,7 +48,7 @@ namespace Sony.RaldaVo.XDCAMExp
 			}
 		}
 
-		public void Purge( Marker marker )
+		public void Purge( TKey marker )
 		{
 			lock ( this )
 			{
@@ -65,7 +65,7 @@ namespace Sony.RaldaVo.XDCAMExp
 			{
 				// Disposes the images before clearing, since Purge(marker) removes entries without
 				// disposing them.
-				foreach ( ThumbnailCollection tc in m_cache.Values )
+				foreach ( TCollection tc in m_cache.Values )
 				{
 					tc.Dispose();
 				}

@@ -42,7 +42,7 @@ namespace Sony.RaldaVo.XDCAMExp
 		log4net.ILog m_log;
  
 		//The cache of thumbnail collections for markers:
-		ThumbnailCollectionCache m_Cache;
+		ThumbnailCollectionCache<Marker, ThumbnailCollection> m_Cache;
 
 		ThumbnailFileCache m_FileCache;
 
@@ -69,7 +69,7 @@ namespace Sony.RaldaVo.XDCAMExp
 		{
 			m_log = log4net.LogManager.GetLogger( GetType() );
 			m_controller = c;
-			m_Cache = new ThumbnailCollectionCache();
+			m_Cache = new ThumbnailCollectionCache<Marker, ThumbnailCollection>();
 			m_FileCache = new ThumbnailFileCache( m_controller.UIState );
 			m_fio = m_controller.FileIOHost;
 			m_CurrentMarkersToWorkOn = new LinkedHashSet();

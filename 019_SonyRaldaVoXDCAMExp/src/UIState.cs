@@ -46,10 +46,18 @@ namespace Sony.RaldaVo.XDCAMExp
 		}
 	}
 
+	/// <summary>The thumbnail file cache settings that FileCacheStategyBucket reads (019's and 013's UIState).</summary>
+	public interface IThumbnailCacheState
+	{
+		bool LimitCommonThumbnailCacheSize { get; }
+		long CommonThumbnailCacheSizeLimitMB { get; }
+		string CommonThumbnailCacheLocation { get; }
+	}
+
 	/// <summary>
 	/// The explorer's settings, kept per user in the XDCAMExplorer configuration repository.
 	/// </summary>
-	public class UIState
+	public class UIState : IThumbnailCacheState
 	{
 		private const string KeyPrefix = "XDCAMExp.UIState.";
 
@@ -63,9 +71,9 @@ namespace Sony.RaldaVo.XDCAMExp
 		public Size CaptureFoldersDialogSize = Size.Empty;
 		public bool AddDiscCopyProxyRes = true;
 		public bool AddDiscCopyFullRes = false;
-		public bool LimitCommonThumbnailCacheSize = true;
-		public long CommonThumbnailCacheSizeLimitMB = 100;
-		public string CommonThumbnailCacheLocation;
+		public bool LimitCommonThumbnailCacheSize { get; set; } = true;
+		public long CommonThumbnailCacheSizeLimitMB { get; set; } = 100;
+		public string CommonThumbnailCacheLocation { get; set; }
 		public bool PrintToDiscDeleteRenderedFile = true;
 
 		public UIState()

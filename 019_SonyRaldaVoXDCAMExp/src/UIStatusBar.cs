@@ -11,7 +11,7 @@ namespace Sony.RaldaVo.XDCAMExp
 	public class UIStatusBar : UserControl
 	{
 		private Label m_label;
-		private Controller m_controller;
+		private IWorkerQueue m_controller;
 		private string m_statusText = string.Empty;
 		private string m_workerText = string.Empty;
 
@@ -24,7 +24,7 @@ namespace Sony.RaldaVo.XDCAMExp
 			Controls.Add(m_label);
 		}
 
-		public void SetController(Controller c)
+		public void SetController(IWorkerQueue c)
 		{
 			m_controller = c;
 		}

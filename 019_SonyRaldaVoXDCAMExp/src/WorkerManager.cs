@@ -3,6 +3,13 @@ using System.Windows.Forms;
 
 namespace Sony.RaldaVo.XDCAMExp
 {
+	/// <summary>What WorkerManager and UIStatusBar need of a controller (019's and 013's): its worker queue.</summary>
+	public interface IWorkerQueue
+	{
+		event Controller.WorkerQueueChangeHandler WorkerQueueChange;
+		WorkerQueueItem GetActiveWorker();
+	}
+
 	/// <summary>
 	/// Follows the controller's worker queue for a window: shows the running worker's status text
 	/// and, while a worker that asks for it runs, disables the given controls ("plexiglass").
@@ -10,13 +17,13 @@ namespace Sony.RaldaVo.XDCAMExp
 	public class WorkerManager : IDisposable
 	{
 		private Control m_plexyParent;
-		private Controller m_controller;
+		private IWorkerQueue m_controller;
 		private UIStatusBar m_statusBar;
 		private Control[] m_controlsToPlexiglass;
 		private bool m_plexiglassUp;
 		private bool m_isDisposed;
 
-		public WorkerManager(Control plexyParent, Controller c, UIStatusBar statusBar, Control[] controlsToPlexiglass)
+		public WorkerManager(Control plexyParent, IWorkerQueue c, UIStatusBar statusBar, Control[] controlsToPlexiglass)
 		{
 			m_plexyParent = plexyParent;
 			m_controller = c;
