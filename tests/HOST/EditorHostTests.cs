@@ -209,5 +209,74 @@ public class EntryPoint {
                 Assert.Equal("work on worker thread, completed", d.Session.RunProgressWorker());
             }
         }
+
+        [Fact]
+        public void Script_text_compiles_only_or_runs_and_changes_the_project()
+        {
+            using (HostDomain d = new HostDomain()) {
+                d.Session.Start(HostDomain.NewAppData(), false);
+                Assert.True(d.Session.RunScriptText(AddTrackScript, true));
+                Assert.Equal("", d.Session.Describe());
+                Assert.True(d.Session.RunScriptText(AddTrackScript, false));
+                Assert.Equal("Video 'Script track': 'Script event' 2000+3000; marker 'Script marker' 4000; ", d.Session.Describe());
+            }
+        }
+
+        [Fact]
+        public void Script_config_names_the_main_class_and_reaches_the_script_as_its_settings()
+        {
+            string appData = HostDomain.NewAppData();
+            string script = WriteScript(appData, "c.cs", @"
+using System.Xml;
+using Sony.Vegas;
+public class FromConfig {
+    public void FromVegas(Vegas vegas, string file, XmlDocument settings) {
+        vegas.Project.AddVideoTrack().Name = settings.DocumentElement[""TrackName""].InnerText + "" "" + System.IO.Path.GetFileName(file);
+    }
+}");
+            WriteScript(appData, "c.cs.config", "<ScriptSettings><MainClass>FromConfig</MainClass><TrackName>Configured</TrackName></ScriptSettings>");
+            using (HostDomain d = new HostDomain()) {
+                d.Session.Start(appData, false);
+                Assert.True(d.Session.RunScript(script));
+                Assert.Equal("Video 'Configured c.cs':; ", d.Session.Describe());
+            }
+        }
+
+        [Fact]
+        public void Script_adds_video_and_audio_effects_with_keyframes_presets_and_bypass()
+        {
+            string appData = HostDomain.NewAppData();
+            string script = WriteScript(appData, "fx.cs", @"
+using Sony.Vegas;
+public class EntryPoint {
+    public void FromVegas(Vegas vegas) {
+        VideoTrack video = vegas.Project.AddVideoTrack();
+        VideoEvent ev = video.AddVideoEvent(Timecode.FromSeconds(0), Timecode.FromSeconds(4));
+        Effect blur = ev.Effects.AddEffect(vegas.VideoFX.GetChildByName(""Blur""));
+        blur.Keyframes.Add(new Keyframe(Timecode.FromSeconds(2)));
+        blur.CurrentPreset = blur.Presets[1];
+        video.Effects.AddEffect(vegas.VideoFX.FindChildByUniqueID(blur.PlugIn.UniqueID)).Preset = ""Strong"";
+        string delay = vegas.AudioFX.GetChildByName(""Delay"").UniqueID;
+        vegas.Project.AddAudioTrack().Effects.AddEffect(vegas.AudioFX.FindChildByUniqueID(delay)).Bypass = true;
+    }
+}");
+            string project = Path.Combine(appData, "p.ehproj");
+            using (HostDomain d = new HostDomain()) {
+                d.Session.Start(appData, false);
+                Assert.True(d.Session.RunScript(script));
+                Assert.True(d.Session.SaveProject(project));
+            }
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.Load(project);
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            foreach (System.Xml.XmlElement fx in doc.GetElementsByTagName("effect")) {
+                sb.AppendFormat("{0} on {1}: bypass {2} preset {3} keyframes", fx.GetAttribute("plugIn"), fx.ParentNode.Name, fx.GetAttribute("bypass"), fx.GetAttribute("currentPreset"));
+                foreach (System.Xml.XmlElement kf in fx.GetElementsByTagName("keyframe"))
+                    sb.Append(" ").Append(kf.GetAttribute("position"));
+                sb.Append("; ");
+            }
+            Assert.Equal("Video FX/Blur on track: bypass 0 preset 2 keyframes 0; Video FX/Blur on event: bypass 0 preset 1 keyframes 0 20000000; " +
+                "Audio FX/Delay on track: bypass 1 preset -1 keyframes 0; ", sb.ToString());
+        }
     }
 }

@@ -177,6 +177,7 @@ public class EmptyModule : ICustomCommandModule {
         public bool Invoke(string nameOrID) { return myEditor.InvokeCommand(nameOrID); }
         public uint CommandID(string fullName) { return myEditor.FindCommand(fullName).ID; }
         public bool RunScript(string path) { return myEditor.Scripts.RunFile(path, null); }
+        public bool RunScriptText(string text, bool compileOnly) { return myEditor.Scripts.RunText(text, ScriptHost.ScriptEngineType.CSharp, compileOnly, null); }
         public string[] CompilerErrors() { return myEditor.CompilerErrors.ToArray(); }
         public bool Undo() { return myEditor.ProjectCOM.Undo(); }
         public bool Close() { return myEditor.Close(); }

@@ -88,7 +88,8 @@ namespace Tests.HOST
                 d.On<Sony.RaldaVo.XDCAMExp.UIAddDisc>(f => ((Button)f.AcceptButton).PerformClick());
                 host.UI.AddDisc();
             }
-            XDCAMHarness.Pump(() => 1 == host.Controller.Discs.Count && null == host.Controller.GetActiveWorker());
+            XDCAMHarness.Pump(() => 1 == host.Controller.Discs.Count && null == host.Controller.GetActiveWorker()
+                && ((Sony.RaldaVo.XDCAMExp.Disc)host.Controller.Discs[0]).Clips.All(c => c.IsProxyOnline));
             Call(host.UI.MarkerView, "UIMarkerView_KeyDown", host.UI.MarkerView, new KeyEventArgs(Keys.Control | Keys.A));
             DialogDriver.Field<MenuItem>(host.UI.MarkerView, "menuItemAddToProjectMedia").PerformClick();
             string media = string.Join(",", myEditor.Project.Media.Select(m => Path.GetFileName(m.Path)));

@@ -570,14 +570,15 @@ namespace EditorHost
         public void GetPrePostSwitch(uint sessionID, out bool retVal) { retVal = Find(sessionID).PrePost; }
         public void SetPrePostSwitch(uint sessionID, bool value) { Find(sessionID).PrePost = value; Changed(); }
         public int GetCurrentPreset(uint sessionID, int presetType, out int retval) { retval = Find(sessionID).CurrentPreset; return 0; }
-        public void SetCurrentPreset(uint sessionID, int presetType, int index) { Find(sessionID).CurrentPreset = index; Changed(); }
+        public void SetCurrentPreset(uint sessionID, int presetType, int index) { Find(sessionID).CurrentPreset = index; Find(sessionID).Preset = PlugInNodeCOM.PresetNames[index]; Changed(); }
 
         /// <summary>A position of -1 names the effect itself, any other one of its keyframes.</summary>
         public void SetPreset(uint effectID, long position, string value)
         {
-            if (-1 == position)
+            if (-1 == position) {
                 Find(effectID).Preset = value;
-            else
+                Find(effectID).CurrentPreset = Array.IndexOf(PlugInNodeCOM.PresetNames, value);
+            } else
                 Keyframe(effectID, position).Preset = value;
             Changed();
         }
@@ -634,7 +635,8 @@ namespace EditorHost
 
     /// <summary>
     /// The editor's plug-in tree: a few built-in effects, transitions and generators of this stand-in
-    /// under the roots the object model asks for. A node's meta path is its place in the tree.
+    /// under the roots the object model asks for. A node's meta path is its place in the tree; a
+    /// plug-in's unique ID is its class ID in braces, and each plug-in has the same few presets.
     /// </summary>
     public class PlugInNodeCOM : HostObject, IPlugInNodeCOM
     {
@@ -644,6 +646,7 @@ namespace EditorHost
         readonly Guid myClassID;
 
         static readonly PlugInNodeCOM theRoot = BuildTree();
+        public static readonly string[] PresetNames = { "Default", "Light", "Strong" };
 
         PlugInNodeCOM(string name, string path)
         {
@@ -715,7 +718,7 @@ namespace EditorHost
         public void GetChildByIndex(int index, out IPlugInNodeCOM childCOM) { childCOM = myChildren[index]; }
         public void GetChildByName(string name, out IPlugInNodeCOM childCOM) { childCOM = FindDeep(delegate(PlugInNodeCOM n) { return n.myName == name; }); }
         public void GetChildByClassID(Guid classID, out IPlugInNodeCOM childCOM) { childCOM = FindDeep(delegate(PlugInNodeCOM n) { return n.myClassID == classID; }); }
-        public void GetChildByUniqueID(string uniqueID, out IPlugInNodeCOM childCOM) { childCOM = FindDeep(delegate(PlugInNodeCOM n) { return n.myPath == uniqueID; }); }
+        public void GetChildByUniqueID(string uniqueID, out IPlugInNodeCOM childCOM) { childCOM = FindDeep(delegate(PlugInNodeCOM n) { return n.UniqueID == uniqueID; }); }
 
         PlugInNodeCOM FindDeep(Predicate<PlugInNodeCOM> match)
         {
@@ -727,12 +730,14 @@ namespace EditorHost
             return null;
         }
 
-        public void GetClassID(out Guid classID, out string uniqueID) { classID = 0 == myChildren.Count ? myClassID : Guid.Empty; uniqueID = myPath; }
-        public void GetFlags(out uint flags) { flags = 0; }
+        string UniqueID { get { return 0 == myChildren.Count ? myClassID.ToString("B").ToUpper() : myPath; } }
+        public void GetClassID(out Guid classID, out string uniqueID) { classID = 0 == myChildren.Count ? myClassID : Guid.Empty; uniqueID = UniqueID; }
+        /// <summary>Video (1) for all but the audio plug-ins, container (2) for a node with children.</summary>
+        public void GetFlags(out uint flags) { flags = (myPath.StartsWith("Audio FX") ? 0u : 1u) | (0 < myChildren.Count ? 2u : 0u); }
         public void GetMetaPath(out string path) { path = myPath; }
         public void GetName(out string name) { name = myName; }
-        public void GetPresetCount(out int count) { count = 0; }
-        public void GetPresetName(int index, out string name) { throw new ArgumentOutOfRangeException("index"); }
+        public void GetPresetCount(out int count) { count = 0 == myChildren.Count ? PresetNames.Length : 0; }
+        public void GetPresetName(int index, out string name) { name = PresetNames[index]; }
     }
 
     /// <summary>
