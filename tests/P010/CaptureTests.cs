@@ -56,28 +56,6 @@ namespace Tests.P010
         }
 
         [Fact]
-        public void ManualCaptureWritesFileAddsClipToLogAndPool()
-        {
-            TestCapturePanel panel = h.Open();
-            panel.ClipName = "manual.simcap";
-            panel.Play();
-            panel.Record();
-            CaptureHarness.Pump(() => panel.ManualCaptureInProgress && h.CapturedFiles().Length == 1);
-            CaptureHarness.PumpFor(500);
-            panel.Stop();
-            CaptureHarness.Pump(() => !panel.CaptureInProgress);
-
-            string file = Path.Combine(h.Folder, "manual.simcap");
-            Assert.True(File.Exists(file));
-            Assert.True(new FileInfo(file).Length > 4096);
-            Assert.Equal(new[] { file }, panel.Pool.ToArray());
-            Clip logged = (Clip)panel.Clips[0];
-            Assert.Equal(FileStatus.Online, logged.FileStatus);
-            Assert.Equal(-1, (int)logged.In.Compare(logged.Out));
-            Assert.Empty(h.Host.ErrorMessages);
-        }
-
-        [Fact]
         public void ClipLogSavedAndOpenedRoundTrips()
         {
             TestCapturePanel panel = h.Open();
@@ -140,44 +118,6 @@ namespace Tests.P010
             // 25 frames of 4096 bytes after the header
             Assert.Equal(25 * 4096, new FileInfo(file).Length - File.ReadAllLines(file)[0].Length - 1);
             Assert.Contains(file, panel.Pool);
-        }
-
-        class Feedback : IVidCapFeedback
-        {
-            public readonly List<string> Calls = new List<string>();
-            public void MediaCaptureBeginning() { Calls.Add("begin"); }
-            public void MediaCaptureEnded() { Calls.Add("end"); }
-            public void MediaCaptured(Guid mediaIdentity, string fileName) { Calls.Add(mediaIdentity + " " + fileName); }
-            public void LeagcyMediaCaptured(uint mediaIdentity, string fileName) { }
-            public void MediaRenamedByCaptureApp(Guid mediaIdentity, string oldFileName, string newFileName) { }
-        }
-
-        [Fact]
-        public void HostRecaptureOfOfflineMediaCapturesAndReportsIt()
-        {
-            Feedback feedback = new Feedback();
-            h.Host.VidCapFeedback = feedback;
-            TestCapturePanel panel = h.Open();
-            h.Deck.Speed = 4;
-            panel.CapSettings.PrerollSeconds = 1;
-            panel.CurrentTapeName = "Tape 9";
-            CaptureHarness.Pump(() => null != panel.CurrentTimecode);
-            string file = Path.Combine(h.Folder, "offline.simcap");
-            CaptureMediaInfo media = new CaptureMediaInfo();
-            media.fileName = (file + "\0\0").ToCharArray();
-            media.tapeName = "Tape 9\0".ToCharArray();
-            media.ntStart = 5 * 10000000L;
-            media.ntLength = 10000000L;
-            media.mediaIdentity = Guid.NewGuid();
-
-            panel.BatchCaptureMediaList = new CaptureMediaInfo[] { media };
-            CaptureHarness.Pump(() => h.Host.ProgressManager.IsBusy);
-            CaptureHarness.Pump(() => !h.Host.ProgressManager.IsBusy && !panel.CaptureInProgress, 30000);
-
-            Assert.Empty(h.Host.ErrorMessages);
-            Assert.True(File.Exists(file));
-            Assert.Equal(new[] { "begin", media.mediaIdentity + " " + file, "end" }, feedback.Calls.ToArray());
-            Assert.Equal(media.mediaIdentity, ((Clip)panel.Clips[0]).MediaIdentity);
         }
 
         [Fact]

@@ -7,6 +7,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
+using Sony.RaldaVo;
+using Sony.RaldaVo.ExternalVideoDevice;
 using Sony.Vegas;
 
 namespace EditorHost
@@ -38,6 +40,7 @@ namespace EditorHost
         public readonly ProgManHost ProgManHost;
         public readonly ScriptRunner Scripts;
         public readonly DockWindows DockWindows;
+        public readonly VidCapFeedback VidCapFeedback;
         public DomainManager DomainManager;
         public MainForm MainForm;
         /// <summary>Where the per-user and common application data folders are (null: the system's).</summary>
@@ -59,6 +62,8 @@ namespace EditorHost
             ProgManHost = new ProgManHost(this);
             Scripts = new ScriptRunner(this);
             DockWindows = new DockWindows(this);
+            VidCapFeedback = new VidCapFeedback(this);
+            DeviceHost.VidCapFeedback = VidCapFeedback;
         }
 
         public void Write(string format, params object[] args)
@@ -81,6 +86,8 @@ namespace EditorHost
         /// </summary>
         public void Start(IntPtr hwndMain, bool noUI)
         {
+            // The progress manager runs the device workers' window steps on the main window's thread.
+            DeviceHost.Owner = MainForm;
             DomainManager = new DomainManager();
             DomainManager.Initialize(VegasCOM);
             DomainManager.AppInitialized(hwndMain, IntPtr.Zero);
@@ -195,6 +202,51 @@ namespace EditorHost
             Scripts.FireEvent(id, comArgs);
         }
 
+        /// <summary>
+        /// Recaptures media from tape (the media manager's request, the editor's own offline media):
+        /// the capture window, opened if it is not, takes the list (IBatchCapture) and reports to
+        /// the editor's capture feedback.
+        /// </summary>
+        public void Recapture(int count, CaptureMediaInfo[] mediaList)
+        {
+            if (!DomainManager.ActivateDockView("NewCap"))
+                DomainManager.LoadDockView("Sony.Vegas.CaptureDockWnd");
+            IDockView view;
+            DomainManager.FindDockView("NewCap", out view);
+            ((IBatchCapture)view).BatchCapture(count, mediaList, VidCapFeedback);
+        }
+
+        /// <summary>Recapture of the project's offline media that came from tape, over their timecode span.</summary>
+        public void RecaptureOfflineMedia()
+        {
+            List<CaptureMediaInfo> list = new List<CaptureMediaInfo>();
+            foreach (MediaData m in Project.Media) {
+                CaptureMediaInfo info = new CaptureMediaInfo();
+                info.fileName = m.Path.ToCharArray();
+                info.tapeName = (m.Props.Get<string>("TapeName") ?? "").ToCharArray();
+                info.ntStart = m.Props.Get<long>("TimecodeIn");
+                info.ntLength = m.Props.Get<long>("TimecodeOut") - info.ntStart;
+                info.captureMethod = CaptureMediaMethod.TapeCapture;
+                if (!File.Exists(m.Path) && 0 < info.tapeName.Length)
+                    list.Add(info);
+            }
+            Recapture(list.Count, list.ToArray());
+        }
+
+        /// <summary>
+        /// Print Video to Tape: the editor ran 020's print wizard (IPrintUI) on its video device
+        /// controller; the print of the chosen mode is the device's native part.
+        /// </summary>
+        public void PrintToTape()
+        {
+            object device;
+            VegasCOM.GetVideoDeviceController(out device);
+            using (Sony.Vegas.PrintWizard wizard = new Sony.Vegas.PrintWizard()) {
+                ((IPrintUI)wizard).DoDialog((IVideoDeviceController)device);
+                Write("print to tape: {0}", wizard.Cancelled ? "cancelled" : wizard.PrintModeToUse.ToString());
+            }
+        }
+
         public void UpdateUI()
         {
             if (null != MainForm)
@@ -228,5 +280,19 @@ namespace EditorHost
                 sb.AppendFormat("  media {0}\n", m.Path);
             return sb.ToString();
         }
+    }
+
+    /// <summary>The editor's capture feedback (IVidCapFeedback): what the capture window tells it while it recaptures.</summary>
+    public class VidCapFeedback : HostObject, IVidCapFeedback
+    {
+        readonly Editor myEditor;
+
+        public VidCapFeedback(Editor editor) { myEditor = editor; }
+
+        public void MediaCaptureBeginning() { myEditor.Write("media capture beginning"); }
+        public void MediaCaptureEnded() { myEditor.Write("media capture ended"); myEditor.UpdateUI(); }
+        public void MediaCaptured(Guid mediaIdentity, string fileName) { myEditor.Write("media captured: {0}", fileName); }
+        public void LeagcyMediaCaptured(uint mediaIdentity, string fileName) { MediaCaptured(Guid.Empty, fileName); }
+        public void MediaRenamedByCaptureApp(Guid mediaIdentity, string oldFileName, string newFileName) { myEditor.Write("media renamed: {0} -> {1}", oldFileName, newFileName); }
     }
 }

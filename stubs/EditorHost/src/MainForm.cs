@@ -63,6 +63,8 @@ namespace EditorHost
             tools.DropDownItems.Insert(0, new ToolStripMenuItem("&Run Script...", null, delegate { RunScript(); }));
             tools.DropDownItems.Insert(1, new ToolStripMenuItem("&Invoke Command...", null, delegate { InvokeByName(); }));
             tools.DropDownItems.Insert(2, new ToolStripMenuItem("Open &Dock View...", null, delegate { OpenDockView(); }));
+            tools.DropDownItems.Insert(3, new ToolStripMenuItem("&Print Video to Tape...", null, delegate { myEditor.PrintToTape(); }));
+            tools.DropDownItems.Insert(4, new ToolStripMenuItem("&Recapture Offline Media", null, delegate { myEditor.RecaptureOfflineMedia(); }));
             myMenu.Items.Add(tools);
             myMenu.Items.Add(CustomMenu("&Script", CommandCategory.Script));
 

@@ -164,7 +164,7 @@ namespace EditorHost
             return false;
         }
 
-        public void RecaptureMedia(int count, CaptureMediaInfo[] mediaList) { myEditor.Write("recapture {0} media", count); }
+        public void RecaptureMedia(int count, CaptureMediaInfo[] mediaList) { myEditor.Recapture(count, mediaList); }
 
         /// <summary>The editor opened its capture window.</summary>
         public void CaptureMedia() { myEditor.DomainManager.LoadDockView("Sony.Vegas.CaptureDockWnd"); }
