@@ -730,7 +730,8 @@ namespace Sony.RaldaVo.MediaMgr
 				{
 					// some inner modal loop may be back in there fussing around 
 					// with the buttons - null or disable them 
-					this.toolBarButtonView.DropDownMenu = null;
+					// Mono's ToolBarButton refuses a null DropDownMenu: the button is disabled instead.
+					this.toolBarButtonView.Enabled = false;
 					this.toolBar1.ImageList = null;
 					this.toolBar2.ImageList = null;
 					this.toolBar3.ImageList = null;

@@ -13,7 +13,7 @@ namespace Tests.P005
     /// </summary>
     public class RenderServiceTests
     {
-        static NetRenderArgs NewJob(string dir)
+        internal static NetRenderArgs NewJob(string dir)
         {
             NetRenderArgs job = new NetRenderArgs();
             job.OutputFile = Path.Combine(dir, "out.txt");

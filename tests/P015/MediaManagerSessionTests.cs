@@ -43,6 +43,36 @@ namespace Tests.P015
 	}
 
 	/// <summary>
+	/// The editor's preview and project side: keeps what the media manager hands it.
+	/// </summary>
+	public class RecordingEditorHost : IPreviewHost, IGeneralHost
+	{
+		public readonly ArrayList Previewed = new ArrayList();
+		public readonly ArrayList Added = new ArrayList();
+
+		public bool Start(string fileName, bool listMode)
+		{
+			Previewed.Add(fileName);
+			return true;
+		}
+
+		public bool Stop()
+		{
+			return true;
+		}
+
+		public int AddMedia(string fileName)
+		{
+			Added.Add(fileName);
+			return 0;
+		}
+
+		public void RegisterPluginsIfNeeded()
+		{
+		}
+	}
+
+	/// <summary>
 	/// Starts the media manager as the editor does (Initialize, SetAppFrame, file host handshake,
 	/// CreateUI) against the SQL Server stand-in; the settings the start reads go where an
 	/// installer puts them (the registry).
@@ -51,6 +81,7 @@ namespace Tests.P015
 	{
 		public readonly MediaLibraryFixture Sql;
 		public readonly AssemblyLoad Load = new AssemblyLoad();
+		public readonly RecordingEditorHost Editor = new RecordingEditorHost();
 		public Form Frame;
 		public IntPtr UIHandle;
 		public MediaLibrary StartLibrary;
@@ -58,6 +89,9 @@ namespace Tests.P015
 
 		private readonly System.Threading.Thread m_uiThread;
 		private Exception m_startFailure;
+		// Terminate writes the media manager's settings (its last library among them) to the
+		// machine's and the user's folder: what was there is put back at the end.
+		private readonly System.Collections.Generic.Dictionary<string, byte[]> m_configs = new System.Collections.Generic.Dictionary<string, byte[]>();
 
 		/// <summary>
 		/// The media manager lives on one UI thread, as in the editor: its workers report back to
@@ -66,6 +100,14 @@ namespace Tests.P015
 		public MediaManagerSessionFixture()
 		{
 			Sql = new MediaLibraryFixture();
+			foreach (string dir in new string[] { MediaMgrController.ConfigDirAllUsers, MediaMgrController.ConfigDirPerUser })
+			{
+				foreach (string id in new string[] { MediaMgrController.MediaMgrConfigRepositoryID, MediaMgrController.MediaMgrConfigRepositoryID + "_558" })
+				{
+					string file = Path.Combine(dir, id + ".config");
+					m_configs[file] = File.Exists(file) ? File.ReadAllBytes(file) : null;
+				}
+			}
 			System.Threading.ManualResetEvent started = new System.Threading.ManualResetEvent(false);
 			m_uiThread = new System.Threading.Thread(delegate()
 			{
@@ -104,7 +146,9 @@ namespace Tests.P015
 			frame = new Form();
 			frame.Show();
 			Load.SetAppFrame(frame.Handle);
+			Load.HandShakeIPreviewHost(Editor);
 			Load.HandShakeIFileIOHost(new WavFileIOHost());
+			Load.HandShakeIGeneralHost(Editor);
 			IntPtr ui = IntPtr.Zero;
 			Load.CreateUI(ref ui);
 			uiHandle = ui;
@@ -126,11 +170,12 @@ namespace Tests.P015
 		public void OnUI(Action body)
 		{
 			Exception failure = null;
-			Frame.Invoke((MethodInvoker)delegate
+			IAsyncResult done = Frame.BeginInvoke((MethodInvoker)delegate
 			{
 				try { body(); }
 				catch (Exception e) { failure = e; }
 			});
+			Assert.True(done.AsyncWaitHandle.WaitOne(TimeSpan.FromMinutes(3)), "the media manager's UI thread did not finish in 3 minutes");
 			if (failure != null)
 				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
 		}
@@ -159,6 +204,13 @@ namespace Tests.P015
 				Frame.Close();
 			});
 			m_uiThread.Join(10000);
+			foreach (System.Collections.Generic.KeyValuePair<string, byte[]> config in m_configs)
+			{
+				if (config.Value == null)
+					File.Delete(config.Key);
+				else
+					File.WriteAllBytes(config.Key, config.Value);
+			}
 			Sql.Dispose();
 		}
 	}

@@ -56,7 +56,9 @@ namespace Sony.RaldaVo.Tools
             }
             if (show)
             {
-                m_managedToolTip.Show(m_managedTipMessage, tool, tool.PointToClient(m_managedTipPosition));
+                // Mono's ToolTip.Show hooks the tool's form and fails on a control on no form.
+                if (tool.FindForm() != null)
+                    m_managedToolTip.Show(m_managedTipMessage, tool, tool.PointToClient(m_managedTipPosition));
             }
             else
             {
