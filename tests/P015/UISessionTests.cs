@@ -1,0 +1,309 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Sony.RaldaVo.Kernel;
+using Sony.RaldaVo.MediaMgr;
+using Sony.RaldaVo.MediaMgr.UI;
+using Sony.RaldaVo.MediaMgr.UI.Resolver;
+using Syncfusion.Windows.Forms.Grid;
+using Syncfusion.Windows.Forms.Tools;
+using Sony.RaldaVo.MediaMgr.DataAccess;
+using Xunit;
+
+namespace Tests.P015
+{
+	/// <summary>
+	/// Jobs done through the screens of a running media manager (the session fixture).
+	/// </summary>
+	[Collection("P015 media manager session")]
+	public class UISessionTests
+	{
+		private readonly MediaManagerSessionFixture m_fx;
+
+		public UISessionTests(MediaManagerSessionFixture fx)
+		{
+			m_fx = fx;
+		}
+
+		private static T Find<T>(Control parent, string name) where T : Control
+		{
+			return (T)parent.Controls.Find(name, true)[0];
+		}
+
+		/// <summary>
+		/// Runs show, answering the dialog of type T it opens with act (on the dialog's modal loop);
+		/// a failure in act closes the dialog and fails the test.
+		/// </summary>
+		private static void Answer<T>(Action show, Action<T> act) where T : Form
+		{
+			Exception failure = null;
+			Timer timer = new Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					if (form is T && form.Visible)
+					{
+						timer.Stop();
+						try { act((T)form); }
+						catch (Exception e) { failure = e; form.Close(); }
+						return;
+					}
+				}
+			};
+			timer.Start();
+			try { show(); }
+			finally { timer.Dispose(); }
+			if (failure != null)
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
+		}
+
+		/// <summary>
+		/// A media file of the name, added to the library as the editor adds it.
+		/// </summary>
+		private IItem NewItem(string name)
+		{
+			string file = Path.Combine(m_fx.Sql.Dir, name + "-" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".wav");
+			File.WriteAllBytes(file, new byte[32]);
+			m_fx.Load.AddMediaToCurrentLibrary(1, new string[] { file });
+			m_fx.Controller.WaitForWorkerQueueToEmpty();
+			return m_fx.Controller.ItemManager.FindItem(file);
+		}
+
+		/// <summary>
+		/// Found items show in the grid, the list and the thumbnails, and the selection goes along
+		/// from one view to the next.
+		/// </summary>
+		[Fact]
+		public void ResultViews_ShowTheFoundItems_AndKeepTheSelection()
+		{
+			m_fx.OnUI(delegate
+			{
+				IItem a = NewItem("View A"), b = NewItem("View B"), c = NewItem("View C");
+				UISearchResultsControl results = m_fx.Controller.UIObjects.SearchResultsControl;
+				results.ChangeView(SearchResultsView.Grid);
+				results.SetFoundItems(new FindResults(new OrderedHashSetDecorator(new ArrayList(new object[] { a, b, c })), false));
+				Assert.Equal(3, Find<GridControl>(results, "gridControl1").RowCount);
+
+				results.SelectedItems = new ArrayList(new object[] { b });
+				results.ChangeView(SearchResultsView.List);
+				Assert.Equal(3, Find<ListView>(results, "listView1").Items.Count);
+				Assert.Equal(new object[] { b }, new ArrayList(results.SelectedItems).ToArray());
+
+				results.ChangeView(SearchResultsView.Thumbnail);
+				Assert.Equal(new object[] { b }, new ArrayList(results.SelectedItems).ToArray());
+				results.ChangeView(SearchResultsView.Grid);
+			});
+		}
+
+		/// <summary>
+		/// Play previews the selected item through the editor's preview host, and "Add to
+		/// project" hands its file to the editor.
+		/// </summary>
+		[Fact]
+		public void SelectedItem_IsPreviewedAndAddedToTheProjectThroughTheHost()
+		{
+			m_fx.OnUI(delegate
+			{
+				IItem item = NewItem("tom");
+				UISearchResultsControl results = m_fx.Controller.UIObjects.SearchResultsControl;
+				results.ChangeView(SearchResultsView.Grid);
+				results.SetFoundItems(new FindResults(new OrderedHashSetDecorator(new ArrayList(new object[] { item })), false));
+				results.SelectedItems = new ArrayList(new object[] { item });
+
+				BindingFlags priv = BindingFlags.Instance | BindingFlags.NonPublic;
+				UIMainCenterControl center = Find<UIMainCenterControl>((Control)Control.FromHandle(m_fx.UIHandle), "uiMainCenterControl1");
+				ToolBarButton play = (ToolBarButton)typeof(UIMainCenterControl).GetField("toolBarButtonPlay", priv).GetValue(center);
+				m_fx.Editor.Previewed.Clear();
+				typeof(UIMainCenterControl).GetMethod("toolBar1_ButtonClick", priv).Invoke(center, new object[] { null, new ToolBarButtonClickEventArgs(play) });
+				Assert.Equal(new object[] { item.FullPath }, m_fx.Editor.Previewed.ToArray());
+
+				object addToProject = typeof(UISearchResultsControl).GetField("menuItemAddToProject", priv).GetValue(results);
+				typeof(UISearchResultsControl).GetMethod("menuItem_Click", priv).Invoke(results, new object[] { addToProject, EventArgs.Empty });
+				Assert.Equal(new object[] { item.FullPath }, m_fx.Editor.Added.ToArray());
+			});
+		}
+
+		/// <summary>
+		/// A rating typed into the properties pane for the selected item is saved to the library.
+		/// </summary>
+		[Fact]
+		public void Rating_EditedInThePropertiesPane_IsSavedForTheSelectedItem()
+		{
+			m_fx.OnUI(delegate
+			{
+				IItem item = NewItem("ride");
+				UISearchResultsControl results = m_fx.Controller.UIObjects.SearchResultsControl;
+				results.ChangeView(SearchResultsView.Grid);
+				results.SetFoundItems(new FindResults(new OrderedHashSetDecorator(new ArrayList(new object[] { item })), false));
+				results.SelectedItems = new ArrayList(new object[] { item });
+
+				PropertyType rating = m_fx.Controller.ItemManager.FindPropertyType(PropertyTypeEnum.Rating);
+				object bag = Find<PropertyGrid>(m_fx.Controller.UIObjects.PropertiesControl, "propertyGrid1").SelectedObject;
+				System.ComponentModel.TypeDescriptor.GetProperties(bag)[rating.DisplayName].SetValue(bag, "4");
+
+				IDataAccessMgr dam;
+				using (IItemMgr itemMgr = m_fx.Sql.Open(m_fx.Controller.MediaLibraryManager.GetActiveLibrary(), out dam))
+				{
+					Assert.Equal(4L, Convert.ToInt64(itemMgr.FindItem(item.UniqueId).GetProperty(itemMgr.FindPropertyType(PropertyTypeEnum.Rating)).Value));
+					dam.Dispose();
+				}
+			});
+		}
+
+		/// <summary>
+		/// A property added in the custom properties dialog is saved to the library and becomes a
+		/// grid column.
+		/// </summary>
+		[Fact]
+		public void CustomProperty_AddedInTheDialog_IsSavedAndBecomesAColumn()
+		{
+			m_fx.OnUI(delegate
+			{
+				string name = "Mood " + Guid.NewGuid().ToString("N").Substring(0, 4);
+				UIGridResults grid = Find<UIGridResults>(m_fx.Controller.UIObjects.SearchResultsControl, "uiGridResults1");
+				int columns = Find<GridControl>(grid, "gridControl1").ColCount;
+
+				Answer<UIUserDefinedProperties>(grid.ShowCustomProperties, delegate(UIUserDefinedProperties dialog)
+				{
+					Assert.True(dialog.AddProperty(name, Sony.RaldaVo.MediaMgr.ValueType.String));
+					Assert.False(dialog.AddProperty(name.ToUpperInvariant(), Sony.RaldaVo.MediaMgr.ValueType.String));
+					Find<Button>(dialog, "buttonOK").PerformClick();
+				});
+				// The grid's library refresh runs on the worker queue; read back once it is done.
+				m_fx.Controller.WaitForWorkerQueueToEmpty();
+
+				bool saved = false;
+				foreach (PropertyType pt in m_fx.Controller.ItemManager.FindAllUserDefinedPropertyTypes())
+				{
+					saved |= pt.DisplayName == name && pt.ValueType == Sony.RaldaVo.MediaMgr.ValueType.String;
+				}
+				Assert.True(saved);
+				Assert.Equal(columns + 1, Find<GridControl>(grid, "gridControl1").ColCount);
+			});
+		}
+
+		/// <summary>
+		/// A palette made from the search panel's menu is saved in the library.
+		/// </summary>
+		[Fact]
+		public void NewTagPalette_MadeFromTheSearchPanel_IsSavedInTheLibrary()
+		{
+			m_fx.OnUI(delegate
+			{
+				string name = "Palette " + Guid.NewGuid().ToString("N").Substring(0, 4);
+				UISearchControl search = m_fx.Controller.UIObjects.SearchControl;
+				Answer<UINewPalette>(delegate
+				{
+					typeof(UISearchControl).GetMethod("menuItemNewPalette_Click", BindingFlags.Instance | BindingFlags.NonPublic)
+						.Invoke(search, new object[] { null, EventArgs.Empty });
+				}, delegate(UINewPalette dialog)
+				{
+					dialog.PaletteName = name;
+					dialog.Rows = 2;
+					dialog.Cols = 3;
+					Find<Button>(dialog, "buttonOK").PerformClick();
+				});
+				m_fx.Controller.WaitForWorkerQueueToEmpty();
+
+				TagPalette saved = null;
+				foreach (TagPalette palette in m_fx.Controller.ItemManager.FindAllTagPalettes())
+				{
+					if (palette.Name == name)
+					{
+						saved = palette;
+					}
+				}
+				Assert.NotNull(saved);
+				Assert.Equal(6, saved.TagGuids.Count);
+			});
+		}
+	
+		/// <summary>
+		/// A media file moved to a sibling folder is found again by the smart search of the
+		/// offline media dialog.
+		/// </summary>
+		[Fact]
+		public void OfflineItem_MovedToASiblingFolder_IsFoundBySmartSearch()
+		{
+			m_fx.OnUI(delegate
+			{
+				string root = Path.Combine(m_fx.Sql.Dir, "omr-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+				string oldPath = Path.Combine(Path.Combine(root, "takes"), "hat.wav");
+				string newPath = Path.Combine(Path.Combine(root, "takes2"), "hat.wav");
+				Directory.CreateDirectory(Path.GetDirectoryName(oldPath));
+				Directory.CreateDirectory(Path.GetDirectoryName(newPath));
+				File.WriteAllBytes(oldPath, new byte[48]);
+				m_fx.Load.AddMediaToCurrentLibrary(1, new string[] { oldPath });
+				m_fx.Controller.WaitForWorkerQueueToEmpty();
+				IItem item = m_fx.Controller.ItemManager.FindItem(oldPath);
+				Assert.NotNull(item);
+				File.Move(oldPath, newPath);
+				m_fx.Controller.WaitForWorkerQueueToEmpty();
+
+				OMRItem omr = null;
+				using (UIOMRMatchUp dialog = new UIOMRMatchUp(new ArrayList(new object[] { item })))
+				{
+					Answer<UIOMRMatchUp>(delegate { dialog.ShowDialog(); }, delegate(UIOMRMatchUp shown)
+					{
+						Find<GridControl>(shown, "gridControl1").Selections.Add(GridRangeInfo.Row(1));
+						// Runs the smart search box until its search is done.
+						Find<Button>(shown, "buttonFind").PerformClick();
+						omr = (OMRItem)shown.OMRItems[0];
+						shown.DialogResult = DialogResult.Cancel;
+					});
+				}
+				Assert.Equal(OMRItemOperation.CheckThis, omr.Operation);
+				Assert.Equal(newPath, omr.ResolvedFile);
+			});
+		}
+
+		/// <summary>
+		/// A new tag made in the tag tree and then edited in its properties box is saved under the
+		/// name and icon chosen there.
+		/// </summary>
+		[Fact]
+		public void Tag_EditedInItsPropertiesBox_IsSavedWithNameAndIcon()
+		{
+			m_fx.OnUI(delegate
+			{
+				UITagTreeControl tree = Find<UITagTreeControl>(m_fx.Controller.UIObjects.SearchControl, "uiTagTreeControl1");
+				TreeViewAdv treeView = Find<TreeViewAdv>(tree, "treeViewAdv1");
+				BindingFlags priv = BindingFlags.Instance | BindingFlags.NonPublic;
+				typeof(UITagTreeControl).GetMethod("CreateANewNodeEditable", priv).Invoke(tree, new object[] { null });
+				if (treeView.IsEditing)
+				{
+					treeView.EndEdit();
+				}
+				TreeNodeAdv node = treeView.SelectedNode;
+				PropertyType tag = (PropertyType)node.Tag;
+
+				string name = "Drums " + Guid.NewGuid().ToString("N").Substring(0, 4);
+				Answer<UITagForm>(delegate
+				{
+					typeof(UITagTreeControl).GetMethod("EditANodeDlg", priv).Invoke(tree, new object[] { node });
+				}, delegate(UITagForm dialog)
+				{
+					dialog.TagName = name;
+					dialog.SelectedTag = 3;
+					Find<Button>(dialog, "buttonOK").PerformClick();
+				});
+				m_fx.Controller.WaitForWorkerQueueToEmpty();
+				Assert.Equal(name, node.Text);
+
+				// read back through a session of its own
+				IDataAccessMgr dam;
+				using (IItemMgr itemMgr = m_fx.Sql.Open(m_fx.Controller.MediaLibraryManager.GetActiveLibrary(), out dam))
+				{
+					PropertyType saved = itemMgr.FindUserDefinedPropertyType(tag.GUID);
+					Assert.Equal(name, saved.DisplayName);
+					Assert.Equal(3, saved.ImageInternalId.Value);
+					dam.Dispose();
+				}
+			});
+		}
+	}
+}
