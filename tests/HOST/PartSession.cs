@@ -114,15 +114,29 @@ namespace Tests.HOST
 
         /// <summary>
         /// Opens the media manager from the editor (its SQL Server started by the editor), and adds
-        /// a folder to the library it opened: "docked tab|library|items added|title of one".
+        /// a folder to a new library beside it: "docked tab|library it opened|items added|title of one".
         /// </summary>
         public string MediaManagerOpensALibraryAndAddsMedia(string root)
         {
+            // Terminate writes the media manager's settings to the machine's and the user's
+            // folder: what was there is put back at the end.
+            Dictionary<string, byte[]> configs = new Dictionary<string, byte[]>();
+            foreach (string dir in new[] { MediaMgrController.ConfigDirAllUsers, MediaMgrController.ConfigDirPerUser })
+                foreach (string id in new[] { MediaMgrController.MediaMgrConfigRepositoryID, MediaMgrController.MediaMgrConfigRepositoryID + "_558" }) {
+                    string file = Path.Combine(dir, id + ".config");
+                    configs[file] = File.Exists(file) ? File.ReadAllBytes(file) : null;
+                }
             MediaManagerHost host = MediaManagerHost.Open(myEditor, Path.Combine(root, "user"), true);
             myForm.AddPartWindow("MediaManager", host.UI);
             MediaMgrController c = MediaMgrController.GetInstance();
             c.WaitForWorkerQueueToEmpty();
             MediaLibrary library = c.MediaLibraryManager.GetActiveLibrary();
+            // The media goes into a throw-away library, not the user's default one.
+            MediaLibrary scratch;
+            c.MediaLibraryManager.CreateNewAndOpen("Host test", root, out scratch);
+            c.MediaLibraryManager.SetActiveLibrary(scratch);
+            c.MediaLibraryManager.Close(library);
+            c.WaitForWorkerQueueToEmpty();
             string folder = Path.Combine(root, "media");
             Directory.CreateDirectory(folder);
             File.WriteAllBytes(Path.Combine(folder, "kick.wav"), new byte[64]);
@@ -136,6 +150,11 @@ namespace Tests.HOST
             string title = null == shot ? "(none)" : shot.GetProperty(c.ItemManager.FindPropertyType(PropertyTypeEnum.Title)).Value + (shot.HasVideo ? " video" : "");
             string docked = DockedIn(host.UI);
             bool closed = myEditor.Close();
+            foreach (KeyValuePair<string, byte[]> config in configs)
+                if (null == config.Value)
+                    File.Delete(config.Key);
+                else
+                    File.WriteAllBytes(config.Key, config.Value);
             return docked + "|" + (null == library ? "(none)" : library.Name) + "|" + added + "|" + title + "|" + closed;
         }
     }

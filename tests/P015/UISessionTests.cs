@@ -305,5 +305,132 @@ namespace Tests.P015
 				}
 			});
 		}
+
+		/// <summary>
+		/// Relations the editor reports through the adapter it gets for its relation host (two
+		/// files used in one project, a file rendered to another) are found by the results'
+		/// "Used with" and "Rendered to" menus.
+		/// </summary>
+		[Fact]
+		public void Relations_ReportedByTheEditor_AreFoundByUsedWithAndRenderedTo()
+		{
+			m_fx.OnUI(delegate
+			{
+				IItem kick = NewItem("kick"), snare = NewItem("snare");
+				string render = Path.Combine(m_fx.Sql.Dir, "mix-" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".wav");
+				File.WriteAllBytes(render, new byte[32]);
+				IRelationAdapter relations = m_fx.Load.HandShakeIRelationHost();
+				relations.CreateRelation(RelationType.UsedInProject, kick.FullPath + "*" + snare.FullPath, Guid.NewGuid().ToString());
+				relations.CreateRelation(RelationType.RenderedTo, kick.FullPath, render);
+				m_fx.Controller.WaitForWorkerQueueToEmpty();
+
+				BindingFlags priv = BindingFlags.Instance | BindingFlags.NonPublic;
+				UISearchResultsControl results = m_fx.Controller.UIObjects.SearchResultsControl;
+				results.ChangeView(SearchResultsView.Grid);
+				foreach (string menu in new string[] { "menuItemUsedWith", "menuItemRenderedTo" })
+				{
+					results.SetFoundItems(new FindResults(new OrderedHashSetDecorator(new ArrayList(new object[] { kick })), false));
+					results.SelectedItems = new ArrayList(new object[] { kick });
+					((MenuItem)typeof(UISearchResultsControl).GetField(menu, priv).GetValue(results)).PerformClick();
+					m_fx.Controller.WaitForWorkerQueueToEmpty();
+					ArrayList found = new ArrayList();
+					foreach (IItem item in ((FindResults)typeof(UISearchResultsControl).GetField("m_FoundItems", priv).GetValue(results)).Objects)
+					{
+						found.Add(item.FullPath);
+					}
+					found.Sort();
+					string[] expected = menu == "menuItemUsedWith" ? new string[] { kick.FullPath, snare.FullPath } : new string[] { render };
+					Array.Sort(expected);
+					Assert.Equal(expected, found.ToArray());
+				}
+			});
+		}
+
+		/// <summary>
+		/// An item search limit changed in the options dialog is kept in the UI state, which is
+		/// saved to the configuration and read back as the next start does.
+		/// </summary>
+		[Fact]
+		public void Preference_ChangedInTheOptionsDialog_IsSavedAndReadBack()
+		{
+			m_fx.OnUI(delegate
+			{
+				UIMainCenterControl center = Find<UIMainCenterControl>((Control)Control.FromHandle(m_fx.UIHandle), "uiMainCenterControl1");
+				int limit = m_fx.Controller.UIState.ItemSearchLimit;
+				try
+				{
+					Answer<UIPrefs>(delegate
+					{
+						typeof(UIMainCenterControl).GetMethod("menuItemOptions_Click", BindingFlags.Instance | BindingFlags.NonPublic)
+							.Invoke(center, new object[] { null, EventArgs.Empty });
+					}, delegate(UIPrefs dialog)
+					{
+						Find<TextBox>(dialog, "textBoxItemLimit").Text = "1,234";
+						Find<Button>(dialog, "btnOK").PerformClick();
+					});
+					Assert.Equal(1234, m_fx.Controller.UIState.ItemSearchLimit);
+					m_fx.Controller.UIState.Save(m_fx.Controller.MediaMgrConfigMgr);
+					Assert.Equal(1234, UIState.Load(m_fx.Controller.MediaMgrConfigMgr).ItemSearchLimit);
+				}
+				finally
+				{
+					m_fx.Controller.UIState.ItemSearchLimit = limit;
+				}
+			});
+		}
+
+		/// <summary>
+		/// Items dragged from the results onto a tag of the tag tree are tagged with it.
+		/// </summary>
+		[Fact]
+		public void Items_DroppedOnATagInTheTagTree_AreTagged()
+		{
+			m_fx.OnUI(delegate
+			{
+				IItem a = NewItem("drag A"), b = NewItem("drag B");
+				UITagTreeControl tree = Find<UITagTreeControl>(m_fx.Controller.UIObjects.SearchControl, "uiTagTreeControl1");
+				TreeViewAdv treeView = Find<TreeViewAdv>(tree, "treeViewAdv1");
+				BindingFlags priv = BindingFlags.Instance | BindingFlags.NonPublic;
+				typeof(UITagTreeControl).GetMethod("CreateANewNodeEditable", priv).Invoke(tree, new object[] { null });
+				if (treeView.IsEditing)
+				{
+					treeView.EndEdit();
+				}
+				m_fx.Controller.WaitForWorkerQueueToEmpty();
+				TreeNodeAdv node = treeView.SelectedNode;
+				PropertyType tag = (PropertyType)node.Tag;
+
+				// what the result views put on a drag
+				ArrayList smartItems = new ArrayList();
+				foreach (IItem item in new IItem[] { a, b })
+				{
+					SmartItem smartItem = new SmartItem();
+					smartItem.ItemUniqueID = item.UniqueId;
+					smartItem.MediaLibraryUniqueID = m_fx.Controller.MediaLibraryManager.GetActiveLibrary().UniqueID;
+					smartItems.Add(smartItem);
+				}
+				DataObject data = new DataObject(DataFormats.FileDrop, new string[] { b.FullPath, a.FullPath });
+				data.SetData("Sony.RaldaVo.MediaMgr.SmartItems", smartItems);
+
+				treeView.EnsureVisible(node);
+				System.Drawing.Point onNode = treeView.PointToScreen(treeView.NodeToPoint(node) + new System.Drawing.Size(2, treeView.ItemHeight / 2));
+				foreach (string step in new string[] { "OnDragEnter", "OnDragOver", "OnDragDrop" })
+				{
+					DragEventArgs e = new DragEventArgs(data, 0, onNode.X, onNode.Y, DragDropEffects.Copy, DragDropEffects.Copy);
+					typeof(Control).GetMethod(step, priv).Invoke(treeView, new object[] { e });
+					Assert.Equal(DragDropEffects.Copy, e.Effect);
+				}
+				m_fx.Controller.WaitForWorkerQueueToEmpty();
+
+				IDataAccessMgr dam;
+				using (IItemMgr itemMgr = m_fx.Sql.Open(m_fx.Controller.MediaLibraryManager.GetActiveLibrary(), out dam))
+				{
+					PropertyType saved = itemMgr.FindUserDefinedPropertyType(tag.GUID);
+					Assert.NotNull(itemMgr.FindItem(a.UniqueId).GetProperty(saved));
+					Assert.NotNull(itemMgr.FindItem(b.UniqueId).GetProperty(saved));
+					dam.Dispose();
+				}
+			});
+		}
 	}
 }
