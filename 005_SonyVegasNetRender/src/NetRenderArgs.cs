@@ -2,12 +2,11 @@ using System;
 using System.IO;
 using System.Collections;
 using Microsoft.Win32;
-using System.Runtime.Serialization;
 
 namespace Sony.Vegas.NetRender
 {
 	[Serializable]
-	public class NetRenderArgs : RenderArgs, ISerializable
+	public class NetRenderArgs : RenderArgs
 	{
 		private static string LRZ(string rezName) { return RC.LRZ(rezName); }
 
@@ -92,19 +91,9 @@ namespace Sony.Vegas.NetRender
 		
 		/// <summary>
 		/// A job is made in one process and rendered in others, so it binds to no project (and
-		/// crosses the remoting boundary without one).
+		/// crosses the remoting boundary without one: see RenderArgs' project).
 		/// </summary>
 		public NetRenderArgs() : base((Project)null) { }
-
-		protected NetRenderArgs(SerializationInfo info, StreamingContext context) : base((Project)null)
-		{
-			JobSerialization.Read(this, info);
-		}
-
-		public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
-		{
-			JobSerialization.Write(this, info);
-		}
 
 		#region Public Properties
 		public string ProjectPath

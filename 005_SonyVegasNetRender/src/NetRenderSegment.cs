@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.Serialization;
 
 namespace Sony.Vegas.NetRender
 {
@@ -9,7 +8,7 @@ namespace Sony.Vegas.NetRender
 	/// <remarks>This class is never statically constructed, but IS serialized. I have to reduce overhead in the constructor
 	/// for this purpose. If an overridden constructor is required, it must construct the baseline class properly.</remarks>
 	[Serializable]
-	public class NetRenderSegment : RenderArgs, ISerializable
+	public class NetRenderSegment : RenderArgs
 	{
 		private static string LRZ(string rezName) { return RC.LRZ(rezName); }
 
@@ -33,16 +32,6 @@ namespace Sony.Vegas.NetRender
 		{
 			myIndex = index;
 		}
-		protected NetRenderSegment(SerializationInfo info, StreamingContext context) : base((Project)null)
-		{
-			JobSerialization.Read(this, info);
-		}
-
-		public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
-		{
-			JobSerialization.Write(this, info);
-		}
-
 		public int Index
 		{
 			get { return myIndex; }

@@ -971,6 +971,29 @@ namespace Sony.Vegas
 		}
 
 
+		/// <summary>Custom data of a network render's temp project: the media's universal (network) path.</summary>
+		public static readonly Guid UniversalPathCustomDataID = new Guid( "7C0A51E2-5D3F-4B8E-9A61-2F4D8C3B1E07" );
+		/// <summary>Custom data of a network render's temp project: whether the render needs the media.</summary>
+		public static readonly Guid NeededForNetworkRenderCustomDataID = new Guid( "0E9B6D34-8A27-4C15-B3F0-6A1E5D2C9F48" );
+
+		/// <summary>Sets the universal (network) path other machines open this media by.</summary>
+		public void SetUniversalPath( string universalPath )
+		{
+			CustomData.SetBytes( UniversalPathCustomDataID, System.Text.Encoding.UTF8.GetBytes( universalPath ) );
+		}
+
+		/// <summary>Whether a network render of the project needs this media.</summary>
+		public bool IsNeededForNetworkRender
+		{
+			get
+			{
+				byte[] data = CustomData.GetBytes( NeededForNetworkRenderCustomDataID );
+				return null != data && 0 < data.Length && 0 != data[0];
+			}
+			set { CustomData.SetBytes( NeededForNetworkRenderCustomDataID, new byte[] { (byte)( value ? 1 : 0 ) } ); }
+		}
+
+
 		/// <summary>Returns the MediaFiles object for this media item</summary>
 		public MediaFiles MediaFiles
 		{

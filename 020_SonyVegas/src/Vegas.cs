@@ -9,6 +9,8 @@ namespace Sony.Vegas {
  [Serializable]
 
  public class RenderArgs : IRenderArgs {
+  // The editor's own project: a copy in another process or domain binds to none.
+  [NonSerialized]
   protected readonly Project myProject;
 	protected string myOutputFile;
 	protected long myStartTime;
