@@ -432,5 +432,81 @@ namespace Tests.P015
 				}
 			});
 		}
+
+		/// <summary>
+		/// A click on the third star of an item's rating cell in the results grid rates it 3.
+		/// </summary>
+		[Fact]
+		public void RatingCell_ClickedOnItsThirdStar_RatesTheItem()
+		{
+			m_fx.OnUI(delegate
+			{
+				IItem item = NewItem("star");
+				UISearchResultsControl results = m_fx.Controller.UIObjects.SearchResultsControl;
+				results.ChangeView(SearchResultsView.Grid);
+				results.SetFoundItems(new FindResults(new OrderedHashSetDecorator(new ArrayList(new object[] { item })), false));
+				results.SelectedItems = new ArrayList(new object[] { item });
+				GridControl grid = Find<GridControl>(results, "gridControl1");
+				int col = 1;
+				while (grid.Model[1, col].CellType != "RatingCell")
+				{
+					col++;
+				}
+				grid.ScrollCellInView(GridRangeInfo.Cell(1, col));
+				System.Drawing.Rectangle cell = grid.RangeInfoToRectangle(GridRangeInfo.Cell(1, col));
+				// past the 10-pixel spacer and two 16-pixel stars
+				MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, cell.Left + 10 + 16 * 2 + 8, cell.Top + cell.Height / 2, 0);
+				BindingFlags priv = BindingFlags.Instance | BindingFlags.NonPublic;
+				typeof(Control).GetMethod("OnMouseDown", priv).Invoke(grid, new object[] { e });
+				typeof(Control).GetMethod("OnMouseUp", priv).Invoke(grid, new object[] { e });
+				m_fx.Controller.WaitForWorkerQueueToEmpty();
+
+				IDataAccessMgr dam;
+				using (IItemMgr itemMgr = m_fx.Sql.Open(m_fx.Controller.MediaLibraryManager.GetActiveLibrary(), out dam))
+				{
+					Assert.Equal(3L, Convert.ToInt64(itemMgr.FindItem(item.UniqueId).GetProperty(itemMgr.FindPropertyType(PropertyTypeEnum.Rating)).Value));
+					dam.Dispose();
+				}
+			});
+		}
+
+		/// <summary>
+		/// The ellipsis button of a folder row in the scan for media dialog browses for the
+		/// folder and puts the chosen one in the row.
+		/// </summary>
+		[Fact]
+		public void FolderRow_EllipsisButton_BrowsesForTheFolder()
+		{
+			m_fx.OnUI(delegate
+			{
+				string from = Path.Combine(m_fx.Sql.Dir, "scan-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+				string to = from + "-to";
+				Directory.CreateDirectory(from);
+				Directory.CreateDirectory(to);
+				BindingFlags priv = BindingFlags.Instance | BindingFlags.NonPublic;
+				using (UIScanForMedia dialog = new UIScanForMedia(m_fx.Controller))
+				{
+					Answer<UIScanForMedia>(delegate { dialog.ShowDialog(); }, delegate(UIScanForMedia shown)
+					{
+						GridControl grid = Find<GridControl>(shown, "gridFolders");
+						DataObject data = new DataObject(DataFormats.FileDrop, new string[] { from });
+						typeof(Control).GetMethod("OnDragDrop", priv).Invoke(grid, new object[] { new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) });
+						int row = grid.RowCount;
+						Assert.Equal(from, grid.Model[row, 1].Text);
+
+						grid.ScrollCellInView(GridRangeInfo.Cell(row, 1));
+						System.Drawing.Rectangle cell = grid.RangeInfoToRectangle(GridRangeInfo.Cell(row, 1));
+						MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, cell.Right - 10, cell.Top + cell.Height / 2, 0);
+						using (new Tests.P007.DialogDriver().PickFolder(to))
+						{
+							typeof(Control).GetMethod("OnMouseDown", priv).Invoke(grid, new object[] { e });
+							typeof(Control).GetMethod("OnMouseUp", priv).Invoke(grid, new object[] { e });
+						}
+						Assert.Equal(to, grid.Model[row, 1].Text);
+						shown.DialogResult = DialogResult.Cancel;
+					});
+				}
+			});
+		}
 	}
 }
