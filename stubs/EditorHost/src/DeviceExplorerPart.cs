@@ -45,17 +45,6 @@ namespace EditorHost
         }
 
         #region IFileIOHost
-        public void GetIVideoReader(string fileName, out IVideoReader reader, out int realHR)
-        {
-            if (File.Exists(fileName)) {
-                reader = new FileVideoReader(fileName);
-                realHR = 0;
-            } else {
-                reader = null;
-                realHR = unchecked((int)0x80070002);
-            }
-        }
-
         public void ImportM2TFiles(int count, ImportFileInfo[] files, string destFileName, IImportStatus status)
         {
             JoinFiles(count, files, destFileName, status);

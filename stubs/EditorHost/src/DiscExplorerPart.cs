@@ -36,6 +36,18 @@ namespace EditorHost
             myEditor = editor;
         }
 
+        /// <summary>Both explorers' file services: a reader that draws the file's frames.</summary>
+        public void GetIVideoReader(string fileName, out IVideoReader reader, out int realHR)
+        {
+            if (File.Exists(fileName)) {
+                reader = new FileVideoReader(fileName);
+                realHR = 0;
+            } else {
+                reader = null;
+                realHR = unchecked((int)0x80070002);
+            }
+        }
+
         #region IGeneralHost
         public void AddMedia(string fileName)
         {
@@ -216,17 +228,6 @@ namespace EditorHost
         }
 
         #region IFileIOHost
-        public void GetIVideoReader(string fileName, out IVideoReader reader, out int realHR)
-        {
-            if (File.Exists(fileName)) {
-                reader = new FileVideoReader(fileName);
-                realHR = 0;
-            } else {
-                reader = null;
-                realHR = unchecked((int)0x80070002);
-            }
-        }
-
         /// <summary>The file's first basic UMID, as for the object model's Media.GetUMID.</summary>
         public bool GetUMID(string fileName, out RawUmid umid)
         {
