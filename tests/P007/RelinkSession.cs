@@ -13,34 +13,16 @@ namespace Tests.P007
     /// The project is built through the object model; the command is invoked through the editor
     /// as its menu did, with a DialogDriver answering the message boxes and the folder picker.
     /// </summary>
-    public class RelinkSession : MarshalByRefObject
+    public class RelinkSession : Tests.HOST.EditorDomainSession
     {
         /// <summary>Where a proxy's custom data holds its original's UMID (the command's key).</summary>
         public static readonly Guid ProxyUMIDKey = new Guid("a420cccb-1d01-4081-94b7-b585302df8ad");
 
         public static RelinkSession Create(string work, out AppDomain domain)
         {
-            AppDomainSetup setup = new AppDomainSetup();
-            setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
-            domain = AppDomain.CreateDomain("P007Relink", null, setup);
-            RelinkSession session = (RelinkSession)domain.CreateInstanceAndUnwrap(
-                typeof(RelinkSession).Assembly.FullName, typeof(RelinkSession).FullName);
-            session.Start(work);
+            RelinkSession session = Create<RelinkSession>("P007Relink", out domain);
+            session.Start(true, Path.Combine(work, "appdata"));
             return session;
-        }
-
-        Editor myEditor;
-        Vegas myVegas;
-
-        public override object InitializeLifetimeService() { return null; }
-
-        void Start(string work)
-        {
-            SysMan.Appgrade.SetEditionForTest(SysMan.Appgrade.Edition.VegasPro, false);
-            myEditor = new Editor(Path.Combine(work, "appdata"));
-            myEditor.EchoLog = false;
-            myEditor.Start(IntPtr.Zero, false);
-            myVegas = myEditor.DomainManager.GetVegas();
         }
 
         /// <summary>A UMID as a camera writes it: SMPTE label, length 0x13, instance, material number.</summary>

@@ -6,7 +6,6 @@ using EditorHost;
 using LorveNo;
 using Sony.RaldaVo.Archive;
 using Sony.Vegas;
-using VegasApp = Sony.Vegas.Vegas;
 
 namespace Tests.P009
 {
@@ -16,30 +15,11 @@ namespace Tests.P009
     /// engine; imports run the module's importers into a new project, as its commands do after
     /// their file dialogs.
     /// </summary>
-    public class InterchangeSession : MarshalByRefObject
+    public class InterchangeSession : Tests.HOST.EditorDomainSession
     {
         public static InterchangeSession Create(out AppDomain domain)
         {
-            AppDomainSetup setup = new AppDomainSetup();
-            setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
-            domain = AppDomain.CreateDomain("P009Interchange", null, setup);
-            return (InterchangeSession)domain.CreateInstanceAndUnwrap(
-                typeof(InterchangeSession).Assembly.FullName, typeof(InterchangeSession).FullName);
-        }
-
-        Editor myEditor;
-        VegasApp myVegas;
-
-        public override object InitializeLifetimeService() { return null; }
-
-        public void Start(bool pro, string appData)
-        {
-            if (pro)
-                SysMan.Appgrade.SetEditionForTest(SysMan.Appgrade.Edition.VegasPro, false);
-            myEditor = new Editor(appData);
-            myEditor.EchoLog = false;
-            myEditor.Start(IntPtr.Zero, false);
-            myVegas = myEditor.DomainManager.GetVegas();
+            return Create<InterchangeSession>("P009Interchange", out domain);
         }
 
         public string[] ArchiveTypeNames { get { return new List<string>(ArchiveTypeRegistry.Instance.Names).ToArray(); } }

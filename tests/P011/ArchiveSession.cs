@@ -15,31 +15,11 @@ namespace Tests.P011
     /// registered "vegas" archive type on it, playing the progress dialog's part (a queue run on
     /// the test thread, as the dialog's dispatcher ran the steps).
     /// </summary>
-    public class ArchiveSession : MarshalByRefObject
+    public class ArchiveSession : Tests.HOST.EditorDomainSession
     {
         public static ArchiveSession Create(out AppDomain domain)
         {
-            AppDomainSetup setup = new AppDomainSetup();
-            setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
-            domain = AppDomain.CreateDomain("P011Archive", null, setup);
-            return (ArchiveSession)domain.CreateInstanceAndUnwrap(
-                typeof(ArchiveSession).Assembly.FullName, typeof(ArchiveSession).FullName);
-        }
-
-        Editor myEditor;
-        Vegas myVegas;
-
-        public override object InitializeLifetimeService() { return null; }
-
-        /// <summary>Starts the editor as it started its managed half; a test may set the Pro edition first.</summary>
-        public void Start(bool pro, string appData)
-        {
-            if (pro)
-                SysMan.Appgrade.SetEditionForTest(SysMan.Appgrade.Edition.VegasPro, false);
-            myEditor = new Editor(appData);
-            myEditor.EchoLog = false;
-            myEditor.Start(IntPtr.Zero, false);
-            myVegas = myEditor.DomainManager.GetVegas();
+            return Create<ArchiveSession>("P011Archive", out domain);
         }
 
         public string[] ArchiveTypeNames { get { return new List<string>(ArchiveTypeRegistry.Instance.Names).ToArray(); } }

@@ -19,7 +19,7 @@ namespace Tests.P021
     /// its full name, as the editor invoked this hidden command, and its dialog is played by a
     /// DialogDriver.
     /// </summary>
-    public class MobileSyncSession : MarshalByRefObject
+    public class MobileSyncSession : Tests.HOST.EditorDomainSession
     {
         public const string Command = "Tools.ManageMobileClips";
 
@@ -31,29 +31,17 @@ namespace Tests.P021
 
         public static MobileSyncSession Create(string work, out AppDomain domain)
         {
-            AppDomainSetup setup = new AppDomainSetup();
-            setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
-            domain = AppDomain.CreateDomain("P021MobileSync", null, setup);
-            MobileSyncSession session = (MobileSyncSession)domain.CreateInstanceAndUnwrap(
-                typeof(MobileSyncSession).Assembly.FullName, typeof(MobileSyncSession).FullName);
+            MobileSyncSession session = Create<MobileSyncSession>("P021MobileSync", out domain);
             session.Start(work);
             return session;
         }
 
-        Editor myEditor;
-        Vegas myVegas;
         string myWork;
-
-        public override object InitializeLifetimeService() { return null; }
 
         void Start(string work)
         {
             myWork = work;
-            SysMan.Appgrade.SetEditionForTest(SysMan.Appgrade.Edition.VegasPro, false);
-            myEditor = new Editor(Path.Combine(work, "appdata"));
-            myEditor.EchoLog = false;
-            myEditor.Start(IntPtr.Zero, false);
-            myVegas = myEditor.DomainManager.GetVegas();
+            Start(true, Path.Combine(work, "appdata"));
         }
 
         /// <summary>
