@@ -686,9 +686,12 @@ namespace Sony.RaldaVo.VideoEffectsUI
             foreach (ParamRow row in m_Rows)
             {
                 row.Visible = IsShown(row.Desc);
+                // whether the row shows its toggle and extra control: Control.Visible reads false
+                // until the panel's form is shown, so the layout below tests these instead
+                bool animate = row.Animate != null && m_Owner.ShowAnimationToggles && ((ValueParamDescriptor)row.Desc).Animates;
+                bool extra = row.Extra != null && !(row.Desc is ImageParamDescriptor && ((ImageParamDescriptor)row.Desc).HideGrabControls);
                 foreach (Control c in new Control[] { row.Label, row.Main, row.Text, row.Extra, row.Animate })
-                    if (c != null) c.Visible = row.Visible && !(c == row.Animate && !(m_Owner.ShowAnimationToggles && ((ValueParamDescriptor)row.Desc).Animates))
-                                                            && !(c == row.Extra && row.Desc is ImageParamDescriptor && ((ImageParamDescriptor)row.Desc).HideGrabControls);
+                    if (c != null) c.Visible = row.Visible && (c == row.Animate ? animate : (c != row.Extra || extra));
                 if (!row.Visible)
                     continue;
                 int indent = 4;
@@ -701,7 +704,7 @@ namespace Sony.RaldaVo.VideoEffectsUI
                     continue;
                 }
                 int x = indent;
-                if (row.Animate != null && row.Animate.Visible)
+                if (animate)
                 {
                     row.Animate.Location = new Point(x, y + (RowHeight - row.Animate.Height) / 2);
                     x += row.Animate.Width + 2;
@@ -709,7 +712,7 @@ namespace Sony.RaldaVo.VideoEffectsUI
                 if (row.Label != null)
                     row.Label.Bounds = new Rectangle(x, y, Math.Max(10, LabelWidth - x), RowHeight);
                 int left = LabelWidth + 4, right = width - 4;
-                if (row.Extra != null && row.Extra.Visible)
+                if (extra)
                 {
                     right -= row.Extra.Width + 2;
                     row.Extra.Location = new Point(right + 2, y + 1);
