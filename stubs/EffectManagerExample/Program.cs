@@ -1,11 +1,10 @@
 // Stand-in for the editor's video effects manager (the host side of part 018): creates the UI
-// root (Controller, IVideoEffectsUI), then one effect's parameter UI (ParameterUI,
-// IParameterInterface), describes its parameters, shows the controls with an automation
-// timeline of its double parameters, and saves/loads the values through Serialize/Deserialize.
-//   EffectManagerExample.exe                 window
-//   EffectManagerExample.exe -print [file]   values (from a saved preset file) to stdout
+// root (Controller, IVideoEffectsUI), then the effect-chain window (PluginChainUI) and owns it
+// (EffectChain) over a chain of two effects, each a parameter UI (ParameterUI,
+// IParameterInterface) described here.
+//   EffectManagerExample.exe                 the chain window
+//   EffectManagerExample.exe -print [file]   an effect's values (from a saved preset file) to stdout
 using System;
-using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using Sony.RaldaVo.VideoEffectsUI;
@@ -18,12 +17,12 @@ namespace EffectManagerExample
         /// Describes a small colour effect, the way the editor passes an OFX plug-in's
         /// parameters on.
         /// </summary>
-        public static ParameterUI DefineEffect(IParameterInterfaceOwner owner)
+        public static ParameterUI DefineEffect(IParameterInterfaceOwner owner, string name = "Color Balance")
         {
             ParameterUI ui = new ParameterUI();
             IParameterInterface p = ui;
             p.setOwner(owner);
-            p.setHeaderInfo("Example", "Color Balance", "Color", "Example effect of the effect manager stand-in", 1, 0);
+            p.setHeaderInfo("Example", name, "Color", "Example effect of the effect manager stand-in", 1, 0);
             p.beginUIUpdate();
             p.defineDoubleParam("Gain");
             p.setLabels("Gain", "Gain", "Gain", "Gain");
@@ -64,11 +63,9 @@ namespace EffectManagerExample
             vui.Initialize(Path.GetTempPath(), 1033, new GeneralHost());
             vui.SetZoomSliderToolTips("Zoom in", "Zoom", "Zoom out");
 
-            EffectManager manager = new EffectManager();
-            ParameterUI ui = DefineEffect(manager);
-
             if (args.Length > 0 && args[0] == "-print")
             {
+                ParameterUI ui = DefineEffect(new EffectManager());
                 if (args.Length > 1)
                     Load(ui, args[1]);
                 Print(ui);
@@ -77,7 +74,8 @@ namespace EffectManagerExample
             }
 
             Application.EnableVisualStyles();
-            Application.Run(new MainForm(ui, manager));
+            EffectChain chain = new EffectChain(new PluginChainUI(), Path.Combine(Controller.HostLocalDataPath, "EffectManagerExample"));
+            chain.Window.ShowDialog();
             vui.Terminate();
             return 0;
         }
@@ -113,87 +111,6 @@ namespace EffectManagerExample
             Console.WriteLine("Preserve {0}", i);
             p.getChoice("Mode", out i);
             Console.WriteLine("Mode {0}", i);
-        }
-    }
-
-    /// <summary>
-    /// The editor's effect window: the parameter controls, an automation timeline of the double
-    /// parameters below (moving the cursor applies the animated values), and Save/Load.
-    /// </summary>
-    public class MainForm : Form
-    {
-        private ParameterUI m_UI;
-        private AutomationTimeline m_Timeline = new AutomationTimeline();
-        private AutomationParameterSet m_Lanes = new AutomationParameterSet();
-
-        public MainForm(ParameterUI ui, EffectManager manager)
-        {
-            m_UI = ui;
-            Text = "Effect manager example - " + ui.PluginName;
-            IntPtr hwnd;
-            ((IParameterInterface)ui).CreateControlUI(out hwnd);
-            Control panel = Control.FromHandle(hwnd);
-            panel.Dock = DockStyle.Fill;
-
-            AutomationParameterDouble gain = new AutomationParameterDouble("Gain");
-            gain.DisplayMin = 0;
-            gain.DisplayMax = 2;
-            m_Lanes.Add(gain);
-            m_Timeline.AutomationInformation = m_Lanes;
-            m_Timeline.SetLength(5 * AutomationTimeline.TicksPerSecond);
-            m_Timeline.SetSnapping(30, true);
-            m_Timeline.Dock = DockStyle.Bottom;
-            m_Timeline.Height = 160;
-            m_Timeline.UpdateStyle(Controller.Styles);
-            m_Timeline.TimeCursorChanged += delegate(object s, EventArgs e) { ApplyAutomation(); };
-            m_Timeline.OnKeyframeInserted += delegate(AutomationTimeline t, AutomationParameter lane, long time)
-            {
-                double v;
-                ((IParameterInterface)m_UI).getDouble(lane.Name, out v);
-                ((KeyframePointDouble)lane.GetKeyframeAt(time)).Value = v;
-            };
-
-            FlowLayoutPanel buttons = new FlowLayoutPanel();
-            buttons.Dock = DockStyle.Top;
-            buttons.Height = 30;
-            System.Windows.Forms.Button save = new System.Windows.Forms.Button();
-            save.Text = "Save...";
-            save.Click += delegate(object s, EventArgs e)
-            {
-                using (SaveFileDialog fd = new SaveFileDialog())
-                    if (fd.ShowDialog(this) == DialogResult.OK)
-                        Program.Save(m_UI, fd.FileName);
-            };
-            System.Windows.Forms.Button load = new System.Windows.Forms.Button();
-            load.Text = "Load...";
-            load.Click += delegate(object s, EventArgs e)
-            {
-                using (OpenFileDialog fd = new OpenFileDialog())
-                    if (fd.ShowDialog(this) == DialogResult.OK)
-                        Program.Load(m_UI, fd.FileName);
-            };
-            System.Windows.Forms.Button about = new System.Windows.Forms.Button();
-            about.Text = "About";
-            about.Click += delegate(object s, EventArgs e) { ((IParameterInterface)m_UI).ShowPluginAbout(); };
-            buttons.Controls.AddRange(new Control[] { save, load, about });
-
-            Controls.Add(panel);
-            Controls.Add(m_Timeline);
-            Controls.Add(buttons);
-            ClientSize = new Size(Math.Max(520, ui.Panel.PreferredPanelSize.Width), Math.Min(700, ui.Panel.PreferredPanelSize.Height + 200));
-        }
-
-        /// <summary>
-        /// Sets each animated parameter to its curve's value at the cursor.
-        /// </summary>
-        private void ApplyAutomation()
-        {
-            foreach (AutomationParameter lane in m_Lanes.Parameters)
-            {
-                AutomationParameterDouble d = lane as AutomationParameterDouble;
-                if (d != null && d.Keyframes.Count > 0)
-                    ((IParameterInterface)m_UI).setDouble(d.Name, d.GetValueAt(m_Timeline.CursorTimeCode));
-            }
         }
     }
 }
