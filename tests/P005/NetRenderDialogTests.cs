@@ -1,17 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.InteropServices.ComTypes;
 using System.Windows.Forms;
 using EditorHost;
-using Sony.Vegas;
 using Sony.Vegas.NetRender;
 using Xunit;
 
 namespace Tests.P005
 {
     /// <summary>
-    /// The editor's render dialog opens the network render dialog (IShowNetRenderDialog): it fills
+    /// The editor's File > Network Render... opens the network render dialog (IShowNetRenderDialog): it fills
     /// from the local render service (the URL of NetRenderClient.config, 127.0.0.1:8090), and OK
     /// queues the job once the owner's licence is looked up - with no serial, the rule stops it there.
     /// </summary>
@@ -25,61 +23,43 @@ namespace Tests.P005
             Directory.CreateDirectory(share);
             using (RenderService s = new RenderService(8090)) {
                 s.Service.AddMediaMapping(dir, share);
-                AppDomainSetup setup = new AppDomainSetup();
-                setup.ApplicationBase = RenderService.BinDir;
-                AppDomain domain = AppDomain.CreateDomain("P005Dialog", null, setup);
-                try {
-                    DialogSession session = (DialogSession)domain.CreateInstanceFromAndUnwrap(typeof(DialogSession).Assembly.Location, typeof(DialogSession).FullName);
-                    string error;
-                    string seen = session.ShowAndClickOK(dir, Path.Combine(dir, "out.txt"), out error);
+                string error;
+                string seen = DialogSession.ShowAndClickOK(dir, Path.Combine(dir, "out.txt"), out error);
 
-                    Assert.Contains("Output File: " + Path.Combine(share, "out.txt"), seen);
-                    Assert.Contains("stitch: " + s.URL, seen);
-                    Assert.Contains("temp: " + NetRenderArgs.FixUpDirectoryPath(share), seen);
-                    Assert.Equal("No valid serial number was found.", error);
-                    Assert.DoesNotContain("JobQueued", s.Journal());
-                } finally {
-                    try { AppDomain.Unload(domain); } catch (CannotUnloadAppDomainException) { }
-                }
+                Assert.Contains("Output File: " + Path.Combine(share, "out.txt"), seen);
+                Assert.Contains("stitch: " + s.URL, seen);
+                Assert.Contains("temp: " + NetRenderArgs.FixUpDirectoryPath(share), seen);
+                Assert.Equal("network render: No valid serial number was found.", error);
+                Assert.DoesNotContain("JobQueued", s.Journal());
             }
         }
     }
 
-    /// <summary>What the editor's render dialog hands over (INetRenderDialogArgs).</summary>
-    public class DialogArgs : INetRenderDialogArgs
-    {
-        readonly string myOutputFile;
-        public DialogArgs(string outputFile) { myOutputFile = outputFile; }
-        public string OutputFile { get { return myOutputFile; } }
-        public long StartNanos { get { return 0; } }
-        public long LengthNanos { get { return 10 * 10000000L; } }
-        public bool IncludeMarkers { get { return false; } }
-        public bool UseChannelMapping { get { return false; } }
-        public Guid FinalRendererGuid { get { return RendererCOM.EventListRendererGuid; } }
-        public Guid SegmentRendererGuid { get { return RendererCOM.EventListRendererGuid; } }
-        public StreamType SaveType { get { return StreamType.Audio | StreamType.Video; } }
-        public void GetTemplateData(out IStream iStream, out uint numBytes)
-        {
-            byte[] data = { 1, 2, 3, 4 };
-            MemStream stream = new MemStream();
-            stream.Write(data, data.Length, IntPtr.Zero);
-            stream.Seek(0, 0, IntPtr.Zero);
-            iStream = stream;
-            numBytes = (uint)data.Length;
-        }
-    }
-
-    /// <summary>Runs in its own domain: the editor stand-in with its main window, and 005's FSM added as the editor adds it.</summary>
+    /// <summary>
+    /// Runs in its own domain: the editor stand-in, whose File > Network Render... starts the dialog
+    /// (NetRenderMenu); clicks OK once the dialog has filled and closes any error box it shows.
+    /// </summary>
     public class DialogSession : MarshalByRefObject
     {
-        public string ShowAndClickOK(string appData, string outputFile, out string error)
+        public static string ShowAndClickOK(string appData, string outputFile, out string error)
+        {
+            AppDomainSetup setup = new AppDomainSetup();
+            setup.ApplicationBase = RenderService.BinDir;
+            AppDomain domain = AppDomain.CreateDomain("P005Dialog", null, setup);
+            try {
+                DialogSession session = (DialogSession)domain.CreateInstanceFromAndUnwrap(typeof(DialogSession).Assembly.Location, typeof(DialogSession).FullName);
+                return session.Show(appData, outputFile, out error);
+            } finally {
+                try { AppDomain.Unload(domain); } catch (CannotUnloadAppDomainException) { }
+            }
+        }
+
+        public string Show(string appData, string outputFile, out string error)
         {
             Editor editor = new Editor(appData);
             editor.EchoLog = false;
             Form main = new Form();
             editor.Start(main.Handle, false);
-            NetRenderFSM fsm = new NetRenderFSM();
-            editor.DomainManager.AddXmlMessageHandler("NetRender", fsm);
 
             List<string> seen = new List<string>();
             Timer timer = new Timer();
@@ -87,6 +67,11 @@ namespace Tests.P005
             timer.Tick += delegate {
                 foreach (Form f in Application.OpenForms) {
                     Button ok = f is NetRenderDialog ? f.AcceptButton as Button : null;
+                    if (f != main && !(f is NetRenderDialog)) {
+                        seen.Add("box: " + f.Text);
+                        f.Close();
+                        return;
+                    }
                     if (null == ok || !ok.Enabled)
                         continue;
                     timer.Stop();
@@ -96,13 +81,10 @@ namespace Tests.P005
                 }
             };
             timer.Start();
-            error = null;
-            try {
-                ((IShowNetRenderDialog)fsm).ShowNetRenderDialog(new DialogArgs(outputFile));
-            } catch (Exception e) {
-                error = e.Message;
-            }
+            NetRenderMenu.Show(editor, outputFile);
             timer.Stop();
+            lock (editor.Log)
+                error = editor.Log.Find(l => l.StartsWith("network render: "));
             return string.Join("\n", seen);
         }
 

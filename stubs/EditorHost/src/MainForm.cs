@@ -35,6 +35,7 @@ namespace EditorHost
             file.DropDownItems.Add("&Save", null, delegate { bool ok; myEditor.ProjectCOM.SaveProject(null, ShowDialogOption.Default, false, true, out ok); });
             file.DropDownItems.Add("Save &As...", null, delegate { string path = AskSavePath(); bool ok; if (null != path) myEditor.ProjectCOM.SaveProject(path, ShowDialogOption.Never, false, true, out ok); });
             file.DropDownItems.Add("&Render As...", null, delegate { RenderAs(); });
+            file.DropDownItems.Add("&Network Render...", null, delegate { string path = AskRenderPath(); if (null != path) NetRenderMenu.Show(myEditor, path); });
             file.DropDownItems.Add(new ToolStripSeparator());
             file.DropDownItems.Add("E&xit", null, delegate { Close(); });
             myMenu.Items.Add(file);
@@ -279,11 +280,16 @@ namespace EditorHost
 
         void RenderAs()
         {
+            string path = AskRenderPath();
+            if (null != path)
+                Program.Render(myEditor, path);
+        }
+
+        string AskRenderPath()
+        {
             using (SaveFileDialog d = new SaveFileDialog()) {
                 d.Filter = "Event List (*.txt)|*.txt";
-                if (DialogResult.OK != d.ShowDialog(this))
-                    return;
-                Program.Render(myEditor, d.FileName);
+                return DialogResult.OK == d.ShowDialog(this) ? d.FileName : null;
             }
         }
 
