@@ -769,8 +769,8 @@ namespace Sony.Vegas.NetRender {
 
       string startAt = keyFilePath;
 			do {
-        // TrimDirSep
-        if (startAt.EndsWith(singleSep)) {
+        // TrimDirSep, but not off the root ("/" would become "", which has no parent)
+        if (startAt.EndsWith(singleSep) && startAt != Path.GetPathRoot(startAt)) {
           startAt = startAt.TrimEnd(sepToTrim);
         }
 
