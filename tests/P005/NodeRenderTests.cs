@@ -80,8 +80,11 @@ namespace Tests.P005
         ServiceSession StartWithNode(string name)
         {
             ServiceSession service = StartService(name);
+            // The service's own Ready first: the Ready after Starting is then the node's answer to
+            // Init, and the node (shared by the tests) no longer holds the previous test's service.
+            Assert.True(service.WaitForJournal("StateChanged: Ready", 60), service.Journal());
             service.InitNode();
-            Assert.True(service.WaitForJournal("StateChanged: Starting\nStateChanged: Ready", 60), service.Journal());
+            Assert.True(service.WaitForJournal("StateChanged: Ready\nStateChanged: Starting\nStateChanged: Ready", 60), service.Journal());
             return service;
         }
 
@@ -127,7 +130,8 @@ namespace Tests.P005
         {
             ServiceSession boss = StartService("P005Boss");
             ServiceSession worker = StartWithNode("P005Worker");
-            boss.AddPeer(worker.URL);
+            // The boss is not given the worker as a peer: AddPeer fingers it and hands it the boss's
+            // distributed jobs, a second copy of the job that Take gave it, which its node refuses.
             NetRenderArgs job = DistributedJob(boss.URL, worker.URL);
             boss.Take(job, worker.URL, false);
             worker.Take(job, null, true);
@@ -172,8 +176,6 @@ namespace Tests.P005
             myService.BeginService(url, null);
             myService.InitializationComplete();
         }
-
-        public void AddPeer(NetRenderServiceURL peer) { myService.AddPeer(peer); }
 
         public void Stop() { ChannelServices.UnregisterChannel(myChannel); }
 
