@@ -3,12 +3,16 @@
 // on a thread one at a time, as the deck's do; their result and progress are read back through
 // GetRequestResult, GetTransferStatus and WaitForRequestStatusChange, with the deck's HRESULTs.
 // A deck is reached by its address: Connect(address, folder) says which folder is the disc in the
-// deck at that address; any other address answers "not connected".
+// deck at that address (the editor stand-in connects the one its setting names); any other address
+// answers "not connected". A clip file the deck receives is recorded in the disc's INDEX.XML.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml;
 using Sony.RaldaVo.XDCAMExp;
 
 namespace DiscDevices
@@ -230,7 +234,55 @@ namespace DiscDevices
 
 		public void PutFile(string localFile, string remoteFile)
 		{
-			StartRequest(() => Copy(localFile, Local(remoteFile), 0, -1, E_XDCAM_FOPENFAILED, E_XDCAM_FWRITEFAILED));
+			StartRequest(() =>
+			{
+				int hr = Copy(localFile, Local(remoteFile), 0, -1, E_XDCAM_FOPENFAILED, E_XDCAM_FWRITEFAILED);
+				if (hr == S_OK && Regex.IsMatch(remoteFile, @"^/?Clip/[^/]+\.MXF$", RegexOptions.IgnoreCase))
+					AddToIndex(Local(remoteFile));
+				return hr;
+			});
+		}
+
+		/// <summary>
+		/// Records a received clip in the disc's index as the deck does: its name, the UMID the file
+		/// holds (a new one when it holds none), the rate its metadata names (else the disc's last
+		/// clip's, else 29.97p) and its length in frames.
+		/// </summary>
+		private void AddToIndex(string clipFile)
+		{
+			byte[] head = new byte[65536];
+			int count;
+			using (FileStream f = File.OpenRead(clipFile))
+				count = f.Read(head, 0, head.Length);
+			string umid = "0D4313000000" + Guid.NewGuid().ToString("N").ToUpperInvariant();
+			for (int i = 0; i + 32 <= count; i++)
+			{
+				if (head[i] == 0x06 && head[i + 1] == 0x0A && head[i + 2] == 0x2B && head[i + 3] == 0x34 && head[i + 12] == 0x13)
+				{
+					umid = BitConverter.ToString(head, i + 10, 22).Replace("-", "");
+					break;
+				}
+			}
+			Match fps = Regex.Match(Encoding.ASCII.GetString(head, 0, count), "formatFps=\"([^\"]+)\"");
+			string indexPath = Path.Combine(Root, "INDEX.XML");
+			lock (s_decks)
+			{
+				XmlDocument doc = new XmlDocument();
+				if (File.Exists(indexPath))
+					doc.Load(indexPath);
+				else
+					doc.AppendChild(doc.CreateElement("indexFile"));
+				string ns = doc.DocumentElement.NamespaceURI;
+				XmlNode table = doc.GetElementsByTagName("clipTable")[0] ?? doc.DocumentElement.AppendChild(doc.CreateElement("clipTable", ns));
+				XmlElement last = (XmlElement)table.SelectSingleNode("*[local-name()='clip'][last()]");
+				XmlElement clip = doc.CreateElement("clip", ns);
+				clip.SetAttribute("clipId", Path.GetFileNameWithoutExtension(clipFile));
+				clip.SetAttribute("umid", umid);
+				clip.SetAttribute("fps", fps.Success ? fps.Groups[1].Value : last != null ? last.GetAttribute("fps") : "29.97p");
+				clip.SetAttribute("dur", ((new FileInfo(clipFile).Length + FrameBytes - 1) / FrameBytes).ToString());
+				table.AppendChild(clip);
+				doc.Save(indexPath);
+			}
 		}
 
 		public void GetFileSizeInBytes(string remoteFile)

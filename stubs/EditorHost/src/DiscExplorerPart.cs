@@ -88,8 +88,16 @@ namespace EditorHost
         /// <summary>The editor's preference opened media in its trimmer.</summary>
         public void OpenMediaByHostAppPreference(int count, ClipInfo[] mediaClips) { OpenMediaInTrimmer(count, mediaClips); }
 
+        /// <summary>
+        /// The deck at an address. The setting DISCEXPLORER_FTPDECK ("address=folder") names the
+        /// deck on this machine and the local folder that is the disc in it.
+        /// </summary>
         public void CreateXDCAMFtpObject(string ipAddress, string username, string password, out IFtpXDCAM ftp)
         {
+            string deck = Environment.GetEnvironmentVariable("DISCEXPLORER_FTPDECK");
+            int split = null == deck ? -1 : deck.IndexOf('=');
+            if (0 < split)
+                DiscDevices.FtpXDCAMDeck.Connect(deck.Substring(0, split).Trim(), deck.Substring(split + 1).Trim());
             ftp = new DiscDevices.FtpXDCAMDeck(ipAddress, username, password);
         }
 
