@@ -115,6 +115,18 @@ namespace EditorHost
             return list;
         }
 
+        /// <summary>The media's own frame rate (its video stream's), in which its regions are counted.</summary>
+        double MediaRate(uint mediaId)
+        {
+            double fps = myEditor.ProjectCOM.ProjectVideoFrameRate;
+            foreach (StreamData s in myEditor.Project.MediaByID(mediaId).Streams)
+                if (MediaType.Video == s.Type) {
+                    new MediaCOM(myEditor.ProjectCOM).GetStreamFrameRate(mediaId, s.ID, out fps);
+                    break;
+                }
+            return fps;
+        }
+
         /// <summary>Region n of a media: the frames the n-th take using it plays, and the media's file.</summary>
         public bool GetUsedRegion(uint mediaId, int ixUsedRegion, out long ixStartFrame, out long frameCount, StringBuilder fileName, int cchFileName)
         {
@@ -122,10 +134,9 @@ namespace EditorHost
             List<KeyValuePair<EventData, TakeData>> takes = UsedTakes(mediaId);
             if (ixUsedRegion < 0 || ixUsedRegion >= takes.Count)
                 return false;
-            long end;
-            myEditor.ProjectCOM.NanoToFrameCount(takes[ixUsedRegion].Value.Offset, out ixStartFrame);
-            myEditor.ProjectCOM.NanoToFrameCount(takes[ixUsedRegion].Value.Offset + takes[ixUsedRegion].Key.Length, out end);
-            frameCount = end - ixStartFrame;
+            double fps = MediaRate(mediaId);
+            ixStartFrame = ProjectCOM.NanosToFrames(takes[ixUsedRegion].Value.Offset, fps);
+            frameCount = ProjectCOM.NanosToFrames(takes[ixUsedRegion].Value.Offset + takes[ixUsedRegion].Key.Length, fps) - ixStartFrame;
             Append(fileName, myEditor.Project.MediaByID(mediaId).Path, cchFileName);
             return true;
         }
@@ -145,11 +156,8 @@ namespace EditorHost
             foreach (StreamData s in media.Streams)
                 if (s.Type == type) { used.Value.StreamID = s.ID; break; }
             used.Value.MediaID = media.ID;
-            if (0 != frameCount) {
-                long startNanos;
-                myEditor.ProjectCOM.FrameCountToNano(ixStartFrame, out startNanos);
-                used.Value.Offset -= startNanos;
-            }
+            if (0 != frameCount)
+                used.Value.Offset -= ProjectCOM.FramesToNanos(ixStartFrame, MediaRate(mediaId));
             myEditor.Project.Modified = true;
             myEditor.Write("used region {0} of media {1} now {2}", ixUsedRegion, mediaId, fileName);
         }

@@ -208,8 +208,35 @@ namespace EditorHost
             Changed(VegasEventID.RulerFormatChanged);
         }
 
-        public void FrameCountToNano(long value, out long nanos) { nanos = (long)Math.Round(value * 10000000.0 / ProjectVideoFrameRate); }
-        public void NanoToFrameCount(long nanos, out long frames) { frames = (long)Math.Floor(nanos * ProjectVideoFrameRate / 10000000.0 + 1e-6); }
+        public void FrameCountToNano(long value, out long nanos) { nanos = FramesToNanos(value, ProjectVideoFrameRate); }
+        public void NanoToFrameCount(long nanos, out long frames) { frames = NanosToFrames(nanos, ProjectVideoFrameRate); }
+
+        public static long FramesToNanos(long frames, double fps) { return (long)Math.Round(frames * 10000000.0 / fps); }
+        public static long NanosToFrames(long nanos, double fps) { return (long)Math.Floor(nanos * fps / 10000000.0 + 1e-6); }
+
+        /// <summary>The frame rate a ruler format counts in: its own for the fixed-rate SMPTE formats, else the project's.</summary>
+        public static double FormatRate(RulerFormat format, double projectRate)
+        {
+            switch (format) {
+            case RulerFormat.SmpteFilmSync:
+            case RulerFormat.Smpte24:
+                return 24.0;
+            case RulerFormat.SmpteFilmSyncIVTC:
+                return 24000.0 / 1001.0;
+            case RulerFormat.SmpteEBU:
+            case RulerFormat.Smpte25:
+                return 25.0;
+            case RulerFormat.Smpte30:
+                return 30.0;
+            case RulerFormat.SmpteNonDrop:
+            case RulerFormat.SmpteDrop:
+            case RulerFormat.Smpte30Drop:
+            case RulerFormat.SmpteDF:
+                return 30000.0 / 1001.0;
+            default:
+                return projectRate;
+            }
+        }
 
         public void NanoToString(long nanos, RulerFormat format, bool isPosition, out string value)
         {
@@ -217,14 +244,14 @@ namespace EditorHost
                 format = Data.Props.Get<RulerFormat>("RulerFormat", RulerFormat.Time);
             if (isPosition)
                 nanos += Data.Props.Get<long>("RulerOffset");
-            value = FormatNanos(nanos, format, ProjectVideoFrameRate, Data.Props.Get<uint>("SampleRate", 48000));
+            value = FormatNanos(nanos, format, FormatRate(format, ProjectVideoFrameRate), Data.Props.Get<uint>("SampleRate", 48000));
         }
 
         public void StringToNano(string timestamp, RulerFormat rulerFormat, bool isPosition, out long nanos)
         {
             if (RulerFormat.Unknown == rulerFormat)
                 rulerFormat = Data.Props.Get<RulerFormat>("RulerFormat", RulerFormat.Time);
-            nanos = ParseNanos(timestamp, rulerFormat, ProjectVideoFrameRate, Data.Props.Get<uint>("SampleRate", 48000));
+            nanos = ParseNanos(timestamp, rulerFormat, FormatRate(rulerFormat, ProjectVideoFrameRate), Data.Props.Get<uint>("SampleRate", 48000));
             if (isPosition)
                 nanos -= Data.Props.Get<long>("RulerOffset");
         }
@@ -249,7 +276,7 @@ namespace EditorHost
             }
             default: {
                 int rate = (int)Math.Round(fps);
-                long frames = (long)Math.Floor(abs * fps / 10000000.0 + 1e-6);
+                long frames = NanosToFrames(abs, fps);
                 long secs = frames / rate;
                 return string.Format(CultureInfo.InvariantCulture, "{0}{1:00}:{2:00}:{3:00}:{4:00}", sign, secs / 3600, secs / 60 % 60, secs % 60, frames % rate);
             }
@@ -268,7 +295,7 @@ namespace EditorHost
             string[] parts = text.Split(':', ';');
             if (4 == parts.Length) {
                 long frames = ((long.Parse(parts[0], CultureInfo.InvariantCulture) * 60 + long.Parse(parts[1], CultureInfo.InvariantCulture)) * 60 + long.Parse(parts[2], CultureInfo.InvariantCulture)) * (long)Math.Round(fps) + long.Parse(parts[3], CultureInfo.InvariantCulture);
-                nanos = (long)Math.Round(frames * 10000000.0 / fps);
+                nanos = FramesToNanos(frames, fps);
             } else if (1 < parts.Length) {
                 double secs = 0;
                 foreach (string p in parts)

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Xml;
 using Sony.Vegas;
 
@@ -343,6 +344,9 @@ namespace EditorHost
                 v.ID = streamID++;
                 v.Type = MediaType.Video;
                 m.Streams.Add(v);
+                double fps = ReadFrameRate(path);
+                if (0 < fps)
+                    m.Props.Set(Props.Key("StreamFrameRate", v.ID), fps);
             }
             if (!image) {
                 StreamData a = new StreamData();
@@ -352,9 +356,32 @@ namespace EditorHost
                 if (".aif" == ext)
                     m.Props.Set(Props.Key("StreamCodecFourCC", a.ID), "AIFF");
             }
+            // The project keeps the UMID the file reader found, so the media can be recaptured once offline.
+            byte[] umid = MediaCOM.ReadUmid(path);
+            if (null != umid)
+                m.Props.Set("UMID", Convert.ToBase64String(umid));
             Media.Add(m);
             RootBin.Media.Add(m.ID);
             return m;
+        }
+
+        /// <summary>
+        /// The video rate that a file's embedded NonRealTimeMeta names (formatFps "25p", or "59.94i":
+        /// fields, so 29.97 frames), as the editor's file readers found it; 0 when it names none.
+        /// </summary>
+        static double ReadFrameRate(string path)
+        {
+            if (!File.Exists(path))
+                return 0;
+            byte[] head = new byte[65536];
+            int count;
+            using (FileStream f = File.OpenRead(path))
+                count = f.Read(head, 0, head.Length);
+            Match fps = Regex.Match(System.Text.Encoding.ASCII.GetString(head, 0, count), "<NonRealTimeMeta[^\\0]*?formatFps=\"([0-9.]+)([ip])\"");
+            if (!fps.Success)
+                return 0;
+            double rate = double.Parse(fps.Groups[1].Value, CultureInfo.InvariantCulture) / ("i" == fps.Groups[2].Value ? 2 : 1);
+            return Math.Abs(rate - Math.Round(rate)) < 0.01 ? rate : Math.Round(rate * 1.001) / 1.001;
         }
 
         //----------------------------------------------------------------------
