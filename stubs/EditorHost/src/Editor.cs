@@ -203,20 +203,53 @@ namespace EditorHost
         }
 
         /// <summary>
-        /// Recaptures media from tape (the media manager's request, the editor's own offline media):
-        /// the capture window, opened if it is not, takes the list (IBatchCapture) and reports to
-        /// the editor's capture feedback.
+        /// Recaptures offline media (the media manager's request, the editor's own offline media)
+        /// by the way each was made: tape media go to the capture window, opened if it is not
+        /// (IBatchCapture), disc media to the disc explorer, which fetches them from their disc by
+        /// the UMID the project knows; both report to the editor's capture feedback.
         /// </summary>
         public void Recapture(int count, CaptureMediaInfo[] mediaList)
         {
+            List<CaptureMediaInfo> tape = new List<CaptureMediaInfo>(), disc = new List<CaptureMediaInfo>();
+            for (int i = 0; i < count; i++) {
+                CaptureMediaInfo info = mediaList[i];
+                if (CaptureMediaMethod.XDCAM != info.captureMethod) {
+                    tape.Add(info);
+                    continue;
+                }
+                MediaData m = MediaByPath(StringHelpers.NullTerminatedCharArrayToString(info.fileName));
+                info.umid = new byte[CaptureMediaInfo.MAX_UMID];
+                if (CaptureMediaMethod.XDCAM == RecaptureMethod(m))
+                    Convert.FromBase64String(m.Props.Get<string>("UMID")).CopyTo(info.umid, 0);
+                disc.Add(info);
+            }
+            if (0 < disc.Count)
+                DiscExplorerHost.Get(this).Controller.RecaptureMedia(disc.Count, disc.ToArray(), VidCapFeedback);
+            if (0 == tape.Count && 0 < disc.Count)
+                return;
             if (!DomainManager.ActivateDockView("NewCap"))
                 DomainManager.LoadDockView("Sony.Vegas.CaptureDockWnd");
             IDockView view;
             DomainManager.FindDockView("NewCap", out view);
-            ((IBatchCapture)view).BatchCapture(count, mediaList, VidCapFeedback);
+            ((IBatchCapture)view).BatchCapture(tape.Count, tape.ToArray(), VidCapFeedback);
         }
 
-        /// <summary>Recapture of the project's offline media that came from tape, over their timecode span.</summary>
+        public MediaData MediaByPath(string path)
+        {
+            return Project.Media.Find(delegate(MediaData m) { return string.Equals(m.Path, path, StringComparison.Ordinal); });
+        }
+
+        /// <summary>How a media can be recaptured: from tape when it has a tape name, from its disc when the project knows its UMID.</summary>
+        public static CaptureMediaMethod RecaptureMethod(MediaData m)
+        {
+            if (null == m)
+                return CaptureMediaMethod.Unknown;
+            if (!string.IsNullOrEmpty(m.Props.Get<string>("TapeName")))
+                return CaptureMediaMethod.TapeCapture;
+            return null == m.Props.Get<string>("UMID") ? CaptureMediaMethod.Unknown : CaptureMediaMethod.XDCAM;
+        }
+
+        /// <summary>Recapture of the project's offline media that came from tape (over their timecode span) or from a disc.</summary>
         public void RecaptureOfflineMedia()
         {
             List<CaptureMediaInfo> list = new List<CaptureMediaInfo>();
@@ -226,8 +259,8 @@ namespace EditorHost
                 info.tapeName = (m.Props.Get<string>("TapeName") ?? "").ToCharArray();
                 info.ntStart = m.Props.Get<long>("TimecodeIn");
                 info.ntLength = m.Props.Get<long>("TimecodeOut") - info.ntStart;
-                info.captureMethod = CaptureMediaMethod.TapeCapture;
-                if (!File.Exists(m.Path) && 0 < info.tapeName.Length)
+                info.captureMethod = RecaptureMethod(m);
+                if (!File.Exists(m.Path) && CaptureMediaMethod.Unknown != info.captureMethod)
                     list.Add(info);
             }
             Recapture(list.Count, list.ToArray());

@@ -157,11 +157,11 @@ namespace EditorHost
         #endregion
 
         #region IVidCapManager
-        /// <summary>Recapture goes through a device; the editor stand-in's media came from none.</summary>
+        /// <summary>A project media can be recaptured the way it was made: from its tape, or from its disc.</summary>
         public bool CanMediaBeRecaptured(string fileName, out CaptureMediaMethod method)
         {
-            method = default(CaptureMediaMethod);
-            return false;
+            method = Editor.RecaptureMethod(myEditor.MediaByPath(fileName));
+            return CaptureMediaMethod.Unknown != method;
         }
 
         public void RecaptureMedia(int count, CaptureMediaInfo[] mediaList) { myEditor.Recapture(count, mediaList); }
