@@ -54,6 +54,9 @@ namespace EditorHost
                 } finally {
                     lock (myCancel)
                         myCancel.Remove(worker);
+                    // The worker has ended: its progress leaves the status line.
+                    if (null != myEditor.MainForm)
+                        myEditor.MainForm.ShowProgress(0, null);
                 }
             });
             t.IsBackground = true;
