@@ -105,12 +105,18 @@ namespace EditorHost
         {
             if (1 == w.View.InvokeClosing())
                 return false;
+            Destroy(w);
+            return true;
+        }
+
+        /// <summary>The window goes (the user closed it, or the editor closes): its view is told and freed.</summary>
+        public void Destroy(DockWindow w)
+        {
             w.View.InvokeClosed();
             Windows.Remove(w);
             if (null != myEditor.MainForm)
                 myEditor.MainForm.RemoveDockWindow(w);
             myEditor.DomainManager.FreeDockView(w.View);
-            return true;
         }
 
         /// <summary>Hands the DomainManager the place of every open dock window (before SavePrefs).</summary>

@@ -98,7 +98,7 @@ namespace EditorHost
             Fire(VegasEventID.AppInitialized, null);
         }
 
-        /// <summary>What the editor did on close: ask the dock views, tell them, save the preferences.</summary>
+        /// <summary>What the editor did on close: ask the dock views, tell them, close their windows, save the preferences.</summary>
         public bool Close()
         {
             if (null == DomainManager)
@@ -109,6 +109,8 @@ namespace EditorHost
                 return false;
             DockWindows.SaveStates();
             DomainManager.AppWindowClosed();
+            foreach (DockWindow w in DockWindows.Windows.ToArray())
+                DockWindows.Destroy(w);
             DomainManager.SavePrefs();
             Scripts.Unload();
             return true;

@@ -13,12 +13,10 @@ namespace EditorHost
         public void CreateVidcapFileCOM(out IVidcapFileCOM vidcapFile) { throw new NotSupportedException("IVegasCOM.CreateVidcapFileCOM"); }
         public void GetBestThumbForFile(string filename, IntPtr scan0, long cx, long cy, out long lRealHR) { lRealHR = PropsOf().Get<long>(Props.Key("BestThumbForFile", filename, scan0, cx, cy)); }
         public void GetBypassAllAudioFX(out bool value) { value = PropsOf().Get<bool>(Props.Key("BypassAllAudioFX")); }
-        public void GetSettingsPath(SettingsPathID settingsPathID, out string settingsPath) { settingsPath = PropsOf().Get<string>(Props.Key("SettingsPath", settingsPathID)); }
         public void GetShellLink(out object comObj) { comObj = PropsOf().Get<object>(Props.Key("ShellLink")); }
         public void GetSpecialPrefsPath(SpecialPrefsPathID specialPrefsPathID, out string prefsPath) { prefsPath = PropsOf().Get<string>(Props.Key("SpecialPrefsPath", specialPrefsPathID)); }
         public void SaveSnapshot(string outputFile, int format, long llNanos, out int iRenderStatus) { throw new NotSupportedException("IVegasCOM.SaveSnapshot"); }
         public void SetBypassAllAudioFX(bool value) { PropsOf().Set(Props.Key("BypassAllAudioFX"), value); }
-        public void SetSettingsPath(SettingsPathID settingsPathID, string settingsFile) { PropsOf().Set(Props.Key("SettingsPath", settingsPathID), settingsFile); }
         public void SetSpecialPrefsPath(SpecialPrefsPathID specialPrefsPathID, string prefsPath) { PropsOf().Set(Props.Key("SpecialPrefsPath", specialPrefsPathID), prefsPath); }
         public void TransportProfileAtTimeStamp(long start, long length, out double duration, out double framerate) { throw new NotSupportedException("IVegasCOM.TransportProfileAtTimeStamp"); }
         public void TransportProfileForMarker(uint startMarkerId, uint endMarkerId, out double duration, out double framerate) { throw new NotSupportedException("IVegasCOM.TransportProfileForMarker"); }

@@ -53,6 +53,8 @@ namespace EditorHost
                     form.Close();
             };
             Application.Run(form);
+            // The editor's process ended with its main window, whatever threads the parts still held.
+            Environment.Exit(result);
             return result;
         }
 

@@ -55,6 +55,11 @@ namespace EditorHost
 
         public void GetAppDataPath(Environment.SpecialFolder baseFolder, out string t) { t = myEditor.AppDataPath(baseFolder); }
 
+        /// <summary>The editor kept a part's settings file path among its preferences: here a file in the user's folder.</summary>
+        string SettingsPathFile(SettingsPathID id) { return Path.Combine(myEditor.AppDataPath(Environment.SpecialFolder.ApplicationData), id + ".settingspath"); }
+        public void GetSettingsPath(SettingsPathID settingsPathID, out string settingsPath) { string f = SettingsPathFile(settingsPathID); settingsPath = File.Exists(f) ? File.ReadAllText(f) : null; }
+        public void SetSettingsPath(SettingsPathID settingsPathID, string settingsFile) { File.WriteAllText(SettingsPathFile(settingsPathID), settingsFile); }
+
         public void GetTempFilesPath(out string t)
         {
             t = Path.Combine(Path.GetTempPath(), "EditorHost");
