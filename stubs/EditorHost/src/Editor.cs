@@ -150,7 +150,8 @@ namespace EditorHost
         /// <summary>
         /// Invokes a command by id or full name. A name the editor was not handed (a command kept
         /// out of the key bindings, shown only in menus) goes to the DomainManager by name, as the
-        /// editor's hidden commands did; an unknown name then does nothing.
+        /// editor's hidden commands did; a name the DomainManager does not hold either fails as an
+        /// unknown id does.
         /// </summary>
         public bool InvokeCommand(string nameOrID)
         {
@@ -166,7 +167,9 @@ namespace EditorHost
                 InvokeCommand(id);
                 return true;
             }
-            if (string.IsNullOrEmpty(nameOrID) || 0 == RegisteredCommands().Count) {
+            System.Collections.IDictionary byName = (System.Collections.IDictionary)typeof(DomainManager)
+                .GetField("myCmdsByName", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(DomainManager);
+            if (string.IsNullOrEmpty(nameOrID) || !byName.Contains(nameOrID)) {
                 Write("no custom command named {0}", nameOrID);
                 return false;
             }
