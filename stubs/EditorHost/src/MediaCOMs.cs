@@ -158,7 +158,7 @@ namespace EditorHost
         public void GetStreamFrameRate(uint mediaID, uint streamID, out double fps) { fps = PropsOf(mediaID).Get<double>(Props.Key("StreamFrameRate", streamID), myProject.ProjectVideoFrameRate); }
         public void GetStreamSize(uint mediaID, uint streamID, out int width, out int height) { width = myProject.ProjectVideoWidth; height = myProject.ProjectVideoHeight; }
         public void GetStreamAudioSampleRate(uint mediaID, uint streamID, out uint sampleRate) { sampleRate = 48000; }
-        public void GetStreamAudioChannels(uint mediaID, uint streamID, out int channels) { channels = 2; }
+        public void GetStreamAudioChannels(uint mediaID, uint streamID, out int channels) { channels = ReadAudioChannels(Data.MediaByID(mediaID).Path); }
         public void GetStreamAudioBitDepth(uint mediaID, uint streamID, out uint depth) { depth = 16; }
         public void GetMarkerCOM(uint mediaID, MarkerType markerType, out IMarkerCOM com) { Data.MediaByID(mediaID); com = new MarkerCOM(myProject, markerType, mediaID); }
         public void GetEffectCOM(uint mediaID, out IEffectCOM effectCOM) { effectCOM = new EffectCOM(myProject, Data.MediaByID(mediaID)); }
@@ -220,6 +220,51 @@ namespace EditorHost
                 return umid;
             }
             return null;
+        }
+
+        /// <summary>
+        /// The channel count in a WAV ("fmt " chunk) or AIFF ("COMM" chunk) header; 2 where the
+        /// file has neither or can't be read.
+        /// </summary>
+        public static int ReadAudioChannels(string path)
+        {
+            try {
+                using (BinaryReader r = new BinaryReader(File.OpenRead(path))) {
+                    bool wav = false;
+                    // A number of n bytes, little-endian in WAV, big-endian in AIFF.
+                    Func<int, long> number = delegate(int n) {
+                        byte[] b = r.ReadBytes(n);
+                        if (b.Length < n)
+                            throw new EndOfStreamException();
+                        long v = 0;
+                        for (int i = 0; i < n; i++)
+                            v |= (long)b[wav ? i : n - 1 - i] << (8 * i);
+                        return v;
+                    };
+                    Func<string> fourCC = delegate { return System.Text.Encoding.ASCII.GetString(r.ReadBytes(4)); };
+                    string form = fourCC();
+                    r.ReadBytes(4);
+                    string kind = fourCC();
+                    wav = "RIFF" == form && "WAVE" == kind;
+                    if (!wav && !("FORM" == form && ("AIFF" == kind || "AIFC" == kind)))
+                        return 2;
+                    while (true) {
+                        string id = fourCC();
+                        long length = number(4);
+                        if ((wav ? "fmt " : "COMM") == id) {
+                            // WAV: the format tag comes first.
+                            if (wav)
+                                number(2);
+                            return (int)number(2);
+                        }
+                        r.BaseStream.Seek(length + (length & 1), SeekOrigin.Current);
+                    }
+                }
+            } catch (IOException) {
+                return 2;
+            } catch (UnauthorizedAccessException) {
+                return 2;
+            }
         }
 
         public void CloseMediaFile(string path) { }
@@ -455,7 +500,8 @@ namespace EditorHost
 
         public void GetMin(int type, out double retval) { retval = EnvelopeType.Pan == (EnvelopeType)type ? -1.0 : 0.0; }
         public void GetMax(int type, out double retval) { retval = EnvelopeType.Volume == (EnvelopeType)type ? 4.0 : 1.0; }
-        public void GetMid(int type, out double retval) { retval = EnvelopeType.Pan == (EnvelopeType)type ? 0.0 : (EnvelopeType.Volume == (EnvelopeType)type ? 1.0 : 0.5); }
+        /// <summary>The neutral value: the one a new envelope starts at.</summary>
+        public void GetMid(int type, out double retval) { retval = DefaultValue(type); }
 
         public void AddPoint(int type, long nanos, double y, int curve, out int index)
         {

@@ -306,7 +306,8 @@ namespace EditorHost
 
         public int GetMultichannelAudioInfo(uint trackID, long eventID, int takeID, out int sourceChannel, out int sourceChannelIndex, out int sourceChannelCount)
         {
-            sourceChannel = 2;
+            // The media's channel count (mono or stereo media: the take uses them all).
+            sourceChannel = MediaCOM.ReadAudioChannels(Data.MediaByID(Take(trackID, eventID, takeID).MediaID).Path);
             sourceChannelIndex = 0;
             sourceChannelCount = 2;
             return 1;

@@ -219,9 +219,10 @@ namespace EditorHost
         public long PlayCursorPosition { get { return Props.Get<long>("Cursor"); } }
 
         public void GetSelection(out long start, out long length) { start = Props.Get<long>("SelStart"); length = Props.Get<long>("SelLength"); }
-        public void SetSelection(long start, long length, int which) { Props.Set("SelStart", start); Props.Set("SelLength", length); }
+        /// <summary>Sets what which names: 1 the start, 2 the length, 3 both.</summary>
+        public void SetSelection(long start, long length, int which) { if (0 != (which & 1)) Props.Set("SelStart", start); if (0 != (which & 2)) Props.Set("SelLength", length); }
         public void GetPlayLoop(out long start, out long length) { start = Props.Get<long>("LoopStart"); length = Props.Get<long>("LoopLength"); }
-        public void SetPlayLoop(long start, long length, int which) { Props.Set("LoopStart", start); Props.Set("LoopLength", length); }
+        public void SetPlayLoop(long start, long length, int which) { if (0 != (which & 1)) Props.Set("LoopStart", start); if (0 != (which & 2)) Props.Set("LoopLength", length); }
 
         public bool TransportIsPlaying { get { return Props.Get<bool>("Playing"); } }
         public bool TransportIsRecording { get { return false; } }
