@@ -7,9 +7,9 @@ namespace Sony.Vegas
 {
     /// <summary>
     /// Hands a managed Stream to the host as a COM IStream (the host reads or writes custom data
-    /// through it).
+    /// through it). It stays in the caller's domain: a script's stream reaches the host by reference.
     /// </summary>
-    internal class COMStreamWrapper : IStream
+    internal class COMStreamWrapper : MarshalByRefObject, IStream
     {
         private readonly Stream myStream;
 

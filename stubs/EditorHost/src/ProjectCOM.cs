@@ -433,29 +433,16 @@ namespace EditorHost
             return 0;
         }
 
+        /// <summary>
+        /// The stream copies its bytes into one of the host's: its Write hands them over by value,
+        /// which works from a script's domain too (the buffer a Read fills is not copied back there).
+        /// </summary>
         public static void Set(OwnerData owner, Guid dataID, UIntPtr cbData, IStream comStream)
         {
-            int count = (int)cbData.ToUInt64();
-            byte[] data = new byte[count];
-            int done = 0;
-            IntPtr pRead = System.Runtime.InteropServices.Marshal.AllocHGlobal(4);
-            try {
-                while (done < count) {
-                    byte[] chunk = new byte[count - done];
-                    System.Runtime.InteropServices.Marshal.WriteInt32(pRead, 0);
-                    comStream.Read(chunk, chunk.Length, pRead);
-                    int read = System.Runtime.InteropServices.Marshal.ReadInt32(pRead);
-                    if (0 >= read)
-                        break;
-                    Array.Copy(chunk, 0, data, done, read);
-                    done += read;
-                }
-            } finally {
-                System.Runtime.InteropServices.Marshal.FreeHGlobal(pRead);
-            }
-            if (done < count)
-                Array.Resize(ref data, done);
-            owner.Metadata[dataID] = data;
+            MemStream data = new MemStream();
+            if (0 < cbData.ToUInt64())
+                comStream.CopyTo(data, (long)cbData.ToUInt64(), IntPtr.Zero, IntPtr.Zero);
+            owner.Metadata[dataID] = data.ToArray();
         }
     }
 }

@@ -2,6 +2,9 @@
 // based in the editor's folder) holding 020's ScriptHost behind a MarshalByRefObject shim (the
 // ScriptHost itself cannot cross the domain boundary); the host object goes in by reference.
 using System;
+using System.Reflection;
+using System.Runtime.Remoting;
+using System.Runtime.Serialization;
 using Sony.Vegas;
 
 namespace EditorHost
@@ -24,6 +27,7 @@ namespace EditorHost
         {
             if (null != myShim)
                 return myShim;
+            ReadUIntPtrFromOtherDomains();
             AppDomainSetup setup = new AppDomainSetup();
             setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
             setup.ApplicationName = "Vegas Script";
@@ -57,6 +61,27 @@ namespace EditorHost
                 Unload();
             myEditor.UpdateUI();
             return null == error;
+        }
+
+        /// <summary>
+        /// Mono's UIntPtr lacks the constructor that deserializes it, so a script's call that hands
+        /// the host one (the byte count of the custom data setters) failed on arrival; this
+        /// domain's remoting reads it through a surrogate (.NET needs none and has no such field).
+        /// </summary>
+        static void ReadUIntPtrFromOtherDomains()
+        {
+            FieldInfo field = typeof(RemotingServices).GetField("_deserializationFormatter", BindingFlags.Static | BindingFlags.NonPublic);
+            if (null == field)
+                return;
+            SurrogateSelector selector = new SurrogateSelector();
+            selector.AddSurrogate(typeof(UIntPtr), new StreamingContext(StreamingContextStates.All), new UIntPtrSurrogate());
+            ((IFormatter)field.GetValue(null)).SurrogateSelector = selector;
+        }
+
+        class UIntPtrSurrogate : ISerializationSurrogate
+        {
+            public void GetObjectData(object obj, SerializationInfo info, StreamingContext context) { info.AddValue("pointer", ((UIntPtr)obj).ToUInt64()); }
+            public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector) { return new UIntPtr(info.GetUInt64("pointer")); }
         }
 
         public void FireEvent(VegasEventID id, object comArgs)
