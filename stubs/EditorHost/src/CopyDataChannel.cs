@@ -67,17 +67,10 @@ namespace EditorHost
             }
         }
 
+        /// <summary>An XML message is handled as the one on the command line (the project view refreshed after it).</summary>
         bool Handle(int dataID, string text)
         {
-            if (XmlMessageDataID != dataID)
-                return false;
-            try {
-                myEditor.DomainManager.HandleXmlMessage(text);
-                return true;
-            } catch (Exception e) {
-                myEditor.Write("XML message failed: {0}", e);
-                return false;
-            }
+            return XmlMessageDataID == dataID && Program.RunJob(myEditor, "-XMLMESSAGE", text);
         }
     }
 }

@@ -92,6 +92,7 @@ namespace EditorHost
                     return true;
                 case "-XMLMESSAGE":
                     editor.DomainManager.HandleXmlMessage(value);
+                    editor.UpdateUI();
                     return true;
                 case "-SAVE":
                     bool ok;
