@@ -95,13 +95,12 @@ namespace Sony.RaldaVo.Skins
         {
             switch (m.Msg)
             {
-                // With custom colors on, the base handler is skipped so the standard border is
-                // never drawn over the skinned one.
+                // With custom colors on, the skinned border is drawn after the base handler, over
+                // the standard one.
                 case Win32.WM_NCPAINT: // This is the handler for painting the border
+                    base.WndProc(ref m);
                     if (Skins.UsingCustomColors)
                         DoNCPaint();
-                    else
-                        base.WndProc(ref m);
                     break;
 
                 default: 

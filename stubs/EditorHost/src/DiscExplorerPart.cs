@@ -147,8 +147,28 @@ namespace EditorHost
         }
 
         public void GetIStreamForFile(string filePath, out IStream stream) { throw new NotSupportedException(); }
-        public void GetUsingCustomAppColors(out uint val) { val = 0; }
-        public void GetCustomAppColor(uint syscolor, out uint argb) { argb = 0; }
+        public void GetUsingCustomAppColors(out uint val) { bool on; myEditor.VegasCOM.GetUsingCustomAppColors(out on); val = on ? 1u : 0u; }
+        /// <summary>A system colour index answered with the editor's colour of that role.</summary>
+        public void GetCustomAppColor(uint syscolor, out uint argb) { argb = (uint)myEditor.VegasCOM.GetAppSkinColor(SkinColorOf((Win32COLOR)syscolor)); }
+
+        static AppSkinColorID SkinColorOf(Win32COLOR color)
+        {
+            switch (color) {
+            case Win32COLOR.COLOR_BTNFACE: return AppSkinColorID.ButtonFace;
+            case Win32COLOR.COLOR_BTNTEXT: return AppSkinColorID.ButtonText;
+            case Win32COLOR.COLOR_BTNSHADOW: return AppSkinColorID.ButtonShadow;
+            case Win32COLOR.COLOR_BTNHIGHLIGHT: return AppSkinColorID.ButtonHighlight;
+            case Win32COLOR.COLOR_3DDKSHADOW: return AppSkinColorID.ControlDarkDark;
+            case Win32COLOR.COLOR_3DLIGHT: return AppSkinColorID.ControlLight;
+            case Win32COLOR.COLOR_GRAYTEXT: return AppSkinColorID.GrayText;
+            case Win32COLOR.COLOR_HIGHLIGHT: return AppSkinColorID.Highlight;
+            case Win32COLOR.COLOR_HIGHLIGHTTEXT: return AppSkinColorID.HighlightText;
+            case Win32COLOR.COLOR_MENU: return AppSkinColorID.MenuBackground;
+            case Win32COLOR.COLOR_MENUTEXT: return AppSkinColorID.MenuText;
+            case Win32COLOR.COLOR_WINDOW: return AppSkinColorID.WindowBackground;
+            default: return AppSkinColorID.WindowText;
+            }
+        }
         #endregion
 
         #region IPreviewHost

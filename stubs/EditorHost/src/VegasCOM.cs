@@ -22,6 +22,26 @@ namespace EditorHost
         public VegasCOM(Editor editor)
         {
             myEditor = editor;
+            myCustomColors = ReadCustomColors(Environment.GetEnvironmentVariable("EDITOR_CUSTOM_COLORS"));
+        }
+
+        /// <summary>
+        /// The editor's custom colours preference, from the setting EDITOR_CUSTOM_COLORS (read at
+        /// start): "Name=colour" pairs split by commas, each name an AppSkinColorID, each colour
+        /// #RRGGBB or a colour name. Unset: no custom colours (null); a colour it doesn't name is the system's.
+        /// </summary>
+        readonly Dictionary<AppSkinColorID, Color> myCustomColors;
+
+        static Dictionary<AppSkinColorID, Color> ReadCustomColors(string setting)
+        {
+            if (string.IsNullOrEmpty(setting))
+                return null;
+            Dictionary<AppSkinColorID, Color> colors = new Dictionary<AppSkinColorID, Color>();
+            foreach (string pair in setting.Split(',')) {
+                string[] nameColor = pair.Split('=');
+                colors[(AppSkinColorID)Enum.Parse(typeof(AppSkinColorID), nameColor[0].Trim(), true)] = ColorTranslator.FromHtml(nameColor[1].Trim());
+            }
+            return colors;
         }
 
         Props PropsOf() { return Props; }
@@ -30,10 +50,13 @@ namespace EditorHost
         public void GetShortAppName(out string shortAppName) { shortAppName = "EditorHost"; }
         public void GetVersionString(out string t) { t = "1.0"; }
         public int GetLanguageID() { return 1033; }
-        public void GetUsingCustomAppColors(out bool t) { t = false; }
+        public void GetUsingCustomAppColors(out bool t) { t = null != myCustomColors; }
 
         public int GetAppSkinColor(AppSkinColorID colorID)
         {
+            Color custom;
+            if (null != myCustomColors && myCustomColors.TryGetValue(colorID, out custom))
+                return custom.ToArgb();
             switch (colorID) {
             case AppSkinColorID.ButtonFace: return SystemColors.Control.ToArgb();
             case AppSkinColorID.ButtonText: return SystemColors.ControlText.ToArgb();
