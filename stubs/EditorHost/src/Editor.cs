@@ -98,7 +98,7 @@ namespace EditorHost
             Fire(VegasEventID.AppInitialized, null);
         }
 
-        /// <summary>What the editor did on close: ask the dock views, tell them, save the preferences.</summary>
+        /// <summary>What the editor did on close: ask the dock views, tell them, close their windows, save the preferences.</summary>
         public bool Close()
         {
             if (null == DomainManager)
@@ -109,6 +109,8 @@ namespace EditorHost
                 return false;
             DockWindows.SaveStates();
             DomainManager.AppWindowClosed();
+            foreach (DockWindow w in DockWindows.Windows.ToArray())
+                DockWindows.Destroy(w);
             DomainManager.SavePrefs();
             Scripts.Unload();
             return true;
@@ -148,7 +150,8 @@ namespace EditorHost
         /// <summary>
         /// Invokes a command by id or full name. A name the editor was not handed (a command kept
         /// out of the key bindings, shown only in menus) goes to the DomainManager by name, as the
-        /// editor's hidden commands did; an unknown name then does nothing.
+        /// editor's hidden commands did; a name the DomainManager does not hold either fails as an
+        /// unknown id does.
         /// </summary>
         public bool InvokeCommand(string nameOrID)
         {
@@ -164,7 +167,9 @@ namespace EditorHost
                 InvokeCommand(id);
                 return true;
             }
-            if (string.IsNullOrEmpty(nameOrID) || 0 == RegisteredCommands().Count) {
+            System.Collections.IDictionary byName = (System.Collections.IDictionary)typeof(DomainManager)
+                .GetField("myCmdsByName", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(DomainManager);
+            if (string.IsNullOrEmpty(nameOrID) || !byName.Contains(nameOrID)) {
                 Write("no custom command named {0}", nameOrID);
                 return false;
             }

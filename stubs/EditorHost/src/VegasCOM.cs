@@ -22,6 +22,26 @@ namespace EditorHost
         public VegasCOM(Editor editor)
         {
             myEditor = editor;
+            myCustomColors = ReadCustomColors(Environment.GetEnvironmentVariable("EDITOR_CUSTOM_COLORS"));
+        }
+
+        /// <summary>
+        /// The editor's custom colours preference, from the setting EDITOR_CUSTOM_COLORS (read at
+        /// start): "Name=colour" pairs split by commas, each name an AppSkinColorID, each colour
+        /// #RRGGBB or a colour name. Unset: no custom colours (null); a colour it doesn't name is the system's.
+        /// </summary>
+        readonly Dictionary<AppSkinColorID, Color> myCustomColors;
+
+        static Dictionary<AppSkinColorID, Color> ReadCustomColors(string setting)
+        {
+            if (string.IsNullOrEmpty(setting))
+                return null;
+            Dictionary<AppSkinColorID, Color> colors = new Dictionary<AppSkinColorID, Color>();
+            foreach (string pair in setting.Split(',')) {
+                string[] nameColor = pair.Split('=');
+                colors[(AppSkinColorID)Enum.Parse(typeof(AppSkinColorID), nameColor[0].Trim(), true)] = ColorTranslator.FromHtml(nameColor[1].Trim());
+            }
+            return colors;
         }
 
         Props PropsOf() { return Props; }
@@ -30,10 +50,13 @@ namespace EditorHost
         public void GetShortAppName(out string shortAppName) { shortAppName = "EditorHost"; }
         public void GetVersionString(out string t) { t = "1.0"; }
         public int GetLanguageID() { return 1033; }
-        public void GetUsingCustomAppColors(out bool t) { t = false; }
+        public void GetUsingCustomAppColors(out bool t) { t = null != myCustomColors; }
 
         public int GetAppSkinColor(AppSkinColorID colorID)
         {
+            Color custom;
+            if (null != myCustomColors && myCustomColors.TryGetValue(colorID, out custom))
+                return custom.ToArgb();
             switch (colorID) {
             case AppSkinColorID.ButtonFace: return SystemColors.Control.ToArgb();
             case AppSkinColorID.ButtonText: return SystemColors.ControlText.ToArgb();
@@ -54,6 +77,11 @@ namespace EditorHost
         }
 
         public void GetAppDataPath(Environment.SpecialFolder baseFolder, out string t) { t = myEditor.AppDataPath(baseFolder); }
+
+        /// <summary>The editor kept a part's settings file path among its preferences: here a file in the user's folder.</summary>
+        string SettingsPathFile(SettingsPathID id) { return Path.Combine(myEditor.AppDataPath(Environment.SpecialFolder.ApplicationData), id + ".settingspath"); }
+        public void GetSettingsPath(SettingsPathID settingsPathID, out string settingsPath) { string f = SettingsPathFile(settingsPathID); settingsPath = File.Exists(f) ? File.ReadAllText(f) : null; }
+        public void SetSettingsPath(SettingsPathID settingsPathID, string settingsFile) { File.WriteAllText(SettingsPathFile(settingsPathID), settingsFile); }
 
         public void GetTempFilesPath(out string t)
         {
@@ -214,9 +242,10 @@ namespace EditorHost
         public long PlayCursorPosition { get { return Props.Get<long>("Cursor"); } }
 
         public void GetSelection(out long start, out long length) { start = Props.Get<long>("SelStart"); length = Props.Get<long>("SelLength"); }
-        public void SetSelection(long start, long length, int which) { Props.Set("SelStart", start); Props.Set("SelLength", length); }
+        /// <summary>Sets what which names: 1 the start, 2 the length, 3 both.</summary>
+        public void SetSelection(long start, long length, int which) { if (0 != (which & 1)) Props.Set("SelStart", start); if (0 != (which & 2)) Props.Set("SelLength", length); }
         public void GetPlayLoop(out long start, out long length) { start = Props.Get<long>("LoopStart"); length = Props.Get<long>("LoopLength"); }
-        public void SetPlayLoop(long start, long length, int which) { Props.Set("LoopStart", start); Props.Set("LoopLength", length); }
+        public void SetPlayLoop(long start, long length, int which) { if (0 != (which & 1)) Props.Set("LoopStart", start); if (0 != (which & 2)) Props.Set("LoopLength", length); }
 
         public bool TransportIsPlaying { get { return Props.Get<bool>("Playing"); } }
         public bool TransportIsRecording { get { return false; } }
