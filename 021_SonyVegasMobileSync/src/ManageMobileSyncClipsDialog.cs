@@ -73,9 +73,10 @@ namespace Sony.Vegas.MobileSync
                 // A missing or unreadable thumbnail throws here, and this method does not catch
                 // it.
                 Image img = Image.FromFile(imagePath);
-                thumbnailImageList.Images.Add(msfile.ThumbnailFilename, img);
+                thumbnailImageList.Images.Add(msfile.ThumbnailFilename, new Bitmap(img));
                 // Image.FromFile keeps the file locked until the image is disposed, so disposing
-                // it here lets the thumbnail file be deleted later from this dialog.
+                // it here lets the thumbnail file be deleted later from this dialog; the list
+                // keeps a copy, which it may read again at any paint.
                 img.Dispose();
 
                 String fileName = Path.GetFileNameWithoutExtension(msfile.ParentProjectPath);

@@ -19,7 +19,7 @@ namespace Tests.P021
     /// its full name, as the editor invoked this hidden command, and its dialog is played by a
     /// DialogDriver.
     /// </summary>
-    public class MobileSyncSession : Tests.HOST.EditorDomainSession
+    public partial class MobileSyncSession : Tests.HOST.EditorDomainSession
     {
         public const string Command = "Tools.ManageMobileClips";
 

@@ -10,7 +10,7 @@ namespace Tests.P021
     /// The module lists the user's real sync folder (documents, "Vegas Pro Connect"), so every
     /// clip here has a name of its own and is removed afterwards; the folder too if it was made here.
     /// </summary>
-    public class MobileSyncTests : IDisposable
+    public partial class MobileSyncTests : IDisposable
     {
         readonly string myWork = Path.Combine(Path.GetTempPath(), "P021-" + Guid.NewGuid().ToString("N"));
         readonly string myTag = "P021Test" + Guid.NewGuid().ToString("N").Substring(0, 8);
