@@ -63,7 +63,9 @@ namespace Sony.Vegas {
       candy.AutoSize = true;
       candy.Anchor = AnchorStyles.Top|AnchorStyles.Left;
       candy.Margin = new Padding (8);
-      layout.Controls.Add (candy); layout.SetRowSpan (candy,7);
+      // The icon spans the six rows of text and choices; the button row and the details box below
+      // take both columns (a seventh spanned row left them no room under Mono).
+      layout.Controls.Add (candy); layout.SetRowSpan (candy,6);
 
       head.Margin = new Padding (10);
       DoLabel (head,Vegas.LRZ("lblUnexpectedErrPt1"));
