@@ -132,7 +132,6 @@ namespace Sony.RaldaVo.Kernel
 				m_detail.Text = detail;
 				m_detail.Location = new Point(12, y);
 				m_detail.Size = new Size(this.ClientSize.Width - 24, 120);
-				m_detail.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 				this.Controls.Add(m_detail);
 				y += m_detail.Height + 12;
 			}
@@ -143,7 +142,6 @@ namespace Sony.RaldaVo.Kernel
 				m_checkBox.Text = checkbox;
 				m_checkBox.AutoSize = true;
 				m_checkBox.Location = new Point(12, y);
-				m_checkBox.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
 				this.Controls.Add(m_checkBox);
 				y += m_checkBox.PreferredSize.Height + 12;
 			}
@@ -152,7 +150,6 @@ namespace Sony.RaldaVo.Kernel
 			m_buttonPanel.FlowDirection = FlowDirection.RightToLeft;
 			m_buttonPanel.Location = new Point(12, y);
 			m_buttonPanel.Size = new Size(this.ClientSize.Width - 24, 32);
-			m_buttonPanel.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 			this.Controls.Add(m_buttonPanel);
 
 			switch (buttons)
@@ -199,6 +196,11 @@ namespace Sony.RaldaVo.Kernel
 			this.CancelButton = cancel;
 
 			this.ClientSize = new Size(this.ClientSize.Width, y + m_buttonPanel.Height + 12);
+			// Anchored only once the form has its final size: anchored while it was 10 pixels high,
+			// the bottom-anchored boxes and buttons moved below it as it grew.
+			if (m_detail != null) m_detail.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+			if (m_checkBox != null) m_checkBox.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
+			m_buttonPanel.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 			this.MinimumSize = this.Size;
 		}
 
