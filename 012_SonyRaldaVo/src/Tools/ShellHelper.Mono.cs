@@ -31,7 +31,14 @@ namespace Sony.RaldaVo.Tools
                     dlg.SelectedPath = initialPath;
                 }
                 Control owner = (hwndParent != IntPtr.Zero) ? Control.FromHandle(hwndParent) : null;
-                DialogResult res = (owner != null) ? dlg.ShowDialog(owner) : dlg.ShowDialog();
+                // The shell's dialog kept OK disabled for a folder the caller's check refused, so
+                // a refused folder brings the dialog back until one is accepted or it is cancelled.
+                DialogResult res;
+                do
+                {
+                    res = (owner != null) ? dlg.ShowDialog(owner) : dlg.ShowDialog();
+                }
+                while (res == DialogResult.OK && !IsSelectionAccepted(dlg.SelectedPath));
                 if (res == DialogResult.OK && dlg.SelectedPath != null && dlg.SelectedPath.Length > 0)
                 {
                     path = dlg.SelectedPath;
@@ -39,6 +46,17 @@ namespace Sony.RaldaVo.Tools
                 }
             }
             return DialogResult.Cancel;
+        }
+
+        private bool IsSelectionAccepted(string path)
+        {
+            if (OnVerifySelection == null)
+            {
+                return true;
+            }
+            VerifySelectionEventArgs args = new VerifySelectionEventArgs(path);
+            OnVerifySelection(this, args);
+            return args.EnableOK;
         }
 
         private static bool ManagedShellExecute(ShellVerb verb, string file, string parameters, string directory)
