@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests.P010
 {
     /// <summary>The capture jobs as the editor stand-in joins them: 020's capture window, its recapture and print wizard.</summary>
-    public class EditorCaptureTests : IClassFixture<EditorSession>
+    public partial class EditorCaptureTests : IClassFixture<EditorSession>
     {
         readonly EditorSession s;
 

@@ -30,6 +30,14 @@ namespace Tests.P010
             myEditor.Start(new MainForm(myEditor).Handle, false);
             // The project's capture folder (project properties).
             myEditor.ProjectCOM.UpdateProjectPath(ProjectPathID.Capture, Folder);
+            // A device error box is closed once it shows, so that a failing job fails its test
+            // (the message is kept in ErrorMessages) instead of waiting for a click.
+            myEditor.DeviceHost.ErrorShown += delegate {
+                myEditor.MainForm.BeginInvoke(new MethodInvoker(delegate {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
+                        box.Close();
+                }));
+            };
         }
 
         public void Dispose()
@@ -66,8 +74,9 @@ namespace Tests.P010
             while (!done()) {
                 if (watch.ElapsedMilliseconds > 60000)
                     throw new TimeoutException(string.Join("\n", myEditor.Log.ToArray()) + "\n" + string.Join("\n", myEditor.DeviceHost.ErrorMessages.ToArray()));
+                // As promptly as the program's message loop, so that an order the loop meets is met here.
                 Application.DoEvents();
-                Thread.Sleep(10);
+                Thread.Sleep(1);
             }
         }
 
@@ -117,24 +126,27 @@ namespace Tests.P010
 
         /// <summary>
         /// A clip logged offline in the project (as the capture window adds one), then the editor's
-        /// recapture of offline media with that tape in the deck: the media and what the editor was told.
+        /// recapture of offline media with that tape in the deck, the capture window open or not:
+        /// the media and what the editor was told.
         /// </summary>
-        public string[] RecaptureOffline(string name, string tape, double inSeconds, double lengthSeconds)
+        public string[] RecaptureOffline(string name, string tape, double inSeconds, double lengthSeconds, bool windowOpen = true)
         {
             Project project = myEditor.DomainManager.GetVegas().Project;
             Media media = project.MediaPool.AddMedia(Path.Combine(Folder, name), true);
             media.TapeName = tape;
             media.TimecodeIn = Timecode.FromSeconds(inSeconds);
             media.TimecodeOut = Timecode.FromSeconds(inSeconds + lengthSeconds);
-            OpenCapture();
-            Panel.CurrentTapeName = tape;
+            if (windowOpen)
+                OpenCapture();
 
-            int logged = myEditor.Log.Count;
+            int logged = myEditor.Log.Count, errors = myEditor.DeviceHost.ErrorMessages.Count;
             myEditor.RecaptureOfflineMedia();
-            Pump(() => myEditor.Log.LastIndexOf("media capture ended") >= logged && !myEditor.DeviceHost.ProgressManager.IsBusy);
+            // The tape is in the deck (the user's answer to the insert-tape prompt).
+            Panel.CurrentTapeName = tape;
+            Pump(() => (myEditor.Log.LastIndexOf("media capture ended") >= logged && !myEditor.DeviceHost.ProgressManager.IsBusy) || errors < myEditor.DeviceHost.ErrorMessages.Count);
             List<string> said = myEditor.Log.Skip(logged).Where(l => l.StartsWith("media capture")).ToList();
             said.AddRange(Media().Where(m => m.StartsWith(Path.Combine(Folder, name))));
-            said.AddRange(myEditor.DeviceHost.ErrorMessages);
+            said.AddRange(myEditor.DeviceHost.ErrorMessages.Skip(errors));
             CloseCapture();
             return said.ToArray();
         }

@@ -192,6 +192,10 @@ namespace SimulatedDeck
                     myTimer = new Timer(new TimerCallback(Tick), null, TickMilliseconds, TickMilliseconds);
             }
             PostDeckMode();
+            // A deck reports its timecode as soon as it is loaded: the report reaches the
+            // controllers before Load returns, so whoever loaded the deck finds it there.
+            PostTimecode(PositionFrames);
+            WaitForNotifications();
         }
 
         internal void Unload()
