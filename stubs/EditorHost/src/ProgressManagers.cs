@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using System.Windows.Forms;
 using Sony.RaldaVo.Kernel;
 using SimulatedDeck;
 
@@ -27,6 +28,28 @@ namespace EditorHost
         }
 
         public HostProgressManager HostProgressManager { get { return (HostProgressManager)myProgressManager; } }
+
+        int myDetailsShown;
+
+        /// <summary>
+        /// The editor's error box for device code: written to the editor's log and shown on its
+        /// main window, with the error details registered for it since the last box.
+        /// </summary>
+        public override void ShowErrMsgBox(IntPtr hwndOwner, uint style, string message, bool isWarning)
+        {
+            base.ShowErrMsgBox(hwndOwner, style, message, isWarning);
+            string text = message;
+            lock (ErrorDetails) {
+                for (; myDetailsShown < ErrorDetails.Count; myDetailsShown++)
+                    text += "\n\n" + ErrorDetails[myDetailsShown];
+            }
+            Editor.Current.Write("device {0}: {1}", isWarning ? "warning" : "error", text.Replace("\n", " "));
+            Control owner = Owner;
+            if (null != owner && owner.IsHandleCreated)
+                owner.Invoke(new MethodInvoker(delegate {
+                    MessageBox.Show(owner, text, "Editor Host", MessageBoxButtons.OK, isWarning ? MessageBoxIcon.Warning : MessageBoxIcon.Error);
+                }));
+        }
     }
 
     public class ProgManHost : HostObject, IProgManHost, IProgManHostStatus
