@@ -67,7 +67,8 @@ namespace SimulatedDeck
     /// Runs queued workers one after the other: GUI steps (StatusBegin, StatusUpdate every
     /// UpdateInterval ms while DoWork runs, DoGuiCompletion, StatusEnd) on the owner's thread,
     /// DoWork on the manager's thread. A worker that asks for user input gets DoGuiCompletion
-    /// and then DoWork again.
+    /// and then DoWork again. The status dialog a worker shows stays open for the workers after
+    /// it until one answers ShouldKillStatusDlog with 0.
     /// </summary>
     public class SimulatedProgressManager : IProgressManagerCallback
     {
@@ -80,6 +81,7 @@ namespace SimulatedDeck
         protected volatile bool myNeedUserInput;
         protected int myProgress;
         protected volatile int myBusy;
+        protected IntPtr myStatusDlog;      // the status dialog a worker showed, until one says to close it
 
         public SimulatedProgressManager(SimulatedDeviceHost host)
         {
@@ -156,7 +158,8 @@ namespace SimulatedDeck
                 worker.SetCallback(this);
                 IntPtr hwndStatus;
                 Control owner = myHost.Owner;
-                worker.GetStatusDlog((null != owner && owner.IsHandleCreated) ? owner.Handle : IntPtr.Zero, out hwndStatus);
+                if (0 == worker.GetStatusDlog((null != owner && owner.IsHandleCreated) ? owner.Handle : IntPtr.Zero, out hwndStatus))
+                    myStatusDlog = hwndStatus;
                 worker.StatusBegin();
             });
 
@@ -175,7 +178,12 @@ namespace SimulatedDeck
             {
                 worker.DoGuiCompletion(myCanceled);
                 worker.StatusEnd(myCanceled);
-                worker.ShouldKillStatusDlog();
+                Form status = Control.FromHandle(myStatusDlog) as Form;
+                if (0 == worker.ShouldKillStatusDlog() && null != status)
+                {
+                    status.Close();
+                    myStatusDlog = IntPtr.Zero;
+                }
             });
         }
 
