@@ -350,6 +350,8 @@ namespace Sony.Capture
             toolBar.Divider = false;
             toolBar.ShowToolTips = true;
             toolBar.Wrappable = false;
+            // Placed by its packer or docked by its caller; a ToolBar docks at the top by default.
+            toolBar.Dock = DockStyle.None;
             if (null != images)
                 toolBar.ImageList = images;
             return toolBar;
@@ -556,6 +558,8 @@ namespace Sony.Capture
         protected void InitClipEditPage()
         {
             myClipEditPage.AutoScroll = true;
+            // The columns are laid out for the clip pane's narrowest width, not the page's default.
+            myClipEditPage.Width = MinimumClipEditPaneWidth - 30;
 
             GridPacker gp = new GridPacker(myClipEditPage);
             gp.Margin = 4;
@@ -570,13 +574,14 @@ namespace Sony.Capture
             myBrowseCaptureDirButton.Click += new EventHandler(HandleBrowseCaptureDir);
             gp.Pack(MakeLabel(LRZ("lblCaptureFolder")), myCaptureDirCombo, myBrowseCaptureDirButton);
 
-            gp.Pack(MakeLabel(LRZ("lblClipName")), myClipNameBox);
-            gp.Pack(MakeLabel(LRZ("lblTapeName")), myTapeNameBox);
-            gp.Pack(MakeLabel(LRZ("lblComment")), myCommentBox);
-            gp.Pack(MakeLabel(LRZ("lblRating")), myRatingBox);
+            // A box without a button beside it spans the last two columns.
+            gp.Pack(MakeLabel(LRZ("lblClipName"))); gp.Pack(myClipNameBox, 2);
+            gp.Pack(MakeLabel(LRZ("lblTapeName"))); gp.Pack(myTapeNameBox, 2);
+            gp.Pack(MakeLabel(LRZ("lblComment"))); gp.Pack(myCommentBox, 2);
+            gp.Pack(MakeLabel(LRZ("lblRating"))); gp.Pack(myRatingBox, 2);
 
             myClipEncodingBox.DropDownStyle = ComboBoxStyle.DropDownList;
-            gp.Pack(MakeLabel(LRZ("lblEncoding")), myClipEncodingBox);
+            gp.Pack(MakeLabel(LRZ("lblEncoding"))); gp.Pack(myClipEncodingBox, 2);
 
             myTimecodeInBox = new TimecodeControl(myController.Callback);
             myTimecodeOutBox = new TimecodeControl(myController.Callback);
@@ -598,7 +603,7 @@ namespace Sony.Capture
             myClipEditToolBar = MakeToolBar(myClipImageList);
             InitToolBarButton(myClipEditToolBar, myAddEditClipToLogButton, LRZ("Log Clip"), (int)IconID.AddToLog, new EventHandler(HandleAddEditClipToLog));
             InitToolBarButton(myClipEditToolBar, myCaptureEditClipButton, LRZ("Capture Clip"), (int)IconID.CaptureClip, new EventHandler(HandleCaptureEditClip));
-            gp.Pack(new System.Windows.Forms.Label(), myClipEditToolBar);
+            gp.Pack(new System.Windows.Forms.Label()); gp.Pack(myClipEditToolBar, 2);
 
             // Tab cycles through the edit fields in this order.
             AddTabKeyControl(myCaptureDirCombo);
@@ -619,6 +624,7 @@ namespace Sony.Capture
             toolBar.Appearance = ToolBarAppearance.Flat;
             toolBar.Divider = false;
             toolBar.ShowToolTips = true;
+            toolBar.Dock = DockStyle.None;
             toolBar.ImageList = myClipImageList;
             InitToolBarButton(toolBar, markButton, markText, (int)markIcon, markHandler);
             InitToolBarButton(toolBar, lockButton, LRZ("Lock"), (int)IconID.Calc, null);
