@@ -129,7 +129,7 @@ namespace Tests.P006
         // The dialogs, answered by plan: "upload" (fill the password, pick a category when none,
         // tags, private; OK), "upload-empty-title" (clear the title, note OK and the label, type a
         // title, note them again, cancel), "error:<button text>" (note the message, press it).
-        // The upload status dialog is noted once its work completes.
+        // The upload status dialog is noted once its work completes, then closed.
 
         void HandleTick(object sender, EventArgs args)
         {
@@ -141,6 +141,7 @@ namespace Tests.P006
                     myNoted.Add(form);
                     myTranscript.Add(string.Format("status: {0} | edit {1} | {2}", ((Label)Field(form, "ProgressLabel")).Text,
                         ((Button)Field(form, "EditButton")).Enabled ? "enabled" : "disabled", ((Button)Field(form, "CloseButton")).Text));
+                    ((Button)Field(form, "CloseButton")).PerformClick();
                     continue;
                 }
                 string step = 0 == myPlan.Count ? "" : myPlan.Peek();

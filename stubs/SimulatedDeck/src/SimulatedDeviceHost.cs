@@ -68,7 +68,7 @@ namespace SimulatedDeck
     /// UpdateInterval ms while DoWork runs, DoGuiCompletion, StatusEnd) on the owner's thread,
     /// DoWork on the manager's thread. A worker that asks for user input gets DoGuiCompletion
     /// and then DoWork again. The status dialog a worker shows stays open for the workers after
-    /// it until one answers ShouldKillStatusDlog with 0.
+    /// it until one answers ShouldKillStatusDlog with 0, or one waits for the user to close it.
     /// </summary>
     public class SimulatedProgressManager : IProgressManagerCallback
     {
@@ -230,7 +230,15 @@ namespace SimulatedDeck
             return 0;
         }
 
-        public void WaitForStatusWindowExit() { }
+        /// <summary>
+        /// Returns once the user has closed the worker's status dialog; the window's messages are
+        /// handled meanwhile (a worker calls this from its GUI completion, on the owner's thread).
+        /// </summary>
+        public void WaitForStatusWindowExit()
+        {
+            for (Form status = Control.FromHandle(myStatusDlog) as Form; null != status && !status.IsDisposed && status.Visible; Thread.Sleep(10))
+                Application.DoEvents();
+        }
         #endregion
     }
 }
