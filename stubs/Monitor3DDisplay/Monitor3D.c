@@ -3,7 +3,8 @@
    shader texts, the shown state) and the last frame pushed, composed for the mode the way the
    display would show it: mono as is, line-by-line with even rows from the left view and odd rows
    from the right, checkerboard alternating pixels, quad-buffer with both eyes side by side.
-   Monitor3D_GetDisplayState and Monitor3D_SaveLastFrame (a 24-bit BMP) let a try look at it.
+   Monitor3D_GetDisplayState and Monitor3D_SaveLastFrame (a 24-bit BMP) let a try look at it; when
+   the window is hidden, the last frame is saved to the display's BMP (see M_Hide).
    The object is a COM object (IUnknown + IMonitor3D, see 008's IMonitor3D.cs); it calls the
    managed buffers and messenger through their vtables. Built by 008's csproj into libMonitor3D.so. */
 #include <stdint.h>
@@ -154,12 +155,20 @@ static HRESULT M_Show(Monitor *m, void *settings, void *messenger)
     return S_OK;
 }
 
+int32_t Monitor3D_SaveLastFrame(const char *path);
+
+/* The window closes; its last frame stays in the display's BMP: $MONITOR3D_BMP, else
+   Monitor3D.bmp in $TMPDIR or /tmp. */
 static HRESULT M_Hide(Monitor *m, void *messenger)
 {
+    char path[4096];
+    const char *bmp = getenv("MONITOR3D_BMP"), *tmp = getenv("TMPDIR");
     (void)m;
     pthread_mutex_lock(&theLock);
     theState.shown = 0;
     pthread_mutex_unlock(&theLock);
+    snprintf(path, sizeof path, "%s/Monitor3D.bmp", tmp ? tmp : "/tmp");
+    Monitor3D_SaveLastFrame(bmp ? bmp : path);
     if (messenger)
         ((PostFn)VT(messenger, 3 + 1))(messenger, NULL);
     return S_OK;

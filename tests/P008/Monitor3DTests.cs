@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using EditorHost;
 using Sony.Monitor3D;
 using Sony.RaldaVo;
 using Sony.RaldaVo.ExternalVideoDevice;
@@ -37,20 +38,20 @@ namespace Tests.P008
             device.GetMultiviewCapabilities(DeviceMode.Preview, out caps);
             Assert.Equal(MultiviewModes.CheckerBoard | MultiviewModes.LineByLine | MultiviewModes.QuadBuffer, caps);
 
-            FakeVideoInfo info = new FakeVideoInfo(8, 6);
-            FakeStereoFrame stereo = new FakeStereoFrame(new FakeFrame(info, Red), new FakeFrame(info, Blue));
+            HostVideoInfo info = new HostVideoInfo(8, 6, 25.0);
+            FakeStereoFrame stereo = new FakeStereoFrame(Frames.Solid(info, Red), Frames.Solid(info, Blue));
             foreach (MultiviewModes mode in new[] { MultiviewModes.Mono, MultiviewModes.CheckerBoard, MultiviewModes.LineByLine, MultiviewModes.QuadBuffer })
             {
                 device.SetMultiviewMode(DeviceMode.Preview, mode);
-                FakeEditVideoInfo deviceInfo = new FakeEditVideoInfo();
+                HostVideoInfo deviceInfo = new HostVideoInfo(0, 0, 0);
                 device.LoadPreview(info, deviceInfo);
                 DeviceMode loaded;
                 device.IsLoaded(out loaded);
                 Assert.Equal(DeviceMode.Preview, loaded);
-                Assert.Same(info, deviceInfo.From);
+                Assert.Equal(8, deviceInfo.Width());
 
                 if (MultiviewModes.Mono == mode)
-                    device.PreviewFrame(new FakeFrame(info, Red), OutputFrameFlags.None);
+                    device.PreviewFrame(Frames.Solid(info, Red), OutputFrameFlags.None);
                 device.PreviewFrame(stereo, OutputFrameFlags.Repeat);
 
                 DisplayState state = Display.State();
@@ -113,7 +114,7 @@ namespace Tests.P008
             Assert.Equal(2u, back.LatencyBias);
 
             // The reloaded bias sets the preview latency: (2 + 1) frames at 25 fps.
-            next.LoadPreview(new FakeVideoInfo(8, 6), new FakeEditVideoInfo());
+            next.LoadPreview(new HostVideoInfo(8, 6, 25.0), new HostVideoInfo(0, 0, 0));
             long bias; uint preroll;
             next.GetLatencyStats(out bias, out preroll);
             Assert.Equal(1200000L, bias);

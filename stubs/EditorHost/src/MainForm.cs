@@ -65,6 +65,9 @@ namespace EditorHost
             tools.DropDownItems.Insert(2, new ToolStripMenuItem("Open &Dock View...", null, delegate { OpenDockView(); }));
             tools.DropDownItems.Insert(3, new ToolStripMenuItem("&Print Video to Tape...", null, delegate { myEditor.PrintToTape(); }));
             tools.DropDownItems.Insert(4, new ToolStripMenuItem("&Recapture Offline Media", null, delegate { myEditor.RecaptureOfflineMedia(); }));
+            tools.DropDownItems.Insert(5, new ToolStripMenuItem("Pre&view Device...", null, delegate { myEditor.VegasCOM.ShowPreviewDevicePreferences(this); }));
+            tools.DropDownItems.Insert(6, new ToolStripMenuItem("P&lay Project", null, delegate { myEditor.VegasCOM.TransportPlayFromStart(); }));
+            tools.DropDownItems.Insert(7, new ToolStripMenuItem("S&top Playback", null, delegate { myEditor.VegasCOM.TransportStop(); }));
             myMenu.Items.Add(tools);
             myMenu.Items.Add(CustomMenu("&Script", CommandCategory.Script));
 

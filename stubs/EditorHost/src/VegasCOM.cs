@@ -227,6 +227,7 @@ namespace EditorHost
         {
             Props.Set("Playing", true);
             myEditor.Fire(VegasEventID.PlaybackStarted, null);
+            PlayToPreviewDevice();
         }
 
         public void TransportPlayFromStart()

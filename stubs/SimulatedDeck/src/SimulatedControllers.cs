@@ -42,12 +42,12 @@ namespace SimulatedDeck
     /// </summary>
     public class SimulatedDeviceEnumerator : IEnumVideoDeviceInfo
     {
-        protected List<SimulatedDevice> myDevices;
+        protected List<IVideoDeviceInfo> myDevices;
         protected int myIndex;
 
-        public SimulatedDeviceEnumerator(List<SimulatedDevice> devices)
+        public SimulatedDeviceEnumerator(IEnumerable<IVideoDeviceInfo> devices)
         {
-            myDevices = devices;
+            myDevices = new List<IVideoDeviceInfo>(devices);
         }
 
         public int Next(uint count, out IVideoDeviceInfo device, out uint fetched)
