@@ -56,11 +56,11 @@ namespace Sony.Vegas.NetRender.Service
             service.InitializationComplete();
             Console.WriteLine("render service at {0}", serviceURL);
 
-            while (NetRenderServiceState.NotRunning == service.CurrentState)
-                Thread.Sleep(100);
-            while (NetRenderServiceState.NotRunning != service.CurrentState)
+            // Its state can't tell the end from the start: a service ended soon after it was ready goes
+            // back to NotRunning between two looks. Its URL stays set until its thread has ended.
+            while (null != service.GetPeers()[0])
                 Thread.Sleep(500);
-            // The service thread closes the log file after its last task.
+            // The service thread closes the log file right after.
             Thread.Sleep(1000);
             ChannelServices.UnregisterChannel(channel);
             return 0;
