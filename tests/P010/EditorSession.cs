@@ -109,7 +109,8 @@ namespace Tests.P010
             int before = myEditor.Project.Media.Count;
             Press(Panel, Sony.Capture.RC.LRZ("Play"));
             Press(Panel, Sony.Capture.RC.LRZ("Start Capture"));
-            Pump(() => Panel.ManualCaptureInProgress && 20 < Deck.PositionFrames);
+            // Stop once the window has heard of the capture file, as a user sees the capture running.
+            Pump(() => Panel.ManualCaptureInProgress && null != Panel.CurrentCaptureClip.TempFile && 20 < Deck.PositionFrames);
             Press(Panel, Sony.Capture.RC.LRZ("Stop"));
             Pump(() => !Panel.CaptureInProgress);
             CloseCapture();
