@@ -101,6 +101,7 @@ namespace Sony.RaldaVo.MediaMgr
 							{
 								dbItem.FullPath = info.NewFileName;
 								uow.RegisterDirty(dbItem);
+								uow.Commit();
 								changes.Add(LibraryChange.ItemProperties);
 							}
 							if (UpdateItem(dbItem, itemMgr, itemFactory, fileHelper, rootNode, ref changes))
@@ -158,11 +159,13 @@ namespace Sony.RaldaVo.MediaMgr
 
 		/// <summary>
 		/// Reads the item's file again and stores what changed; false when the file could not be
-		/// read or did not change since the last synchronisation.
+		/// read or did not change since the last synchronisation. A virtual item (ItemFactory gives
+		/// it the path "*id") has no file. The file's item goes to the helper as the scan hands it
+		/// over: the helper finds the library's item by its path in this unit of work.
 		/// </summary>
 		private bool UpdateItem(IItem dbItem, IItemMgr itemMgr, ItemFactory itemFactory, FileAddHelper fileHelper, TagTreeNode rootNode, ref MediaLibraryChanges changes)
 		{
-			if (!dbItem.IsFileBacked || !File.Exists(dbItem.FullPath))
+			if (!File.Exists(dbItem.FullPath))
 				return false;
 
 			TagTreeNode newTreeNodes;
@@ -175,7 +178,7 @@ namespace Sony.RaldaVo.MediaMgr
 				return false;
 
 			bool newFile;
-			fileHelper.AddOrUpdateFile(dbItem, fileItem, false, m_factoryParams.IncludeUserDefinedProps, false,
+			fileHelper.AddOrUpdateFile(null, fileItem, false, m_factoryParams.IncludeUserDefinedProps, false,
 				rootNode, newTreeNodes, newUserDefinedPropTypes, ref changes, out newFile);
 			return true;
 		}
