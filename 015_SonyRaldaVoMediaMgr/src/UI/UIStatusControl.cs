@@ -71,9 +71,15 @@ namespace Sony.RaldaVo.MediaMgr.UI
 			m_linkCookie = linkCookie;
 			m_linkHandler = handler;
 			linkLabelRight.Text = text;
-			// The right part is as wide as its text; the left part gets the rest.
-			linkLabelRight.Width = TextRenderer.MeasureText(text, linkLabelRight.Font).Width + 4;
-			linkLabelRight.LinkArea = new LinkArea(linkStart, (handler != null) ? linkLength : 0);
+			// Mono's LinkLabel loses its link layout when its links are set while it has no text,
+			// and then fails at the next mouse move over it: with no text it is hidden instead.
+			linkLabelRight.Visible = (text.Length > 0);
+			if (text.Length > 0)
+			{
+				linkLabelRight.LinkArea = new LinkArea(linkStart, (handler != null) ? linkLength : 0);
+				// The right part is as wide as the label draws its text; the left part gets the rest.
+				linkLabelRight.Width = linkLabelRight.PreferredWidth;
+			}
 		}
 
 		private void linkLabelRight_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
