@@ -32,7 +32,9 @@ namespace Sony.RaldaVo.MediaMgr
 			if(tb.Image != null)
 			{
 				string path = GenerateThumbPath(tb);
-				tb.Image.Save( path, ImageFormat.Jpeg );
+				// Written through a stream: Mono maps the path's backslashes for managed files only.
+				using( FileStream fs = new FileStream( path, FileMode.Create ) )
+					tb.Image.Save( fs, ImageFormat.Jpeg );
 			}//if has image
 		}//Save
 

@@ -63,7 +63,9 @@ namespace Sony.RaldaVo.MediaMgr
 				//generate path and save
 				//check for bucket size, if over ceiling, full purge
 				string cachePath = GenerateThumbPath( tb );
-				tb.Image.Save( cachePath, ImageFormat.Jpeg );
+				// Written through a stream: Mono maps the path's backslashes for managed files only.
+				using( FileStream fs = new FileStream( cachePath, FileMode.Create ) )
+					tb.Image.Save( fs, ImageFormat.Jpeg );
 
 
 				// The size check runs after the write, so the new file is counted and may itself

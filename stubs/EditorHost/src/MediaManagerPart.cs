@@ -8,6 +8,7 @@
 // "MediaManager".
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -135,7 +136,24 @@ namespace EditorHost
             setter.SetBoolean(PropertyTypeEnum.HasAudio, !image);
             setter.SetBoolean(PropertyTypeEnum.HasVideo, !audio && !image);
             setter.SetBoolean(PropertyTypeEnum.HasImage, image);
+            // The frame size, as the editor's readers reported it: an image's own, the project's for video.
             realHR = 4;
+            Size frame = Size.Empty;
+            if (image) {
+                try {
+                    using (FileStream fs = fi.OpenRead())
+                    using (Image picture = Image.FromStream(fs, false, false))
+                        frame = picture.Size;
+                } catch (ArgumentException) {
+                }
+            } else if (!audio) {
+                frame = new Size(myEditor.ProjectCOM.ProjectVideoWidth, myEditor.ProjectCOM.ProjectVideoHeight);
+            }
+            if (!frame.IsEmpty) {
+                setter.SetInt64(PropertyTypeEnum.FrameWidth, frame.Width);
+                setter.SetInt64(PropertyTypeEnum.FrameHeight, frame.Height);
+                realHR += 2;
+            }
         }
 
         /// <summary>The editor wrote no properties back into media files.</summary>
