@@ -67,7 +67,7 @@ namespace EditorHost
         /// <summary>
         /// The editor's SQL service: with no server named by MEDIAMGR_SQLSERVER, starts the stand-in
         /// on a free local port over a folder of the user's data, and writes the settings an
-        /// installer wrote (service values, template and reference-library folders) where missing.
+        /// installer wrote (service values, template and reference-library folders) at each start.
         /// </summary>
         void StartSqlServer(string localData)
         {
@@ -94,13 +94,10 @@ namespace EditorHost
             using (Process install = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" -install") { UseShellExecute = false }))
                 install.WaitForExit();
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(MediaMgrController.REGKEYBASE)) {
-                if (null == key.GetValue("TemplateDir3"))
-                    key.SetValue("TemplateDir3", Path.Combine(Path.Combine(baseDir, "MediaMgr"), "Templates"));
-                if (null == key.GetValue("ReferenceLibDir")) {
-                    string reference = Path.Combine(localData, "MediaMgrReference");
-                    Directory.CreateDirectory(reference);
-                    key.SetValue("ReferenceLibDir", reference);
-                }
+                key.SetValue("TemplateDir3", Path.Combine(Path.Combine(baseDir, "MediaMgr"), "Templates"));
+                string reference = Path.Combine(localData, "MediaMgrReference");
+                Directory.CreateDirectory(reference);
+                key.SetValue("ReferenceLibDir", reference);
             }
         }
 
