@@ -7,9 +7,11 @@
 // started its SQL service, and stops it when the media manager ends. Registered with Parts as
 // "MediaManager".
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Windows.Forms;
@@ -62,6 +64,19 @@ namespace EditorHost
             Parts.Created.Add(host);
             editor.Write("media manager created");
             return host;
+        }
+
+        /// <summary>
+        /// The relations the editor recorded in the media manager as it worked, once the file it
+        /// wrote exists (the relation worker reads it): on save each media of the project "used in"
+        /// the project file, on render the project "rendered to" the output.
+        /// </summary>
+        public static void Relate(RelationType type, IEnumerable<string> sources, string target)
+        {
+            string list = string.Join("*", sources.Where(s => !string.IsNullOrEmpty(s)));
+            if (0 < list.Length)
+                foreach (MediaManagerHost host in Parts.Created.OfType<MediaManagerHost>())
+                    host.RelationAdapter.CreateRelation(type, list, target);
         }
 
         /// <summary>

@@ -321,6 +321,8 @@ namespace EditorHost
             ok = true;
             myEditor.Write("project saved to {0}", fileName);
             if (IsActive)
+                MediaManagerHost.Relate(Sony.RaldaVo.MediaMgr.RelationType.UsedInProject, Data.Media.ConvertAll(m => m.Path), fileName);
+            if (IsActive)
                 myEditor.Fire(VegasEventID.ProjectSaved, null);
             if (exitApp)
                 myEditor.VegasCOM.Exit();

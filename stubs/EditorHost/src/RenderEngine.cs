@@ -213,6 +213,7 @@ namespace EditorHost
                 template.GetName(out name);
                 WriteOutput(args, name);
                 status = RenderStatus.Complete;
+                MediaManagerHost.Relate(Sony.RaldaVo.MediaMgr.RelationType.RenderedTo, new[] { myProject.Data.FilePath }, args.OutputFile);
             } catch (Exception e) {
                 status = RenderStatus.Failed;
                 error = "\n" + e.Message;
