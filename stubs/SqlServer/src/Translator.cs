@@ -248,7 +248,6 @@ namespace SqlServerStandIn
 					}
 					if (k.Is("@@identity")) { outp.Add("last_insert_rowid()"); continue; }
 					if (k.Is("@@rowcount")) { outp.Add("changes()"); continue; }
-					if (k.Is("@@error")) { outp.Add("0"); continue; }
 					if (k.Is("@@version")) { outp.Add("'SQL Server stand-in'"); continue; }
 					// delete <table> without "from"
 					if (k.Is("delete") && i == 0 && !st[1].Is("from"))
