@@ -216,11 +216,13 @@ namespace EditorHost
         /// <summary>Docks a part's control (a part the editor creates itself) in a tab of the dock area.</summary>
         public void AddPartWindow(string title, Control ui)
         {
+            // The page takes the dock area's size first: the part is first laid out at the size it is
+            // docked at, as in the editor (the media manager's panes shrink to fit, and keep it).
             TabPage page = new TabPage(title);
-            ui.Dock = DockStyle.Fill;
-            page.Controls.Add(ui);
             myDockArea.TabPages.Add(page);
             myDockArea.SelectedTab = page;
+            ui.Dock = DockStyle.Fill;
+            page.Controls.Add(ui);
         }
 
         public void RemoveDockWindow(DockWindow w)
