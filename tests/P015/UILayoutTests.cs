@@ -71,14 +71,14 @@ namespace Tests.P015
 				object got = null;
 				status.SetTextRight("10 of 20 - show all", 13, 8, "cookie", delegate(object c) { got = c; });
 				LinkLabel link = (LinkLabel)status.Controls.Find("linkLabelRight", false)[0];
-				Assert.Equal(new LinkArea(13, 8), link.LinkArea);
+				Assert.Equal("show all", link.Text);
 
 				typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
 					.Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
 				Assert.Equal("cookie", got);
 
 				status.SetTextRight("20 items");
-				Assert.Equal(0, link.LinkArea.Length);
+				Assert.Equal("20 items", status.StatusTextRight);
 			}
 		}
 	}

@@ -14,7 +14,12 @@ namespace Sony.RaldaVo.MediaMgr.UI
 		public delegate void StatusLinkClickedHandler(object linkCookie);
 
 		private System.Windows.Forms.Label labelLeft;
+		// The right-hand text less its link, and the link words: the link label's whole text is
+		// its one link, which never changes (Mono's LinkLabel keeps the index of the link last
+		// clicked and fails on it when its links are set again).
+		private System.Windows.Forms.Label labelRight;
 		private System.Windows.Forms.LinkLabel linkLabelRight;
+		private string m_textRight = string.Empty;
 		private object m_linkCookie;
 		private StatusLinkClickedHandler m_linkHandler;
 
@@ -26,17 +31,23 @@ namespace Sony.RaldaVo.MediaMgr.UI
 		private void InitializeComponent()
 		{
 			this.labelLeft = new System.Windows.Forms.Label();
+			this.labelRight = new System.Windows.Forms.Label();
 			this.linkLabelRight = new System.Windows.Forms.LinkLabel();
 			this.SuspendLayout();
 			this.labelLeft.AutoEllipsis = true;
 			this.labelLeft.Dock = DockStyle.Fill;
 			this.labelLeft.Name = "labelLeft";
 			this.labelLeft.TextAlign = ContentAlignment.MiddleLeft;
+			this.labelRight.Dock = DockStyle.Right;
+			this.labelRight.Name = "labelRight";
+			this.labelRight.TextAlign = ContentAlignment.MiddleLeft;
 			this.linkLabelRight.Dock = DockStyle.Right;
 			this.linkLabelRight.Name = "linkLabelRight";
-			this.linkLabelRight.TextAlign = ContentAlignment.MiddleRight;
+			this.linkLabelRight.TextAlign = ContentAlignment.MiddleLeft;
+			this.linkLabelRight.Visible = false;
 			this.linkLabelRight.LinkClicked += new LinkLabelLinkClickedEventHandler(this.linkLabelRight_LinkClicked);
 			this.Controls.Add(this.labelLeft);
+			this.Controls.Add(this.labelRight);
 			this.Controls.Add(this.linkLabelRight);
 			this.Name = "UIStatusControl";
 			this.Size = new Size(400, 18);
@@ -51,7 +62,7 @@ namespace Sony.RaldaVo.MediaMgr.UI
 
 		public string StatusTextRight
 		{
-			get { return linkLabelRight.Text; }
+			get { return m_textRight; }
 		}
 
 		/// <summary>
@@ -63,23 +74,22 @@ namespace Sony.RaldaVo.MediaMgr.UI
 		}
 
 		/// <summary>
-		/// Text on the right whose characters linkStart..linkStart+linkLength form a link; a click
-		/// on it calls handler with linkCookie.
+		/// Text on the right whose characters linkStart..linkStart+linkLength form a link (shown
+		/// at the end of the text); a click on it calls handler with linkCookie.
 		/// </summary>
 		public void SetTextRight(string text, int linkStart, int linkLength, object linkCookie, StatusLinkClickedHandler handler)
 		{
+			m_textRight = text;
 			m_linkCookie = linkCookie;
 			m_linkHandler = handler;
-			linkLabelRight.Text = text;
-			// Mono's LinkLabel loses its link layout when its links are set while it has no text,
-			// and then fails at the next mouse move over it: with no text it is hidden instead.
-			linkLabelRight.Visible = (text.Length > 0);
-			if (text.Length > 0)
-			{
-				linkLabelRight.LinkArea = new LinkArea(linkStart, (handler != null) ? linkLength : 0);
-				// The right part is as wide as the label draws its text; the left part gets the rest.
-				linkLabelRight.Width = linkLabelRight.PreferredWidth;
-			}
+			bool link = (handler != null && linkLength > 0);
+			labelRight.Text = link ? text.Remove(linkStart, linkLength) : text;
+			if (link)
+				linkLabelRight.Text = text.Substring(linkStart, linkLength);
+			linkLabelRight.Visible = link;
+			// Each right part is as wide as it draws its text; the left part gets the rest.
+			labelRight.Width = labelRight.PreferredWidth;
+			linkLabelRight.Width = linkLabelRight.PreferredWidth;
 		}
 
 		private void linkLabelRight_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
