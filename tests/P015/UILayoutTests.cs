@@ -69,7 +69,7 @@ namespace Tests.P015
 			using (UIStatusControl status = new UIStatusControl())
 			{
 				object got = null;
-				status.SetTextRight("10 of 20 - show all", 13, 8, "cookie", delegate(object c) { got = c; });
+				status.SetTextRight("10 of 20 - show all", 11, 8, "cookie", delegate(object c) { got = c; });
 				LinkLabel link = (LinkLabel)status.Controls.Find("linkLabelRight", false)[0];
 				Assert.Equal("show all", link.Text);
 
