@@ -45,6 +45,7 @@ namespace Tests.P015
 
 				// as the Preferences page does after the update
 				m_fx.Controller.RequestMediaLibraryRefresh(true, MediaLibraryChanges.All);
+				m_fx.Controller.WaitForWorkerQueueToEmpty();
 				foreach (string file in files)
 					Assert.Equal(40L, m_fx.Controller.ItemManager.FindItem(file).SizeInBytes.Value);
 			});

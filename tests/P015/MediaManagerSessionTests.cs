@@ -297,8 +297,25 @@ namespace Tests.P015
 				Guid id = m_fx.Controller.ItemManager.FindItem(oldPath).UniqueId;
 
 				File.Move(oldPath, newPath);
-				m_fx.Load.UpdateMediaInCurrentLibrary(Guid.Empty, oldPath, newPath);
-				m_fx.Controller.WaitForWorkerQueueToEmpty();
+				// the file's title changed with its name: the media manager asks which to keep
+				Timer answer = new Timer();
+				answer.Interval = 50;
+				answer.Tick += delegate
+				{
+					foreach (Form form in new ArrayList(Application.OpenForms))
+						if (form is Sony.RaldaVo.MediaMgr.UI.UIQueryOverwriteProperty && form.Visible)
+							((Button)form.AcceptButton).PerformClick();
+				};
+				answer.Start();
+				try
+				{
+					m_fx.Load.UpdateMediaInCurrentLibrary(Guid.Empty, oldPath, newPath);
+					m_fx.Controller.WaitForWorkerQueueToEmpty();
+				}
+				finally
+				{
+					answer.Dispose();
+				}
 
 				Assert.Null(m_fx.Controller.ItemManager.FindItem(oldPath));
 				IItem moved = m_fx.Controller.ItemManager.FindItem(newPath);
