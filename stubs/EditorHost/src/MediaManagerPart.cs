@@ -7,8 +7,11 @@
 // started its SQL service, and stops it when the media manager ends. Registered with Parts as
 // "MediaManager".
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Windows.Forms;
@@ -64,9 +67,22 @@ namespace EditorHost
         }
 
         /// <summary>
+        /// The relations the editor recorded in the media manager as it worked, once the file it
+        /// wrote exists (the relation worker reads it): on save each media of the project "used in"
+        /// the project file, on render the project "rendered to" the output.
+        /// </summary>
+        public static void Relate(RelationType type, IEnumerable<string> sources, string target)
+        {
+            string list = string.Join("*", sources.Where(s => !string.IsNullOrEmpty(s)));
+            if (0 < list.Length)
+                foreach (MediaManagerHost host in Parts.Created.OfType<MediaManagerHost>())
+                    host.RelationAdapter.CreateRelation(type, list, target);
+        }
+
+        /// <summary>
         /// The editor's SQL service: with no server named by MEDIAMGR_SQLSERVER, starts the stand-in
         /// on a free local port over a folder of the user's data, and writes the settings an
-        /// installer wrote (service values, template and reference-library folders) where missing.
+        /// installer wrote (service values, template and reference-library folders) at each start.
         /// </summary>
         void StartSqlServer(string localData)
         {
@@ -93,13 +109,10 @@ namespace EditorHost
             using (Process install = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" -install") { UseShellExecute = false }))
                 install.WaitForExit();
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(MediaMgrController.REGKEYBASE)) {
-                if (null == key.GetValue("TemplateDir3"))
-                    key.SetValue("TemplateDir3", Path.Combine(Path.Combine(baseDir, "MediaMgr"), "Templates"));
-                if (null == key.GetValue("ReferenceLibDir")) {
-                    string reference = Path.Combine(localData, "MediaMgrReference");
-                    Directory.CreateDirectory(reference);
-                    key.SetValue("ReferenceLibDir", reference);
-                }
+                key.SetValue("TemplateDir3", Path.Combine(Path.Combine(baseDir, "MediaMgr"), "Templates"));
+                string reference = Path.Combine(localData, "MediaMgrReference");
+                Directory.CreateDirectory(reference);
+                key.SetValue("ReferenceLibDir", reference);
             }
         }
 
@@ -135,7 +148,24 @@ namespace EditorHost
             setter.SetBoolean(PropertyTypeEnum.HasAudio, !image);
             setter.SetBoolean(PropertyTypeEnum.HasVideo, !audio && !image);
             setter.SetBoolean(PropertyTypeEnum.HasImage, image);
+            // The frame size, as the editor's readers reported it: an image's own, the project's for video.
             realHR = 4;
+            Size frame = Size.Empty;
+            if (image) {
+                try {
+                    using (FileStream fs = fi.OpenRead())
+                    using (Image picture = Image.FromStream(fs, false, false))
+                        frame = picture.Size;
+                } catch (ArgumentException) {
+                }
+            } else if (!audio) {
+                frame = new Size(myEditor.ProjectCOM.ProjectVideoWidth, myEditor.ProjectCOM.ProjectVideoHeight);
+            }
+            if (!frame.IsEmpty) {
+                setter.SetInt64(PropertyTypeEnum.FrameWidth, frame.Width);
+                setter.SetInt64(PropertyTypeEnum.FrameHeight, frame.Height);
+                realHR += 2;
+            }
         }
 
         /// <summary>The editor wrote no properties back into media files.</summary>
