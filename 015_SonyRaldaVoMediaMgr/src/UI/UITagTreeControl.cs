@@ -521,7 +521,8 @@ namespace Sony.RaldaVo.MediaMgr.UI
 			//
 			bEnable = false;
 			IDataObject iData = System.Windows.Forms.Clipboard.GetDataObject();
-			if ( iData.GetDataPresent(typeof(USCClipboard)) )
+			// Mono answers null for an empty clipboard.
+			if ( iData != null && iData.GetDataPresent(typeof(USCClipboard)) )
 			{
 				USCClipboard uscClipboard = (USCClipboard) iData.GetData( typeof(USCClipboard) );
 				// Paste is offered only when the clipboard holds tag nodes and a copy onto the
@@ -2024,7 +2025,7 @@ namespace Sony.RaldaVo.MediaMgr.UI
 					if ( e.Modifiers == Keys.Control )
 					{
 						IDataObject iData = System.Windows.Forms.Clipboard.GetDataObject();
-						if ( iData.GetDataPresent(typeof(USCClipboard)) )
+						if ( iData != null && iData.GetDataPresent(typeof(USCClipboard)) )
 						{
 							USCClipboard uscClipboard = (USCClipboard) iData.GetData( typeof(USCClipboard) );
 							TreeNodeAdv selectedNodeAdv = treeViewAdv1.SelectedNode;
