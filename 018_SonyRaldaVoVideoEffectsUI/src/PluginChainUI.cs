@@ -194,14 +194,11 @@ namespace Sony.RaldaVo.VideoEffectsUI
         }
 
         /// <summary>
-        /// The text of a fixed-size character field, up to its terminating zero.
+        /// The text of a fixed-size character field, up to its terminating zero ("" for none).
         /// </summary>
         private static string Str(char[] chars)
         {
-            if (chars == null)
-                return "";
-            int n = Array.IndexOf(chars, '\0');
-            return new string(chars, 0, (n < 0) ? chars.Length : n);
+            return Sony.RaldaVo.StringHelpers.NullTerminatedCharArrayToString(chars) ?? "";
         }
 
         private string FormatTime(long time)
