@@ -192,12 +192,8 @@ namespace EditorHost
             Marshal.Copy(umid, 0, umidData, umid.Length);
         }
 
-        /// <summary>
-        /// The first SMPTE UMID in a file's first 64 KB, as the editor's file readers found it:
-        /// label 06 0A 2B 34 01 01 01 xx 01 01, two bytes of material/method type, then the length
-        /// 0x13 for a basic 32-byte UMID or 0x33 for an extended 64-byte one. Null when none.
-        /// </summary>
-        public static byte[] ReadUmid(string path)
+        /// <summary>A file's first 64 KB (less for a shorter file), where its readers found its header data; null when there is no file.</summary>
+        public static byte[] ReadHead(string path)
         {
             if (!File.Exists(path))
                 return null;
@@ -205,6 +201,21 @@ namespace EditorHost
             int count;
             using (FileStream f = File.OpenRead(path))
                 count = f.Read(head, 0, head.Length);
+            Array.Resize(ref head, count);
+            return head;
+        }
+
+        /// <summary>
+        /// The first SMPTE UMID in a file's first 64 KB, as the editor's file readers found it:
+        /// label 06 0A 2B 34 01 01 01 xx 01 01, two bytes of material/method type, then the length
+        /// 0x13 for a basic 32-byte UMID or 0x33 for an extended 64-byte one. Null when none.
+        /// </summary>
+        public static byte[] ReadUmid(string path)
+        {
+            byte[] head = ReadHead(path);
+            if (null == head)
+                return null;
+            int count = head.Length;
             byte[] label = { 0x06, 0x0A, 0x2B, 0x34, 0x01, 0x01, 0x01, 0x05, 0x01, 0x01 };
             for (int i = 0; i + 13 <= count; i++) {
                 int k = 0;

@@ -371,13 +371,10 @@ namespace EditorHost
         /// </summary>
         static double ReadFrameRate(string path)
         {
-            if (!File.Exists(path))
+            byte[] head = MediaCOM.ReadHead(path);
+            if (null == head)
                 return 0;
-            byte[] head = new byte[65536];
-            int count;
-            using (FileStream f = File.OpenRead(path))
-                count = f.Read(head, 0, head.Length);
-            Match fps = Regex.Match(System.Text.Encoding.ASCII.GetString(head, 0, count), "<NonRealTimeMeta[^\\0]*?formatFps=\"([0-9.]+)([ip])\"");
+            Match fps = Regex.Match(System.Text.Encoding.ASCII.GetString(head), "<NonRealTimeMeta[^\\0]*?formatFps=\"([0-9.]+)([ip])\"");
             if (!fps.Success)
                 return 0;
             double rate = double.Parse(fps.Groups[1].Value, CultureInfo.InvariantCulture) / ("i" == fps.Groups[2].Value ? 2 : 1);
