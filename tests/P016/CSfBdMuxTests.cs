@@ -85,8 +85,11 @@ namespace Tests.P016
             Assert.Contains(events, e => e.eStatusNum == SfBdMuxStatusCode.SFBDMUX_SN_S_PROC_FS && e.strMsgStr == "Creating disc image file...");
             Assert.Single(events, e => e.fDone);
             string outDir = Path.Combine(Path.GetDirectoryName(job), "out");
-            Assert.Equal(200000, new FileInfo(Path.Combine(outDir, "BDMV", "STREAM", "00000.m2ts")).Length);
-            Assert.True(new FileInfo(Path.Combine(outDir, "disc.img")).Length > 270000);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(job), "clip0.m2ts")), File.ReadAllBytes(Path.Combine(outDir, "BDMV", "STREAM", "00000.m2ts")));
+            Assert.Equal("clip 00001\nstream 00001.m2ts\nsize 70000\n", File.ReadAllText(Path.Combine(outDir, "BDMV", "CLIPINF", "00001.clpi")));
+            Assert.Equal("item 00000\nitem 00001\n", File.ReadAllText(Path.Combine(outDir, "BDMV", "PLAYLIST", "00000.mpls")));
+            string head = "BDMV/CLIPINF/00000.clpi\t41\nclip 00000\n";
+            Assert.Equal(head, System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(Path.Combine(outDir, "disc.img")), 0, head.Length));
         }
 
         [Fact]
