@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
 using Sony.RaldaVo.TextGen.CoreGraphics;
 using Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText;
 using Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary;
@@ -16,6 +17,8 @@ namespace Sony.RaldaVo.TextGen.OFXInterop
 		private ImageNode image = null;
 		private ColorMatrixClass ColorMatrix = null;
 		private System.Drawing.Color BackgroundFill = System.Drawing.Color.FromArgb(0, 0, 0, 0);
+		// Values of path points and keyframes as they were before setParameters first moved them.
+		private readonly ConditionalWeakTable<object, double[]> originalValues = new ConditionalWeakTable<object, double[]>();
 		
 		public FilterObject(FilterNode fnode)			
 		{	
@@ -721,17 +724,23 @@ public void OpenCLFormatExecute(IntPtr scanDst, IntPtr scanSrc, int width, int h
 						// Points beyond ±10 are off screen. They move further outwards, together
 						// with both control handles so the curve shape is kept. Points inside the
 						// range stay put.
-						if (section.X.Value < -10.0)
+						double[] orig;
+						if (!originalValues.TryGetValue(section.X, out orig))
 						{
-							section.X.Value -= offscreen_x_offset;
-							section.X.LeftControl -= offscreen_x_offset;
-							section.X.RightControl -= offscreen_x_offset;
+							orig = new double[] { section.X.Value, section.X.LeftControl, section.X.RightControl };
+							originalValues.Add(section.X, orig);
 						}
-						else if (section.X.Value  > 10.0)
+						if (orig[0] < -10.0)
 						{
-							section.X.Value += offscreen_x_offset;
-							section.X.LeftControl += offscreen_x_offset;
-							section.X.RightControl += offscreen_x_offset;
+							section.X.Value = orig[0] - offscreen_x_offset;
+							section.X.LeftControl = orig[1] - offscreen_x_offset;
+							section.X.RightControl = orig[2] - offscreen_x_offset;
+						}
+						else if (orig[0]  > 10.0)
+						{
+							section.X.Value = orig[0] + offscreen_x_offset;
+							section.X.LeftControl = orig[1] + offscreen_x_offset;
+							section.X.RightControl = orig[2] + offscreen_x_offset;
 						}
 					}
 
@@ -776,17 +785,23 @@ public void OpenCLFormatExecute(IntPtr scanDst, IntPtr scanSrc, int width, int h
 					// Keyframes inside (-10, 10) are on-screen positions and get the location
 					// offset. A value of exactly -10 or 10 counts as off screen and is pushed
 					// outwards by offscreen_offset.
-					if (cc.Points[time].Value > -10.0 && cc.Points[time].Value < 10.0)
+					double[] orig;
+					if (!originalValues.TryGetValue(cc.Points[time], out orig))
 					{
-						cc.Points[time].Value += offset;
+						orig = new double[] { cc.Points[time].Value };
+						originalValues.Add(cc.Points[time], orig);
 					}
-					else if (cc.Points[time].Value < 0) // left side offscreen
+					if (orig[0] > -10.0 && orig[0] < 10.0)
 					{
-						cc.Points[time].Value -= offscreen_offset;
+						cc.Points[time].Value = orig[0] + offset;
+					}
+					else if (orig[0] < 0) // left side offscreen
+					{
+						cc.Points[time].Value = orig[0] - offscreen_offset;
 					}
 					else // right side offscreen
 					{
-						cc.Points[time].Value += offscreen_offset;
+						cc.Points[time].Value = orig[0] + offscreen_offset;
 					}
 				}
 			}
