@@ -275,7 +275,8 @@ namespace Sony.RaldaVo.TextGen.OFXInterop.Rtf
                 {
                     Text t = (Text)item;
                     Span s = new Span();
-                    s.Text = t.GetValue(m_currentstate.Codepage).Substring(m_charstoeatnext);
+                    String value = t.GetValue(m_currentstate.Codepage);
+                    s.Text = value.Substring(Math.Min(m_charstoeatnext, value.Length));
                     m_charstoeatnext = 0;
                     s.State = m_currentstate.Copy();
                     m_currentline.Add(s);
