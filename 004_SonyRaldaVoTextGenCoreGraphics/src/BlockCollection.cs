@@ -99,9 +99,9 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
                 float w = canvas.Dimensions.Width;
                 float h = canvas.Dimensions.Height;
                 float level = (float)(blk.Function != null ? blk.Function.Level : 1);
-                // The vertical scale fits ±level to half the height. A level of 0 gives an
-                // infinite scale.
-                float yscale = h / 2 / Math.Abs(level);
+                // The vertical scale fits ±level to half the height. A level of 0 is scaled
+                // as a level of 1.
+                float yscale = h / 2 / (level != 0 ? Math.Abs(level) : 1);
                 float ycenter = h / 2;
                 for (int i = 0; i < n; i++)
                 {
