@@ -74,13 +74,13 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
 				for (int i = 0; i < radialCount; i++)
 				{
 					result[i * (1 + hueSteps)] = colorScheme(l, c, h + radialOffsets[i]);
-					// The last offset has no following station, so its hueSteps slots are never
-					// filled and stay null when hueSteps > 0.
-					if (hueSteps > 0 && i + 1 < radialCount)
+					// The last offset wraps around the wheel to the first offset plus 360.
+					if (hueSteps > 0)
 					{
 						// Splits the gap to the next station evenly. For example, 0 to 120 with 2
 						// steps gives hues at +40 and +80.
-						float hueIncr = (radialOffsets[i + 1] - radialOffsets[i]) / (hueSteps + 1);
+						float nextOffset = i + 1 < radialCount ? radialOffsets[i + 1] : radialOffsets[0] + 360f;
+						float hueIncr = (nextOffset - radialOffsets[i]) / (hueSteps + 1);
 						for (int j = 0; j < hueSteps; j++)
 						{
 							result[(1 + hueSteps) * i + j + 1] = colorScheme(l, c, h + radialOffsets[i] + hueIncr * (j + 1));
