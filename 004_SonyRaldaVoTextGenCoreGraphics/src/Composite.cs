@@ -448,8 +448,8 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
             Point originalLocation = rectSource.Location;
 
             // The clipped source size is placed at the target position and clipped to the target
-            // image. Only the resulting size is kept, and the location goes back to the source
-            // origin below.
+            // image. Only the resulting size and clipped amount are kept, and the location goes
+            // back to the source origin, shifted by that amount, below.
             rectSource.Location = new Point(ixTargetPos, iyTargetPos);
             rectSource = Rectangle.Intersect(
                 rectSource,
@@ -464,7 +464,11 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
             //
             // Prepere sources and target graphics
             //
-            rectSource.Location = originalLocation;
+            int ixClip = rectSource.X - ixTargetPos;
+            int iyClip = rectSource.Y - iyTargetPos;
+            ixTargetPos = rectSource.X;
+            iyTargetPos = rectSource.Y;
+            rectSource.Location = new Point(originalLocation.X + ixClip, originalLocation.Y + iyClip);
 
             // Both locks use 32-bit PArgb, which is why a pixel step of 4 is passed to the native
             // copy.
@@ -716,12 +720,19 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
 
             // rectfSrc currently exists in source bitmap space.
             // find the intersection of src bitmap space versus src rectangle
+            RectangleF rectfSrcFull = rectfSrc;
             rectfSrc.Intersect(new RectangleF(0, 0, cxSrc, cySrc));
             
             // A source rectangle entirely outside the source image throws. An empty destination
             // rectangle returns early, unchanged.
             if (rectfSrc.IsEmpty)
                 throw new System.ArgumentException("null source rectangle");
+
+            rectfDst = new RectangleF(
+                rectfDst.Left + (rectfSrc.Left - rectfSrcFull.Left) * scaleX,
+                rectfDst.Top + (rectfSrc.Top - rectfSrcFull.Top) * scaleY,
+                rectfSrc.Width * scaleX,
+                rectfSrc.Height * scaleY);
 
 
             //
@@ -749,7 +760,9 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
             // shrink intersect result to source scale
             rectfSrc.Size = new System.Drawing.SizeF(rectfSrc.Width / scaleX, rectfSrc.Height / scaleY); 
             // translate back to src bitmap space
-            rectfSrc.Location = new PointF(rectfSrc.Location.X - offsetToDst.X, rectfSrc.Location.Y - offsetToDst.Y);
+            rectfSrc.Location = new PointF(
+                rectfDst.Left - offsetToDst.X + (rectfSrc.Location.X - rectfDst.Left) / scaleX,
+                rectfDst.Top - offsetToDst.Y + (rectfSrc.Location.Y - rectfDst.Top) / scaleY);
             // clip the destination rectangle to dst bitmap space
             rectfDst.Intersect( new RectangleF(0, 0, cxDst, cyDst) );
         }
