@@ -34,7 +34,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
             : this()
         {
             this.blur = blur;
-            this.angle = angle;
+            this.angle = BoundedAngle(angle);
             this.channel = channel;
         }
 
