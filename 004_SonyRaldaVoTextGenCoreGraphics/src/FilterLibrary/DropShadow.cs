@@ -141,6 +141,13 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
                             // The unblurred alpha is kept so the inner shadow can be clipped to
                             // the inside of the shape later.
                             imageInner = ImageManager.Instance.Clone(imageTexel);
+
+                            // The blurred copy is moved by the offset; the mask above stays in place.
+                            int ix = (int)Math.Round(dx);
+                            int iy = (int)Math.Round(dy);
+                            Composite.Fill(imageTexel, System.Drawing.Color.FromArgb(0, 0, 0, 0));
+                            Composite.CopyChannel(imageTexel, ColorChannel.Alpha, Math.Max(ix, 0), Math.Max(iy, 0), image, ColorChannel.Alpha,
+                                new Rectangle(Math.Max(-ix, 0), Math.Max(-iy, 0), image.Width - Math.Abs(ix), image.Height - Math.Abs(iy)));
                         }
 
                         XmlColorFloat cr = color;
