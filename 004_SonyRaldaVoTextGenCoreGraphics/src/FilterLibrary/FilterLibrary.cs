@@ -837,6 +837,9 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 						foreach (AsyncJobs.Job job in jobs)
 						{
 							job.WaitForCompletion();
+						}
+						foreach (AsyncJobs.Job job in jobs)
+						{
 							if (job.RuntimeException != null)
 							{
 								throw job.RuntimeException;
