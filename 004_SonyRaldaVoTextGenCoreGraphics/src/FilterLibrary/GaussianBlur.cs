@@ -246,7 +246,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 					}
 				}
 				else {
-					if (OpenCLContext.Instance.IsValid) {
+					if (OpenCLContext.Instance.IsValid && Channel == ColorChannel.All) {
 						using (OpenCLImage clSrc = OpenCLImage.FromMemory(imageLock.Scan0, imageLock.Stride, imageLock.Width, imageLock.Height))
 						using (OpenCLImage clDst = OpenCLImage.CreateNew(imageLock.Width, imageLock.Height)) {
 							GaussianBlurOCL(	clSrc.clImage, clDst.clImage, 
