@@ -192,9 +192,9 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary {
 				dblur.Angle = angle + rotation;
 				m.Reset();
 				//scale point by aspect
-				m.Scale((float)((dyRadius > 0) ? (dxRadius / dyRadius) : 0), 1);
+				m.Scale((float)dxRadius, (float)dyRadius);
 				m.Rotate((float)angle);
-				PointF[] p = new PointF[] { new PointF(0, (float)dyRadius) };
+				PointF[] p = new PointF[] { new PointF(0, 1) };
 				m.TransformPoints(p);
 				dblur.Blur = Math.Sqrt(p[0].X * p[0].X + p[0].Y * p[0].Y);
 				// Each streak writes into its own channel index, which the map loop below reads
