@@ -126,9 +126,9 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 					// Rotation is in degrees and converted to radians here, so 90 becomes about
 					// 1.5708.
 					mat.HueRotate((float)(rotation*Math.PI/180.0),true);
-					// Saturation runs after the hue rotation on the same matrix, so the rotated
-					// colours end up at zero saturation.
-					mat.Saturation(0.0f);
+					// Saturation runs after the hue rotation on the same matrix; a factor of one
+					// keeps the rotated colours at their saturation.
+					mat.Saturation(1.0f);
 					break;
 				case AdjustmentMode.Tint:
 					// Greys the image first, so the tint replaces the original colour instead of
