@@ -396,7 +396,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
             // We need to clear to transparent since the source image may have translucent 
             // edges which can bleed into the output during the composite step below
             using (ImageLock imgResult = ImageManager.Instance.GetFilledImageLock(imgBase.Width, imgBase.Height, imgBase.PixelFormat,
-                Color.FromArgb(255, 0,0, 0)))
+                Color.FromArgb(0, 0,0, 0)))
             {
                 using (ImageLock imgStar = this.GetStarburst(radiusPixels, tileSize, tileSize, pixelAspect))
                 {
@@ -407,12 +407,15 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 
                         // Every job must finish before the kernel and imgResult are disposed by
                         // the enclosing using blocks; the first worker exception is rethrown.
+                        Exception firstError = null;
                         foreach (AsyncJobs.Job job in workers)
                         {
                             job.WaitForCompletion();
-                            if (job.RuntimeException != null)
-                                throw job.RuntimeException;
+                            if (job.RuntimeException != null && firstError == null)
+                                firstError = job.RuntimeException;
                         }
+                        if (firstError != null)
+                            throw firstError;
                     }
 
                     if (showKernel && imgResult.PixelFormat != PixelFormat.PArgbFloat )
