@@ -312,8 +312,8 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
         node.Visible = true;
         node.RectangleF = new RectangleF( (float)( xpos - width / 2.0 ), (float)( ypos - height / 2.0 ), (float)width, (float)height );
 
-        // With a width or height of almost zero, nothing is drawn and MaskMultiply is not called,
-        // so the image is left as it was.
+        // With a width or height of almost zero, nothing is drawn, so the image is fully masked
+        // out, or left as it was when inverted.
         if ( width > 0.00001 && height > 0.00001 )
         {
           node.Style = new ShapeNodeStyle( whitecolor, Color.Empty, 0.0f );
@@ -353,6 +353,10 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
           }
 
           MaskMultiply( imageSrc, ptrB, imgMask.Stride, 0, scale, adjust );
+        }
+        else if ( !inverted )
+        {
+          MaskMultiply( imageSrc, imgMask.Scan0, imgMask.Stride, 0, 1.0, 0.0 );
         }
       }
 
