@@ -30,10 +30,10 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.Layout
 		public LayoutPosition Clone()
 		{
 			LayoutPosition lp=new LayoutPosition();
-			// Copies only X and Y; the clone always gets the default Type, so a Relative position
-			// comes back as Default.
+			// Copies X, Y and the Type of this position.
 			lp.lvX=(this.lvX==null?null:this.lvX.Clone());
 			lp.lvY=(this.lvY==null?null:this.lvY.Clone());
+			lp.type=this.type;
 			return lp;
 		}
 
