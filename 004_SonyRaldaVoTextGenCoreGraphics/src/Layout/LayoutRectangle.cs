@@ -152,11 +152,17 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.Layout
 		{
 			applyPreset(preset);
 			// Full is the only preset that sets width and height; with FullWithPinnedCorners they
-			// stay null and these lines throw NullReferenceException.
-			width.Offset=xepsilon;
-			width.OffsetType=LayoutValue.UnitType.Pixel;
-			height.Offset=yepsilon;
-			height.OffsetType=LayoutValue.UnitType.Pixel;
+			// stay null and the epsilons are not applied.
+			if(width!=null)
+			{
+				width.Offset=xepsilon;
+				width.OffsetType=LayoutValue.UnitType.Pixel;
+			}
+			if(height!=null)
+			{
+				height.Offset=yepsilon;
+				height.OffsetType=LayoutValue.UnitType.Pixel;
+			}
 		}
 		
 		
