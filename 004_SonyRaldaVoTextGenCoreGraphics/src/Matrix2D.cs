@@ -151,7 +151,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
 						if (parenthPos > 1)
 						{
 							this.applyTransform(currStr.Substring(0,parenthPos+1));
-							currStr = currStr.Substring(parenthPos+1);
+							currStr = currStr.Substring(parenthPos+1).TrimStart(' ',',','\t','\r','\n');
 						}
 						else
 							break;
@@ -672,8 +672,8 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
 		/// <param name="y">shearY</param>
 		public void _Shear(float x, float y)
 		{
-			// Takes the shear factors as they are, not angles, so skewX(30) shears by 30, not by
-			// tan 30°.
+			// Takes the shear factors as they are, not angles; skew angles are converted to
+			// factors by the caller.
 			this._Multiply(1,y,x,1,0,0);
 		}
 
@@ -732,12 +732,12 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
 				//transforms are lower-cased before they are applied
 				if (transform.StartsWith("skewx"))
 				{
-					this._Shear(numberSeries[0],0);
+					this._Shear((float)Math.Tan(numberSeries[0]*Math.PI/180.0),0);
 				}
 
 				if (transform.StartsWith("skewy"))
 				{
-					this._Shear(0,numberSeries[0]);
+					this._Shear(0,(float)Math.Tan(numberSeries[0]*Math.PI/180.0));
 				}
 			}
 			else
