@@ -2010,9 +2010,12 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
 					Node parent = this.parent;
 					// Draw-time effects: this node is swapped out of its parent for a chain of
 					// filter nodes built from its effects, then drawn through that chain, then
-					// swapped back. The code reads this.parent directly, so it expects the node to
-					// have a parent whenever it has active effects.
-					parent.SwapChild ( this, noFilterGraph );
+					// swapped back. A root node has no parent, so the chain only takes its host
+					// and is drawn directly.
+					if ( parent != null )
+						parent.SwapChild ( this, noFilterGraph );
+					else
+						noFilterGraph.Host = host;
 					bool _topMost = topMost;
 					// EnableEffects is turned off so the nested OnDraw of this node skips the
 					// effect branch and does not build a second chain. TopMost is cleared so the
@@ -2026,7 +2029,13 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
 					EnableEffects = true;
 					// The swap back must come after the draw and after the flags are restored. The
 					// node then sits at its old index, although SwapChild re-sorts by zorder.
-					parent.SwapChild ( noFilterGraph, this );
+					if ( parent != null )
+						parent.SwapChild ( noFilterGraph, this );
+					else
+					{
+						lastFilterNode.Clear ( );
+						this.parent = null;
+					}
 					return;
 				}
 			}
