@@ -496,8 +496,11 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
 			// -- Inflate the inner boundary by epsilon
 			boundingBox2.Inflate(0.01f, 0.01f);
 
-			// -- If our new bounding box contains our first, the container didn't change size
-			if (boundingBox2.Contains(boundingBox1))
+			// -- If our new bounding box contains our first and did not grow past it, the container didn't change size
+			RectangleF outerBox1 = boundingBox1;
+			outerBox1.Inflate(0.02f, 0.02f);
+
+			if (boundingBox2.Contains(boundingBox1) && outerBox1.Contains(boundingBox2))
 				return;
 			
 			// -- Size change, update parent
