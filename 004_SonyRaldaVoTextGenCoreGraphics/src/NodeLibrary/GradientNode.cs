@@ -147,12 +147,12 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
                         throw new Exception("unknown coordinate space specified for gradient node");
                 }
 
-                // Hold adds two extra entries, pinning the first colour at 0 and the last at 1
+                // Two extra entries pin the first colour at 0 and the last at 1
                 // beyond the real stops.
-                float[] points = new float[Stops.Count + (tile_hold ? 2 : 0)];
-                Color[] colors = new Color[Stops.Count + (tile_hold ? 2 : 0)];
+                float[] points = new float[Stops.Count + 2];
+                Color[] colors = new Color[Stops.Count + 2];
 
-                if (tile_hold) {
+                {
                     points[0] = 0f;
                     points[Stops.Count + 1] = 1f;
                     colors[0] = (((GradientStop)Stops[0]).Color * level).Color;
@@ -160,7 +160,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
                 }
                 for (int i = 0; i < Stops.Count; i++) {
                     GradientStop stop = (GradientStop)Stops[i];
-                    int offset = tile_hold ? i + 1 : i;
+                    int offset = i + 1;
                     // Example under Hold: offset 0.5 becomes (0.5 + 6) / 13 = 0.5, and offset 0
                     // becomes 6/13 ≈ 0.46. Stops must be non-empty here.
                     points[offset] = (stop.Offset + expandRepeat) / offsetRepeatScale;
@@ -201,12 +201,11 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
                         rgNode.GradientTransform.TransformPoints(pts);
                         break;
                     case CoordinateSpace.NormalizedBoundingBox:
-                        // The reference mapping is combined with the gradient transform for the
-                        // centre points only; the path itself receives just the gradient
-                        // transform.
+                        // The reference mapping is combined with the gradient transform for both
+                        // the centre points and the path.
                         var m = new Matrix2D(reference.Width, 0, 0, reference.Height, reference.X, reference.Y);
                         m.Multiply(rgNode.GradientTransform);
-                        var matrix2 = rgNode.GradientTransform.CreateStandardMatrix();
+                        var matrix2 = m.CreateStandardMatrix();
                         try {
                             gpath.Transform(matrix2);
                         } finally {
