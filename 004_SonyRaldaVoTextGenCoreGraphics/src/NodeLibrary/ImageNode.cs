@@ -105,7 +105,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
         }
 
         public override ResizeResult ResizeNode(float scaleX, float scaleY) {
-            rectfDst = new RectangleF(
+            RectfDst = new RectangleF(
                 rectfDst.Left * scaleX,
                 rectfDst.Top * scaleY,
                 rectfDst.Width * scaleX,
@@ -148,7 +148,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
                         (int)(rectfDst.Width + 0.5f),
                         (int)(rectfDst.Height + 0.5f));
 
-                    bitmapCache = new Bitmap(sz.Width, sz.Height, image.PixelFormat);
+                    bitmapCache = new Bitmap(sz.Width, sz.Height, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
 
                     using (Graphics bmpGraphics = Graphics.FromImage(bitmapCache)) {
 
