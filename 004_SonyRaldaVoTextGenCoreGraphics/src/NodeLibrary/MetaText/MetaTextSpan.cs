@@ -127,7 +127,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
             {
                 // i know this is ugly, i'm sorry.. fix for unicode handling, you're welcome.
                 if ((this.text[ix] == ' ') && ((ix + 1) < this.text.Length) && (this.text[ix + 1] > 255))
-                    ix = ix + 1;
+                    return new TextCharacters(this.text.Substring(ix, 1), (TextRunProperties)(this.properties.CreateTextRunProperties(vertical)));
 
                 int newLindIx = this.text.IndexOf('\n', ix);
                 // The run stops before the next newline so it gets its own end-of-line run. A
