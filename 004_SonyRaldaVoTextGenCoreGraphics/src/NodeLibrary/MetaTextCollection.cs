@@ -109,7 +109,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
 					// index 0.
 					newRow.ReplaceIndices("MetaTextNodes", -1, 0);
 
-					newTitler.AnimationTimeline.Range = GetSuggestedPreviewDuration(item);
+					newTitler.AnimationTimeline.Range = base.GetSuggestedPreviewDuration(item);
 					newTitler.AnimationTimeline.RowContainer.AddRow(newTitler, newRow);
 					newTitler.AnimationTimeline.UpdateTime(0.0, true);
 
