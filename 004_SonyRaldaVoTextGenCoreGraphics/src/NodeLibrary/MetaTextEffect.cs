@@ -135,9 +135,11 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
 		}
 
 		public override object Clone() {
-		  return new MetaTextCollectionItem(
+		  MetaTextCollectionItem copy = new MetaTextCollectionItem(
 		          this.effect != null ? (MetaTextEffect)this.effect.Clone() : null,
 		          this.Description);
+		  copy.PreviewSegment = this.previewSegment;
+		  return copy;
 		}
 		
 		public void PostDeserialize() {
