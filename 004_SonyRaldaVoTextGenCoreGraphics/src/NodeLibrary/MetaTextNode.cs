@@ -2105,8 +2105,8 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
 
             MetaTextWordNode wordNode = line.Words[wordIndex];
             MetaTextCharacterNode prevCharNode = charIndex > 0 ? wordNode.Characters[charIndex - 1] : null;
-            // This reads the character at charIndex + 1, one slot past the insert point.
-            MetaTextCharacterNode nextCharNode = charIndex + 1 < wordNode.Characters.Count ? wordNode.Characters[charIndex + 1] : null;
+            // This reads the character at charIndex, the one that follows the insert point.
+            MetaTextCharacterNode nextCharNode = charIndex < wordNode.Characters.Count ? wordNode.Characters[charIndex] : null;
             if (newChar.IsWhiteSpace)
             {
                 if (prevCharNode == null)
