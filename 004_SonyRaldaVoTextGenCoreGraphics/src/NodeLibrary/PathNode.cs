@@ -220,11 +220,11 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
             svgpath = svgpath.Trim().TrimStart(',');
 
             // A '-' is accepted only as the first character or right after an exponent letter, so
-            // "10-5" splits into "10" and "-5". Several '.' characters are all taken, so "1.5.5"
-            // is returned as one token and fails later in Single.Parse.
+            // "10-5" splits into "10" and "-5". Only one '.' is taken per number, so "1.5.5"
+            // splits into "1.5" and ".5".
             while (svgpath.Length > ind &&
                    (Char.IsDigit(svgpath[ind]) || 
-                    ('.' == svgpath[ind]) ||
+                    (('.' == svgpath[ind]) && (svgpath.IndexOf('.', 0, ind) < 0)) ||
                     (('-' == svgpath[ind]) && (0 == ind)) || // '-' is a sign
                     (('e' == svgpath[ind]) || ('E' == svgpath[ind]) || (('-' == svgpath[ind]) && (ind > 0) && (('e' == svgpath[ind-1]) || ('E' == svgpath[ind-1]))))
                     ))
@@ -275,7 +275,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
                     cmd.command = svgpath[0];
                     svgpath = svgpath.Substring(1).TrimStart();
                 }
-                else if (prevCmd != null)
+                else if (prevCmd != null && Char.ToUpper(prevCmd.command) != 'Z')
                 {
                     // The command can be omitted, in which case the previous command si repeated
                     // unless we are using a m or M in which case it's repeated as an l or L
@@ -480,6 +480,8 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
             PathCommand prevCmd = null;
             float xcurrent = 0;
             float ycurrent = 0;
+            float xstart = 0;
+            float ystart = 0;
             string path = svgPath;
             PathCommand cmd;
             while (null != (cmd = NextCommand(ref path, prevCmd, xcurrent, ycurrent)))
@@ -488,16 +490,21 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
                 cmd.ConvertToAbsolute(xcurrent, ycurrent);
                 switch (cmd.command)
                 {
-                    // Moves only update the current point; the next drawn segment joins on from
-                    // there, since no new figure is started here.
+                    // Moves update the current point and start a new figure, so the next drawn
+                    // segment is not joined to the previous subpath.
                     case 'M':
+                        gp.StartFigure();
                         xcurrent = cmd.x;
                         ycurrent = cmd.y;
+                        xstart = cmd.x;
+                        ystart = cmd.y;
                         break;
 
-                    // Closes the figure without changing xcurrent or ycurrent.
+                    // Closes the figure and returns the current point to the start of the subpath.
                     case 'Z':
                         gp.CloseFigure();
+                        xcurrent = xstart;
+                        ycurrent = ystart;
                         break;
 
                     case 'L':
@@ -525,8 +532,12 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
 
                     case 'Q':
                     case 'T':
-                        // The quadratic is drawn as a cubic with both control points at (x1,y1).
-                        gp.AddBezier(xcurrent, ycurrent, cmd.x1, cmd.y1, cmd.x1, cmd.y1, cmd.x, cmd.y);
+                        // The quadratic is drawn as a cubic with control points two thirds of the
+                        // way from each end point toward (x1,y1).
+                        gp.AddBezier(xcurrent, ycurrent,
+                            xcurrent + 2f / 3f * (cmd.x1 - xcurrent), ycurrent + 2f / 3f * (cmd.y1 - ycurrent),
+                            cmd.x + 2f / 3f * (cmd.x1 - cmd.x), cmd.y + 2f / 3f * (cmd.y1 - cmd.y),
+                            cmd.x, cmd.y);
                         xcurrent = cmd.x;
                         ycurrent = cmd.y;
                         break;
