@@ -169,12 +169,13 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
 		// cache it if we can save it here
 		if (useCache) {
 		lock (cache) {
-		  // Add throws if another thread cached the same path between the lookup and here, since
-		  // the lock is released in between. The exception then propagates and ms is closed in
-		  // finally.
-		  cache.Add(path.ToLower(), ms);
-		  // Don't close it if we added it to the cache.
-		  ms = null;
+		  // Another thread may have cached the same path between the lookup and here, since
+		  // the lock is released in between. Then ms is not added and is closed in finally.
+		  if (!cache.ContainsKey(path.ToLower())) {
+		    cache.Add(path.ToLower(), ms);
+		    // Don't close it if we added it to the cache.
+		    ms = null;
+		  }
 		}
 		}
 
