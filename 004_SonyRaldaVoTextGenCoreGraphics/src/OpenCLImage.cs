@@ -170,13 +170,12 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
         }
 
         /// <summary>
-        /// Passes the command queue as the first argument, while the Bitmap overload passes the
-        /// context.
+        /// Passes the context as the first argument, as the Bitmap overload does.
         /// </summary>
         public void CopyToMemory(IntPtr scan0, int stride)
         {
             CopyOpenCLImageToMemory(
-                OpenCLContext.Instance.CommandQueue,
+                OpenCLContext.Instance.Context,
                 m_clImage,
                 scan0,
                 stride,
