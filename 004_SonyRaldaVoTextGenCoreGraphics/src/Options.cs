@@ -88,13 +88,20 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
         }
 
         /// <summary>
-        /// Shallow copy: the copy shares the same Block instance, so edits to either one show in
-        /// both.
+        /// Deep copy: the Block is copied through XML serialization, so edits to either one do
+        /// not show in the other.
         /// </summary>
         public override object Clone()
         {
-            BlockCollectionItem b = new BlockCollectionItem(block, Description);
-            return b;
+            XmlSerializer serializer = new XmlSerializer(typeof(BlockCollectionItem));
+            using (MemoryStream stream = new MemoryStream())
+            {
+                serializer.Serialize(stream, new BlockCollectionItem(block, Description));
+                stream.Position = 0;
+                BlockCollectionItem b = (BlockCollectionItem)serializer.Deserialize(stream);
+                b.PostDeserialize();
+                return b;
+            }
         }
 
         #region IPostDeserialize Members
