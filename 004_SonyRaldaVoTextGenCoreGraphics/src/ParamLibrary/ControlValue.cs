@@ -124,7 +124,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.ParamLibrary
 				else
 				{
 					if (segment == SegmentType.SplitAdjustable)
-						segment = SegmentType.Adjustable;
+						Type = SegmentType.Adjustable;
 				}
 			}
 		}
