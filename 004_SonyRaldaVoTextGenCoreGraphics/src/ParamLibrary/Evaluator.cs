@@ -176,6 +176,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.ParamLibrary
 		private double _Evaluate(double dt)
 		{
 			double decay = 1.0;
+			bool atEnd = false;
 
 			if (loops > 1 || offset > 0 || innerOffset > 0)
 			{
@@ -223,11 +224,14 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.ParamLibrary
 					dt = (dt + offset) * loops + innerOffset;
 
 					if (!continuous)
+					{
+						atEnd = dt >= loops;
 						dt = Math.Min(dt, loops);
+					}
 				}
 
-				// Folding to 0..1 also maps exactly 1.0 to 0.
-				dt %= 1.0;
+				// Folding to 0..1 maps exactly 1.0 to 0, except at the capped end, which stays 1.
+				dt = atEnd && dt % 1.0 == 0.0 ? 1.0 : dt % 1.0;
 			}
 
 			if (steps > 0)
