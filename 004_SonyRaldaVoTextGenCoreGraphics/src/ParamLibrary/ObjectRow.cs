@@ -21,6 +21,9 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.ParamLibrary
         /// itself for value types, and ignores t.
         /// </summary>
         public virtual Object Interpolate(Object obj0, Object obj1, double t) {
+            if (obj0 == null) {
+                return null;
+            }
             if (obj0 is ICloneable) {
                 ICloneable cloneObj0 = (ICloneable)obj0;
                 return cloneObj0.Clone();
