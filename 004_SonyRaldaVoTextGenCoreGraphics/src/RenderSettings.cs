@@ -46,6 +46,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
 			RenderSettings clone = new RenderSettings( width, height, pixelAspect, zoom );
 			clone.offset = offset;
 			clone.background = background;
+			clone.emScale = emScale;
 			return clone;
 		}
 
