@@ -287,6 +287,7 @@ namespace Sony.Vegas.NetRender {
           }
           catch {
             ++countAttempts;
+            Thread.Sleep(500);
           }
         } while (isRunning == false && countAttempts < 3);
 
