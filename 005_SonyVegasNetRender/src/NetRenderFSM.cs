@@ -50,6 +50,9 @@ namespace Sony.Vegas.NetRender
         // Track asynchronous beginning of the unload process
         private bool myUnloadNow = false;
 
+        // Set when the stitch step found no segments and already reported completion
+        private bool myStitchHasNoSegments = false;
+
         //-----------------------------------------
         // LRZ
         //-----------------------------------------
@@ -885,7 +888,10 @@ namespace Sony.Vegas.NetRender
         //-----------------------------------------
         private void StitchProject()
         {
+            myStitchHasNoSegments = false;
             PrepStitchProject();
+            if (myStitchHasNoSegments)
+                return;
             RenderProject();
         }//end of StitchProject()
 
@@ -895,11 +901,13 @@ namespace Sony.Vegas.NetRender
         private void PrepStitchProject()
         {
             NetRenderSegment[] renderSegments = myService.GetSegments(myCurrentArgs.JobID);
-            // For an empty segment list the service is told NoFramesRendered, but execution
-            // continues into the loop below.
+            // For an empty segment list the service is told NoFramesRendered and the stitch
+            // step stops here.
             if ((null==renderSegments) || (0>=renderSegments.Length))
             {
                 myService.RenderComplete(myCurrentArgs.JobID, new RenderStatusEventArgs(RenderStatus.NoFramesRendered));
+                myStitchHasNoSegments = true;
+                return;
             }
 
             // Don't update the UI until we are finished adding media.
