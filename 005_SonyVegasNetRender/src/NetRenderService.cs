@@ -1015,7 +1015,17 @@ namespace Sony.Vegas.NetRender {
                 }
              catch ( Exception err ) 
                 { 
-                RemoteFailJob ( job.JobID, peerInfo.URL, err.Message ); // We fail back to the boss, which is where the job came from.
+                try
+                    {
+                    RemoteFailJob ( job.JobID, peerInfo.URL, err.Message ); // We fail back to the boss, which is where the job came from.
+                    }
+                catch ( Exception failErr )
+                    {
+                    lock(this)
+                        {
+                        LogError ( failErr );
+                        }
+                    }
                 }
             }
 
