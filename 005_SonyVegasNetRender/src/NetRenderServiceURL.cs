@@ -154,7 +154,7 @@ namespace Sony.Vegas.NetRender {
             return String.Format(
                 "{0}://{1}:{2}/{3}",
                 myMethod.ToLower(),
-                myAddress,
+                myAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? "[" + myAddress + "]" : myAddress.ToString(),
                 myPort,
                 myURI.ToLower());
         }
@@ -170,8 +170,8 @@ namespace Sony.Vegas.NetRender {
             {
                 throw (new IllegalURLException(String.Format(LRZ("ExBadNetRednerServiceURL"), flatURL)));
             }
-            // UriBuilder reports -1 when the text names no port, so the caller's default is used.
-            if (-1 == url.Port)
+            // UriBuilder reports -1 or the scheme's default port when the text names no port, so the caller's default is used.
+            if (-1 == url.Port || url.Uri.IsDefaultPort)
             {
                 url.Port = defaultPort;
             }
