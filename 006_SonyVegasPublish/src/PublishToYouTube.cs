@@ -1162,6 +1162,7 @@ namespace Sony.Vegas.Publish
             request.Method           = command;
             request.ContentType      = contentType;
             request.ContentLength    = contentLength;
+            request.AllowWriteStreamBuffering = false;
         }
 
         //
@@ -1630,7 +1631,7 @@ namespace Sony.Vegas.Publish
             }
             else
             {
-                XmlElement incpElt = doc.CreateElement("yt", "incomplete", MediaXmlns);
+                XmlElement incpElt = doc.CreateElement("yt", "incomplete", YouTubeXmlns);
                 groupElt.AppendChild(incpElt);
             }
 
