@@ -116,6 +116,7 @@ namespace LorveNo
                 end = (long)trackEvent.End.FrameCount * videoFrameRate;
                 dur = (end - start).ToString();
 
+                trackIndex = mediaType == "Video" ? videoTrackIdx : audioTrackIdx;
                 // Each branch sets matchName, so a fade-in value from the same call is always
                 // replaced.
                 if (mediaType == "Video")
