@@ -99,7 +99,7 @@ namespace LorveNo
                 double lineValAtEventEnd = epStartVal + clipLineValue;
 
                 //calculate End of keyframe
-                Int64 ePoint = (trackEvent.Length.FrameCount - 1) * videoFrameRate;
+                Int64 ePoint = (trackEvent.ActiveTake.Offset.FrameCount + trackEvent.Length.FrameCount - 1) * videoFrameRate;
 
                 strKeyframe = ePoint + "," + ToString(lineValAtEventEnd) + KeyFrameEnd;
             }
