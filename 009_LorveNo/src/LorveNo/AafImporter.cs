@@ -538,7 +538,7 @@ namespace LorveNo
 			{
 				double r = ((double)time * frameRate) / editRate;
 
-				frame = time + (0 != (r % 1.0f) ? 1 : 0);
+				frame = (long)r + (0 != (r % 1.0f) ? 1 : 0);
 			}
 
 			return frame;
