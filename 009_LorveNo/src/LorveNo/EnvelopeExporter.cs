@@ -98,6 +98,13 @@ namespace LorveNo
 
                 nextKeyframe = keyframe;
             }
+            // Every point lies before the clip, so the last value holds across the whole clip.
+            if (points.Count == 0 && previousKeyframe != null)
+            {
+                points.Add(new Keyframe(trackEvent.ActiveTake.Offset.FrameCount, previousKeyframe.value));
+                long endKeyframeFrame = trackEvent.ActiveTake.Offset.FrameCount + trackEvent.Length.FrameCount;
+                points.Add(new Keyframe(endKeyframeFrame, previousKeyframe.value));
+            }
             return points;
         }
     }
