@@ -20,9 +20,9 @@ namespace LorveNo
 
         public static EnvelopePoint GetPointAtFrame(this EnvelopePoints points, long frame)
         {
-            // SingleOrDefault throws if several points fall on the same frame, which AddSafe's
-            // sub-frame shifts can produce.
-            return points.SingleOrDefault(e => e.X.FrameCount == frame);
+            // Several points may fall on the same frame through AddSafe's
+            // sub-frame shifts; the first of them is returned.
+            return points.FirstOrDefault(e => e.X.FrameCount == frame);
         }
     }
 }
