@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using System.Xml;
 using Sony.Vegas;
 using ProjectInterchange.Resources.Fcp7Import;
@@ -184,7 +185,7 @@ namespace LorveNo
                 // Uses the same divisor as the event gain and the track volume set in
                 // ImportTracks, doubled to fit the envelope scale. For example, a value of 1
                 // becomes about 0.5024.
-                double value = double.Parse(eltKeyframe["value"].InnerText) / (3.98109) * 2;
+                double value = double.Parse(eltKeyframe["value"].InnerText, CultureInfo.InvariantCulture) / (3.98109) * 2;
 
                 keyframesToBeImported.Add(new Keyframe(position.FrameCount, value));
             }
@@ -828,7 +829,7 @@ namespace LorveNo
                     // slide variant. Other variants are logged and left as a plain fade.
                     if (eltSlideInfo == null || eltSlideInfo.InnerText != "slid")
                     {
-                        log.Invoke(String.Format(Fcp7ImportRes.LogImportEffectUnknown, eltSlideInfo.InnerText));
+                        log.Invoke(String.Format(Fcp7ImportRes.LogImportEffectUnknown, eltSlideInfo == null ? eltEffect["name"].InnerText : eltSlideInfo.InnerText));
                         return;
                     }
 
@@ -898,6 +899,10 @@ namespace LorveNo
 
                 case "Cross Fade ( 0dB)":
                     return;
+
+                default:
+                    log.Invoke(String.Format(Fcp7ImportRes.LogImportEffectUnknown, eltEffect["name"].InnerText));
+                    return;
             }
 
             Effect e = new Effect(plugInNode);
@@ -910,7 +915,10 @@ namespace LorveNo
             {
                 // Parameters are mapped in document order. The sibling checks in the wipe and
                 // cross-effect handlers exist because that order is not fixed.
-                MyParamDelegate(fade.Transition.OFXEffect, eltParam);
+                if (MyParamDelegate != null)
+                {
+                    MyParamDelegate(fade.Transition.OFXEffect, eltParam);
+                }
             }
 
             // The direction is set after the parameter handlers, so the "reverse" flag decides the
@@ -1839,8 +1847,8 @@ namespace LorveNo
             // direction flipped. For example, 90 gives -π/2.
             double newValue = -(value / 36000) * (2 * Math.PI * 100);
 
-            // RotateBy adds to the keyframe's existing rotation.
-            keyframe.RotateBy(newValue);
+            // RotateBy adds to the keyframe's existing rotation, so only the difference is added.
+            keyframe.RotateBy(newValue - keyframe.Rotation);
         }
 
         private void ImportPanCropRotate(VideoEvent trackEvent, XmlElement eltClipItem)
