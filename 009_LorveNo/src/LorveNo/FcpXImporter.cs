@@ -191,7 +191,9 @@ namespace LorveNo {
         }
 
         private void LoadStorylineElement(XmlElement elt, int trackIndex, NewTrackEventInfo parent, List<NewTrackInfo> sequenceTracks) {
+            NewTrackEventInfo ownParent = parent;
             foreach(XmlElement eltChild in elt.ChildNodes) {
+                parent = ownParent;
                 int localTrackIndex = eltChild.HasAttribute("lane") ? int.Parse(eltChild.Attributes["lane"].InnerText) : 0;
                 int currEltTrackIndex = trackIndex + localTrackIndex;
 
@@ -264,7 +266,7 @@ namespace LorveNo {
 
             foreach (NewTrackInfo trackInfo in tracks) {
                 foreach (NewTrackEventInfo eventInfo in trackInfo.events) {
-                    if (eventInfo.tracks != null && eventInfo.tracks.Count > 1) {
+                    if (eventInfo.tracks != null) {
                         SortTracks(eventInfo.tracks);
                     }
                 }
