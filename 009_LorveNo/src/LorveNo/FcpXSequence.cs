@@ -3,6 +3,7 @@ using ProjectInterchange.Resources.FcpXExport;
 using Sony.Vegas;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
@@ -100,7 +101,7 @@ namespace LorveNo
             else
             {
                 // The rate is written in kHz, so 48000 becomes "48k" and 44100 becomes "44.1k".
-                string audioRate = ((float)project.Audio.SampleRate / 1000f).ToString() + "k";
+                string audioRate = ((float)project.Audio.SampleRate / 1000f).ToString(CultureInfo.InvariantCulture) + "k";
                 eltSequence.SetAttribute("audioRate", audioRate);
             }
         }
@@ -860,12 +861,12 @@ namespace LorveNo
                 // Keyframe times are clip-relative source times: the clip's start attribute plus
                 // the keyframe position.
                 string duration = GetDuration(startNumerator + keyframe.Position.FrameCount, GetProjectFrameDuration());
-                AddParamKeyframe(eltPosition, string.Format("{0} {1}", resultX, resultY), duration);
+                AddParamKeyframe(eltPosition, string.Format(CultureInfo.InvariantCulture, "{0} {1}", resultX, resultY), duration);
 
                 // create scale
                 float percentageX = width / reducedWidth;
                 float percentageY = height / reducedHeight;
-                AddParamKeyframe(eltScale, string.Format("{0} {1}", percentageX, percentageY), duration);
+                AddParamKeyframe(eltScale, string.Format(CultureInfo.InvariantCulture, "{0} {1}", percentageX, percentageY), duration);
             }
         }
 
@@ -939,10 +940,10 @@ namespace LorveNo
                 resultBottom = resultBottom * myProject.Video.Height / myProject.Video.Height * 100;
 
                 string duration = GetDuration(startNumerator + keyframe.Position.FrameCount, GetProjectFrameDuration());
-                AddParamKeyframe(eltLeft, resultLeft.ToString(), duration);
-                AddParamKeyframe(eltRight, resultRight.ToString(), duration);
-                AddParamKeyframe(eltTop, resultTop.ToString(), duration);
-                AddParamKeyframe(eltBottom, resultBottom.ToString(), duration);
+                AddParamKeyframe(eltLeft, resultLeft.ToString(CultureInfo.InvariantCulture), duration);
+                AddParamKeyframe(eltRight, resultRight.ToString(CultureInfo.InvariantCulture), duration);
+                AddParamKeyframe(eltTop, resultTop.ToString(CultureInfo.InvariantCulture), duration);
+                AddParamKeyframe(eltBottom, resultBottom.ToString(CultureInfo.InvariantCulture), duration);
             }
         }
 
