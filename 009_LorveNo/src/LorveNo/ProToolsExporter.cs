@@ -196,11 +196,11 @@ namespace LorveNo
                         RenderStatus status = newProject.Render(renderedFilePath, renderTemplate,
                             ProjectTimecode.FromFrames(newProject, 0), ProjectTimecode.FromFrames(
                                 newProject, newMedia.Length.FrameCount + 1));
-                        if (status == RenderStatus.Canceled)
+                        if (status != RenderStatus.Complete)
                         {
                             succeed = false;
-                            // Files rendered for earlier channels stay on disk when the user
-                            // cancels; the loop stops and the method throws after the temporary
+                            // Files rendered for earlier channels stay on disk when a render does
+                            // not complete; the loop stops and the method throws after the temporary
                             // project is disposed.
                             break;
                         }
@@ -228,9 +228,9 @@ namespace LorveNo
             }
 
             // update original events to use rendered media file
-            var originalMediaEvents = from a in myProject.Tracks.SelectMany(a => a.Events)
+            var originalMediaEvents = (from a in myProject.Tracks.SelectMany(a => a.Events)
                 where a.MediaType == MediaType.Audio && a.ActiveTake.MediaPath == mediaFilePath
-                select a;
+                select a).ToList();
             foreach (TrackEvent ev in originalMediaEvents)
             {
                 int activeChannelIndex = VegasCommon.GetAudioEventFirstChannelIndex((AudioEvent)ev);
