@@ -230,8 +230,11 @@ namespace LorveNo
         private static bool HasPositionChange( VideoEvent trackEvent, VideoMotionKeyframe keyframe )
         {
             // Calculate the default x/y position
-            float position_x = ((VideoStream)trackEvent.ActiveTake.MediaStream).Width / 2;
-            float position_y = ((VideoStream)trackEvent.ActiveTake.MediaStream).Height / 2;
+            VideoStream videoStream = (VideoStream)trackEvent.ActiveTake.MediaStream;
+            // media not present, position doesn't matter
+            if (null == videoStream || videoStream.IsOffline) return false;
+            float position_x = videoStream.Width / 2;
+            float position_y = videoStream.Height / 2;
 
             // Calculate the  current position
             VideoMotionVertex position = new VideoMotionVertex((keyframe.TopLeft.X + keyframe.BottomRight.X) / 2,
