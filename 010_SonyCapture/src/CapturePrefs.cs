@@ -302,7 +302,7 @@ namespace Sony.Capture
 
 			// The stored setting is a fraction, shown here as a whole percent. For example, 0.25
 			// becomes 25. The cast truncates, so 0.257 becomes 25.
-			int memload_percent = (int) ( CapSet.MaxBufferQueueMemoryLoad * 100 );
+			int memload_percent = (int) ( (decimal) CapSet.MaxBufferQueueMemoryLoad * 100 );
 		
 			myMemLoadLabel.Text = LRZ("lblPrefMemLoad");
 			myMemLoadLabel.TextAlign = ContentAlignment.MiddleLeft;
