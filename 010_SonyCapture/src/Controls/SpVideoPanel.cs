@@ -73,6 +73,7 @@ namespace Sony.Capture.Controls {
                 controller.PreviewWindow = this.Handle;
                 display = controller.VideoDisplay;
             }
+            base.OnHandleCreated(e);
         }
 
         protected override void OnHandleDestroyed(EventArgs e) {
