@@ -209,6 +209,13 @@ namespace Sony.Capture.Controls
 		protected override void OnHandleCreated( EventArgs e )
 		{
 			base.OnHandleCreated(e);
+			if ( null == EditBox )
+			{
+				foreach ( Control child in Controls )
+				{
+					if ( child is System.Windows.Forms.TextBox ) { EditBox = child as System.Windows.Forms.TextBox; break; }
+				}
+			}
 		}
 
 		protected override void OnHandleDestroyed( EventArgs e )
@@ -608,8 +615,8 @@ namespace Sony.Capture.Controls
 
 		protected override void OnControlAdded( ControlEventArgs args )
 		{
-			// The base class adds its text box as a child; capturing it here is how EditBox gets
-			// set.
+			// The base class adds its text box as a child; capturing it here is how EditBox first
+			// gets set.
 			if ( args.Control is System.Windows.Forms.TextBox ) { EditBox = args.Control as System.Windows.Forms.TextBox; }
 			base.OnControlAdded(args);
 		}
