@@ -416,9 +416,9 @@ namespace Sony.Capture.Controls
             {
                 // Teardown runs in the reverse order of activation, and each step is guarded on
                 // its own so one failing call does not stop the rest.
+                try { myDevicePage.Deactivate(); } catch( Exception ) {}
                 try { myDevicePage.SetObjects( 0, null ); } catch( Exception ) {}
                 try { myDevicePage.SetPageSite( null ); } catch( Exception ) {}
-                try { myDevicePage.Deactivate(); } catch( Exception ) {}
                 
                 myDevicePage = null;
             }
@@ -448,6 +448,7 @@ namespace Sony.Capture.Controls
             }
             
             SelectedDevice = myDeviceComboBox.SelectedItem as DeviceInfo;
+            SelectedSubDevice = null;
 
             RefillSubDeviceCombo();
             RefreshDevicePropertyPage();
