@@ -46,7 +46,7 @@ namespace Sony.Capture
 
             childClip = elt["Name"];
             if (childClip == null)
-                return false;
+                return null;
             o.FilePath = childClip.InnerText;
 
             childClip = elt["Tape"];
