@@ -60,7 +60,7 @@ namespace Sony.RaldaVo.Archive {
     }
 
     private void nextButton_Click(object sender, System.Windows.RoutedEventArgs e) {
-      Forward();
+      GoForward();
     }
 
     private void cancelButton_Click(object sender, System.Windows.RoutedEventArgs e) {
