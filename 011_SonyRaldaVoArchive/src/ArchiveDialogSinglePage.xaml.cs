@@ -122,7 +122,7 @@ namespace Sony.RaldaVo.Archive {
     private void BrowseProjectFileButton_Click(object sender, System.Windows.RoutedEventArgs e) {
       using (var dialog = new SaveFileDialog()) {
         dialog.Title = LocalizedStrings.Title_SelectProjectFile;
-        dialog.InitialDirectory = System.IO.Path.GetDirectoryName(Choices.ProjectFile);
+        if (! string.IsNullOrEmpty(Choices.ProjectFile)) dialog.InitialDirectory = System.IO.Path.GetDirectoryName(Choices.ProjectFile);
         dialog.FileName = System.IO.Path.GetFileName(Choices.ProjectFile);
         // The dialog asks about overwriting itself, so a file picked here is recorded as already
         // confirmed.
