@@ -227,8 +227,10 @@ namespace Sony.RaldaVo.Archive
 				else {
 					Stage stage = m_stages.Dequeue();
 					
-					if (IsCancelled())
+					if (IsCancelled()) {
+						Done();
 						return;
+					}
 					
 					// Counters are reset before Queue below counts the stage's first step.
 					m_numSteps = m_numStepsDone = 0;
