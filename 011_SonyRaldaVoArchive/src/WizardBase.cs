@@ -38,7 +38,16 @@ namespace Sony.RaldaVo.Archive
                 new System.EventHandler(HasViolationsPropertyChanged);
             // HasViolations is a dependency property. Its changes are re-raised through
             // INotifyPropertyChanged for bindings and command state.
-            hasViolationsPropertyDescriptor.AddValueChanged(this, hasViolationsChangeHandler);
+            // The descriptor holds the page strongly, so the handler is attached only while loaded.
+            this.Loaded += delegate
+            {
+                hasViolationsPropertyDescriptor.RemoveValueChanged(this, hasViolationsChangeHandler);
+                hasViolationsPropertyDescriptor.AddValueChanged(this, hasViolationsChangeHandler);
+            };
+            this.Unloaded += delegate
+            {
+                hasViolationsPropertyDescriptor.RemoveValueChanged(this, hasViolationsChangeHandler);
+            };
 
         }
 
