@@ -554,6 +554,7 @@ namespace Sony.RaldaVo.Controls
 
 		private void TimerSlide_Tick(object sender, EventArgs e)
 		{
+			int previousSplitPosition = SplitPosition;
 			if( m_splitPositionSlideDelta > 0 )
 			{
 				// Min and Max make the last step land exactly on the target, so the equality test
@@ -566,7 +567,8 @@ namespace Sony.RaldaVo.Controls
 			}
 
 			// The SplitPosition setter clamps, so this reads back the clamped value.
-			if( SplitPosition == m_splitPositionSlideTarget )
+			// A step that moves nothing means the current bounds stop short of the target.
+			if( SplitPosition == m_splitPositionSlideTarget || SplitPosition == previousSplitPosition )
 			{
 				m_timerSlide.Enabled = false;
 			}
