@@ -26,7 +26,7 @@ namespace Sony.RaldaVo.Controls
                 m_promptText = value;
                 // Refreshes a prompt that is already on screen so the new wording shows at once.
                 if (m_prompting) {
-                    Text = m_promptText;
+                    base.Text = m_promptText;
                 }
             }
         }
@@ -52,10 +52,9 @@ namespace Sony.RaldaVo.Controls
             if (!m_prompting)
             {
                 m_originalTextColor = this.ForeColor;
-                this.Text = m_promptText;
-                this.ForeColor = m_promptTextColor;
-
                 m_prompting = true;
+                base.Text = m_promptText;
+                this.ForeColor = m_promptTextColor;
             }
         }
 
@@ -135,7 +134,7 @@ namespace Sony.RaldaVo.Controls
 
         /// <summary>
         /// While the prompt shows, callers read an empty string, so the prompt never leaks into
-        /// saved or validated input. The setter always writes straight through.
+        /// saved or validated input. Setting a non-empty value ends prompting; an empty value keeps the prompt.
         /// </summary>
         public override string Text
         {
@@ -152,6 +151,15 @@ namespace Sony.RaldaVo.Controls
             }
             set
             {
+                if (m_prompting)
+                {
+                    if (string.IsNullOrEmpty(value))
+                    {
+                        return;
+                    }
+                    m_prompting = false;
+                    this.ForeColor = m_originalTextColor;
+                }
                 base.Text = value;
             }
         }
