@@ -143,7 +143,8 @@ namespace Sony.RaldaVo.IO
                 // allocated.
                 m_iStream.Stat(out stat, STATFLAG_NONAME);
 
-                return (stat.grfMode == STGM_READ) || (stat.grfMode == STGM_READWRITE);
+                int access = stat.grfMode & (STGM_WRITE | STGM_READWRITE);
+                return (access == STGM_READ) || (access == STGM_READWRITE);
             }
         }
 
@@ -159,7 +160,8 @@ namespace Sony.RaldaVo.IO
                 STATSTG stat;
                 m_iStream.Stat(out stat, STATFLAG_NONAME);
 
-                return (stat.grfMode == STGM_WRITE) || (stat.grfMode == STGM_READWRITE);
+                int access = stat.grfMode & (STGM_WRITE | STGM_READWRITE);
+                return (access == STGM_WRITE) || (access == STGM_READWRITE);
             }
         }
 
