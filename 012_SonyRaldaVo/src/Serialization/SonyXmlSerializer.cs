@@ -190,7 +190,7 @@ namespace Sony.RaldaVo.Serialization
 
 						foreach(PropertyInfo prop in m_propNameMap.Values)
 						{
-							if (prop.CanWrite == true)
+							if (prop.CanWrite == true && prop.CanRead && prop.GetIndexParameters().Length == 0)
 							{
 								writer.WriteStartElement(prop.Name);
 								object val = prop.GetValue(obj, null);
