@@ -35,6 +35,7 @@ namespace Sony.RaldaVo.Tools
         private const int TTM_SETMAXTIPWIDTH = WM_USER + 24;
         private const int TTM_TRACKACTIVATE = WM_USER + 17;
         private const int TTM_ADDTOOL = WM_USER + 50;
+        private const int TTM_DELTOOL = WM_USER + 51;
         private const int TTM_SETTITLE = WM_USER + 33;
 
         private const int TTF_IDISHWND = 0x0001;
@@ -337,7 +338,7 @@ namespace Sony.RaldaVo.Tools
 
                     // If active, then let's start a timer so we can fail gracefully in case 
                     // we never get canceled due to some failure.
-                    if (m_active == true)
+                    if (m_active == true && m_activeTimeout > 0)
                     {
                         // Each show gets a fresh timer, so the balloon is hidden even if no click
                         // or caller ever sets Active to false.
@@ -507,6 +508,7 @@ namespace Sony.RaldaVo.Tools
                 Marshal.StructureToPtr(ti, p, false);
                 try
                 {
+                    SendMessageW(m_toolTipWindow.Handle, TTM_DELTOOL, UIntPtr.Zero, p);
                     SendMessageW(m_toolTipWindow.Handle, TTM_ADDTOOL, UIntPtr.Zero, p);
                 }
                 finally
