@@ -142,9 +142,9 @@ namespace Sony.RaldaVo.Tools
                 wd = Directory.GetCurrentDirectory();
             }
             // The command line's first token is taken as the program name, so the file name is
-            // repeated before the arguments. For example, "defrag.exe" with "C: /d 3" gives
-            // "defrag.exe C: /d 3".
-            string command = startInfo.FileName + " " + startInfo.Arguments;
+            // repeated, in quotes, before the arguments. For example, "defrag.exe" with "C: /d 3"
+            // gives the command line: "defrag.exe" C: /d 3
+            string command = "\"" + startInfo.FileName + "\" " + startInfo.Arguments;
             PROCESS_INFORMATION pi;
             // The child is created suspended so it cannot run or start processes of its own before
             // it is in the job. Because the file name is also passed as the application name, it
