@@ -308,11 +308,13 @@ namespace Sony.RaldaVo.DeviceExp
 
                         foreach (string filenameOnDevice in clip.VideoFilesOnDevice)
                         {
-                            // CommonFileCopy does not close this stream, and it is not disposed
-                            // here either.
-                            copySource = new FileStream(filenameOnDevice, FileMode.Open, FileAccess.Read, FileShare.Read);
-                            string filenameToSave = string.Format("{0}-{1}{2}", fileName, sequenceNumberInName++, extension);
-                            CommonFileCopy(copySource, filenameToSave, out wasCanceled);
+                            // CommonFileCopy does not close this stream, so it is disposed
+                            // here.
+                            using (copySource = new FileStream(filenameOnDevice, FileMode.Open, FileAccess.Read, FileShare.Read))
+                            {
+                                string filenameToSave = string.Format("{0}-{1}{2}", fileName, sequenceNumberInName++, extension);
+                                CommonFileCopy(copySource, filenameToSave, out wasCanceled);
+                            }
                             if (wasCanceled)
                                 break;
                         }
@@ -321,8 +323,10 @@ namespace Sony.RaldaVo.DeviceExp
                 else
                 {
                     //a single file on cameras are always whole
-                    copySource = new FileStream(clip.FilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-                    CommonFileCopy(copySource, localFullPath, out wasCanceled);
+                    using (copySource = new FileStream(clip.FilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    {
+                        CommonFileCopy(copySource, localFullPath, out wasCanceled);
+                    }
                 }
 
                 //also save any Associated Files (length fields handled by CommonFileCopy)
@@ -330,8 +334,10 @@ namespace Sony.RaldaVo.DeviceExp
                 {
                     // Aux files are copied even when the video copy was canceled. The loop only
                     // checks wasCanceled after each aux copy.
-                    Stream copySourceAssoc = new FileStream(afa.FilePathOnDevice, FileMode.Open, FileAccess.Read, FileShare.Read);
-                    CommonFileCopy(copySourceAssoc, afa.ImportedFilePath, out wasCanceled);
+                    using (Stream copySourceAssoc = new FileStream(afa.FilePathOnDevice, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    {
+                        CommonFileCopy(copySourceAssoc, afa.ImportedFilePath, out wasCanceled);
+                    }
                     if (wasCanceled)
                         break;
                 }
