@@ -73,8 +73,9 @@ namespace Sony.RaldaVo.DeviceExp {
 				// pre-Vegas-Pro (i.e. Movie Studio) hourglass image for tracking serial numbers of re-issued File->Refresh command on the same pMediaInfo object
 				iconStream = assembly.GetManifestResourceStream(MOVIESTUDIO_HOURGLASS_THUMBNAIL_AVAILABLE);
 				m_pendingthumbnail = new Bitmap(iconStream);
-				// Both thumbnails are decoded from the same hourglass stream, so pending and
+				// Both thumbnails are decoded from the same hourglass resource, so pending and
 				// offline items look the same in this edition.
+				iconStream = assembly.GetManifestResourceStream(MOVIESTUDIO_HOURGLASS_THUMBNAIL_AVAILABLE);
 				m_offlinethumbnail = new Bitmap(iconStream);
 			}
 
