@@ -242,8 +242,10 @@ namespace Sony.RaldaVo.DeviceExp.XDCAMEX
 
                 DeviceClip currentClip = null;
                 int currentDepth = reader.Depth;
-                while (reader.Read() && reader.Depth > currentDepth)
+                bool skipped = false;
+                while ((skipped || reader.Read()) && reader.Depth > currentDepth)
                 {
+                    skipped = false;
                     if (reader.NodeType == XmlNodeType.Element)
                     {
                         if (reader.Name == "Component")
@@ -326,6 +328,7 @@ namespace Sony.RaldaVo.DeviceExp.XDCAMEX
                         else
                         {
                             reader.Skip();
+                            skipped = true;
                         }
                     }
                 }
