@@ -33,10 +33,10 @@ namespace Sony.RaldaVo
 			);
 
 		/// <summary>
-		/// LPStruct with out makes the marshaller pass a pointer to the 64-bit size.
+		/// The out parameter makes the marshaller pass a pointer to the 64-bit size.
 		/// </summary>
 		void GetSizeMax(
-			[MarshalAs(UnmanagedType.LPStruct)]
+			[Out]
 
 			out ULARGE_INTEGER size);
 
