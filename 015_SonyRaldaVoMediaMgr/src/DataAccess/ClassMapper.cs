@@ -327,12 +327,17 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 						rval = (ORMapping) ser.Deserialize(stream);
 
 						// write the cached copy
-						using(FileStream file = new FileStream(binFile, 
-							FileMode.Create, FileAccess.Write, FileShare.None))
+						try
 						{
-							XmlSerializer format = new XmlSerializer(typeof(ORMapping));
-							format.Serialize(file, rval);
+							using(FileStream file = new FileStream(binFile, 
+								FileMode.Create, FileAccess.Write, FileShare.None))
+							{
+								XmlSerializer format = new XmlSerializer(typeof(ORMapping));
+								format.Serialize(file, rval);
+							}
 						}
+						catch(Exception)
+						{}
 					}
 				}
 				catch(Exception e)
