@@ -248,9 +248,11 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 				sb.Append(m_mapper.GetTableName(objectType));
 
 				// The where keyword is chosen by checking the text built so far, which contains no
-				// "where" at this point. The filter is not optional here: the field name is passed
-				// to the mapper as given.
-				AddFieldFilter(cmd, sb, objectType, filterFieldName, filterFieldValue);
+				// "where" at this point. A null field name applies no filter.
+				if (filterFieldName != null)
+				{
+					AddFieldFilter(cmd, sb, objectType, filterFieldName, filterFieldValue);
+				}
 
 				// apply the sort if applicable
 				if (sortFieldName != null &&
@@ -442,9 +444,11 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 				CommandFactoryHelper.AddColumnAndParameterWithOperator(cmd, sb, m_mapper.GetTableName(objectType), uniqueIdFieldData, previousUniqueId, " > ");
 
 				// The text already contains "where" at this point, so the filter is joined with "
-				// and ". A null filter field name is passed through to the mapper's field lookup
-				// unchanged.
-				AddFieldFilter(cmd, sb, objectType, filterFieldName, filterFieldValue);
+				// and ". A null filter field name applies no filter.
+				if (filterFieldName != null)
+				{
+					AddFieldFilter(cmd, sb, objectType, filterFieldName, filterFieldValue);
+				}
 
 				// The ordering must stay on the unique id column. Paging with ">" only skips
 				// already-seen rows when rows arrive sorted by that same key.
