@@ -354,7 +354,7 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
             IDbDataParameter p = cmd.CreateParameter();
 
             p.ParameterName = param;
-            p.Value         = fieldValue;
+            p.Value         = ( fieldValue == null ) ? (object)DBNull.Value : fieldValue;
             // workaround because NullableException.cs defines its own DbType although it 
             // should refer to the one defined in System.Data -> compiler chooses the first found
             if ( fd.DbType == System.Data.DbType.Object && p is System.Data.SqlClient.SqlParameter )
