@@ -90,6 +90,7 @@ namespace Sony.RaldaVo.MediaMgr
                         }
                         catch(IOException) {}
                         catch(SecurityException) {}
+                        catch(UnauthorizedAccessException) {}
 
                         progressArgs.Value+=1;
                         DispatchProgressEvent(new WorkerProgressEventArgs(progressArgs));
