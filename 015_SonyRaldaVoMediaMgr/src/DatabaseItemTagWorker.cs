@@ -111,6 +111,8 @@ namespace Sony.RaldaVo.MediaMgr
                 {
                     // Smart items are resolved to the library item by unique id before tagging.
                     IItem item = MediaMgrController.GetInstance().ItemManager.FindItem(sItem.ItemUniqueID);
+                    // Smart items with no library item are skipped but still count toward progress.
+                    if (item != null)
                     foreach (PropertyType pType in m_args.TagPropertyTypes)
                     {
                         Property property = item.GetProperty(pType);
