@@ -177,9 +177,8 @@ namespace Sony.RaldaVo.MediaMgr
                     char[] separator = new char[] { '-' };
                     string[] strArray3 = str2.Split(separator);
                     // Joins the first two dash-separated parts of the name and parses them as hex;
-                    // a name without a dash throws IndexOutOfRangeException, which is not caught
-                    // here.
-                    s = strArray3[0] + strArray3[1];
+                    // a name without a dash is parsed whole.
+                    s = strArray3[0] + (strArray3.Length > 1 ? strArray3[1] : string.Empty);
                     try
                     {
                         this.m_currentItemCollection.SerialNumber = int.Parse(s, NumberStyles.HexNumber);
@@ -215,6 +214,10 @@ namespace Sony.RaldaVo.MediaMgr
                 }
             }
             catch (UnauthorizedAccessException)
+            {
+                this.m_currentItemCollection = null;
+            }
+            catch (DirectoryNotFoundException)
             {
                 this.m_currentItemCollection = null;
             }
