@@ -57,13 +57,13 @@ namespace Sony.RaldaVo.MediaMgr
 						{
 							stack.Push(topOfStack);
 						}
-						else if (stack.Peek() is LinkNode) 
+						else if (stack.Peek() is LinkNode && ((LinkNode)stack.Peek()).rightNode == null) 
 						{
 							LinkNode linkNode = (LinkNode) stack.Pop();
 							linkNode.rightNode = topOfStack;
 							stack.Push(linkNode);  
 						}
-						else if (stack.Peek() is TextLeafNode || stack.Peek() is PropertyLeafNode)
+						else
 						{
 							LinkNode andNode = new LinkNode();
 							andNode.leftNode = (SearchNode)stack.Pop();
