@@ -1920,7 +1920,7 @@ namespace Sony.RaldaVo.MediaMgr
 
 							// Completion is read after the progress dialog closes, so the worker
 							// is expected to have finished by then.
-							if (w.CompleteEventArgs.WorkerException == null)
+							if (!w.CompleteEventArgs.WasCanceled && w.CompleteEventArgs.WorkerException == null)
 							{
 								confirmedOK = true;
 							}
