@@ -431,10 +431,10 @@ namespace Sony.RaldaVo.MediaMgr.UI.Editors
                         eri.Max = sizeHelper.Max;
                         if (initialValue != null)
                         {
-                            // The stored size is divided by 100 with integer division before it is
-                            // shown, so a value of 12345 starts the range at 123. Convert.ToInt32
-                            // throws for sizes above int.MaxValue.
-                            eri.ValueMin = Convert.ToInt32(initialValue)/100;
+                            // The stored size in bytes is converted to the helper's unit of
+                            // hundredths of a megabyte (10,000 bytes), so 2,500,000 starts the
+                            // range at 250. Sizes past the helper's range start at its "no max".
+                            eri.ValueMin = (int)Math.Min(Convert.ToInt64(initialValue) / (10 * 1000), sizeHelper.Max);
                             eri.ValueMax = eri.ValueMin;
                         }
                         else
