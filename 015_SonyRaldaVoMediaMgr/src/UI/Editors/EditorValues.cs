@@ -236,8 +236,8 @@ namespace Sony.RaldaVo.MediaMgr.UI.Editors{
 					PropertyLeafNode propertyLeafNode = new PropertyLeafNode();
 					propertyLeafNode.PropertyType = propertyType;
 					propertyLeafNode.Operator = Operator.GreaterThan;
-					// MultiChannel matches every count greater than 1.
-					propertyLeafNode.PropertyValue = 1; 	
+					// MultiChannel matches every count greater than 2.
+					propertyLeafNode.PropertyValue = 2; 	
 					searchNode = propertyLeafNode;
 					break;
 				}
