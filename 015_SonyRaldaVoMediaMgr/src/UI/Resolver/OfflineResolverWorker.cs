@@ -255,9 +255,14 @@ namespace Sony.RaldaVo.MediaMgr.UI.Resolver
 					}
 					catch (Sony.RaldaVo.MediaMgr.DataAccess.DataUniquenessException euniq)  
 					{
-						// A uniqueness conflict is only logged and the loop carries on, so that
-						// one duplicate does not stop the whole batch.
+						// A uniqueness conflict is logged, the item is counted as failed and the
+						// loop carries on, so that one duplicate does not stop the whole batch.
 						m_log.Warn("OfflineResolverWorker ignoring data uniqueness exception on unit of work commit.", euniq);
+						if( m_onlineOmrItems.Contains(omrItem) )
+						{
+							m_onlineOmrItems.Remove(omrItem);
+							m_failedOmrItems.Add(omrItem);
+						}
 					}
 
 					index++;
