@@ -64,6 +64,10 @@ namespace Sony.RaldaVo.MediaMgr.UI.Resolver
 			{
 				// can't read folder
 			}
+			catch( System.IO.IOException )
+			{
+				// folder or file gone, or path too long
+			}
 			return String.Empty;
 		}
 
@@ -100,6 +104,10 @@ namespace Sony.RaldaVo.MediaMgr.UI.Resolver
 			catch( System.UnauthorizedAccessException )
 			{
 				// can't read dir
+			}
+			catch( System.IO.IOException )
+			{
+				// dir gone, or path too long
 			}
 			return String.Empty;
 		}
