@@ -74,7 +74,16 @@ namespace Sony.RaldaVo.MediaMgr.UI.Resolver
                 string[] dirs = System.IO.Directory.GetDirectories(currentDir);
                 foreach (string subDir in dirs)
                 {
-                    string found = RecursivelySearchDir(subDir, fileName, iFeedback, attributes);
+                    string found;
+                    try
+                    {
+                        found = RecursivelySearchDir(subDir, fileName, iFeedback, attributes);
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                        // A protected subfolder is skipped so its siblings are still searched.
+                        found = string.Empty;
+                    }
                     if (found != string.Empty)
                     {
                         return found;
