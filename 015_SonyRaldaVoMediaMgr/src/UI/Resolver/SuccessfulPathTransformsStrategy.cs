@@ -35,11 +35,14 @@ namespace Sony.RaldaVo.MediaMgr.UI.Resolver
             }
             string oldPathChunk = string.Empty;
             string newPathChunk = string.Empty;
-            // Builds both chunks from the same number of leading segments, so when the new path is
-            // deeper its extra segments fall into the tail and are not captured.
-            for( int i = 0; i < ( num - index ); i++ )
+            // Builds each chunk from its own path's leading segments that precede the matching
+            // tail, so paths of different depth are captured whole.
+            for( int i = 0; i < ( source.Count - index ); i++ )
             {
                 oldPathChunk = Path.Combine( oldPathChunk, (string) source[ i ] );
+            }
+            for( int i = 0; i < ( list4.Count - index ); i++ )
+            {
                 newPathChunk = Path.Combine( newPathChunk, (string) list4[ i ] );
             }
             // An empty old chunk means every compared segment matched, and equal chunks would
