@@ -1740,11 +1740,16 @@ namespace Sony.RaldaVo.MediaMgr.UI
                 {
                     Rectangle rect = gridControl1.RangeInfoToRectangle(GridRangeInfo.Cell(e.RowIndex, e.ColIndex));
 
-                    // The clip is swapped to the cell and then straight back without drawing in
-                    // between, so the Graphics ends this block with its original clip.
+                    // The clip is swapped to the cell while the image is drawn and then restored,
+                    // so the Graphics ends this block with its original clip.
                     Region region = e.Graphics.Clip;
-                    e.Graphics.Clip = new System.Drawing.Region(rect);
+                    using (Region cellRegion = new System.Drawing.Region(rect))
+                    {
+                        e.Graphics.Clip = cellRegion;
+                        e.Graphics.DrawImage(image, new Rectangle(rect.Left, rect.Top + (rect.Height - image.Height) / 2, image.Width, image.Height));
+                    }
                     e.Graphics.Clip = region;
+                    region.Dispose();
                 }
             }
 
