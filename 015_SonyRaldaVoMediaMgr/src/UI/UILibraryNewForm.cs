@@ -258,6 +258,7 @@ namespace Sony.RaldaVo.MediaMgr.UI
 
 			
 			// First set a flag to signal that canceling the closing event is expected
+			m_cancelClosingEventOnce = true;
 			if( true == isValidDirectory )
 			{
 				// This is set before any early return, so a rejected path or a failed create
