@@ -454,8 +454,10 @@ namespace Sony.RaldaVo.MediaMgr.UI {
                     controller.MediaLibraryClosing -= new MediaMgrController.MediaLibraryClosingHandler(controller_MediaLibraryClosing);
 
                     // The splitter position is saved on dispose and restored in OnLoad.
-                    m_PersistState.SplitterPosition = this.splitter1.SplitPosition;
-                    m_PersistState.Save(MediaMgrController.GetInstance().HostAppConfigMgr);
+                    if (m_PersistState != null) {
+                        m_PersistState.SplitterPosition = this.splitter1.SplitPosition;
+                        m_PersistState.Save(MediaMgrController.GetInstance().HostAppConfigMgr);
+                    }
                 }
 				if (components != null) {
 					components.Dispose();
