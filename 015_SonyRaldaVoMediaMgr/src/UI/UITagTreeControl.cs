@@ -2423,6 +2423,7 @@ namespace Sony.RaldaVo.MediaMgr.UI
 				{
 					treeViewAdv1.BeginUpdate();
 					m_ignoreCheckEvents++;
+					TreeNodeAdv insertAfter = destinationNode;
 					foreach ( TreeNodeAdv tna in tnaArrayToDrop )
 					{						
 						string originalName = tna.Text;
@@ -2430,7 +2431,7 @@ namespace Sony.RaldaVo.MediaMgr.UI
 						// Clashes are renamed with GenerateNewTagName(originalName, n), starting
 						// at n = 1 and counting up. The PropertyType's name is kept in step with
 						// the node text.
-						while ( NameExistsInParent( tna, destinationNode ) )
+						while ( NameExistsInParent( tna, nodeParent ) )
 						{							
 							tna.Text = TagTreeNode.GenerateNewTagName( originalName, prefixNumberCounter );
 							PropertyType pt = (PropertyType) tna.Tag;
@@ -2438,7 +2439,15 @@ namespace Sony.RaldaVo.MediaMgr.UI
 							++prefixNumberCounter;
 						}
 
-						destinationNode.Nodes.Add( tna );
+						if ( dropPosition == TreeViewDropPositions.NewNodeBeforeRelativeNode )
+							nodeParent.Nodes.Insert( nodeParent.Nodes.IndexOf( destinationNode ), tna );
+						else if ( dropPosition == TreeViewDropPositions.NewNodeAfterRelativeNode )
+						{
+							nodeParent.Nodes.Insert( nodeParent.Nodes.IndexOf( insertAfter ) + 1, tna );
+							insertAfter = tna;
+						}
+						else
+							destinationNode.Nodes.Add( tna );
 					}
 
 					destinationNode.Expand();
