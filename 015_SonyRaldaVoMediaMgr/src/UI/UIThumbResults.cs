@@ -853,7 +853,7 @@ namespace Sony.RaldaVo.MediaMgr.UI
 			{
 				m_selectedItems.Add(i);
 			}
-			this.Invalidate();
+			this.Invalidate(true);
 			FireSelectionChanged();
 		}
 
@@ -1581,7 +1581,7 @@ namespace Sony.RaldaVo.MediaMgr.UI
 					if (this.m_selectedItems.Count > 0)
 					{
                         int dstFieldIx = m_items.IndexOf(item);
-                        int srcFieldIx = this.m_lastTouchedIndex;
+                        int srcFieldIx = Math.Min(this.m_lastTouchedIndex, m_items.Count - 1);
 						foreach(IItem oldItem in m_selectedItems)
 						{
 							RefreshItem(oldItem);
@@ -2097,6 +2097,7 @@ namespace Sony.RaldaVo.MediaMgr.UI
 						{
 							m_selectedItems.Add(oneItem);
 						}
+						RefreshItem(oneItem);
 						FireSelectionChanged();
 
 						e.Handled = true;
