@@ -76,6 +76,7 @@ namespace Sony.RaldaVo.MediaMgr.UI {
 
         public VectorCellModel(GridModel grid) : base(grid) 
         {
+            ButtonBarSize = new System.Drawing.Size(20, 20);
         }
 
         //Creates the cell renderer
