@@ -145,6 +145,7 @@ namespace Sony.RaldaVo.MediaMgr
       {
         // Save the location between instances
         m_UIStateGrid.ColumnChooserLocation = this.Location;
+        m_UIGrid.DeleteColumnEvent -= new DeleteColumnEventHandler(m_UIGrid_DeleteColumnEvent);
         if (components != null) 
         {
           components.Dispose();
