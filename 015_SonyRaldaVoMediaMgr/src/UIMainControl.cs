@@ -878,15 +878,15 @@ namespace Sony.RaldaVo.MediaMgr
             base.OnLayout(levent);
 
             // If the left splitter's right edge passes the start of the right splitter, the right
-            // one is moved over. Its split position is widened by the same overlap, so the right
+            // one is moved over. Its split position is reduced by the same overlap, so the right
             // pane gives up that space. Example: the left edge ends at 510 and the right splitter
-            // starts at 500, so the right splitter moves to 510 and SplitPosition grows by 10.
+            // starts at 500, so the right splitter moves to 510 and SplitPosition shrinks by 10.
             int leftSplitterRight = hotSplitter1.Location.X + hotSplitter1.Width;
             if (leftSplitterRight > hotSplitter2.Location.X)
             {
                 int overlap = leftSplitterRight - hotSplitter2.Location.X;
                 hotSplitter2.Location = new Point(leftSplitterRight, hotSplitter2.Location.Y);
-                hotSplitter2.SplitPosition += overlap;
+                hotSplitter2.SplitPosition -= overlap;
             }
         }
 
