@@ -402,6 +402,7 @@ namespace Sony.RaldaVo.MediaMgr
 				
 					// Make sure no more references
 					m_glassObjects = null;
+					m_plexiglassUp = false;
 				}
 
 				m_insidePlexyDisposing--;
