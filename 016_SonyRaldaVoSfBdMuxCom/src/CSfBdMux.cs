@@ -86,8 +86,8 @@ namespace Sony.RaldaVo.SfBdMuxCom
 
         /// <summary>
         /// This blocks the calling thread until CallBackProc reports a done or error event, polling
-        /// every 500 ms. It returns success even when an exception was caught and logged, including
-        /// the NullReferenceException thrown when Initialize was never called.
+        /// every 500 ms. It returns SFBDMUX_SN_E_EXCEPTION when an exception was caught and logged,
+        /// including the NullReferenceException thrown when Initialize was never called.
         /// </summary>
         public int Start(
             string FileName,
@@ -134,6 +134,7 @@ namespace Sony.RaldaVo.SfBdMuxCom
             catch (Exception e)
             {
                 Console.WriteLine("exception occurred {0}.", e.Message);
+                return (int)SfBdMuxStatusCode.SFBDMUX_SN_E_EXCEPTION;
             }
 
             return (int)SfBdMuxStatusCode.SFBDMUX_SN_S_SUCCESS;
