@@ -311,6 +311,9 @@ namespace Sony.RaldaVo.Skins
                     g.DrawImage(img, iconRect);
                 }
             }
+
+            if (img != null)
+                img.Dispose();
         }
 
         protected override void WndProc(ref System.Windows.Forms.Message m)
