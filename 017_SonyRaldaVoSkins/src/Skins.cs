@@ -11,7 +11,7 @@ namespace Sony.RaldaVo.Skins
 	public class Skins
 	{
 		static bool m_CustomColors=false;
-		static SkinColors m_Colors = new SkinColors();
+		static SkinColors m_Colors = null;
 
 		public static SkinColors Colors
 		{
