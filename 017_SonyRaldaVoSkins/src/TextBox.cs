@@ -151,7 +151,7 @@ namespace Sony.RaldaVo.Skins
 						{
 							// The wheel delta is the signed high word of WParam: 0x00780000 gives
 							// 120, and 0xFF880000 gives -120.
-							MouseEventArgs e = new MouseEventArgs(MouseButtons.None, 0, point.X, point.Y, ((int) m.WParam) >> 0x10);
+							MouseEventArgs e = new MouseEventArgs(MouseButtons.None, 0, point.X, point.Y, unchecked((int)(long) m.WParam) >> 0x10);
 							specialMouseWheel(this, e);
 							m.Result = IntPtr.Zero;
 						}
