@@ -431,6 +431,7 @@ namespace Sony.RaldaVo.Skins
                         format.FormatFlags = StringFormatFlags.LineLimit;
                         Brush b = new SolidBrush( Skins.Colors.GrayText );
                         g.DrawString( parent.Text, parent.Font, b, rFormat, format );
+                        g.Dispose();
                         Win32.EndPaint(this.Handle, ref ps);
                         // Returns without calling base so the native edit does not paint over the
                         // gray text.
