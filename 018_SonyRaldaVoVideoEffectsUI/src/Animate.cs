@@ -24,6 +24,9 @@ namespace Sony.RaldaVo.VideoEffectsUI
 
 		System.Windows.Forms.Timer m_Timer = new Timer();
 
+		// Tick count that animation times are measured from, so they stay small enough for float
+		int m_BaseTick = Environment.TickCount;
+
 		List<AnimateEntry> Entries = new List<AnimateEntry>();
 		List<AnimateEntry> ChangeList = null;
 
@@ -32,6 +35,11 @@ namespace Sony.RaldaVo.VideoEffectsUI
 			// 20 ms between ticks, about 50 updates a second.
 			m_Timer.Interval = 20;
 			m_Timer.Tick += new EventHandler(m_Timer_Tick);
+		}
+
+		private float Now()
+		{
+			return (float)(Environment.TickCount - m_BaseTick);
 		}
 
 		private void AddEntryNow(AnimateEntry entry)
@@ -85,9 +93,9 @@ namespace Sony.RaldaVo.VideoEffectsUI
 		{
 			if (ChangeList != null)
 			{
-				// TickCount is in ms; stored as float, so StartTime, EndTime and Duration share
+				// Now() is in ms from m_BaseTick; stored as float, so StartTime, EndTime and Duration share
 				// one ms scale.
-				float now = Environment.TickCount;
+				float now = Now();
 
 				foreach (AnimateEntry entry in ChangeList)
 				{
@@ -115,7 +123,7 @@ namespace Sony.RaldaVo.VideoEffectsUI
 		{
 			if (ChangeList != null)
 			{
-				float now = Environment.TickCount;
+				float now = Now();
 
 				foreach (AnimateEntry entry in ChangeList)
 				{
@@ -146,7 +154,7 @@ namespace Sony.RaldaVo.VideoEffectsUI
 		/// <param name="time">Animation time in seconds</param>
 		public void Start(Object obj, string binding, float endvalue, float time)
 		{
-			float starttime = Environment.TickCount;
+			float starttime = Now();
 
 			AnimateEntryFloat entry = new AnimateEntryFloat(starttime, time * 1000);
 
@@ -163,7 +171,7 @@ namespace Sony.RaldaVo.VideoEffectsUI
 
 		public void Start(Object obj, string binding, RectangleF endvalue, float time)
 		{
-			float starttime = Environment.TickCount;
+			float starttime = Now();
 
 			AnimateEntryRectF entry = new AnimateEntryRectF(starttime, time * 1000);
 
@@ -192,7 +200,7 @@ namespace Sony.RaldaVo.VideoEffectsUI
 
 				// An entry is removed only once the clock passes EndTime, and End runs after
 				// removal.
-				if (entry.EndTime < Environment.TickCount)
+				if (entry.EndTime < Now())
 				{
 					// Done, remove and call end()
 
@@ -211,13 +219,14 @@ namespace Sony.RaldaVo.VideoEffectsUI
 				// Nothing left, so shut down timer
 
 				m_Timer.Enabled = false;
+				m_BaseTick = Environment.TickCount;
 			}
 		}
 
 		private void m_Timer_Tick(object sender, EventArgs e)
 		{
 			// Each tick interpolates every entry before removing finished ones.
-			float now = Environment.TickCount;
+			float now = Now();
 
 			bool somethingdone = false;
 
