@@ -632,10 +632,22 @@ namespace Sony.RaldaVo.VideoEffectsUI {
 				case DraggingMode.KeyframesStart:
 				case DraggingMode.CurvePointStart: {
 					HitInformation hi = PointToHitInformation(e.Location);
-					bool inselection = SelectedKeyframes.Contains(hi.Key);
+					bool inselection = DragMode == DraggingMode.CurvePointStart ? SelectedCurvePoints.Contains(hi.Key) : SelectedKeyframes.Contains(hi.Key);
 
                     if (e.Button == MouseButtons.Left && (ModifierKeys & Keys.Shift) != Keys.Shift && (ModifierKeys & Keys.Control) != Keys.Control) {
-                        if (inselection) {
+                        if (inselection && DragMode == DraggingMode.CurvePointStart) {
+                            // only select this point in the selection
+                            SelectedCurvePoints.Clear();
+                            SelectedNextCurveTensionPoints.Clear();
+                            SelectedPrevCurveTensionPoints.Clear();
+                            SelectedCurvePoints.Add(hi.Key);
+
+                            DragStartKey = hi.Key;
+                            DragCursorStart = hi.Key.TimeCode;
+
+                            TriggerKeyframeSelectionChanged();
+                        }
+                        else if (inselection) {
 							// only select this item in the selection
 							SelectedParameters.Clear();
 							SelectedKeyframes.Clear();
