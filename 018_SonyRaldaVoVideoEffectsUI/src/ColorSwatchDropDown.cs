@@ -32,6 +32,10 @@ namespace Sony.RaldaVo.VideoEffectsUI
             set
             {
                 m_Value = value;
+                if (ColorPopup != null)
+                {
+                    ColorPopup.Value = m_Value;
+                }
                 Invalidate();
             }
         }
@@ -170,9 +174,11 @@ namespace Sony.RaldaVo.VideoEffectsUI
         }
 
         private bool Pressed = false;
+        private bool m_ClosedByPress = false;
         private void ColorSwatchDropDown_MouseDown(object sender, MouseEventArgs e)
         {
-            if (ColorPopup != null && ColorPopup.Visible)
+            m_ClosedByPress = ColorPopup != null && ColorPopup.Visible;
+            if (m_ClosedByPress)
             {
                 ColorPopup.Close();
             }
@@ -186,6 +192,12 @@ namespace Sony.RaldaVo.VideoEffectsUI
         {
             Pressed = false;
             Invalidate();
+
+            if (m_ClosedByPress)
+            {
+                m_ClosedByPress = false;
+                return;
+            }
 
             // create (lazy)
             if (ColorPopup == null)
