@@ -81,7 +81,7 @@ namespace Sony.RaldaVo.VideoEffectsUI
             float y =  (float)y_in;
             float z =  (float)z_in;
             ColorTools.ConvertColorSpace(space, this.UseColorSpace, ref x, ref y, ref z);
-            this.ValAngle = (x != 0) ? x + OffsetAngle : 0;
+            this.ValAngle = (x != 0) ? (x + OffsetAngle) % 360 : 0;
             this.ValMag = y;
             UpdateValues();
             UpdateAttachedTextBox();
@@ -112,7 +112,7 @@ namespace Sony.RaldaVo.VideoEffectsUI
 
         public void GetValueRGB(out double r, out double g, out double b)
         { 
-            float x = (float)ValAngle;
+            float x = (float)((((ValAngle - OffsetAngle) % 360) + 360) % 360);
             float y = (float)ValMag;
             // The third component is fixed at 1.0 for the conversion.
             float z = (float)1.0f;
@@ -179,9 +179,9 @@ namespace Sony.RaldaVo.VideoEffectsUI
                     if ((str.StartsWith("rgb(") || str.StartsWith("rgba(") || str.StartsWith("hsl(") || str.StartsWith("hsla(") || str.StartsWith("hsv(") || str.StartsWith("hsva(")) && str.EndsWith(")"))
                     {
                         vec4 v = ColorTools.ConvertFromTypeStringLocale(ColorSpace.HSVA, str);
-                        // The X of the HSVA result is scaled by 360 to give degrees, and no
-                        // OffsetAngle is added here.
-                        ValAngle = v.X * 360;
+                        // The X of the HSVA result is scaled by 360 to give degrees and is
+                        // rotated by OffsetAngle.
+                        ValAngle = (v.X * 360 + OffsetAngle) % 360;
                         ValMag = v.Y;
                         UpdateAttachedTextBox();
                     }
