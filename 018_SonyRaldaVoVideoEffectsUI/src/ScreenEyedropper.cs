@@ -91,6 +91,11 @@ namespace Sony.RaldaVo.VideoEffectsUI
         private void ScreenEyedropper_KeyDown(object sender, KeyEventArgs e)
         {
             UserEscaped = true;
+            if (m_ShowArea != null)
+            {
+                m_ShowArea.Close();
+                m_ShowArea = null;
+            }
             Close();
 
             // notify subscribers that we're closing
