@@ -347,7 +347,7 @@ namespace Sony.RaldaVo.VideoEffectsUI
 					x = Location.X - DragOffset.X;
 					// The right edge keeps Value fixed and sets only ValueRange, capped so the end
 					// stays within Maximum.
-					long r = (x - TrackRect.Left) * (Maximum - Minimum) / TrackRect.Width - Value;
+					long r = (x - TrackRect.Left) * (Maximum - Minimum) / TrackRect.Width + Minimum - Value;
 					if (r < MinimumRange)
 						r = MinimumRange;
 					long minw2 = MinimumThumbWidth * (Maximum - Minimum) / TrackRect.Width;
@@ -371,8 +371,8 @@ namespace Sony.RaldaVo.VideoEffectsUI
 						// Zooming in: center the view on the cursor
 
 						Value = CursorLocation - nr / 2;
-						if (Value < 0)
-							Value = 0;
+						if (Value < Minimum)
+							Value = Minimum;
 					}
 					ValueRange = nr;
 					// Applied after the range changes so a widened view that ran past Maximum is
