@@ -103,6 +103,8 @@ namespace Sony.RaldaVo.XDCAMExp
             string oldFullClipPath = FullPath;
             string oldFullProxyPath = ProxyFullPath;
             string oldFullNrtMetadataPath = NonRealTimeMetadataFullPath;
+            string oldName = Name;
+            string oldProxyName = ProxyName;
 
             Name = GenerateNewNameToAvoidCollision();
             // Set explicitly because the Name setter only derives a proxy name when none exists
@@ -110,8 +112,15 @@ namespace Sony.RaldaVo.XDCAMExp
             ProxyName = Name + "S01";
 
             // Each move is attempted on its own, and failures are ignored, so a missing proxy or
-            // metadata file does not stop the other moves.
-            try { File.Move(oldFullClipPath, FullPath); } catch {}
+            // metadata file does not stop the other moves. If the main clip file exists but cannot
+            // be moved, the old names are restored and nothing else is moved.
+            try { File.Move(oldFullClipPath, FullPath); } catch {
+                if (File.Exists(oldFullClipPath)) {
+                    Name = oldName;
+                    ProxyName = oldProxyName;
+                    return;
+                }
+            }
             try { File.Move(oldFullProxyPath, ProxyFullPath); } catch {}
             try { File.Move(oldFullNrtMetadataPath, NonRealTimeMetadataFullPath); } catch {}
             m_onlineChecksPerformed = false;
