@@ -101,7 +101,7 @@ namespace Sony.RaldaVo.XDCAMExp
 				{
 					// The final callback sees the full total and can still cancel, which makes the
 					// caller delete a complete file.
-					wasCanceled = callback(this, args);
+					wasCanceled = callback(this, args) || wasCanceled;
 				}
 			}
 		}
