@@ -287,12 +287,13 @@ public class DiscOrderWorker : WorkerBase
 						{
 							DiscOrder comp = orders[j];
 							if (order.SourceClipBaseFileName == comp.SourceClipBaseFileName &&
+								order.ClipType == comp.ClipType &&
 								order.StartFrameIndex <= comp.StartFrameIndex)
 							{
 								long orderEndFrame = order.StartFrameIndex + order.FrameCount;
 								long compEndFrame = comp.StartFrameIndex + comp.FrameCount;
 								
-								if (order.FrameCount == 0 || orderEndFrame >= compEndFrame)
+								if (order.FrameCount == 0 || (comp.FrameCount != 0 && orderEndFrame >= compEndFrame))
 								{
 									comp.DestClipFullPath = order.DestClipFullPath;
 									comp.StartFrameIndex = order.StartFrameIndex;
