@@ -1035,14 +1035,15 @@ namespace Sony.RaldaVo.XDCAMExp
                         {
                             string tcStr = reader.GetAttribute("value");
                             // The value is 8 hex digits in four pairs: frames, seconds, minutes,
-                            // hours. The pairs are rebuilt as HH:MM:SS plus the frames. Each pair
-                            // is parsed as decimal; byte.Parse throws on the hex digits A to F.
+                            // hours. The pairs are rebuilt as HH:MM:SS plus the frames. The frames
+                            // pair is parsed as hex so that its flag bits are kept.
                             if (tcStr.Length == BEPackOfTimeCodeStr)
                             {
                                 string TcStr = tcStr.Substring(6, 2) 
                                             + ":" + tcStr.Substring(4, 2) 
                                             + ":" + tcStr.Substring(2, 2);
-                                byte firstByte = byte.Parse(tcStr.Substring(0, 2));
+                                byte firstByte = byte.Parse(tcStr.Substring(0, 2),
+                                    System.Globalization.NumberStyles.HexNumber);
 
                                 bool dropFrame = false;
                                 // In the frames pair, bit 0x40 marks drop frame, and the frame
@@ -1059,7 +1060,7 @@ namespace Sony.RaldaVo.XDCAMExp
                                 }
                                 // The frame number is not padded, so frame 5 gives "...:5", not
                                 // "...:05".
-                                TcStr += (firstByte & CountByte).ToString();
+                                TcStr += (firstByte & CountByte).ToString("X");
 
                                 if (tcFps == "25")
                                 {
