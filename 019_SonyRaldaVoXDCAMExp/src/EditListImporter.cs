@@ -79,7 +79,7 @@ namespace Sony.RaldaVo.XDCAMExp
 								case "Duration":
 									// Duration is kept as the raw attribute text; MoveCursorToEnd
 									// parses it later as timecode with frames, so a missing
-									// attribute only fails there.
+									// attribute leaves the cursor in place there.
 									edl.Duration = xmlReader.GetAttribute("value");
 									break;
 
@@ -307,7 +307,7 @@ namespace Sony.RaldaVo.XDCAMExp
 					m_log.Debug("Moving cursor to end");
 				}
 				// The cursor moves by the list's Duration, which comes from the metadata file; it
-				// is parsed here even if no metadata was imported.
+				// is left in place when no duration was imported.
 				MoveCursorToEnd(scriptingAPI, xdcamEditList);
 			}
 			catch (System.ApplicationException ex)
@@ -342,6 +342,8 @@ namespace Sony.RaldaVo.XDCAMExp
 		{
 			// Every event is placed relative to the cursor, so advancing it by the total duration
 			// lets a following import land right after this one.
+			if (xdcamEditList.Duration == null)
+				return;
 			Timecode tcDuration = ProjectTimecode.FromString(Project.ActiveProject, xdcamEditList.Duration, RulerFormat.TimecodeWithFrames);
 			scriptingAPI.Cursor = scriptingAPI.Cursor + tcDuration;
 		}
