@@ -128,7 +128,7 @@ namespace Sony.RaldaVo.XDCAMExp
 				        {
 					        // The final callback reports the total reached, and its result also
 					        // counts, so a cancel at this point still deletes the output.
-					        wasCanceled = callback(mgr, args);
+					        wasCanceled = callback(mgr, args) || wasCanceled;
 				        }
 				    }
 				    finally
