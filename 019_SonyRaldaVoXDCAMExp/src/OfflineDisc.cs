@@ -114,8 +114,9 @@ namespace Sony.RaldaVo.XDCAMExp
             m_lastModifiedUtc = reader.ReadContentAsDateTime();
             reader.ReadEndElement();
 
+            bool clipsEmpty = reader.MoveToContent() == XmlNodeType.Element && reader.IsEmptyElement;
             reader.ReadStartElement("offline_clips");
-            while (reader.NodeType != XmlNodeType.EndElement)
+            while (!clipsEmpty && reader.NodeType != XmlNodeType.EndElement)
             {
                 OfflineClip clip = new OfflineClip();
                 clip.ReadXml(reader);
@@ -123,7 +124,8 @@ namespace Sony.RaldaVo.XDCAMExp
                 // then deletes it.
                 m_clips.Add(clip.UMID, clip);
             }
-            reader.ReadEndElement();
+            if (!clipsEmpty)
+                reader.ReadEndElement();
 
             reader.ReadEndElement();
         }
