@@ -34,19 +34,19 @@ namespace Sony.RaldaVo.XDCAMExp
         }
 
         /// <summary>
-        /// Changing this does not clear the cached FullPath. Only ClipName or a root change does.
+        /// Changing this clears the cached FullPath, as ClipName or a root change does.
         /// </summary>
         public long StartFrameIndex {
             get { return m_startFrameIndex; }
-            set { m_startFrameIndex = value; }
+            set { m_startFrameIndex = value; DiscRootPathChanged(); }
         }
 
         /// <summary>
-        /// Same as StartFrameIndex, a new count keeps the old cached path.
+        /// Same as StartFrameIndex, a new count clears the cached path.
         /// </summary>
         public long FrameCount {
             get { return m_frameCount;}
-            set { m_frameCount = value; }
+            set { m_frameCount = value; DiscRootPathChanged(); }
         }
 
         public void DiscRootPathChanged () {
