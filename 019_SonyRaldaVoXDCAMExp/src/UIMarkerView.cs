@@ -564,7 +564,7 @@ namespace Sony.RaldaVo.XDCAMExp
                     if( m_selectedMarkers.Count > 0 )
                     {
                         int lastTouchedIndex = m_markers.IndexOf( markerClicked );
-                        int oldLastTouchedIndex = m_lastTouchedIndex;
+                        int oldLastTouchedIndex = ( m_lastTouchedIndex >= 0 ) ? m_lastTouchedIndex : lastTouchedIndex;
                         ClearSelection();
                         // m_lastTouchedIndex may be -1 after a Markers reset; with a selection
                         // present it is normally set by an earlier click or key.
@@ -800,8 +800,9 @@ namespace Sony.RaldaVo.XDCAMExp
             else if( ( modifierKeys & Keys.Shift ) != 0 )
             {
                 ClearSelection();
-                // Shift range selection assumes the anchor is set; -1 would make m_markers[-1]
-                // throw.
+                // Shift range selection needs an anchor; when none is set the caret becomes the
+                // anchor.
+                if( m_lastTouchedIndex < 0 ) m_lastTouchedIndex = m_caretIndex;
                 int minIx = Math.Min( m_caretIndex, m_lastTouchedIndex );
                 int maxIx = Math.Max( m_caretIndex, m_lastTouchedIndex );
                 for( int i = minIx; i <= maxIx; i++ )
