@@ -15,7 +15,7 @@ namespace Sony.Vegas
 		{
 			myProject = project;
 			bool activationSuccessful = myProject.ActivateBusTracks();
-			if (activationSuccessful)
+			if (!activationSuccessful)
 			{
 				this.disposed = true;
 			}
