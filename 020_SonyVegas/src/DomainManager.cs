@@ -752,8 +752,8 @@ namespace Sony.Vegas {
 					}
 
                     // Type discovery uses the reflection-only copy. The assembly is loaded again
-                    // for execution by its name before any instance is created.
-                    Assembly moduleAssembly = Assembly.Load(asm.GetName());
+                    // for execution from its file before any instance is created.
+                    Assembly moduleAssembly = Assembly.LoadFrom(file.FullName);
                     ICustomCommandModule module = (ICustomCommandModule)moduleAssembly.CreateInstance(type.FullName);
 
 					module.InitializeModule(VegasDomainManager.GetVegas());
