@@ -303,7 +303,7 @@ namespace Sony.Vegas
       else
       {
         // The whole file is read, including entries appended by earlier runs.
-        using (TextReader txtReader = new StreamReader(this.path))
+        using (TextReader txtReader = new StreamReader(new FileStream(this.path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
         {
           logContents = txtReader.ReadToEnd();
         }
