@@ -212,7 +212,10 @@ namespace Sony.Vegas
 			mediaCOM.AddToPool( path, false, out mediaID, out metaType );
 			if( INVALID_MEDIA_ID == mediaID )
 				throw new System.ApplicationException( Vegas.LRZ( "errCreateGenMedia" ) );
-			return CreateInstance( project, mediaCOM, mediaID, metaType );
+			Media media = CreateInstance( project, mediaCOM, mediaID, metaType );
+			if( presetName != null )
+				media.Generator.Preset = presetName;
+			return media;
 		}
 
 		public static Media CreateInstance( Project project, PlugInNode generator )
