@@ -942,6 +942,7 @@ namespace Sony.Vegas
       {
         OFXColor c = new OFXColor();
         myCOM.GetRGBKf(myParamID, KeyframeID, out c.R, out c.G, out c.B);
+        c.A = 1.0; // this is a solid color parameter
         return c;
       }
     }
