@@ -82,7 +82,7 @@ namespace Sony.Vegas {
     }
     public sealed override bool IsFixedSize {
       get {
-        return CanCreateSubnodes;
+        return false == CanCreateSubnodes;
       }
     }
     public PlugInNode GetChild(int index) {
