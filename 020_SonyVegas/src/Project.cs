@@ -115,6 +115,10 @@ namespace Sony.Vegas
 			// finalizer, never throws.
 			try
             {
+				// The shared project of ActiveProject and the public constructors is no clone: it
+				// is neither freed nor let go, so the cached active project keeps working.
+				if (ReferenceEquals(myCOM, TheProjectCOM))
+					return;
 				myVegasCOM = null;
 
 				// An InvalidCastException from FreeClonedProject is ignored so that myCOM is still
