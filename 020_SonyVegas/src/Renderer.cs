@@ -357,6 +357,9 @@ namespace Sony.Vegas
 		}
 		public void ShowTemplateStatusWarning(RenderTemplateStatus status, IntPtr hwndOwner)
 		{
+			if (false == IsValid())
+				return;
+
 			myCOM.ReportInvalidTemplate((int) status, hwndOwner);
 		}
 
