@@ -35,9 +35,8 @@ namespace Sony.Vegas {
 
         void HandleScriptThreadException(object sender, ThreadExceptionEventArgs args) {
             myLog.TraceEvent(TraceEventType.Error, 0, "Unhandled exception on main thread: {0}", args.Exception);
-            // This logs the exception and then rethrows it wrapped, so a UI-thread exception is
-            // not silently swallowed by the Windows Forms handler.
-            throw new ApplicationException("Unhandled exception on main thread.", args.Exception);
+            // This logs the exception so a UI-thread exception is not silently swallowed by the
+            // Windows Forms handler.
         }
 
         /// <summary>
@@ -665,13 +664,13 @@ namespace Sony.Vegas {
             }
 
             /// <summary>
-            /// All the source is compiled as one in-memory unit. Any error, even a warning, makes
-            /// Errors non-empty, and that counts as failure. The details are reported only when
+            /// All the source is compiled as one in-memory unit. Any error counts as failure, while
+            /// warnings alone do not. The details are reported only when
             /// there is no fallback manager to try next.
             /// </summary>
             public override void Compile() {
                 myResults = myProvider.CompileAssemblyFromSource(myParameters, new string[] { myHost.mySourceText });
-                if (0 != myResults.Errors.Count) {
+                if (myResults.Errors.HasErrors) {
                     if (!myHasFallback) {
                         foreach (CompilerError err in myResults.Errors) {
                             StringBuilder desc = new StringBuilder();
