@@ -948,7 +948,7 @@ namespace Sony.Vegas {
 
         protected bool /// Determines whether the objects are equal.
         MembersEqual(Effect that) {
-            return mySessionID == that.mySessionID && Owner.Equals(Owner);
+            return mySessionID == that.mySessionID && null != myOwner && myOwner.Equals(that.myOwner);
         }
 
         public override bool /// Determines whether the objects are equal.
