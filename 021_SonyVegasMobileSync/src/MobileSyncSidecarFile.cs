@@ -429,8 +429,8 @@ namespace Sony.Vegas.MobileSync {
             }
 
             //write the DateTime fields as epoch times to remove ambiguity about what timezone each DateTime used.
-            long projectLastModifiedDateTimeValue = ToEpochTimeInMilliseconds(m_lastModifiedDate.ToUniversalTime());
-            long videoFileLastModifiedDateTimeValue = ToEpochTimeInMilliseconds(m_videoLastModifiedDate.ToUniversalTime());
+            long projectLastModifiedDateTimeValue = ToEpochTimeInMilliseconds(m_lastModifiedDate == DateTime.MinValue ? m_lastModifiedDate : m_lastModifiedDate.ToUniversalTime());
+            long videoFileLastModifiedDateTimeValue = ToEpochTimeInMilliseconds(m_videoLastModifiedDate == DateTime.MinValue ? m_videoLastModifiedDate : m_videoLastModifiedDate.ToUniversalTime());
 
             // Only the file form gets an XML declaration. The string form is a bare element.
             if (fullDocument) {
