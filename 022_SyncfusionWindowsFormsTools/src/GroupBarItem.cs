@@ -151,9 +151,14 @@ namespace Syncfusion.Windows.Forms.Tools
 		{
 			if(bdispose)
 			{
-				// References are dropped without detaching the bar event handlers added in
-				// SetGroupBarControlReference, so those handlers can still run on this item
-				// afterwards.
+				// The bar event handlers added in SetGroupBarControlReference are detached
+				// before the references are dropped.
+				if(groupBarCtrl != null)
+				{
+					groupBarCtrl.FontChanged -= new EventHandler(GroupBar_FontChanged);
+					groupBarCtrl.ForeColorChanged -= new EventHandler(GroupBar_ForeColorChanged);
+					groupBarCtrl.BackColorChanged -= new EventHandler(GroupBar_BackColorChanged);
+				}
 				wndClient = null;
 				groupBarCtrl = null;
 			}
@@ -690,11 +695,10 @@ namespace Syncfusion.Windows.Forms.Tools
 					ftText = groupBarCtrl.Font;
 				if(!bForeColorSet)
 					clrForeGround = groupBarCtrl.ForeColor;
-				// Going through BackColor sets bBackColorSet to true, so ShouldSerializeBackColor
-				// reports it as changed and later BackColorChanged events from the bar no longer
-				// reset it.
+				// ResetBackColor goes through BackColor and then clears bBackColorSet, so the
+				// back colour stays marked as not user-set.
 				if(!bBackColorSet)
-					BackColor = groupBarCtrl.BackColor;
+					ResetBackColor();
 
 				// Handlers are added each time a non-null bar is passed in and are never removed
 				// here, so calling this again with the same bar makes each parent change run the
