@@ -221,14 +221,16 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
                 PathGradientBrush pgBrush = new PathGradientBrush(gpath);
 
                 //declare our colors and increments
-                float[] points = new float[rgNode.Stops.Count + (tile_hold_rg ? 1 : 0)];
-                Color[] colors = new Color[rgNode.Stops.Count + (tile_hold_rg ? 1 : 0)];
+                float[] points = new float[rgNode.Stops.Count + 2];
+                Color[] colors = new Color[rgNode.Stops.Count + 2];
 
-                if (tile_hold_rg) {
+                {
                     points[0] = 0f;
+                    points[rgNode.Stops.Count + 1] = 1f;
                     // Path gradient positions run from the outer edge (0) to the centre (1), so
-                    // the held colour at 0 is the last stop's.
+                    // the held colour at 0 is the last stop's and at 1 the first stop's.
                     colors[0] = (((GradientStop)rgNode.Stops[this.Stops.Count - 1]).Color * level).Color;
+                    colors[rgNode.Stops.Count + 1] = (((GradientStop)rgNode.Stops[0]).Color * level).Color;
                 }
 
                 //initialize them
@@ -236,7 +238,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
                     // Stops are walked in reverse and flipped with 1 - offset/scale, so offset 1
                     // under Hold becomes 1 - 1/7 ≈ 0.86, clamped into 0..1.
                     GradientStop stop = (GradientStop)rgNode.Stops[rgNode.Stops.Count - 1 - i];
-                    int offset = tile_hold_rg ? i + 1 : i;
+                    int offset = i + 1;
                     points[offset] = WmgCore.Macro.bound(1.0f - (stop.Offset / offsetRepeatScale_rg), 0f, 1f);
                     colors[offset] = (stop.Color * level).Color;
                 }
