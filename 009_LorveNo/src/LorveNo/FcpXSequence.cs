@@ -990,12 +990,12 @@ namespace LorveNo
                 string duration = GetDuration(startNumerator + keyframe.Position.FrameCount, GetProjectFrameDuration());
                 // Rotation is written as an anchor offset with position held at 0 0, so the
                 // rotation turns about the pan/crop centre.
-                AddParamKeyframe(eltAnchor, String.Format("{0} {1}", (-resultX).ToString("0.00"), (-resultY).ToString("0.00")), duration);
+                AddParamKeyframe(eltAnchor, String.Format("{0} {1}", (-resultX).ToString("0.00", CultureInfo.InvariantCulture), (-resultY).ToString("0.00", CultureInfo.InvariantCulture)), duration);
                 AddParamKeyframe(eltPosition, String.Format("{0} {1}", 0, 0), duration);
                 float angle = (float)keyframe.Rotation;
                 // Keyframe rotation is in radians, and 57.2957795 is 180/π. For example, π/2
                 // becomes 90 degrees.
-                AddParamKeyframe(eltRotation, (angle * 57.2957795).ToString(), GetDuration(startNumerator + keyframe.Position.FrameCount, GetProjectFrameDuration()));
+                AddParamKeyframe(eltRotation, (angle * 57.2957795).ToString(CultureInfo.InvariantCulture), GetDuration(startNumerator + keyframe.Position.FrameCount, GetProjectFrameDuration()));
             }
         }
     }
