@@ -208,7 +208,7 @@ namespace LorveNo
                 double seconds = (double)(trackEvent.Start.FrameCount + double.Parse(eltKeyframe["when"].InnerText)) / myProject.Video.FrameRate;
                 Timecode position = ProjectTimecode.FromSeconds(myProject, seconds);
                 // Percent to fraction: 75 becomes 0.75.
-                double value = double.Parse(eltKeyframe["value"].InnerText) / 100;
+                double value = double.Parse(eltKeyframe["value"].InnerText, CultureInfo.InvariantCulture) / 100;
 
                 keyframesToBeImported.Add(new Keyframe(position.FrameCount, value));
             }  
