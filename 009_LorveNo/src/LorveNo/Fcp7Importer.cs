@@ -180,7 +180,7 @@ namespace LorveNo
                 // A keyframe's "when" counts frames from the clip start. Adding the event start
                 // gives a project frame. For example, start 100, when 50 at 25 fps gives 6 s,
                 // which is frame 150.
-                double seconds = (double)(trackEvent.Start.FrameCount + double.Parse(eltKeyframe["when"].InnerText)) / myProject.Video.FrameRate;
+                double seconds = (double)(trackEvent.Start.FrameCount + double.Parse(eltKeyframe["when"].InnerText, CultureInfo.InvariantCulture)) / myProject.Video.FrameRate;
                 Timecode position = ProjectTimecode.FromSeconds(myProject, seconds);
                 // Uses the same divisor as the event gain and the track volume set in
                 // ImportTracks, doubled to fit the envelope scale. For example, a value of 1
@@ -205,7 +205,7 @@ namespace LorveNo
 
             foreach (XmlElement eltKeyframe in eltEffect["parameter"].SelectNodes("keyframe"))
             {
-                double seconds = (double)(trackEvent.Start.FrameCount + double.Parse(eltKeyframe["when"].InnerText)) / myProject.Video.FrameRate;
+                double seconds = (double)(trackEvent.Start.FrameCount + double.Parse(eltKeyframe["when"].InnerText, CultureInfo.InvariantCulture)) / myProject.Video.FrameRate;
                 Timecode position = ProjectTimecode.FromSeconds(myProject, seconds);
                 // Percent to fraction: 75 becomes 0.75.
                 double value = double.Parse(eltKeyframe["value"].InnerText, CultureInfo.InvariantCulture) / 100;
@@ -229,7 +229,7 @@ namespace LorveNo
                 switch (strName)
                 {
                     case "Opacity":
-                        double value = double.Parse(eltFilter["parameter"]["value"].InnerText);
+                        double value = double.Parse(eltFilter["parameter"]["value"].InnerText, CultureInfo.InvariantCulture);
                         // The static opacity becomes both fade gains, so the level holds across
                         // the whole event. For example, 50 becomes 0.5.
                         trackEvent.FadeIn.Gain = trackEvent.FadeOut.Gain = (float)(value / 100.0);
@@ -253,7 +253,7 @@ namespace LorveNo
                 switch (strName)
                 {
                     case "Audio Levels":
-                        double dValue = double.Parse(eltFilter["parameter"]["value"].InnerText);
+                        double dValue = double.Parse(eltFilter["parameter"]["value"].InnerText, CultureInfo.InvariantCulture);
                         // The level is divided by the constant that ImportTracks sets as the track
                         // volume, so level times track volume gives back the file's level. For
                         // example, 1 becomes about 0.2512.
@@ -265,7 +265,7 @@ namespace LorveNo
                     case "Gain":
                         // Decibels to a linear factor: 10^(dB/20). For example, +6 dB gives about
                         // 1.995 and 0 dB gives 1.
-                        double dB = Math.Pow(10, double.Parse(eltFilter["parameter"]["value"].InnerText) / 20.0);
+                        double dB = Math.Pow(10, double.Parse(eltFilter["parameter"]["value"].InnerText, CultureInfo.InvariantCulture) / 20.0);
                         trackEvent.NormalizeGain = dB;
                         break;
 
@@ -342,7 +342,7 @@ namespace LorveNo
         private void ImportCenterParameter(OFXDouble2DParameter param, XmlElement eltParam)
         {
             OFXDouble2D value = new OFXDouble2D();
-            value.X = double.Parse(eltParam["value"]["horiz"].InnerText);
+            value.X = double.Parse(eltParam["value"]["horiz"].InnerText, CultureInfo.InvariantCulture);
             // For example, a horizontal offset of -0.2 becomes 0.3, and 0.7 clamps to 1.
             value.X += 0.5;
 
@@ -353,7 +353,7 @@ namespace LorveNo
 
             // The vertical offset is negated before shifting because the two vertical axes point
             // in opposite directions. For example, vert 0.2 becomes 0.3.
-            value.Y = -double.Parse(eltParam["value"]["vert"].InnerText);
+            value.Y = -double.Parse(eltParam["value"]["vert"].InnerText, CultureInfo.InvariantCulture);
             value.Y += 0.5;
 
             if (value.Y < 0 || value.Y > 1)
@@ -369,10 +369,10 @@ namespace LorveNo
             OFXColor value;
             // Channels are given as 0..255 and become 0..1. For example, 255 becomes 1.0 and 128
             // becomes about 0.502.
-            value.A = double.Parse(eltParam["value"]["alpha"].InnerText) / 255.0;
-            value.R = double.Parse(eltParam["value"]["red"].InnerText) / 255.0;
-            value.G = double.Parse(eltParam["value"]["green"].InnerText) / 255.0;
-            value.B = double.Parse(eltParam["value"]["blue"].InnerText) / 255.0;
+            value.A = double.Parse(eltParam["value"]["alpha"].InnerText, CultureInfo.InvariantCulture) / 255.0;
+            value.R = double.Parse(eltParam["value"]["red"].InnerText, CultureInfo.InvariantCulture) / 255.0;
+            value.G = double.Parse(eltParam["value"]["green"].InnerText, CultureInfo.InvariantCulture) / 255.0;
+            value.B = double.Parse(eltParam["value"]["blue"].InnerText, CultureInfo.InvariantCulture) / 255.0;
 
             param.Value = value;
         }
@@ -392,7 +392,7 @@ namespace LorveNo
                     break;
 
                 case "Border":
-                    ((OFXDoubleParameter)effect["BorderSize"]).Value = double.Parse(eltParam["value"].InnerText) / 100.0;
+                    ((OFXDoubleParameter)effect["BorderSize"]).Value = double.Parse(eltParam["value"].InnerText, CultureInfo.InvariantCulture) / 100.0;
                     break;
 
                 case "Color":
@@ -412,7 +412,7 @@ namespace LorveNo
             switch (eltParam["name"].InnerText)
             {
                 case "Border":
-                    ((OFXDoubleParameter)effect["BorderSize"]).Value = double.Parse(eltParam["value"].InnerText) / 100.0;
+                    ((OFXDoubleParameter)effect["BorderSize"]).Value = double.Parse(eltParam["value"].InnerText, CultureInfo.InvariantCulture) / 100.0;
                     break;
 
                 case "Color":
@@ -427,7 +427,7 @@ namespace LorveNo
             {
                 case "Angle":
                     // The exporter writes the four push directions as angles 0, 180, 270 and 90.
-                    int index = Array.IndexOf(new int[] { 0, 180, 270, 90 }, (int)double.Parse(eltParam["value"].InnerText));
+                    int index = Array.IndexOf(new int[] { 0, 180, 270, 90 }, (int)double.Parse(eltParam["value"].InnerText, CultureInfo.InvariantCulture));
                     OFXChoiceParameter dirParam = (OFXChoiceParameter)effect["Direction"];
                     if (index >= 0)
                     {
@@ -436,7 +436,7 @@ namespace LorveNo
                     break;
 
                 case "Border":
-                    ((OFXDoubleParameter)effect["BorderSize"]).Value = double.Parse(eltParam["value"].InnerText) / 10.0;
+                    ((OFXDoubleParameter)effect["BorderSize"]).Value = double.Parse(eltParam["value"].InnerText, CultureInfo.InvariantCulture) / 10.0;
                     break;
 
                 case "Color":
@@ -454,7 +454,7 @@ namespace LorveNo
                     break;
 
                 case "Border":
-                    ((OFXDoubleParameter)effect["BorderSize"]).Value = double.Parse(eltParam["value"].InnerText) / 100.0;
+                    ((OFXDoubleParameter)effect["BorderSize"]).Value = double.Parse(eltParam["value"].InnerText, CultureInfo.InvariantCulture) / 100.0;
                     break;
 
                 case "Color":
@@ -468,7 +468,7 @@ namespace LorveNo
             switch (eltParam["name"].InnerText)
             {
                 case "Direction":
-                    double dValue = double.Parse(eltParam["value"].InnerText);
+                    double dValue = double.Parse(eltParam["value"].InnerText, CultureInfo.InvariantCulture);
 
                     // Fold the angle into the range -90..270 before adding 90, so the peel angle
                     // always lands in 0..360. For example, 400 becomes 40 and then 130, and -120
@@ -488,7 +488,7 @@ namespace LorveNo
                     break;
 
                 case "Radius":
-                    ((OFXDoubleParameter)effect["FoldRadius"]).Value = double.Parse(eltParam["value"].InnerText) / 160.0;
+                    ((OFXDoubleParameter)effect["FoldRadius"]).Value = double.Parse(eltParam["value"].InnerText, CultureInfo.InvariantCulture) / 160.0;
                     break;
 
                 default:
@@ -501,7 +501,7 @@ namespace LorveNo
             switch (eltParam["name"].InnerText)
             {
                 case "Angle":
-                    double dValue = double.Parse(eltParam["value"].InnerText);
+                    double dValue = double.Parse(eltParam["value"].InnerText, CultureInfo.InvariantCulture);
                     // The plug-in angle is turned 90 degrees from the file's angle. For example,
                     // 300 becomes 390 and then 30. A negative input stays negative, because only
                     // values above 360 are reduced.
@@ -531,7 +531,7 @@ namespace LorveNo
                 case "Start Wipe":
                     // These parameters have no counterpart in the plug-in. A non-default value is
                     // only logged so the user knows the look will differ.
-                    if (double.Parse(eltParam["value"].InnerText) > 0)
+                    if (double.Parse(eltParam["value"].InnerText, CultureInfo.InvariantCulture) > 0)
                     {
                         log.Invoke(Fcp7ImportRes.LogClockWipeNoStarWipe);
                     }
@@ -539,8 +539,8 @@ namespace LorveNo
                     break;
 
                 case "Center":
-                    if (double.Parse(eltParam["value"]["horiz"].InnerText) != 0 ||
-                        double.Parse(eltParam["value"]["vert"].InnerText) != 0)
+                    if (double.Parse(eltParam["value"]["horiz"].InnerText, CultureInfo.InvariantCulture) != 0 ||
+                        double.Parse(eltParam["value"]["vert"].InnerText, CultureInfo.InvariantCulture) != 0)
                     {
                         log.Invoke(Fcp7ImportRes.LogClockWipeNoCenter);
                     }
@@ -548,7 +548,7 @@ namespace LorveNo
                     break;
 
                 case "Border":
-                    if (double.Parse(eltParam["value"].InnerText) != 0)
+                    if (double.Parse(eltParam["value"].InnerText, CultureInfo.InvariantCulture) != 0)
                     {
                         log.Invoke(Fcp7ImportRes.LogClockWipeNoBorder);
                     }
@@ -573,8 +573,8 @@ namespace LorveNo
                     break;
 
                 case "Center":
-                    if (double.Parse(eltParam["value"]["horiz"].InnerText) != 0 ||
-                        double.Parse(eltParam["value"]["vert"].InnerText) != 0)
+                    if (double.Parse(eltParam["value"]["horiz"].InnerText, CultureInfo.InvariantCulture) != 0 ||
+                        double.Parse(eltParam["value"]["vert"].InnerText, CultureInfo.InvariantCulture) != 0)
                     {
                         log.Invoke(Fcp7ImportRes.LogBarnDoorNoCenter);
                     }
@@ -582,7 +582,7 @@ namespace LorveNo
                     break;
 
                 case "Border":
-                    ((OFXDoubleParameter)effect["BorderSize"]).Value = double.Parse(eltParam["value"].InnerText) / 10.0;
+                    ((OFXDoubleParameter)effect["BorderSize"]).Value = double.Parse(eltParam["value"].InnerText, CultureInfo.InvariantCulture) / 10.0;
                     break;
 
                 case "Color":
@@ -629,7 +629,7 @@ namespace LorveNo
                     break;
 
                 case "Border":
-                    ((OFXDoubleParameter)effect["BorderSize"]).Value = double.Parse(eltParam["value"].InnerText) / 10.0;
+                    ((OFXDoubleParameter)effect["BorderSize"]).Value = double.Parse(eltParam["value"].InnerText, CultureInfo.InvariantCulture) / 10.0;
                     break;
 
                 case "Color":
@@ -666,7 +666,7 @@ namespace LorveNo
             switch (eltParam["name"].InnerText)
             {
                 case "Angle":
-                    double dAngle = double.Parse(eltParam["value"].InnerText) - 90;
+                    double dAngle = double.Parse(eltParam["value"].InnerText, CultureInfo.InvariantCulture) - 90;
 
                     // Rotate by -90, then add 360 until the result is non-negative. For example,
                     // 30 becomes -60 and then 300.
@@ -692,7 +692,7 @@ namespace LorveNo
                         return;
                     }
 
-                    double dBorderValue = double.Parse(eltBorderParam["value"].InnerText);
+                    double dBorderValue = double.Parse(eltBorderParam["value"].InnerText, CultureInfo.InvariantCulture);
 
                     if (bFeathered == false && dBorderValue > 0)
                     {
@@ -714,7 +714,7 @@ namespace LorveNo
             switch (eltParam["name"].InnerText)
             {
                 case "Zoom":
-                    double dZoom = double.Parse(eltParam["value"].InnerText);
+                    double dZoom = double.Parse(eltParam["value"].InnerText, CultureInfo.InvariantCulture);
                     XmlElement eltBlurParam = getSiblingParameter(eltParam, "Blur");
 
                     // The plug-in runs either zoom or blur, not both. Whichever of the two
@@ -722,7 +722,7 @@ namespace LorveNo
                     // only if it is non-zero too, so the conflict is reported once per parameter
                     // pair.
                     if (eltBlurParam != null &&
-                        double.Parse(eltBlurParam["value"].InnerText) > 0)
+                        double.Parse(eltBlurParam["value"].InnerText, CultureInfo.InvariantCulture) > 0)
                     {
                         if (dZoom > 0)
                         {
@@ -752,11 +752,11 @@ namespace LorveNo
                     break;
 
                 case "Blur":
-                    double dBlur = double.Parse(eltParam["value"].InnerText);
+                    double dBlur = double.Parse(eltParam["value"].InnerText, CultureInfo.InvariantCulture);
                     XmlElement eltZoomParam = getSiblingParameter(eltParam, "Zoom");
 
                     if (eltZoomParam != null &&
-                        double.Parse(eltZoomParam["value"].InnerText) > 0)
+                        double.Parse(eltZoomParam["value"].InnerText, CultureInfo.InvariantCulture) > 0)
                     {
                         if (dBlur > 0)
                         {
@@ -1088,7 +1088,7 @@ namespace LorveNo
             {
                 // Speed is a percentage. For example, 50 becomes a playback rate of 0.5 and 200
                 // becomes 2.
-                tcEvent.PlaybackRate = double.Parse(speed.InnerText) / 100;
+                tcEvent.PlaybackRate = double.Parse(speed.InnerText, CultureInfo.InvariantCulture) / 100;
             }
 
             if (eltClipItem["subclipinfo"] != null)
@@ -1183,13 +1183,13 @@ namespace LorveNo
         {
             if (eltCenterValue != null)
             {
-                float centerPointH = float.Parse(eltCenterValue["horiz"].InnerText);
-                float centerPointV = float.Parse(eltCenterValue["vert"].InnerText);
+                float centerPointH = float.Parse(eltCenterValue["horiz"].InnerText, CultureInfo.InvariantCulture);
+                float centerPointV = float.Parse(eltCenterValue["vert"].InnerText, CultureInfo.InvariantCulture);
 
                 if (eltPrevCenterValue != null)
                 {
-                    float newCoordX = float.Parse(eltPrevCenterValue["horiz"].InnerText);
-                    float newCoordY = float.Parse(eltPrevCenterValue["vert"].InnerText);
+                    float newCoordX = float.Parse(eltPrevCenterValue["horiz"].InnerText, CultureInfo.InvariantCulture);
+                    float newCoordY = float.Parse(eltPrevCenterValue["vert"].InnerText, CultureInfo.InvariantCulture);
 
                     // Linear interpolation between the previous and current keyframe values. For
                     // example, 0.2 to 0.6 at a coefficient of 0.25 gives 0.3.
@@ -1252,12 +1252,12 @@ namespace LorveNo
             // Scale counts as changed when it differs from 100. The other parameters count as
             // changed when they differ from 0. When the test is given the parameter itself, it
             // checks that parameter's static value.
-            return eltKeyframe != null && (float.Parse(eltKeyframe["value"].InnerText) != 100);
+            return eltKeyframe != null && (float.Parse(eltKeyframe["value"].InnerText, CultureInfo.InvariantCulture) != 100);
         }
 
         private bool DefaultKeyframeComparisonDelegate(XmlElement eltKeyframe)
         {
-            return eltKeyframe != null && (float.Parse(eltKeyframe["value"].InnerText) != 0);
+            return eltKeyframe != null && (float.Parse(eltKeyframe["value"].InnerText, CultureInfo.InvariantCulture) != 0);
         }
 
         /// <summary>
@@ -1402,11 +1402,11 @@ namespace LorveNo
         /// </summary>
         private void ScaleKeyframe(VideoEvent trackEvent, VideoMotionKeyframe keyframe, XmlElement eltScaleValue, XmlElement eltPrevScaleValue, float intermediateCoeficient)
         {
-            float scaleValue = float.Parse(eltScaleValue.InnerText);
+            float scaleValue = float.Parse(eltScaleValue.InnerText, CultureInfo.InvariantCulture);
 
             if (eltPrevScaleValue != null)
             {
-                float previousScaleValue = float.Parse(eltPrevScaleValue.InnerText);
+                float previousScaleValue = float.Parse(eltPrevScaleValue.InnerText, CultureInfo.InvariantCulture);
 
                 scaleValue = previousScaleValue + (scaleValue - previousScaleValue) * intermediateCoeficient;
             }
@@ -1442,7 +1442,7 @@ namespace LorveNo
         /// </summary>
         private void AspectRatioKeyframeSetter(VideoEvent trackEvent, VideoMotionKeyframe keyframe, XmlElement eltAspectRatioValue, XmlElement eltPrevAspectRatioValue, float intermediateCoeficient)
         {
-            float aspectRatioValue = eltAspectRatioValue != null ? float.Parse(eltAspectRatioValue.InnerText) : 0;
+            float aspectRatioValue = eltAspectRatioValue != null ? float.Parse(eltAspectRatioValue.InnerText, CultureInfo.InvariantCulture) : 0;
 
             float videoWidth = ((VideoStream)trackEvent.ActiveTake.MediaStream).Width;
             float videoHeight = ((VideoStream)trackEvent.ActiveTake.MediaStream).Height;
@@ -1455,7 +1455,7 @@ namespace LorveNo
 
             if (eltPrevAspectRatioValue != null)
             {
-                float previousAspectRatioValue = float.Parse(eltPrevAspectRatioValue.InnerText);
+                float previousAspectRatioValue = float.Parse(eltPrevAspectRatioValue.InnerText, CultureInfo.InvariantCulture);
 
                 aspectRatioValue = previousAspectRatioValue + (aspectRatioValue - previousAspectRatioValue) * intermediateCoeficient;
                 
@@ -1591,13 +1591,13 @@ namespace LorveNo
         /// </summary>
         private void AnchorPointKeyframeSetter(VideoEvent trackEvent, VideoMotionKeyframe keyframe, XmlElement eltAnchorPointValue, XmlElement eltPrevAnchorPointValue, float intermediateCoeficient)
         {
-            float anchorPointValueH = float.Parse(eltAnchorPointValue["horiz"].InnerText ) / 1;
-            float anchorPointValueV = float.Parse(eltAnchorPointValue["vert"].InnerText) / 1;
+            float anchorPointValueH = float.Parse(eltAnchorPointValue["horiz"].InnerText , CultureInfo.InvariantCulture) / 1;
+            float anchorPointValueV = float.Parse(eltAnchorPointValue["vert"].InnerText, CultureInfo.InvariantCulture) / 1;
 
             if (eltPrevAnchorPointValue != null)
             {
-                float prevAnchorPointValueH = float.Parse(eltPrevAnchorPointValue["horiz"].InnerText ) / 1;
-                float prevAnchorPointValueV = float.Parse(eltPrevAnchorPointValue["vert"].InnerText ) / 1;
+                float prevAnchorPointValueH = float.Parse(eltPrevAnchorPointValue["horiz"].InnerText , CultureInfo.InvariantCulture) / 1;
+                float prevAnchorPointValueV = float.Parse(eltPrevAnchorPointValue["vert"].InnerText , CultureInfo.InvariantCulture) / 1;
 
                 anchorPointValueH = (anchorPointValueH - prevAnchorPointValueH) * intermediateCoeficient;
                 anchorPointValueV = (anchorPointValueV - prevAnchorPointValueV) * intermediateCoeficient;
@@ -1750,11 +1750,11 @@ namespace LorveNo
             // An animated crop value sits inside a keyframe, and a static one sits directly in the
             // parameter. Go up to the parameter in both cases to read which edge it crops.
             XmlElement eltProcessingData = eltCropValue.ParentNode.Name == "keyframe" ? (XmlElement)eltCropValue.ParentNode.ParentNode : (XmlElement)eltCropValue.ParentNode;
-            float cropValue = (float)float.Parse(eltCropValue.InnerText);
+            float cropValue = (float)float.Parse(eltCropValue.InnerText, CultureInfo.InvariantCulture);
 
             if (eltPrevCropValue != null)
             {
-                float prevCoeficient = float.Parse(eltPrevCropValue.InnerText) / 1;
+                float prevCoeficient = float.Parse(eltPrevCropValue.InnerText, CultureInfo.InvariantCulture) / 1;
 
                 cropValue = prevCoeficient + (cropValue - prevCoeficient) * intermediateCoeficient;
             }
@@ -1811,13 +1811,13 @@ namespace LorveNo
 
             VideoMotionVertex center = new VideoMotionVertex((keyframe.TopLeft.X + keyframe.BottomRight.X) / 2, (keyframe.TopLeft.Y + keyframe.BottomRight.Y) / 2);
 
-            float anchorPointValueH = float.Parse(eltAnchValue["horiz"].InnerText) / 1;
-            float anchorPointValueV = float.Parse(eltAnchValue["vert"].InnerText) / 1;
+            float anchorPointValueH = float.Parse(eltAnchValue["horiz"].InnerText, CultureInfo.InvariantCulture) / 1;
+            float anchorPointValueV = float.Parse(eltAnchValue["vert"].InnerText, CultureInfo.InvariantCulture) / 1;
 
             if (eltPrevAnchValue != null)
             {
-                float previousAnchorPointValueH = float.Parse(eltPrevAnchValue["horiz"].InnerText) / 1;
-                float previousAnchorPointValueV = float.Parse(eltPrevAnchValue["vert"].InnerText) / 1;
+                float previousAnchorPointValueH = float.Parse(eltPrevAnchValue["horiz"].InnerText, CultureInfo.InvariantCulture) / 1;
+                float previousAnchorPointValueV = float.Parse(eltPrevAnchValue["vert"].InnerText, CultureInfo.InvariantCulture) / 1;
 
                 anchorPointValueH = previousAnchorPointValueH + (anchorPointValueH - previousAnchorPointValueH) * intermediateCoeficient;
                 anchorPointValueV = previousAnchorPointValueV + (anchorPointValueV - previousAnchorPointValueV) * intermediateCoeficient;
@@ -1834,11 +1834,11 @@ namespace LorveNo
 
         private void RotateKeyframeSetter(VideoEvent trackEvent, VideoMotionKeyframe keyframe, XmlElement eltRotateValue, XmlElement eltPrevRotateValue, float intermediateCoeficient)
         {
-            double value = double.Parse(eltRotateValue.InnerText) /1;
+            double value = double.Parse(eltRotateValue.InnerText, CultureInfo.InvariantCulture) /1;
 
             if (eltPrevRotateValue != null)
             {
-                double previousValue = double.Parse(eltPrevRotateValue.InnerText)/1;
+                double previousValue = double.Parse(eltPrevRotateValue.InnerText, CultureInfo.InvariantCulture)/1;
 
                 value = previousValue + (value - previousValue) * intermediateCoeficient;
             }
@@ -1971,7 +1971,7 @@ namespace LorveNo
 
             // Keyframe positions elsewhere are divided by this rate, so it has to be set before
             // any track is imported.
-            myProject.Video.FrameRate = double.Parse(eltRate["timebase"].InnerText);
+            myProject.Video.FrameRate = double.Parse(eltRate["timebase"].InnerText, CultureInfo.InvariantCulture);
 
             if (bool.Parse(eltRate["ntsc"].InnerText))
             {

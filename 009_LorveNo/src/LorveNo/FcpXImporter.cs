@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using ProjectInterchange.Resources.FcpXImport;
 using Sony.Vegas;
 using System.Linq;
+using System.Globalization;
 
 namespace LorveNo {
 
@@ -649,7 +650,7 @@ namespace LorveNo {
 
             if(eltAdjustBlend != null) {
                 if (!eltAdjustBlend.HasAttribute("keyValues")) {
-                    float opacity = float.Parse(eltAdjustBlend.Attributes["amount"].InnerText);
+                    float opacity = float.Parse(eltAdjustBlend.Attributes["amount"].InnerText, CultureInfo.InvariantCulture);
                     // A constant opacity is applied as the gain of both fades.
                     trackEvent.FadeIn.Gain = trackEvent.FadeOut.Gain = opacity;
                 } else {
@@ -663,7 +664,7 @@ namespace LorveNo {
                         // Opacity key times are in source time, so the clip start is subtracted
                         // and the event start added.
                         Timecode kfTime = ProjectTimecode.FromMilliseconds(project, trackEvent.Start.ToMilliseconds() + (GetMillisecondsFromFcpDuration(keyTimes[i]) - eventStart));
-                        keyframeList.Add(new Keyframe(kfTime.FrameCount, Double.Parse(keyValues[i])));
+                        keyframeList.Add(new Keyframe(kfTime.FrameCount, Double.Parse(keyValues[i], CultureInfo.InvariantCulture)));
                     }
                 }
             }
@@ -680,12 +681,12 @@ namespace LorveNo {
             // ms.
             string dur = duration.EndsWith("s") ? duration.Substring(0, duration.Length - 1) : duration;
             if (!dur.Contains("/")) {
-                return double.Parse(dur) * 1000;
+                return double.Parse(dur, CultureInfo.InvariantCulture) * 1000;
             }
 
             int indexSlash = dur.IndexOf('/');
-            double timeNum = double.Parse(dur.Substring(0, indexSlash));
-            double timeDenom = double.Parse(dur.Substring(indexSlash + 1));
+            double timeNum = double.Parse(dur.Substring(0, indexSlash), CultureInfo.InvariantCulture);
+            double timeDenom = double.Parse(dur.Substring(indexSlash + 1), CultureInfo.InvariantCulture);
             return (timeNum / timeDenom) * 1000;
         }
 
@@ -1112,9 +1113,9 @@ namespace LorveNo {
         }
 
         private float GetCropValue(string value, string prevValue, float interCoeficient) {
-            float x = float.Parse(value);
+            float x = float.Parse(value, CultureInfo.InvariantCulture);
             if (prevValue != "") {
-                float prevX = float.Parse(prevValue);
+                float prevX = float.Parse(prevValue, CultureInfo.InvariantCulture);
                 x = prevX + (x - prevX) * interCoeficient;
             }
             return x;
@@ -1194,9 +1195,9 @@ namespace LorveNo {
         }
 
         private void RotateKeyframeSetter(Project project, VideoEvent trackEvent, VideoMotionKeyframe keyframe, string rotateValue, string prevRotateValue, float intermediateCoeficient) {
-            double angleX = double.Parse(rotateValue);
+            double angleX = double.Parse(rotateValue, CultureInfo.InvariantCulture);
             if (prevRotateValue != "") {
-                double prevAngleX = double.Parse(prevRotateValue);
+                double prevAngleX = double.Parse(prevRotateValue, CultureInfo.InvariantCulture);
                 angleX = prevAngleX + (angleX - prevAngleX) * intermediateCoeficient;
             }
             // Degrees to radians, e.g. 90 becomes about 1.5708.
