@@ -334,7 +334,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
             // of the source.
             if (effectOnly)
             {
-                imgBase = imgBase = ImageManager.Instance.GetImageLock(imageSrc.Width, imageSrc.Height, imageSrc.PixelFormat);
+                imgBase = ImageManager.Instance.GetImageLock(imageSrc.Width, imageSrc.Height, imageSrc.PixelFormat);
                 Composite.Fill(imgBase, Color.FromArgb(0, 0, 0, 0));
             }
             else
