@@ -90,7 +90,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
         {
             // One sample per pixel of width. Widths under 2 draw nothing, because DrawLines needs
             // at least two points and the t mapping divides by n-1.
-            int n = (int) (canvas.Dimensions.Width / 1);
+            int n = (int) canvas.Dimensions.Width;
             if (n > 1)
             {
                 PointF[] pts = new PointF[n];
