@@ -246,7 +246,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
         /// Constructor that auto-detects whitespace
         /// </summary>
         public MetaTextCharacterNode(MetaTextSpan span, MetaTextWordNode parent, int textSourceIndex)
-            : this(span, parent, textSourceIndex, char.IsWhiteSpace(span.SubString(textSourceIndex - (int)span.TextSourceIndex, 1)[0]))
+            : this(span, parent, textSourceIndex, char.IsWhiteSpace(span.SubString(textSourceIndex - span.TextSourceIndex, 1)[0]))
         {
             // nothing 
         }

@@ -394,7 +394,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
                 // A span boundary that falls inside a word extends the previous word rather than
                 // starting a new one. This applies only when the last word has no trailing
                 // whitespace and the new text does not begin with whitespace.
-                if (last.EndsWithWhiteSpace == false && wordLength > 0 && !char.IsWhiteSpace(span.Text[textSourceIndex - (int)span.TextSourceIndex]))
+                if (last.EndsWithWhiteSpace == false && wordLength > 0 && !char.IsWhiteSpace(span.Text[textSourceIndex - span.TextSourceIndex]))
                 {
                     last.AppendWord(span, wordLength);
                     return;
@@ -424,7 +424,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
             int spanTextLength = spanText.Length;
             // Starting with a space means text that opens with non-whitespace still begins the
             // first word.
-            char previousChar = (char)' ';
+            char previousChar = ' ';
             for (int i = 0; i < spanTextLength; i++)
             {
                 char c = spanText[i];

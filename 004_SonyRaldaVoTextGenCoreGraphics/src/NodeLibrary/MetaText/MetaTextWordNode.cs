@@ -193,7 +193,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
         /// </summary>
         public void AppendWord(MetaTextSpan span, int wordLength)
         {
-            this.AddCharacters(span, wordLength, (int)span.TextSourceIndex);
+            this.AddCharacters(span, wordLength, span.TextSourceIndex);
         }
 
         private void AddCharacters(MetaTextSpan span, int length, int textSourceIndex)
