@@ -129,11 +129,11 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
                 if ((this.text[ix] == ' ') && ((ix + 1) < this.text.Length) && (this.text[ix + 1] > 255))
                     return new TextCharacters(this.text.Substring(ix, 1), this.properties.CreateTextRunProperties(vertical));
 
-                int newLindIx = this.text.IndexOf('\n', ix);
+                int newLineIx = this.text.IndexOf('\n', ix);
                 // The run stops before the next newline so it gets its own end-of-line run. A
                 // newline at index 0 can't occur here because index 0 is handled above.
-                if (newLindIx > 0)
-                    return new TextCharacters(this.text.Substring(ix, newLindIx - ix), this.properties.CreateTextRunProperties(vertical));
+                if (newLineIx > 0)
+                    return new TextCharacters(this.text.Substring(ix, newLineIx - ix), this.properties.CreateTextRunProperties(vertical));
 
                 return new TextCharacters(this.text.Substring(ix), this.properties.CreateTextRunProperties(vertical));
             }
