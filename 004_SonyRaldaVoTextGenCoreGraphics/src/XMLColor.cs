@@ -51,7 +51,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics
         /// </summary>
         public static XmlColor operator *(XmlColor op1, double scale)
         {
-            int outalpha = (int)((double)op1.Color.A * scale + 0.5);
+            int outalpha = (int)(op1.Color.A * scale + 0.5);
             outalpha = Macro.bound(outalpha, 0, 255);
             XmlColor outcolor = XmlColor.FromArgb(outalpha, op1.Color.R, op1.Color.G, op1.Color.B);
             outcolor.Url = op1.Url;
