@@ -786,7 +786,7 @@ namespace Sony.Vegas.Publish
         //
         private bool CheckRenderLength()
         {
-            Timecode maxTimecode  = ProjectTimecode.FromSeconds(myVegas.Project, (double)MaxUploadSeconds);
+            Timecode maxTimecode  = ProjectTimecode.FromSeconds(myVegas.Project, MaxUploadSeconds);
             Timecode vidLength;
             if(LoopRegionOnly && HasLoopRegion())
             {
@@ -821,7 +821,7 @@ namespace Sony.Vegas.Publish
                     // The size is converted to decimal megabytes (10^6 bytes), not 2^20. For
                     // example, 2,147,483,648 bytes is about 2147.5 MB, which is over the 2048
                     // limit.
-                    uploadMB  = (double)((double)info.Length * 0.000001);
+                    uploadMB  = info.Length * 0.000001;
                 }
                 // The limit is exclusive, so an upload of exactly MaxUploadMB fails the check.
                 if(uploadMB < this.MaxUploadMB)
