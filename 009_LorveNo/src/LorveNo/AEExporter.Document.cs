@@ -6,10 +6,9 @@ using System.Text;
 using System.Xml;
 using Sony.Vegas;
 
-// The members of AEExporter that AEExporter.cs and AEExporter.2.cs call and that the first commit
-// does not hold: the document skeleton, object ids, the project items (bins, media, master clips),
-// clip tracks and track items, keyframes, and the IExporter entry points. Elements whose class id
-// the first commit does not give are written without one.
+// The members of AEExporter that AEExporter.cs and AEExporter.Transitions.cs call: the document
+// skeleton, object ids, the project items (bins, media, master clips), clip tracks and track items,
+// keyframes, and the IExporter entry points. Elements without a known class id are written without one.
 namespace LorveNo
 {
     public partial class AEExporter : IExporter
