@@ -636,10 +636,10 @@ namespace LorveNo
             // Frame counts are multiplied by videoFrameRate to get the time units written to the
             // XML. Start and duration use the same scale as the keyframe positions.
             Int64 startPoint = trackEvent.Start.FrameCount * videoFrameRate;
-            // The name aside, this value is the event's end frame on the timeline, less the
+            // The event's end frame on the timeline, less the
             // dissolve overlap, scaled. For example, an end at frame 100 with a 10-frame dissolve
             // gives 90 * videoFrameRate.
-            Int64 durationTE = (trackEvent.End.FrameCount - transitionLength) * videoFrameRate;
+            Int64 endPoint = (trackEvent.End.FrameCount - transitionLength) * videoFrameRate;
 
             if (trackEvent.MediaType == MediaType.Video)
             {
@@ -661,7 +661,7 @@ namespace LorveNo
                 TrackItemInfo trackItemInfo = new TrackItemInfo(trackEventIdx, trackIdx, startPoint);
                 listTrackItems.Add(trackItemInfo);
 
-                ExportVideoClipTrackItem(ref trackItemInfo, trackEvent, startPoint, durationTE);
+                ExportVideoClipTrackItem(ref trackItemInfo, trackEvent, startPoint, endPoint);
 
                 ExportPanCrop(trackItemInfo.eltComponentChain, (VideoEvent)trackEvent);
 
@@ -729,7 +729,7 @@ namespace LorveNo
                 listTrackItems.Add(trackItemInfo);
 
                 //Export ClipTrackItem
-                ExportAudioClipTrackItem(ref trackItemInfo, trackEvent, startPoint, durationTE);
+                ExportAudioClipTrackItem(ref trackItemInfo, trackEvent, startPoint, endPoint);
                 AddItem((XmlElement)arrClipTracks[trackIdx].SelectSingleNode("./ClipTrack/ClipItems/TrackItems"), "TrackItem", trackItemInfo.trackItemID, false);
 
                 ExportAudioVolumeEnvelope(trackEvent, trackItemInfo.eltComponentChain);
@@ -794,14 +794,14 @@ namespace LorveNo
             }
         }
 
-        private bool TrackHasDissolve(int trackIdx, TrackEvents events)
+        private bool TrackHasDissolve(int eventIdx, TrackEvents events)
         {
-            // The parameter is an event index, despite its name. A dissolve needs the next event
+            // A dissolve needs the next event
             // to overlap this one and to have a fade-in longer than zero frames.
-            return trackIdx >= 0 && trackIdx  < events.Count &&
-                trackIdx + 1 < events.Count &&
-                events[trackIdx].End > events[trackIdx + 1].Start &&
-                events[trackIdx + 1].FadeIn.Length.FrameCount > 0;
+            return eventIdx >= 0 && eventIdx  < events.Count &&
+                eventIdx + 1 < events.Count &&
+                events[eventIdx].End > events[eventIdx + 1].Start &&
+                events[eventIdx + 1].FadeIn.Length.FrameCount > 0;
         }
 
         private TrackItemInfo FindTrackItem(int clipIdx, int trackIdx)
