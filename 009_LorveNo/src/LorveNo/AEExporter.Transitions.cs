@@ -39,8 +39,8 @@ namespace LorveNo
             {
                 // Times are frame counts scaled by videoFrameRate; with a rate of 10 and a fade-in
                 // of 5 frames at frame 100, start is 1000 and end is 1050.
-                start = (long)trackEvent.Start.FrameCount * videoFrameRate;
-                end = (long)(trackEvent.Start.FrameCount + trackEvent.FadeIn.Length.FrameCount) * videoFrameRate;
+                start = trackEvent.Start.FrameCount * videoFrameRate;
+                end = (trackEvent.Start.FrameCount + trackEvent.FadeIn.Length.FrameCount) * videoFrameRate;
 
                 int mediaTrackIndex = trackEvent.Track.Index;
 
@@ -112,8 +112,8 @@ namespace LorveNo
             {
                 // The fade-out ends at the event end; with a rate of 10, an end of 200 frames and
                 // a 4-frame fade, start is 1960, end is 2000 and dur is 40.
-                start = (long)(trackEvent.End.FrameCount - trackEvent.FadeOut.Length.FrameCount) * videoFrameRate;
-                end = (long)trackEvent.End.FrameCount * videoFrameRate;
+                start = (trackEvent.End.FrameCount - trackEvent.FadeOut.Length.FrameCount) * videoFrameRate;
+                end = trackEvent.End.FrameCount * videoFrameRate;
                 dur = (end - start).ToString();
 
                 trackIndex = mediaType == "Video" ? videoTrackIdx : audioTrackIdx;
