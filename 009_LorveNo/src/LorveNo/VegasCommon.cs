@@ -223,8 +223,7 @@ namespace LorveNo
 
             // Exact float comparison with the media pixel size; any fractional difference counts
             // as a size change.
-            bool yesItDo = (mediaHeight != keyframeHeight || mediaWidth != keyframeWidth);
-            return yesItDo;
+            return (mediaHeight != keyframeHeight || mediaWidth != keyframeWidth);
         }
 
         private static bool HasPositionChange( VideoEvent trackEvent, VideoMotionKeyframe keyframe )
@@ -247,8 +246,7 @@ namespace LorveNo
             position.X = float.Parse( position.X.ToString( "0.00" ) );
             position.Y = float.Parse( position.Y.ToString( "0.00" ) );
 
-            bool yesItDo = (position_x != position.X || position_y != position.Y);
-            return yesItDo ;
+            return (position_x != position.X || position_y != position.Y);
         }
 
         // For Scale To Fill
