@@ -149,7 +149,7 @@ namespace Capture
             ArrayList clips = new ArrayList();
             foreach (object o in (ArrayList)new XmlClipListSerializer(m_app.Controller).FromXml(root))
             {
-                // A Clip element without a name reads back as false, not as a clip.
+                // A Clip element without a name reads back as null, not as a clip.
                 if (o is Clip)
                     clips.Add(o);
             }
