@@ -17,33 +17,33 @@ namespace Sony.RaldaVo.MediaMgr.UI.Resolver
         /// </summary>
         public void AddSuccesfulPathTransform( OMRItem resolvedItem )
         {
-            IList source = Sony.RaldaVo.Kernel.FileSystemUtils.Split( Path.GetDirectoryName( resolvedItem.OfflineItem.FullPath ) );
-            IList list4 = Sony.RaldaVo.Kernel.FileSystemUtils.Split( Path.GetDirectoryName( resolvedItem.ResolvedFile ) );
-            int num = Math.Min( source.Count, list4.Count );
-            int index = 0;
+            IList oldParts = Sony.RaldaVo.Kernel.FileSystemUtils.Split( Path.GetDirectoryName( resolvedItem.OfflineItem.FullPath ) );
+            IList newParts = Sony.RaldaVo.Kernel.FileSystemUtils.Split( Path.GetDirectoryName( resolvedItem.ResolvedFile ) );
+            int shorterCount = Math.Min( oldParts.Count, newParts.Count );
+            int matchingTail = 0;
             // Counts matching trailing segments case-insensitively, stopping at the first mismatch
             // or when the shorter path runs out.
-            while( index < num )
+            while( matchingTail < shorterCount )
             {
-                string strB = (string) source[ source.Count - index - 1 ];
-                string strA = (string) list4[ list4.Count - index - 1 ];
-                if( string.Compare( strA, strB, true ) != 0 )
+                string oldName = (string) oldParts[ oldParts.Count - matchingTail - 1 ];
+                string newName = (string) newParts[ newParts.Count - matchingTail - 1 ];
+                if( string.Compare( newName, oldName, true ) != 0 )
                 {
                     break;
                 }
-                index++;
+                matchingTail++;
             }
             string oldPathChunk = string.Empty;
             string newPathChunk = string.Empty;
             // Builds each chunk from its own path's leading segments that precede the matching
             // tail, so paths of different depth are captured whole.
-            for( int i = 0; i < ( source.Count - index ); i++ )
+            for( int i = 0; i < ( oldParts.Count - matchingTail ); i++ )
             {
-                oldPathChunk = Path.Combine( oldPathChunk, (string) source[ i ] );
+                oldPathChunk = Path.Combine( oldPathChunk, (string) oldParts[ i ] );
             }
-            for( int i = 0; i < ( list4.Count - index ); i++ )
+            for( int i = 0; i < ( newParts.Count - matchingTail ); i++ )
             {
-                newPathChunk = Path.Combine( newPathChunk, (string) list4[ i ] );
+                newPathChunk = Path.Combine( newPathChunk, (string) newParts[ i ] );
             }
             // An empty old chunk means every compared segment matched, and equal chunks would
             // rewrite nothing; neither is recorded.
