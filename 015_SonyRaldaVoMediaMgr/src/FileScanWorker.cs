@@ -44,7 +44,7 @@ namespace Sony.RaldaVo.MediaMgr
         public FileScanWorker(IList foldersToScan, MediaMgrController controller, IList fileExtensions, ItemFactoryCreateParams factoryParams, bool scanForNewFilesOnly, bool includeSubfolders, bool autoTagFiles, bool sonyLibraryMode)
         {
             this.m_log = log4net.LogManager.GetLogger(base.GetType());
-            bool flag = false;
+            bool constructed = false;
             try
             {
                 this.m_sonyLibraryMode = sonyLibraryMode;
@@ -68,11 +68,11 @@ namespace Sony.RaldaVo.MediaMgr
                 }
                 // Set only when every step succeeded; otherwise the finally block disposes
                 // whatever was opened before the failure.
-                flag = true;
+                constructed = true;
             }
             finally
             {
-                if (!flag)
+                if (!constructed)
                 {
                     if (this.m_ItemMgr != null)
                     {
@@ -106,7 +106,7 @@ namespace Sony.RaldaVo.MediaMgr
         {
             if (Directory.Exists(path))
             {
-                foreach (string str in this.m_fileExtensions)
+                foreach (string extension in this.m_fileExtensions)
                 {
                     if (base.IsCancelRequested())
                     {
@@ -117,15 +117,15 @@ namespace Sony.RaldaVo.MediaMgr
                     {
                         // A file that matches more than one pattern is counted once for each
                         // pattern.
-                        fileCount += Directory.GetFiles(path, str).Length;
+                        fileCount += Directory.GetFiles(path, extension).Length;
                     }
                     catch (IOException exception)
                     {
-                        this.m_log.Warn("Exception while trying to scan directory " + path + " for files with extension " + str + ".", exception);
+                        this.m_log.Warn("Exception while trying to scan directory " + path + " for files with extension " + extension + ".", exception);
                     }
                     catch (UnauthorizedAccessException exception2)
                     {
-                        this.m_log.Warn("Exception while trying to scan directory " + path + " for files with extension " + str + ".", exception2);
+                        this.m_log.Warn("Exception while trying to scan directory " + path + " for files with extension " + extension + ".", exception2);
                     }
                 }
                 if (this.m_includeSubfolders)
@@ -133,14 +133,14 @@ namespace Sony.RaldaVo.MediaMgr
                     try
                     {
                         string[] directories = Directory.GetDirectories(path);
-                        foreach (string str2 in directories)
+                        foreach (string subDir in directories)
                         {
                             if (base.IsCancelRequested())
                             {
                                 this.m_log.Info("Scan stopped - cancel was requested.");
                                 break;
                             }
-                            this.RecursiveFileCounter(str2, ref fileCount);
+                            this.RecursiveFileCounter(subDir, ref fileCount);
                         }
                     }
                     catch (IOException exception3)
@@ -173,12 +173,11 @@ namespace Sony.RaldaVo.MediaMgr
                     this.m_currentItemCollection = new ItemCollectionInfo();
                     this.m_currentItemCollection.CollectionRootPath = dir;
                     string s = Path.GetFileNameWithoutExtension(files[0]);
-                    string str2 = s;
                     char[] separator = new char[] { '-' };
-                    string[] strArray3 = str2.Split(separator);
+                    string[] nameParts = s.Split(separator);
                     // Joins the first two dash-separated parts of the name and parses them as hex;
                     // a name without a dash is parsed whole.
-                    s = strArray3[0] + (strArray3.Length > 1 ? strArray3[1] : string.Empty);
+                    s = nameParts[0] + (nameParts.Length > 1 ? nameParts[1] : string.Empty);
                     try
                     {
                         this.m_currentItemCollection.SerialNumber = int.Parse(s, NumberStyles.HexNumber);
@@ -325,7 +324,7 @@ namespace Sony.RaldaVo.MediaMgr
         /// </summary>
         private void RecursiveProcessFiles(string path, ScanWorkerProgressEventArgs progressEventArgs)
         {
-            bool flag = false;
+            bool isCollectionRoot = false;
             if (!Directory.Exists(path) && File.Exists(path))
             {
                 this.ProcessFile(path, progressEventArgs);
@@ -333,8 +332,8 @@ namespace Sony.RaldaVo.MediaMgr
             }
             if (this.m_sonyLibraryMode && (this.m_currentItemCollection == null))
             {
-                flag = this.CreateItemCollectionInfoAsNeeded(path);
-                if (flag)
+                isCollectionRoot = this.CreateItemCollectionInfoAsNeeded(path);
+                if (isCollectionRoot)
                 {
                     DirectoryInfo info2 = new DirectoryInfo(path + @"\Loops");
                     if (info2.Exists)
@@ -351,7 +350,7 @@ namespace Sony.RaldaVo.MediaMgr
                     }
                 }
             }
-            foreach (string str in this.m_fileExtensions)
+            foreach (string extension in this.m_fileExtensions)
             {
                 if (base.IsCancelRequested())
                 {
@@ -361,8 +360,8 @@ namespace Sony.RaldaVo.MediaMgr
                 try
                 {
                     SimpleTimer timer = new SimpleTimer();
-                    string[] files = Directory.GetFiles(path, str);
-                    foreach (string str2 in files)
+                    string[] files = Directory.GetFiles(path, extension);
+                    foreach (string file in files)
                     {
                         if (base.IsCancelRequested())
                         {
@@ -370,20 +369,20 @@ namespace Sony.RaldaVo.MediaMgr
                             break;
                         }
                         timer.Reset();
-                        this.ProcessFile(str2, progressEventArgs);
+                        this.ProcessFile(file, progressEventArgs);
                         if (this.m_log.IsInfoEnabled)
                         {
-                            this.m_log.Info("File " + str2 + " took " + timer.GetElapsedMilliseconds() + " millis.");
+                            this.m_log.Info("File " + file + " took " + timer.GetElapsedMilliseconds() + " millis.");
                         }
                     }
                 }
                 catch (IOException exception)
                 {
-                    this.m_log.Warn("Exception while trying to scan directory " + path + " for files with extension " + str + ".", exception);
+                    this.m_log.Warn("Exception while trying to scan directory " + path + " for files with extension " + extension + ".", exception);
                 }
                 catch (UnauthorizedAccessException exception2)
                 {
-                    this.m_log.Warn("Exception while trying to scan directory " + path + " for files with extension " + str + ".", exception2);
+                    this.m_log.Warn("Exception while trying to scan directory " + path + " for files with extension " + extension + ".", exception2);
                 }
             }
             if (this.m_includeSubfolders)
@@ -410,7 +409,7 @@ namespace Sony.RaldaVo.MediaMgr
                     this.m_log.Warn("Exception while trying to scan directory " + path + " for all subdirectories.", exception4);
                 }
             }
-            if (flag)
+            if (isCollectionRoot)
             {
                 this.m_currentItemCollection = null;
             }
