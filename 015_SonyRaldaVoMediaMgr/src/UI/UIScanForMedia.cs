@@ -834,15 +834,15 @@ namespace Sony.RaldaVo.MediaMgr.UI
         createParams.AllowMIDI = checkBoxMIDI.Checked;
         createParams.IncludeUserDefinedProps = checkBoxAddUserDefinedProps.Checked;
 
-        bool modifyExistingFiles = true;
+        bool scanNewFilesOnly = true;
         if (rbAddNewAndUpdateFiles.Checked)
         {
-          modifyExistingFiles = false;
+          scanNewFilesOnly = false;
         }
         // The worker receives the same list object the grid reads from. Progress events look up
         // rows in that list by identity.
         m_scanWorker = new FileScanWorker(m_folderInfoList, m_Controller, 
-          m_Controller.MediaFileExtensions, createParams, modifyExistingFiles, 
+          m_Controller.MediaFileExtensions, createParams, scanNewFilesOnly, 
           checkBoxIncludeSubfolders.Checked, 
           checkBoxAutoTag.Checked, 
           checkBoxTemplate.Checked);
