@@ -516,7 +516,7 @@ namespace Sony.RaldaVo.MediaMgr
 			this.uiQueryViewerControl1.Visible = !ShowEmptyState;
 
 			// the main frame window
-			m_Controller.UIObjects.MediaMgrFrameWindow.SetNoLibraryOpenLook(!ShowEmptyState);
+			m_Controller.UIObjects.MediaMgrFrameWindow.SetLibraryOpenLook(!ShowEmptyState);
 
 			// the label panel
 			this.labelNoLibraryOpen.Dock = DockStyle.Fill;

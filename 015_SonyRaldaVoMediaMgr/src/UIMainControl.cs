@@ -412,7 +412,7 @@ namespace Sony.RaldaVo.MediaMgr
             SuspendLayout();
 
             // The saved state comes from the host application's configuration. Dispose and
-            // SetNoLibraryOpenLook write back to this same object, so it must be loaded before
+            // SetLibraryOpenLook write back to this same object, so it must be loaded before
             // either of them runs.
             m_mainControlState = MainControlState.Load(MediaMgrController.GetInstance().HostAppConfigMgr);
             // -1 in both positions means no layout has been saved yet. Each pane then gets a third
@@ -923,7 +923,7 @@ namespace Sony.RaldaVo.MediaMgr
 
         #endregion
 
-        public void SetNoLibraryOpenLook(bool libraryOpenLook)
+        public void SetLibraryOpenLook(bool libraryOpenLook)
         {
             // Repeated calls with the same value do nothing. Without this guard, closing twice
             // would save the closed-look zeros over the real layout.
