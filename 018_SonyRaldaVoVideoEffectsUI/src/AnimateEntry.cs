@@ -51,7 +51,7 @@ namespace Sony.RaldaVo.VideoEffectsUI
 		{
 			// Gives 0 at StartTime and 1 at StartTime + Duration; values outside that range are
 			// not clamped.
-			float time = (now - StartTime) / (float)Duration;
+			float time = (now - StartTime) / Duration;
 
 			return time;
 		}
@@ -78,7 +78,7 @@ namespace Sony.RaldaVo.VideoEffectsUI
 		public float CurveValue(float now)
 		{
 			// A zero Duration gives an infinite or NaN result here.
-			float now2 = (now - StartTime) / (float)Duration;
+			float now2 = (now - StartTime) / Duration;
 
 			switch (CurveType)
 			{

@@ -115,7 +115,7 @@ namespace Sony.RaldaVo.VideoEffectsUI
             float x = (float)((((ValAngle - OffsetAngle) % 360) + 360) % 360);
             float y = (float)ValMag;
             // The third component is fixed at 1.0 for the conversion.
-            float z = (float)1.0f;
+            float z = 1.0f;
             ColorTools.ConvertColorSpace(UseColorSpace, ColorSpace.RGBA, ref x, ref y, ref z);
             r = x;
             g = y;
