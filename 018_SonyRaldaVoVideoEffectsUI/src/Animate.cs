@@ -46,7 +46,6 @@ namespace Sony.RaldaVo.VideoEffectsUI
 		{
 			// First delete old ones that match the same binding
 
-			int count = Entries.Count;
 			// Removing while indexing: i is stepped back so the shifted next entry is not skipped.
 			// A new entry for the same object and binding replaces the running one.
 			for (int i = 0; i < Entries.Count; i++)
@@ -56,7 +55,6 @@ namespace Sony.RaldaVo.VideoEffectsUI
 				{
 					Entries.RemoveAt(i);
 					i--;
-					count--;
 				}
 			}
 
