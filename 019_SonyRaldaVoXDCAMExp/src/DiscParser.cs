@@ -1039,7 +1039,7 @@ namespace Sony.RaldaVo.XDCAMExp
                             // pair is parsed as hex so that its flag bits are kept.
                             if (tcStr.Length == BEPackOfTimeCodeStr)
                             {
-                                string TcStr = tcStr.Substring(6, 2) 
+                                string startTCString = tcStr.Substring(6, 2) 
                                             + ":" + tcStr.Substring(4, 2) 
                                             + ":" + tcStr.Substring(2, 2);
                                 byte firstByte = byte.Parse(tcStr.Substring(0, 2),
@@ -1052,15 +1052,15 @@ namespace Sony.RaldaVo.XDCAMExp
                                 if ((firstByte & DropByte) == DropByte)
                                 {
                                     dropFrame = true;
-                                    TcStr += ";";
+                                    startTCString += ";";
                                 }
                                 else
                                 {
-                                    TcStr += ":";
+                                    startTCString += ":";
                                 }
                                 // The frame number is not padded, so frame 5 gives "...:5", not
                                 // "...:05".
-                                TcStr += (firstByte & CountByte).ToString("X");
+                                startTCString += (firstByte & CountByte).ToString("X");
 
                                 if (tcFps == "25")
                                 {
@@ -1089,10 +1089,10 @@ namespace Sony.RaldaVo.XDCAMExp
                                 {
                                     // For any rate other than 25, 30 or 24, the start timecode is
                                     // set to empty and the ruler format is left as it was.
-                                    TcStr = string.Empty;
+                                    startTCString = string.Empty;
                                 }
 
-                                currentClip.StartTCString = TcStr;
+                                currentClip.StartTCString = startTCString;
                             }
                         }
                     }
