@@ -319,13 +319,13 @@ namespace Sony.Vegas
 			uint readSize = 0;
 			// The read count is written through a pinned pointer, so the boxed value must stay
 			// pinned until Read returns. The handle is freed in finally even when the read throws.
-			object pszSize =(object)readSize;
+			object pszSize = readSize;
 			System.Runtime.InteropServices.GCHandle handle =
 				System.Runtime.InteropServices.GCHandle.Alloc(pszSize, System.Runtime.InteropServices.GCHandleType.Pinned);
 			try
 			{
-				IntPtr sointead = handle.AddrOfPinnedObject();
-				templateDataStream.Read(templateData, (int) cbTemplateStream, sointead);
+				IntPtr readSizePtr = handle.AddrOfPinnedObject();
+				templateDataStream.Read(templateData, (int) cbTemplateStream, readSizePtr);
 				readSize =(uint)pszSize;
 			}
 			catch
