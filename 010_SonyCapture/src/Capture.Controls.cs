@@ -17,7 +17,7 @@ using ContextMenu = Sony.RaldaVo.Skins.ContextMenu;
 namespace Sony.Capture
 {
     /// <summary>
-    /// The fourth piece of the capture panel: building the controls, the Refresh* methods that keep
+    /// The capture panel's controls: building them, the Refresh* methods that keep
     /// them in step with the device, the controller event handlers, manual capture and the deck
     /// transport, and the activation calls the host makes.
     /// </summary>
