@@ -1304,8 +1304,8 @@ namespace Sony.RaldaVo.MediaMgr.UI
 
                     bool cancelDrop = false;
 
-                    // if we use use the ctrl key
-                    if ((m_lastDragKeyState & 2) == 2)
+                    // if the right mouse button dragged
+                    if ((m_lastDragKeyState & (int)DragAndDrop.RightMouseButton) == (int)DragAndDrop.RightMouseButton)
                     {
                         // This context menu provides a similiar experience
                         // to holding down the shift key drag and drop a file on the

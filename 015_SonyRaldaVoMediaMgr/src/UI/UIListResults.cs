@@ -646,8 +646,8 @@ namespace Sony.RaldaVo.MediaMgr.UI
 
                     bool skipThisRound = false;
 
-                    // if Control key is held, we pop up a choices menu to pick add or remove tags
-                    if ((m_lastDragKeyState & 2) == 2)
+                    // if the right mouse button dragged, we pop up a choices menu to pick add or remove tags
+                    if ((m_lastDragKeyState & (int)DragAndDrop.RightMouseButton) == (int)DragAndDrop.RightMouseButton)
                     {
                         TagDragContextMenu some = new TagDragContextMenu();
                         Point pointClient = listView1.PointToClient(new Point(e.X, e.Y));
