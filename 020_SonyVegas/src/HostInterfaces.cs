@@ -410,7 +410,7 @@ namespace Sony.Vegas
         void SetSelected(uint trackID, long eventID, bool value);
         void SetSnapOffset(uint trackID, long eventID, long nanos);
         void SetStartLength(uint trackID, long eventID, long start, long length, int flags);
-        void SetTrack(uint trackID, long eventID, uint trackID2);
+        void SetTrack(uint trackID, long eventID, uint newTrackID);
         void SetUnderSampleRate(uint trackID, long eventID, double value);
         void Split(uint trackID, long eventID, long nanos, out long newEventID);
         void SyncEvent(uint trackID, long eventID, bool selected, bool grouped);
@@ -749,7 +749,7 @@ namespace Sony.Vegas
         void GetEffectCOM(int busID, out IEffectCOM effectCOM);
         void GetEnvelopeCOM(int busID, out IEnvelopeCOM envelopeCOM);
         void GetMute(int busID, out bool onOff);
-        void GetName(int busID, out string nAME);
+        void GetName(int busID, out string name);
         void GetPanType(int busID, out int index);
         void GetRenderEnabled(int busID, int mix, out bool onOff);
         void GetRenderOrder(int busID, int mix, out int value);

@@ -99,11 +99,11 @@ namespace EditorHost
             myProject.Changed(VegasEventID.TrackEventStateChanged);
         }
 
-        public void SetTrack(uint trackID, long eventID, uint trackID2)
+        public void SetTrack(uint trackID, long eventID, uint newTrackID)
         {
             EventData e = Data.Event(trackID, eventID);
             Data.Track(trackID).Events.Remove(e);
-            TrackData to = Data.Track(trackID2);
+            TrackData to = Data.Track(newTrackID);
             to.Events.Add(e);
             to.SortEvents();
             myProject.Changed(VegasEventID.TrackEventCountChanged);
@@ -352,11 +352,11 @@ namespace EditorHost
         public void GetEffectCOM(int busID, out IEffectCOM effectCOM) { effectCOM = new EffectCOM(myProject, Data.Bus(busID)); }
         public void GetEnvelopeCOM(int busID, out IEnvelopeCOM envelopeCOM) { envelopeCOM = new EnvelopeCOM(myProject, Data.Bus(busID)); }
 
-        public void GetName(int busID, out string nAME)
+        public void GetName(int busID, out string name)
         {
-            nAME = PropsOf(busID).Get<string>("Name");
-            if (null == nAME)
-                nAME = 0 == busID ? "Master" : (-2 == busID ? "Video Output" : "Bus " + busID);
+            name = PropsOf(busID).Get<string>("Name");
+            if (null == name)
+                name = 0 == busID ? "Master" : (-2 == busID ? "Video Output" : "Bus " + busID);
         }
     }
 }
