@@ -7,9 +7,9 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
 {
     public class GradientRow : WmgRow.ObjectRow
     {
-        public override Object Interpolate(Object obj0, Object obj1, double t) {
-            XmlColorFloat color0 = (XmlColorFloat)obj0;
-            XmlColorFloat color1 = (XmlColorFloat)obj1;
+        public override Object Interpolate(Object value0, Object value1, double t) {
+            XmlColorFloat color0 = (XmlColorFloat)value0;
+            XmlColorFloat color1 = (XmlColorFloat)value1;
 
             // Each channel is blended linearly; t = 0.5 between alpha 0 and 1 gives 0.5.
             return XmlColorFloat.FromArgb(
@@ -19,9 +19,9 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
                     Macro.Lerp(color0.Blue, color1.Blue, (float)t)
                 );
         }
-        public override bool IsEquivalent(Object obj0, Object obj1) {
-            XmlColorFloat color0 = (XmlColorFloat)obj0;
-            XmlColorFloat color1 = (XmlColorFloat)obj1;
+        public override bool IsEquivalent(Object value0, Object value1) {
+            XmlColorFloat color0 = (XmlColorFloat)value0;
+            XmlColorFloat color1 = (XmlColorFloat)value1;
 
             // Channels equal within 0.00001 count as the same colour.
             return Macro.IsWithinEpsilon(color0.Alpha, color1.Alpha, 0.00001f) &&

@@ -16,9 +16,9 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.ParamLibrary
         SerializableSortedList<double, object> Points { get; set; }
 
         /// <summary>
-        /// t is the fraction between obj0 and obj1.
+        /// t is the fraction between value0 and value1.
         /// </summary>
-        object Interpolate(object obj0, object obj1, double t);
-        bool IsEquivalent(object obj0, object obj1);
+        object Interpolate(object value0, object value1, double t);
+        bool IsEquivalent(object value0, object value1);
     }
 }

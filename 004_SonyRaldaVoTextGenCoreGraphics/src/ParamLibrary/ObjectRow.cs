@@ -20,17 +20,17 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.ParamLibrary
         /// The base row does not blend: it returns a clone of the first value, or the first value
         /// itself for value types, and ignores t.
         /// </summary>
-        public virtual Object Interpolate(Object obj0, Object obj1, double t) {
-            if (obj0 == null) {
+        public virtual Object Interpolate(Object value0, Object value1, double t) {
+            if (value0 == null) {
                 return null;
             }
-            if (obj0 is ICloneable) {
-                ICloneable cloneObj0 = (ICloneable)obj0;
-                return cloneObj0.Clone();
+            if (value0 is ICloneable) {
+                ICloneable cloneable = (ICloneable)value0;
+                return cloneable.Clone();
             }
             else {
-                if (obj0.GetType().IsValueType) {
-                    return obj0;
+                if (value0.GetType().IsValueType) {
+                    return value0;
                 }
                 else {
                     throw new NotImplementedException("Reference type objects that aren't cloneable must implement a custom interpolator");
@@ -40,10 +40,10 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.ParamLibrary
         /// <summary>
         /// Equality uses CompareTo of the first value; non-comparable objects throw.
         /// </summary>
-        public virtual bool IsEquivalent(Object obj0, Object obj1) {
-            if (obj0 is IComparable) {
-                IComparable iComparable = (IComparable)obj0;
-                int result = iComparable.CompareTo(obj1);
+        public virtual bool IsEquivalent(Object value0, Object value1) {
+            if (value0 is IComparable) {
+                IComparable iComparable = (IComparable)value0;
+                int result = iComparable.CompareTo(value1);
                 return result == 0;
             }
             throw new NotImplementedException("Objects that aren't IComparable must implement a custom equivalence test");

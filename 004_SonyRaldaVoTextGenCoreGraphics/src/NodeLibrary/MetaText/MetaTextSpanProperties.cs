@@ -228,18 +228,18 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
             return true;
         }
 
-        private bool IsEquivalent(object obj0, object obj1)
+        private bool IsEquivalent(object value0, object value1)
         {
             // Floating values count as equal within 1e-6, so 1.0 and 1.0000005 match; the second
             // value must be of the same boxed type.
-            if (obj0 is double) return Macro.IsWithinEpsilon((double)obj0, (double)obj1, 1e-6);
-            if (obj0 is float) return Macro.IsWithinEpsilon((double)(float)obj0, (double)(float)obj1, 1e-6f);
-            if (obj0 is IComparable)
+            if (value0 is double) return Macro.IsWithinEpsilon((double)value0, (double)value1, 1e-6);
+            if (value0 is float) return Macro.IsWithinEpsilon((double)(float)value0, (double)(float)value1, 1e-6f);
+            if (value0 is IComparable)
             {
-                IComparable comparer = (IComparable)obj0;
-                return comparer.CompareTo(obj1) == 0;
+                IComparable comparer = (IComparable)value0;
+                return comparer.CompareTo(value1) == 0;
             }
-            return obj0.Equals(obj1);
+            return value0.Equals(value1);
         }
 
         private bool CompareProperty(object obj, string binding, params object[] args)
