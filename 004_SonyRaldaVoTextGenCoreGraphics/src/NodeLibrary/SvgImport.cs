@@ -129,7 +129,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
 		}
 		}
 		
-		Stream str1 = null;	
+		Stream xslStream = null;	
 		
         XmlReader xslReader = null;
         MemoryStream ms = null;
@@ -142,8 +142,8 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
          Evidence e = new Evidence();
          
         try {
-        str1 = ResManager.GetStream(this, "svg.xsl");
-        xslReader    = new XmlTextReader(str1);
+        xslStream = ResManager.GetStream(this, "svg.xsl");
+        xslReader    = new XmlTextReader(xslStream);
 
         transform = new XslTransform();
 		transform.Load(xslReader, null, e);
@@ -184,8 +184,8 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
         throw ex;
         }
         finally  {
-        if (str1 != null) 
-          str1.Close();
+        if (xslStream != null) 
+          xslStream.Close();
         if (xslReader != null) 
           xslReader.Close();
         if (ms != null)
