@@ -369,26 +369,26 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
 	  /// length, so adjacent segments share directions but not handle lengths.
 	  /// </summary>
 	  ArrayList GenerateBezierPath() {
-		ArrayList list = PreProcessSamples(samples);
+		ArrayList keptSamples = PreProcessSamples(samples);
 		
-		ArrayList list2 = new ArrayList();
+		ArrayList segments = new ArrayList();
 		
-		for (int ix = 0; ix < list.Count - 1; ix++) {
-		StylusSample p0 = (StylusSample)(list[ix]);
-		StylusSample p1 = (StylusSample)(list[ix + 1]);
+		for (int ix = 0; ix < keptSamples.Count - 1; ix++) {
+		StylusSample p0 = (StylusSample)(keptSamples[ix]);
+		StylusSample p1 = (StylusSample)(keptSamples[ix + 1]);
 		
 		PointD diff = p0.Pos - p1.Pos;
 		
 		double scale = diff.Magnitude * tangentScale;
 		
-		PointD d0 = GenerateDerivative(list, ix, scale);
-		PointD d1 = GenerateDerivative(list, ix + 1, scale);
+		PointD d0 = GenerateDerivative(keptSamples, ix, scale);
+		PointD d1 = GenerateDerivative(keptSamples, ix + 1, scale);
 		
 		BezierSegment segment = new BezierSegment(p0, p0.Pos+d0, p1.Pos-d1, p1);
-		list2.Add(segment);
+		segments.Add(segment);
 		}
 		
-		return list2;
+		return segments;
 	  }
 
 	  /// <summary>
