@@ -74,8 +74,7 @@ namespace Sony.RaldaVo.TextGen.OFXInterop
             FilterNode Filter = CreateFilterNode(filter, preset);
             if (Filter != null)
             {
-                FilterObject obj = new FilterObject(Filter);
-                return obj;
+                return new FilterObject(Filter);
             }
             return null;
         }

@@ -373,8 +373,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 				// Rebuilds the resource name in the same pattern the descriptions were parsed
 				// from; any failure to load yields null instead of an exception.
 				string name = type.Name + ".Preset." + index.ToString(CultureInfo.InvariantCulture) + "." + description + ".xml";
-				StandardFilter ret = (StandardFilter)SerializerCache.Deserialize(type, name, type);
-				return ret;
+				return (StandardFilter)SerializerCache.Deserialize(type, name, type);
 
 			}
 			catch (Exception)

@@ -25,8 +25,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
         /// <returns>clone</returns>
         public GradientProperty Clone() {
             // The copy goes through XML serialization, so only serialized members carry over.
-            GradientProperty newGradient = (GradientProperty)SerializerCache.CloneUsingXmlSerialization(this);
-            return newGradient;
+            return (GradientProperty)SerializerCache.CloneUsingXmlSerialization(this);
 
         }
         object ICloneable.Clone() {

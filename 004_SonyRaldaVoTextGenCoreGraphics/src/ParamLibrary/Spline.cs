@@ -250,8 +250,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.ParamLibrary
             // Parked at max + 1, beyond the range, so MovePoint can find it by value and then
             // place it within min and max.
             this.Points.Add(max + 1, newVal);
-            double res = this.MovePoint(newVal, newPosition, false, min, max);
-            return res;
+            return this.MovePoint(newVal, newPosition, false, min, max);
         }
 
         public void QueryShowTangents(int index, out bool left, out bool right, out bool showAdjustments)

@@ -96,8 +96,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.ParamLibrary
             double sp01 = 1 * t3 - 2 * t2 + t;
             double sp11 = 1 * t3 - 1 * t2;
 
-            double val = sp00 * c1.Value + sp10 * c2.Value + sp01 * a1 + sp11 * a2;
-            return val;
+            return sp00 * c1.Value + sp10 * c2.Value + sp01 * a1 + sp11 * a2;
         }
 
         public TCBValue Clone()

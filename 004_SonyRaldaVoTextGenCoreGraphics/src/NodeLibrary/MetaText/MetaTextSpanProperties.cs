@@ -256,8 +256,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
             object property0 = DataBinding.GetProperty(this, binding);
             object property1 = DataBinding.GetProperty(rhs , binding);
             
-            bool ret = IsEquivalent(property0, property1);
-            return ret;
+            return IsEquivalent(property0, property1);
         }
 
         public bool IsEquivalent(MetaTextSpanProperties properties, string subbinding)
