@@ -31,37 +31,37 @@ namespace Sony.RaldaVo.TextGen.OFXInterop
         {
             try
             {
-                FilterNode Filter = new FilterNode(filter);
+                FilterNode filterNode = new FilterNode(filter);
 
 				// A negative preset means no preset, which is how CreateFilter asks for the
 				// default filter.
 				if (preset >= 0)
 				{
-					string[] presets = Filter.StandardFilter.PresetDescriptions;
+					string[] presets = filterNode.StandardFilter.PresetDescriptions;
 					// An index past the last preset is ignored and the default filter settings are
 					// kept.
 					if (preset < presets.Length)
 					{
-						Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary.StandardFilter sf1 =
+						Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary.StandardFilter presetFilter =
 							Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary.StandardFilter.CreateFromPreset(
-							Filter.StandardFilter.GetType(), preset, presets[preset]);
+							filterNode.StandardFilter.GetType(), preset, presets[preset]);
 
 						// If the preset cannot be built, the filter created from the name stays in
 						// place.
-						if (sf1 != null)
+						if (presetFilter != null)
 						{
-							Filter.StandardFilter = sf1;
+							filterNode.StandardFilter = presetFilter;
 						}
 					}
 				}
 
                 // These settings are applied after any preset swap, so they hold whichever
                 // StandardFilter ends up attached.
-                Filter.Visible = true;
-                Filter.StandardFilter.Enabled = true;
-                Filter.StandardFilter.ExpandBoundingBox = false;
+                filterNode.Visible = true;
+                filterNode.StandardFilter.Enabled = true;
+                filterNode.StandardFilter.ExpandBoundingBox = false;
 
-                return Filter;
+                return filterNode;
             }
             catch (Exception)
             {
@@ -71,10 +71,10 @@ namespace Sony.RaldaVo.TextGen.OFXInterop
 
         public IFilterObject CreateFilterEx(string filter, int preset)
         {
-            FilterNode Filter = CreateFilterNode(filter, preset);
-            if (Filter != null)
+            FilterNode filterNode = CreateFilterNode(filter, preset);
+            if (filterNode != null)
             {
-                return new FilterObject(Filter);
+                return new FilterObject(filterNode);
             }
             return null;
         }
@@ -97,13 +97,13 @@ namespace Sony.RaldaVo.TextGen.OFXInterop
         ///<returns> the number of presets (default 0) </returns>
         public int PresetCount(string filter)
         {
-            FilterNode Filter = new FilterNode(filter);
+            FilterNode filterNode = new FilterNode(filter);
             // A filter with no preset list reports zero presets.
-            if (Filter.StandardFilter.PresetDescriptions == null)
+            if (filterNode.StandardFilter.PresetDescriptions == null)
             {
                 return 0;
             }
-            return Filter.StandardFilter.PresetDescriptions.Length;
+            return filterNode.StandardFilter.PresetDescriptions.Length;
         }
 
         /// <summary>
@@ -114,10 +114,10 @@ namespace Sony.RaldaVo.TextGen.OFXInterop
         /// <returns>The localized preset description</returns>
         public string PresetDescription(string filter, int preset)
         {
-            FilterNode Filter = new FilterNode(filter);
+            FilterNode filterNode = new FilterNode(filter);
 			// The preset index is not range-checked here, so an index outside the preset list
 			// throws.
-			string key = Filter.StandardFilter.PresetDescriptions[preset];
+			string key = filterNode.StandardFilter.PresetDescriptions[preset];
 			if (!key.StartsWith("_"))
 			{
 				// A description such as "Soft Glow" becomes the resource key "_Soft_Glow".
@@ -126,13 +126,13 @@ namespace Sony.RaldaVo.TextGen.OFXInterop
 				// resource, so the "_preset" prefixed key is tried instead, e.g.
 				// "_preset_Soft_Glow".
 				if (Sony.RaldaVo.TextGen.CorePrimitives.ResManager.GetDisplayString( 
-					Filter.StandardFilter.GetType(), key).StartsWith("_"))
+					filterNode.StandardFilter.GetType(), key).StartsWith("_"))
 				{
 					key = "_preset" + key;
 				}
 			}
 			return Sony.RaldaVo.TextGen.CorePrimitives.ResManager.GetDisplayString(
-				Filter.StandardFilter.GetType(), key);
+				filterNode.StandardFilter.GetType(), key);
         }
 
 
