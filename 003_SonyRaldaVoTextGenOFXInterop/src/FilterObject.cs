@@ -876,9 +876,9 @@ public void OpenCLFormatExecute(IntPtr scanDst, IntPtr scanSrc, int width, int h
 		private MetaTextEffect FindNamedEffect(string name)
 		{
 			string name_lower = name.ToLower();
-			var textitem = LocalMetaTextCollection.Instance;
+			var textCollection = LocalMetaTextCollection.Instance;
 			
-			foreach (var title in textitem.Items) // "Titles" folder
+			foreach (var title in textCollection.Items) // "Titles" folder
 			{
 				// Matching ignores case. Preset items match on ID and custom items on Description,
 				// and the first match wins.
@@ -886,7 +886,7 @@ public void OpenCLFormatExecute(IntPtr scanDst, IntPtr scanSrc, int width, int h
 					return title.Item.Effect;
 			}
 			
-			foreach(var customitem in textitem.CustomItems) // "Text" folder
+			foreach(var customitem in textCollection.CustomItems) // "Text" folder
 			{
 				if (customitem.Description.ToLower() == name_lower)
 					return customitem.Effect;
@@ -919,9 +919,9 @@ public void OpenCLFormatExecute(IntPtr scanDst, IntPtr scanSrc, int width, int h
 #region Collection Count
 		public int getNumberOfCollections()
 		{
-			var textitem = LocalMetaTextCollection.Instance;
+			var textCollection = LocalMetaTextCollection.Instance;
             // Collections, Custom Text
-            return textitem.Items.Count + textitem.CustomItems.Count + 1;
+            return textCollection.Items.Count + textCollection.CustomItems.Count + 1;
 		}
 		
 		public void getCollectionName(int index, out string name, out string id)
@@ -938,19 +938,19 @@ public void OpenCLFormatExecute(IntPtr scanDst, IntPtr scanSrc, int width, int h
 			}
 			index--;
 
-			var textitem = LocalMetaTextCollection.Instance;
-			if (index < textitem.Items.Count)
+			var textCollection = LocalMetaTextCollection.Instance;
+			if (index < textCollection.Items.Count)
 			{
-				name = textitem.Items[index].Description; // Description/"Fade In" etc is the name we want
-				id = textitem.Items[index].ID;            // ID is the Resource ID used to look up a string
+				name = textCollection.Items[index].Description; // Description/"Fade In" etc is the name we want
+				id = textCollection.Items[index].ID;            // ID is the Resource ID used to look up a string
 				return;
 			}
 			// Custom items have no ID, so their Description serves as both name and id.
 			// applyCollection's lookup also matches custom items by Description.
-			if (index - textitem.Items.Count < textitem.CustomItems.Count) // Special handling for custom, which has no ID or Description...
+			if (index - textCollection.Items.Count < textCollection.CustomItems.Count) // Special handling for custom, which has no ID...
 			{
-				name = textitem.CustomItems[index - textitem.Items.Count].Description;
-				id = textitem.CustomItems[index- textitem.Items.Count].Description; // This basically becomes unused...
+				name = textCollection.CustomItems[index - textCollection.Items.Count].Description;
+				id = textCollection.CustomItems[index- textCollection.Items.Count].Description; // This basically becomes unused...
 				return;
 			}
 			// Shouldn't ever get here but just in case...
