@@ -317,7 +317,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
 				{
 					double t; // split point
 					double segmentLength;
-					double i = SegmentDistance(bzPt0.Center, bzPt1.Center, pt, out t, out segmentLength);
+					double distance = SegmentDistance(bzPt0.Center, bzPt1.Center, pt, out t, out segmentLength);
 
 					// calculate T-value
 					bzPt0.mapping.CalculateMap(bzPt0, bzPt1, Math.Max(10, (int)(segmentLength/0.01)));
@@ -328,7 +328,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
 					double finalT = tstart + tlength*t;
 
 					T = finalT;
-					return i;
+					return distance;
 				}
 				else
 				{
@@ -565,14 +565,14 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
 				BezierPoint pt0 = points[i];
 				BezierPoint pt1 = points[i+1];
 
-				double i2 = BezierPoint.Hittest(pt0, pt1, ptInverse, slop, flatness, out t);
-				if (i2 < slop)
+				double distance = BezierPoint.Hittest(pt0, pt1, ptInverse, slop, flatness, out t);
+				if (distance < slop)
 				{
 					PointD position = BezierPoint.Evaluate(pt0, pt1, t);
 					result = new Hit(position, i, t);
 					// Narrowing slop makes later segments win only if they are strictly closer, so
 					// the nearest segment is kept.
-					slop = i2;
+					slop = distance;
 				}
 			}
 
