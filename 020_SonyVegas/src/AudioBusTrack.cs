@@ -192,9 +192,9 @@ namespace Sony.Vegas
 			get
 			{
 				Validate();
-				string str = null;
-				myCOM.GetDescription(myBusID, out str);
-				return str;
+				string description = null;
+				myCOM.GetDescription(myBusID, out description);
+				return description;
 			}
 			set
 			{

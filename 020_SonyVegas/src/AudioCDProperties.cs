@@ -18,9 +18,9 @@ namespace Sony.Vegas
             get
             {
                 // Initialized because the value is returned as is after the COM call.
-                uint num = 0;
-                this.myProject.GetCOM().GetAudioCDFirstTrack(out num);
-                return num;
+                uint firstTrack = 0;
+                this.myProject.GetCOM().GetAudioCDFirstTrack(out firstTrack);
+                return firstTrack;
             }
             set
             {
@@ -32,9 +32,9 @@ namespace Sony.Vegas
         {
             get
             {
-                string str;
-                this.myProject.GetCOM().GetAudioCDUPC(out str);
-                return str;
+                string upc;
+                this.myProject.GetCOM().GetAudioCDUPC(out upc);
+                return upc;
             }
             set
             {

@@ -72,12 +72,12 @@ namespace Sony.Vegas
         {
             get
             {
-                long num;
-                long num2;
-                this.myCOM.GetPlayLoop(out num, out num2);
+                long start;
+                long length;
+                this.myCOM.GetPlayLoop(out start, out length);
                 // Length is converted with FromNanos, not FromPositionNanos, because it is a
                 // duration rather than a position.
-                return ProjectTimecode.FromNanos(Project.ActiveProject, num2);
+                return ProjectTimecode.FromNanos(Project.ActiveProject, length);
             }
             set
             {
@@ -91,11 +91,11 @@ namespace Sony.Vegas
         {
             get
             {
-                long num;
-                long num2;
-                this.myCOM.GetPlayLoop(out num, out num2);
+                long start;
+                long length;
+                this.myCOM.GetPlayLoop(out start, out length);
                 // The start is a timeline position, so it goes through FromPositionNanos.
-                return ProjectTimecode.FromPositionNanos(Project.ActiveProject, num);
+                return ProjectTimecode.FromPositionNanos(Project.ActiveProject, start);
             }
             set
             {
@@ -120,10 +120,10 @@ namespace Sony.Vegas
         {
             get
             {
-                long num;
-                long num2;
-                this.myCOM.GetSelection(out num, out num2);
-                return ProjectTimecode.FromNanos(Project.ActiveProject, num2);
+                long start;
+                long length;
+                this.myCOM.GetSelection(out start, out length);
+                return ProjectTimecode.FromNanos(Project.ActiveProject, length);
             }
             set
             {
@@ -135,10 +135,10 @@ namespace Sony.Vegas
         {
             get
             {
-                long num;
-                long num2;
-                this.myCOM.GetSelection(out num, out num2);
-                return ProjectTimecode.FromPositionNanos(Project.ActiveProject, num);
+                long start;
+                long length;
+                this.myCOM.GetSelection(out start, out length);
+                return ProjectTimecode.FromPositionNanos(Project.ActiveProject, start);
             }
             set
             {

@@ -347,7 +347,7 @@ namespace Ctrl
                 throw new MuxException(MuxStatusCode.eCode_E_ABORTED, null, "Muxing cancelled.");
         }
 
-        private static StatusMsg Msg(MessageType type, MuxStatusCode code, float perc, string file, string text, string text2)
+        private static StatusMsg Msg(MessageType type, MuxStatusCode code, float perc, string file, string text, string secondText)
         {
             StatusMsg msg = new StatusMsg();
             msg.MsgType = type;
@@ -355,7 +355,7 @@ namespace Ctrl
             msg.Perc = perc;
             msg.pFileName = file;
             msg.pMsgStr = text;
-            msg.pMsgStr2 = text2;
+            msg.pMsgStr2 = secondText;
             return msg;
         }
 
