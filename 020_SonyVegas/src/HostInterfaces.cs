@@ -154,7 +154,7 @@ namespace Sony.Vegas
         void GetProject3DSwap(Stereo3DOutputMode mode, out bool swap);
         void GetProjectPath(ProjectPathID projectPathID, bool createIfNeeded, out string renderPath);
         void GetRecordedFilesFolder(out string path);
-        void GetRulerInfo(out RulerFormat format, out long i64, out double dbl, out uint ui32a, out uint ui32b);
+        void GetRulerInfo(out RulerFormat format, out long offset, out double beatsPerMinute, out uint beatsPerMeasure, out uint beatValue);
         void GetSummaryItem(uint fcc, out string s);
         void GetTrackCount(out int count);
         void GetTrackGroupID(int index, out uint groupID);
@@ -205,7 +205,7 @@ namespace Sony.Vegas
         void SetProject3DMode(Stereo3DOutputMode value);
         void SetProject3DSwap(Stereo3DOutputMode mode, bool value);
         void SetRecordedFilesFolder(string value);
-        void SetRulerInfo(RulerFormat value, long i64, double dbl, uint ui32a, uint ui32b);
+        void SetRulerInfo(RulerFormat format, long offset, double beatsPerMinute, uint beatsPerMeasure, uint beatValue);
         void SetSummaryItem(uint fcc, string value);
         void SetVideoDeinterlaceMethod(int value);
         void SetVideoPreviewSize(VideoPreviewSize value);
@@ -426,9 +426,9 @@ namespace Sony.Vegas
         void AddImageSequence(string path, int imageCount, double fps, bool addToSelectedBin, out uint mediaID, out MetaPathType metaPathType);
         void AddSubClip(string path, long start, long length, bool reverse, string displayName, out uint mediaID);
         void AddToPool(string path, bool addToSelectedBin, out uint mediaID, out MetaPathType metaType);
-        int CanCreate3DSubClip(uint nodeID, uint nodeID2);
+        int CanCreate3DSubClip(uint leftNodeID, uint rightNodeID);
         void CloseMediaFile(string path);
-        int Create3DSubClip(uint nodeID, uint nodeID2, out uint mediaID);
+        int Create3DSubClip(uint leftNodeID, uint rightNodeID, out uint mediaID);
         void CreateDummyStream(uint mediaID, MediaType type, out uint streamID, out int containerStreamIndex);
         void CreateIterator(out IMediaPoolIterator iterator, out int temp);
         void EnumSelectedMedia(int i, out uint mediaID, out MetaPathType metaType);
@@ -477,7 +477,7 @@ namespace Sony.Vegas
         void GetStreamVideoDataRate(uint mediaID, uint streamID, out long rate);
         void GetStreamVideoFormat(uint mediaID, uint streamID, out string format);
         void GetStreamVideoRotation(uint mediaID, uint streamID, out VideoOutputRotation rotation);
-        void GetSubClipParent(uint mediaID, out uint mediaID2);
+        void GetSubClipParent(uint mediaID, out uint parentMediaID);
         void GetSubClipReversed(uint mediaID, out bool reversed);
         void GetSubClipStart(uint mediaID, out long nanos);
         void GetTapeName(uint mediaID, out string tapeName);
@@ -492,7 +492,7 @@ namespace Sony.Vegas
         void OpenAllMedia();
         void Remove(uint mediaID, out int count);
         void RemoveUnusedMedia();
-        void Replace(uint mediaID, uint mediaID2);
+        void Replace(uint mediaID, uint replacementMediaID);
         void RestoreTimecodeIn(uint mediaID);
         void SetComment(uint mediaID, string value);
         void SetGeneratorLength(uint mediaID, long nanos);
@@ -853,13 +853,13 @@ namespace Sony.Vegas
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IMediaBinCOM
     {
-        void AddBin(uint nodeID, string addName, out uint nodeID2, out int index);
+        void AddBin(uint nodeID, string addName, out uint newNodeID, out int index);
         void AddMedia(uint nodeID, uint mediaID, out int index);
-        void GetChildID(uint nodeID, int index, out uint nodeID2, out MediaBinNodeType nodeType);
+        void GetChildID(uint nodeID, int index, out uint childNodeID, out MediaBinNodeType nodeType);
         void GetChildIndex(uint nodeID, uint childNodeID, MediaBinNodeType childNodeType, out int index);
         void GetCount(uint nodeID, out int result);
         void GetName(uint nodeID, out string result);
-        void GetParentID(uint nodeID, out uint nodeID2);
+        void GetParentID(uint nodeID, out uint parentNodeID);
         void GetRoot(out uint nodeID);
         void RemoveBin(uint nodeID);
         void RemoveMedia(uint nodeID, uint mediaID);

@@ -526,11 +526,11 @@ namespace Sony.Vegas {
 		public RulerFormat Format {
 			get {
 				RulerFormat	format = RulerFormat.Unknown;
-				Int64		i64		= 0;
-				Double		dbl		= 0;
-				UInt32		ui32a	= 0;
-				UInt32		ui32b	= 0;
-				myProject.GetCOM().GetRulerInfo(out format, out i64, out dbl, out ui32a, out ui32b);
+				Int64		offset		= 0;
+				Double		beatsPerMinute		= 0;
+				UInt32		beatsPerMeasure	= 0;
+				UInt32		beatValue	= 0;
+				myProject.GetCOM().GetRulerInfo(out format, out offset, out beatsPerMinute, out beatsPerMeasure, out beatValue);
 				return format;
 			}
 			// Every ruler setter reads all five ruler fields first and writes them back with only
@@ -538,94 +538,94 @@ namespace Sony.Vegas {
 			// reset the others to zero.
 			set {
 				RulerFormat	format = RulerFormat.Unknown;
-				Int64		i64		= 0;
-				Double		dbl		= 0;
-				UInt32		ui32a	= 0;
-				UInt32		ui32b	= 0;
-				myProject.GetCOM().GetRulerInfo(out format, out i64, out dbl, out ui32a, out ui32b);
-				myProject.GetCOM().SetRulerInfo(value, i64, dbl, ui32a, ui32b);
+				Int64		offset		= 0;
+				Double		beatsPerMinute		= 0;
+				UInt32		beatsPerMeasure	= 0;
+				UInt32		beatValue	= 0;
+				myProject.GetCOM().GetRulerInfo(out format, out offset, out beatsPerMinute, out beatsPerMeasure, out beatValue);
+				myProject.GetCOM().SetRulerInfo(value, offset, beatsPerMinute, beatsPerMeasure, beatValue);
 			}
 		}
 		public Timecode StartTime {
 			get {
 				RulerFormat		format = RulerFormat.Unknown;
 				Int64			HnsTime	= 0;
-				Double			dbl		= 0;
-				UInt32			ui32a	= 0;
-				UInt32			ui32b	= 0;
-				myProject.GetCOM().GetRulerInfo(out format, out HnsTime, out dbl, out ui32a, out ui32b);
+				Double			beatsPerMinute		= 0;
+				UInt32			beatsPerMeasure	= 0;
+				UInt32			beatValue	= 0;
+				myProject.GetCOM().GetRulerInfo(out format, out HnsTime, out beatsPerMinute, out beatsPerMeasure, out beatValue);
 				// The stored ruler offset is the negated start time, so a start of 10 seconds is
 				// held as -10 seconds in the same units; the setter negates back the same way.
 				return ProjectTimecode.FromNanos(this.myProject, -HnsTime);
 			}
 			set {
 				RulerFormat	format = RulerFormat.Unknown;
-				Int64		i64		= 0;
-				Double		dbl		= 0;
-				UInt32		ui32a	= 0;
-				UInt32		ui32b	= 0;
-				myProject.GetCOM().GetRulerInfo(out format, out i64, out dbl, out ui32a, out ui32b);
-				myProject.GetCOM().SetRulerInfo(format, -value.Nanos, dbl, ui32a, ui32b);
+				Int64		offset		= 0;
+				Double		beatsPerMinute		= 0;
+				UInt32		beatsPerMeasure	= 0;
+				UInt32		beatValue	= 0;
+				myProject.GetCOM().GetRulerInfo(out format, out offset, out beatsPerMinute, out beatsPerMeasure, out beatValue);
+				myProject.GetCOM().SetRulerInfo(format, -value.Nanos, beatsPerMinute, beatsPerMeasure, beatValue);
 			}
 		}
 		public double BeatsPerMinute {
 			get {
 				RulerFormat	format = RulerFormat.Unknown;
-				Int64		i64		= 0;
-				Double		dbl		= 0;
-				UInt32		ui32a	= 0;
-				UInt32		ui32b	= 0;
-				myProject.GetCOM().GetRulerInfo(out format, out i64, out dbl, out ui32a, out ui32b);
-				return dbl;
+				Int64		offset		= 0;
+				Double		beatsPerMinute		= 0;
+				UInt32		beatsPerMeasure	= 0;
+				UInt32		beatValue	= 0;
+				myProject.GetCOM().GetRulerInfo(out format, out offset, out beatsPerMinute, out beatsPerMeasure, out beatValue);
+				return beatsPerMinute;
 			}
 			set {
 				RulerFormat	format = RulerFormat.Unknown;
-				Int64		i64		= 0;
-				Double		dbl		= 0;
-				UInt32		ui32a	= 0;
-				UInt32		ui32b	= 0;
-				myProject.GetCOM().GetRulerInfo(out format, out i64, out dbl, out ui32a, out ui32b);
-				myProject.GetCOM().SetRulerInfo(format, i64, value, ui32a, ui32b);
+				Int64		offset		= 0;
+				Double		beatsPerMinute		= 0;
+				UInt32		beatsPerMeasure	= 0;
+				UInt32		beatValue	= 0;
+				myProject.GetCOM().GetRulerInfo(out format, out offset, out beatsPerMinute, out beatsPerMeasure, out beatValue);
+				myProject.GetCOM().SetRulerInfo(format, offset, value, beatsPerMeasure, beatValue);
 			}
 		}
 		public uint BeatsPerMeasure {
 			get {
 				RulerFormat	format = RulerFormat.Unknown;
-				Int64		i64		= 0;
-				Double		dbl		= 0;
-				UInt32		ui32a	= 0;
-				UInt32		ui32b	= 0;
-				myProject.GetCOM().GetRulerInfo(out format, out i64, out dbl, out ui32a, out ui32b);
-				return ui32a;
+				Int64		offset		= 0;
+				Double		beatsPerMinute		= 0;
+				UInt32		beatsPerMeasure	= 0;
+				UInt32		beatValue	= 0;
+				myProject.GetCOM().GetRulerInfo(out format, out offset, out beatsPerMinute, out beatsPerMeasure, out beatValue);
+				return beatsPerMeasure;
 			}
 			set {
 				RulerFormat	format = RulerFormat.Unknown;
-				Int64		i64		= 0;
-				Double		dbl		= 0;
-				UInt32		ui32a	= 0;
-				UInt32		ui32b	= 0;
-				myProject.GetCOM().GetRulerInfo(out format, out i64, out dbl, out ui32a, out ui32b);
-				myProject.GetCOM().SetRulerInfo(format, i64, dbl, value, ui32b);
+				Int64		offset		= 0;
+				Double		beatsPerMinute		= 0;
+				UInt32		beatsPerMeasure	= 0;
+				UInt32		beatValue	= 0;
+				myProject.GetCOM().GetRulerInfo(out format, out offset, out beatsPerMinute, out beatsPerMeasure, out beatValue);
+				myProject.GetCOM().SetRulerInfo(format, offset, beatsPerMinute, value, beatValue);
 			}
 		}
 		public BeatValue BeatValue {
 			get {
 				RulerFormat	format = RulerFormat.Unknown;
-				Int64		i64		= 0;
-				Double		dbl		= 0;
-				UInt32		ui32a	= 0;
-				UInt32		ui32b	= 0;
-				myProject.GetCOM().GetRulerInfo(out format, out i64, out dbl, out ui32a, out ui32b);
-				return (BeatValue) ui32b;
+				Int64		offset		= 0;
+				Double		beatsPerMinute		= 0;
+				UInt32		beatsPerMeasure	= 0;
+				UInt32		beatValue	= 0;
+				myProject.GetCOM().GetRulerInfo(out format, out offset, out beatsPerMinute, out beatsPerMeasure, out beatValue);
+				return (BeatValue) beatValue;
 			}
 			set {
 				RulerFormat	format = RulerFormat.Unknown;
-				Int64		i64		= 0;
-				Double		dbl		= 0;
-				UInt32		ui32a	= 0;
-				UInt32		ui32b	= 0;
-				myProject.GetCOM().GetRulerInfo(out format, out i64, out dbl, out ui32a, out ui32b);
-				myProject.GetCOM().SetRulerInfo(format, i64, dbl, ui32a, (UInt32) value);
+				Int64		offset		= 0;
+				Double		beatsPerMinute		= 0;
+				UInt32		beatsPerMeasure	= 0;
+				UInt32		beatValue	= 0;
+				myProject.GetCOM().GetRulerInfo(out format, out offset, out beatsPerMinute, out beatsPerMeasure, out beatValue);
+				myProject.GetCOM().SetRulerInfo(format, offset, beatsPerMinute, beatsPerMeasure, (UInt32) value);
 			}
 		}
 	}

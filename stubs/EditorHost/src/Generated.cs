@@ -221,8 +221,8 @@ namespace EditorHost
     {
         public void AddImageSequence(string path, int imageCount, double fps, bool addToSelectedBin, out uint mediaID, out MetaPathType metaPathType) { throw new NotSupportedException("IMediaCOM.AddImageSequence"); }
         public void AddSubClip(string path, long start, long length, bool reverse, string displayName, out uint mediaID) { throw new NotSupportedException("IMediaCOM.AddSubClip"); }
-        public int CanCreate3DSubClip(uint nodeID, uint nodeID2) { throw new NotSupportedException("IMediaCOM.CanCreate3DSubClip"); }
-        public int Create3DSubClip(uint nodeID, uint nodeID2, out uint mediaID) { throw new NotSupportedException("IMediaCOM.Create3DSubClip"); }
+        public int CanCreate3DSubClip(uint leftNodeID, uint rightNodeID) { throw new NotSupportedException("IMediaCOM.CanCreate3DSubClip"); }
+        public int Create3DSubClip(uint leftNodeID, uint rightNodeID, out uint mediaID) { throw new NotSupportedException("IMediaCOM.Create3DSubClip"); }
         public void EnumSelectedMedia(int i, out uint mediaID, out MetaPathType metaType) { throw new NotSupportedException("IMediaCOM.EnumSelectedMedia"); }
         public void GenerateImageSequencePath(uint mediaID, string baseName, uint index, out string path) { throw new NotSupportedException("IMediaCOM.GenerateImageSequencePath"); }
         public void GetAverageDataRate(uint mediaID, out long rate) { rate = PropsOf(mediaID).Get<long>(Props.Key("AverageDataRate")); }
@@ -249,7 +249,7 @@ namespace EditorHost
         public void GetStreamVideoDataRate(uint mediaID, uint streamID, out long rate) { rate = PropsOf(mediaID).Get<long>(Props.Key("StreamVideoDataRate", streamID)); }
         public void GetStreamVideoFormat(uint mediaID, uint streamID, out string format) { format = PropsOf(mediaID).Get<string>(Props.Key("StreamVideoFormat", streamID)) ?? ""; }
         public void GetStreamVideoRotation(uint mediaID, uint streamID, out VideoOutputRotation rotation) { rotation = PropsOf(mediaID).Get<VideoOutputRotation>(Props.Key("StreamVideoRotation", streamID)); }
-        public void GetSubClipParent(uint mediaID, out uint mediaID2) { mediaID2 = PropsOf(mediaID).Get<uint>(Props.Key("SubClipParent")); }
+        public void GetSubClipParent(uint mediaID, out uint parentMediaID) { parentMediaID = PropsOf(mediaID).Get<uint>(Props.Key("SubClipParent")); }
         public void GetSubClipReversed(uint mediaID, out bool reversed) { reversed = PropsOf(mediaID).Get<bool>(Props.Key("SubClipReversed")); }
         public void GetSubClipStart(uint mediaID, out long nanos) { nanos = PropsOf(mediaID).Get<long>(Props.Key("SubClipStart")); }
         public void GetTapeName(uint mediaID, out string tapeName) { tapeName = PropsOf(mediaID).Get<string>(Props.Key("TapeName")); }

@@ -70,10 +70,10 @@ namespace EditorHost
         /// Replaces a medium by another everywhere: each take moves to the other medium's stream of
         /// the same type and index, and the replaced medium leaves the pool.
         /// </summary>
-        public void Replace(uint mediaID, uint mediaID2)
+        public void Replace(uint mediaID, uint replacementMediaID)
         {
             MediaData from = Data.MediaByID(mediaID);
-            MediaData to = Data.MediaByID(mediaID2);
+            MediaData to = Data.MediaByID(replacementMediaID);
             foreach (TrackData t in Data.Tracks)
                 foreach (EventData e in t.Events)
                     foreach (TakeData k in e.Takes) {
@@ -84,7 +84,7 @@ namespace EditorHost
                         List<StreamData> candidates = to.Streams.FindAll(delegate(StreamData x) { return x.Type == s.Type; });
                         if (0 == candidates.Count)
                             throw new ArgumentException("no " + s.Type + " stream in " + to.Path);
-                        k.MediaID = mediaID2;
+                        k.MediaID = replacementMediaID;
                         k.StreamID = candidates[Math.Min(index, candidates.Count - 1)].ID;
                     }
             Data.Media.Remove(from);
@@ -309,16 +309,16 @@ namespace EditorHost
         public void GetCount(uint nodeID, out int result) { BinData b = Data.Bin(nodeID); result = b.Bins.Count + b.Media.Count; }
         public void GetName(uint nodeID, out string result) { result = Data.Bin(nodeID).Name; }
         public void SetName(uint nodeID, string value) { Data.Bin(nodeID).Name = value; Data.Modified = true; }
-        public void GetParentID(uint nodeID, out uint nodeID2) { BinData b = Data.Bin(nodeID); nodeID2 = null == b.Parent ? 0 : b.Parent.ID; }
+        public void GetParentID(uint nodeID, out uint parentNodeID) { BinData b = Data.Bin(nodeID); parentNodeID = null == b.Parent ? 0 : b.Parent.ID; }
 
-        public void GetChildID(uint nodeID, int index, out uint nodeID2, out MediaBinNodeType nodeType)
+        public void GetChildID(uint nodeID, int index, out uint childNodeID, out MediaBinNodeType nodeType)
         {
             BinData b = Data.Bin(nodeID);
             if (index < b.Bins.Count) {
-                nodeID2 = b.Bins[index].ID;
+                childNodeID = b.Bins[index].ID;
                 nodeType = MediaBinNodeType.Bin;
             } else {
-                nodeID2 = b.Media[index - b.Bins.Count];
+                childNodeID = b.Media[index - b.Bins.Count];
                 nodeType = MediaBinNodeType.MediaRef;
             }
         }
@@ -334,7 +334,7 @@ namespace EditorHost
             }
         }
 
-        public void AddBin(uint nodeID, string addName, out uint nodeID2, out int index)
+        public void AddBin(uint nodeID, string addName, out uint newNodeID, out int index)
         {
             BinData parent = Data.Bin(nodeID);
             BinData b = new BinData();
@@ -342,7 +342,7 @@ namespace EditorHost
             b.Name = addName;
             b.Parent = parent;
             parent.Bins.Add(b);
-            nodeID2 = b.ID;
+            newNodeID = b.ID;
             index = parent.Bins.Count - 1;
             myProject.Changed(VegasEventID.MediaPoolChanged);
         }

@@ -189,22 +189,22 @@ namespace EditorHost
         public void GetMixerInfo(out uint sampleRate, out uint bitDepth) { sampleRate = Data.Props.Get<uint>("SampleRate", 48000); bitDepth = Data.Props.Get<uint>("BitDepth", 16); }
         public void SetMixerInfo(uint value, uint bitDepth) { Data.Props.Set("SampleRate", value); Data.Props.Set("BitDepth", bitDepth); }
 
-        public void GetRulerInfo(out RulerFormat format, out long i64, out double dbl, out uint ui32a, out uint ui32b)
+        public void GetRulerInfo(out RulerFormat format, out long offset, out double beatsPerMinute, out uint beatsPerMeasure, out uint beatValue)
         {
             format = Data.Props.Get<RulerFormat>("RulerFormat", RulerFormat.Time);
-            i64 = Data.Props.Get<long>("RulerOffset");
-            dbl = Data.Props.Get<double>("BeatsPerMinute", 120.0);
-            ui32a = Data.Props.Get<uint>("BeatsPerMeasure", 4);
-            ui32b = Data.Props.Get<uint>("BeatValue", 4);
+            offset = Data.Props.Get<long>("RulerOffset");
+            beatsPerMinute = Data.Props.Get<double>("BeatsPerMinute", 120.0);
+            beatsPerMeasure = Data.Props.Get<uint>("BeatsPerMeasure", 4);
+            beatValue = Data.Props.Get<uint>("BeatValue", 4);
         }
 
-        public void SetRulerInfo(RulerFormat value, long i64, double dbl, uint ui32a, uint ui32b)
+        public void SetRulerInfo(RulerFormat format, long offset, double beatsPerMinute, uint beatsPerMeasure, uint beatValue)
         {
-            Data.Props.Set("RulerFormat", value);
-            Data.Props.Set("RulerOffset", i64);
-            Data.Props.Set("BeatsPerMinute", dbl);
-            Data.Props.Set("BeatsPerMeasure", ui32a);
-            Data.Props.Set("BeatValue", ui32b);
+            Data.Props.Set("RulerFormat", format);
+            Data.Props.Set("RulerOffset", offset);
+            Data.Props.Set("BeatsPerMinute", beatsPerMinute);
+            Data.Props.Set("BeatsPerMeasure", beatsPerMeasure);
+            Data.Props.Set("BeatValue", beatValue);
             Changed(VegasEventID.RulerFormatChanged);
         }
 
