@@ -48,8 +48,7 @@ namespace Sony.Vegas
         public override object GetGlobalInstance(string name)
         {
             // An unknown name yields null rather than an exception.
-            object result = myGlobals[name];
-            return result;
+            return myGlobals[name];
         }
 
         /// <summary>Add an event source</summary>

@@ -20,8 +20,7 @@ namespace Sony.Vegas
             get {
                 // The raw integer from COM is cast without range checking, so an unknown value
                 // becomes an undefined RulerFormat.
-                RulerFormat retval = (RulerFormat)myCOM.RulerFormat;
-                return retval;
+                return (RulerFormat)myCOM.RulerFormat;
             }
         }
     }

@@ -168,8 +168,7 @@ namespace Sony.Vegas {
 
             public bool PathForAssemblyName(string itemName, out string path) {
                 string key = itemName.ToLower();
-                bool exists = myAssemblyReferences.TryGetValue(key, out path);
-                return exists;
+                return myAssemblyReferences.TryGetValue(key, out path);
             }
 
             public abstract void Compile();
@@ -740,8 +739,7 @@ namespace Sony.Vegas {
             }
 
             public override object GetGlobalInstance(string name) {
-                object obj = myGlobals[name];
-                return obj;
+                return myGlobals[name];
             }
 
             internal void AddEventSourceInstance(string eventSourceName, object instance) {

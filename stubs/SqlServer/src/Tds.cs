@@ -211,8 +211,7 @@ namespace SqlServerStandIn
 					byte[] mag = Bytes(len - 1);
 					byte[] m16 = new byte[16];
 					Buffer.BlockCopy(mag, 0, m16, 0, Math.Min(12, mag.Length));
-					decimal v = new decimal(BitConverter.ToInt32(m16, 0), BitConverter.ToInt32(m16, 4), BitConverter.ToInt32(m16, 8), !positive, scale);
-					return v;
+					return new decimal(BitConverter.ToInt32(m16, 0), BitConverter.ToInt32(m16, 4), BitConverter.ToInt32(m16, 8), !positive, scale);
 				}
 				case TdsType.DateN:
 				{
