@@ -430,7 +430,7 @@ namespace Sony.Vegas
         void CloseMediaFile(string path);
         int Create3DSubClip(uint leftNodeID, uint rightNodeID, out uint mediaID);
         void CreateDummyStream(uint mediaID, MediaType type, out uint streamID, out int containerStreamIndex);
-        void CreateIterator(out IMediaPoolIterator iterator, out int temp);
+        void CreateIterator(out IMediaPoolIterator iterator, out int currentState);
         void EnumSelectedMedia(int i, out uint mediaID, out MetaPathType metaType);
         void GenerateImageSequencePath(uint mediaID, string baseName, uint index, out string path);
         void GetAverageDataRate(uint mediaID, out long rate);

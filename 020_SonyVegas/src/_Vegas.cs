@@ -36,9 +36,9 @@ namespace Sony.Vegas {
             myProject = project;
             myCOM = mediaCOM;
 
-            int temp = 0;
-            myCOM.CreateIterator(out myIterator, out temp);
-            myCurrentState = (MediaPoolEnumState)temp;
+            int state = 0;
+            myCOM.CreateIterator(out myIterator, out state);
+            myCurrentState = (MediaPoolEnumState)state;
         }
 
         /// <summary>

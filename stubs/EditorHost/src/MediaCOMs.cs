@@ -36,7 +36,7 @@ namespace EditorHost
         public void IsNestableProject(uint mediaID, out bool isNested) { isNested = ProjectData.IsProjectFile(Data.MediaByID(mediaID).Path); }
         public void GetCount(out int count) { count = Data.Media.Count; }
         /// <summary>The iterator starts on the first medium: state 1 (unmoved), or 0 for an empty pool.</summary>
-        public void CreateIterator(out IMediaPoolIterator iterator, out int temp) { iterator = new MediaPoolIterator(myProject); temp = 0 == Data.Media.Count ? 0 : 1; }
+        public void CreateIterator(out IMediaPoolIterator iterator, out int currentState) { iterator = new MediaPoolIterator(myProject); currentState = 0 == Data.Media.Count ? 0 : 1; }
         public void GetFilePath(uint mediaID, out string path) { path = Data.MediaByID(mediaID).Path; }
         public void GetKeyString(uint mediaID, out string key) { key = Data.MediaByID(mediaID).Path; }
         public void GetLength(uint mediaID, out long length) { length = Data.MediaByID(mediaID).Length; }
