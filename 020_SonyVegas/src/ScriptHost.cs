@@ -195,8 +195,8 @@ namespace Sony.Vegas {
                 if (null == t)
                     throw new ApplicationException(string.Format(Vegas.LRZ("errCreateMainClass"), className));
 
-                object o = asm.CreateInstance(t.FullName);
-                if (o == null)
+                object mainClassInstance = asm.CreateInstance(t.FullName);
+                if (mainClassInstance == null)
                     throw new ApplicationException(string.Format(Vegas.LRZ("errCreateMainClass"), className));
                 MethodInfo mi = null;
                 Type[] argTypes = null;
@@ -217,7 +217,7 @@ namespace Sony.Vegas {
                 if (null == mi)
                     throw new ApplicationException(Vegas.LRZ("errEntryPointNotFound"));
                 object[] args = GetEntryPointArgs(argTypes);
-                mi.Invoke(o, args);
+                mi.Invoke(mainClassInstance, args);
             }
 
             static Type[][] EntryPointArgTypes = new Type[][] {
