@@ -22,8 +22,7 @@ namespace Sony.Vegas.NetRender
                 string lapdata = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                 // Per-user data folder named after product and version, for example
                 // LocalApplicationData\Sony\Vegas Pro\9.0.
-                string vpv     = Path.Combine(lapdata, String.Format("Sony\\{0}\\{1}.{2}", VER_PRODUCTNAME_FULL, VER_MAJOR, VER_MINOR));
-                return vpv;
+                return Path.Combine(lapdata, String.Format("Sony\\{0}\\{1}.{2}", VER_PRODUCTNAME_FULL, VER_MAJOR, VER_MINOR));
             }
         }
 
