@@ -17,8 +17,7 @@ namespace LorveNo
             // Linear interpolation factor; 0 at the start keyframe, 1 at the end. Two keyframes at
             // the same frame make the divisor zero.
             float delta = ((float)intermediateFrame - startKeyframe.when) / (endKeyframe.when - startKeyframe.when);
-            double output = startKeyframe.value + (endKeyframe.value - startKeyframe.value) * delta;
-            return output;
+            return startKeyframe.value + (endKeyframe.value - startKeyframe.value) * delta;
         }
 
         /// <summary>

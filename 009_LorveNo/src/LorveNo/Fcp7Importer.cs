@@ -1750,7 +1750,7 @@ namespace LorveNo
             // An animated crop value sits inside a keyframe, and a static one sits directly in the
             // parameter. Go up to the parameter in both cases to read which edge it crops.
             XmlElement eltProcessingData = eltCropValue.ParentNode.Name == "keyframe" ? (XmlElement)eltCropValue.ParentNode.ParentNode : (XmlElement)eltCropValue.ParentNode;
-            float cropValue = (float)float.Parse(eltCropValue.InnerText, CultureInfo.InvariantCulture);
+            float cropValue = float.Parse(eltCropValue.InnerText, CultureInfo.InvariantCulture);
 
             if (eltPrevCropValue != null)
             {

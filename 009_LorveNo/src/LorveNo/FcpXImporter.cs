@@ -84,7 +84,7 @@ namespace LorveNo {
             }
 
             if (eltFormat.HasAttribute("frameDuration")) {
-                project.Video.FrameRate = (double) FcpXCommon.GetFrameRate(eltFormat.Attributes["frameDuration"].InnerText);
+                project.Video.FrameRate = FcpXCommon.GetFrameRate(eltFormat.Attributes["frameDuration"].InnerText);
             } else {
                 log(FcpXImportRes.WarningLogNoFrameDuration);
             }
@@ -616,8 +616,7 @@ namespace LorveNo {
         private XmlElement GetFadeElement(NewTrackEventInfo eventInfo, string fadeType) {
             string operationType = eventInfo.elt.Name == "video" ? "adjust-blend" : "adjust-volume";
             string xpathQuery = "./" + operationType + "/param[@name=\"amount\"]/" + fadeType;
-            XmlElement fadeElt = (XmlElement) eventInfo.elt.SelectSingleNode(xpathQuery);
-            return fadeElt;
+            return (XmlElement) eventInfo.elt.SelectSingleNode(xpathQuery);
         }
 
         private bool TrackEventHasFade(NewTrackEventInfo eventInfo, string fadeType) {
@@ -738,8 +737,7 @@ namespace LorveNo {
             double dTimeInFcps = GetMillisecondsFromFcpDuration(eltTimeptA.Attributes["time"].InnerText) - GetMillisecondsFromFcpDuration(eltTimeptB.Attributes["time"].InnerText);
             double dSrcTimeInFcps = GetMillisecondsFromFcpDuration(eltTimeptA.Attributes["value"].InnerText) - GetMillisecondsFromFcpDuration(eltTimeptB.Attributes["value"].InnerText);
 
-            double speeed = dSrcTimeInFcps / dTimeInFcps;
-            return speeed;
+            return dSrcTimeInFcps / dTimeInFcps;
         }
 
         private bool EltHasSpeedChange(XmlElement elt) {
@@ -771,13 +769,13 @@ namespace LorveNo {
                     if (eltTimept.Name != "timept") {
                         throw new Exception(FcpXImportRes.ErrorInvalidXml);
                     }
-                    XmlElement eltTimept2 = (XmlElement) eltTimept.PreviousSibling;
-                    if (eltTimept2 != null) {
-                        double speed = GetPlaybackRate(eltTimept, eltTimept2);
+                    XmlElement eltPrevTimept = (XmlElement) eltTimept.PreviousSibling;
+                    if (eltPrevTimept != null) {
+                        double speed = GetPlaybackRate(eltTimept, eltPrevTimept);
 
                         // Velocity points are placed relative to the first time-map point, at the
                         // start of each segment.
-                        double frame = GetMillisecondsFromFcpDuration(eltTimept2.Attributes["time"].InnerText) - firstCoordValue;
+                        double frame = GetMillisecondsFromFcpDuration(eltPrevTimept.Attributes["time"].InnerText) - firstCoordValue;
                         Timecode frameTimecode = ProjectTimecode.FromMilliseconds(project, frame);
                         var existingPoint = velocityEnvelope.Points.GetPointAtFrame(frameTimecode.FrameCount);
 

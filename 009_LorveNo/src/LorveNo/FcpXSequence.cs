@@ -54,8 +54,7 @@ namespace LorveNo
             // frameDuration must look like "N/Ds"; only the numerator is scaled and the "/Ds" tail
             // is kept, so 10 frames of "1001/30000s" gives "10010/30000s". Without a '/', IndexOf
             // returns -1 and Substring throws.
-            string duration = ((long)(frameCount * numerator)).ToString() + frameDuration.Substring(idxSlash);
-            return duration;
+            return (frameCount * numerator).ToString() + frameDuration.Substring(idxSlash);
         }
 
         private void ExportFormatDuration(XmlElement eltSequence, Sony.Vegas.Project project)
@@ -483,31 +482,31 @@ namespace LorveNo
                 // the source channel order, for example "1, 2".
                 for (int channelIndex = firstChannelIndex + 1; channelIndex < (firstChannelIndex + channelCount); channelIndex++)
                 {
-                    int channelInTrack2 = -1;
-                    int trackIndex2 = VegasCommon.GetTrackForChannel(audioEvent, channelIndex, ref channelInTrack2);
-                    if (trackIndex == trackIndex2)
+                    int nextChannelInTrack = -1;
+                    int nextTrackIndex = VegasCommon.GetTrackForChannel(audioEvent, channelIndex, ref nextChannelInTrack);
+                    if (trackIndex == nextTrackIndex)
                     {
-                        srcChs = srcChs + ", " + (channelInTrack2 + 1).ToString();
+                        srcChs = srcChs + ", " + (nextChannelInTrack + 1).ToString();
                     }
                     else
                     {
                         // A channel that lives on another source track goes into a nested audio
                         // clip whose lane is the track distance. Further channels from that same
                         // track are appended to its srcCh list.
-                        int lane = trackIndex - trackIndex2;
+                        int lane = trackIndex - nextTrackIndex;
                         XmlElement eltParentClipElement = (XmlElement)eltClipElement.SelectSingleNode("audio[ @lane=\"" + lane + "\"]");
                         if (eltParentClipElement == null)
                         {
                             eltParentClipElement = CreateClipElement(eltClipElement, trackEvent);
                             eltParentClipElement.SetAttribute("lane", lane.ToString());
-                            eltParentClipElement.SetAttribute("srcID", (trackIndex2 + 1).ToString());
-                            eltParentClipElement.SetAttribute("srcCh", (channelInTrack2 + 1).ToString());
+                            eltParentClipElement.SetAttribute("srcID", (nextTrackIndex + 1).ToString());
+                            eltParentClipElement.SetAttribute("srcCh", (nextChannelInTrack + 1).ToString());
                         }
                         else
                         {
                             // append new channel mapping
-                            string _srcChs = eltParentClipElement.GetAttribute("srcCh") + ", " + (channelInTrack2 + 1).ToString();
-                            eltParentClipElement.SetAttribute("srcCh", _srcChs);
+                            string laneSrcChs = eltParentClipElement.GetAttribute("srcCh") + ", " + (nextChannelInTrack + 1).ToString();
+                            eltParentClipElement.SetAttribute("srcCh", laneSrcChs);
                         }
                     }
                 }
@@ -560,8 +559,7 @@ namespace LorveNo
 
             CheckTimeptValue(valueMilliSec, trackEvent);
 
-            TimePt timePt = new TimePt(time, value, playbackRate);
-            return timePt;
+            return new TimePt(time, value, playbackRate);
         }
 
         private void CheckTimeptValue(double valueMilliSec, TrackEvent trackEvent)
@@ -606,7 +604,7 @@ namespace LorveNo
                 Envelope envelope = ((VideoEvent)trackEvent).Envelopes.FindByType(EnvelopeType.PlaybackRate);
                 if (envelope != null)
                 {
-                    playbackRate *= (double)envelope.ValueAt(ProjectTimecode.FromFrames(myProject, 0));
+                    playbackRate *= envelope.ValueAt(ProjectTimecode.FromFrames(myProject, 0));
                 }
             }
 
@@ -639,8 +637,7 @@ namespace LorveNo
 
             CheckTimeptValue(firstValuePrime.ToMilliseconds(), trackEvent);
 
-            TimePt timePt = new TimePt(firstTime, firstValuePrime, playbackRate);
-            return timePt;
+            return new TimePt(firstTime, firstValuePrime, playbackRate);
         }
 
         private string GetPreciseDuration(long nanos)
