@@ -32,10 +32,10 @@ namespace BdmuxServer
             IpcChannel channel = new IpcChannel(props, clientProvider, sinkProvider);
             ChannelServices.RegisterChannel(channel, false);
             //Create server-object
-            BdmuxServer obj = new BdmuxServer();
-            RemotingServices.Marshal(obj, "BdmuxServer");
+            BdmuxServer server = new BdmuxServer();
+            RemotingServices.Marshal(server, "BdmuxServer");
             Application.Run();
-            RemotingServices.Disconnect(obj);
+            RemotingServices.Disconnect(server);
             ChannelServices.UnregisterChannel(channel);
         }
     }
