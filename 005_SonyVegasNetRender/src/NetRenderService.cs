@@ -598,8 +598,8 @@ namespace Sony.Vegas.NetRender {
 
         private void ThrowRenderingNotEnabledException ()
             {
-            String str = String.Format ( LRZ("ExRenderingNotEnabled"), myURL.ToString() );
-            throw new NetRenderServiceException ( str );
+            String message = String.Format ( LRZ("ExRenderingNotEnabled"), myURL.ToString() );
+            throw new NetRenderServiceException ( message );
             }
 
         private bool AcceptJob ( NetRenderArgs job )
