@@ -134,9 +134,9 @@ namespace Sony.Capture
             // This is a hard cast, so a callback that is not an IHostApplication throws here.
             // Feedback, by contrast, is optional and may end up null.
             this.myHostApp = (IHostApplication)myController.Callback;
-            object obj = null;
-            myHostApp.GetVidCapFeedback(out obj);
-            this.myVidCapFeedback = obj as IVidCapFeedback;
+            object feedback = null;
+            myHostApp.GetVidCapFeedback(out feedback);
+            this.myVidCapFeedback = feedback as IVidCapFeedback;
         }
 
         /// <summary>

@@ -41,8 +41,8 @@ namespace Sony.Capture {
 
         // Return the localized string, or the name itself when none is found
         public static string LRZ(string rezName) {
-            string str = theResourceManager.GetString(rezName, theCultureInfo);
-            return (str==null) ? rezName : str;
+            string localized = theResourceManager.GetString(rezName, theCultureInfo);
+            return (localized==null) ? rezName : localized;
         }
     } // RC
 } // namespace Sony.Capture

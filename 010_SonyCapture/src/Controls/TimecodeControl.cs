@@ -321,19 +321,19 @@ namespace Sony.Capture.Controls
 
 		protected override void UpdateEditText()  
 		{
-			string str = String.Empty;
+			string timecodeText = String.Empty;
 
 			if ( null != myValue ) 
 			{
-				myValue.CreateTimecodeString( out str );
+				myValue.CreateTimecodeString( out timecodeText );
 			}
-			if ( Text != str )
+			if ( Text != timecodeText )
 			{
 				// Setting Text raises TextChanged; the lock stops that programmatic write from
 				// marking the text as user-edited.
 				using ( myIgnoreTextDirty.Lock() )
 				{
-					Text = str;
+					Text = timecodeText;
 				}
 			}
 

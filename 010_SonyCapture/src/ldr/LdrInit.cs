@@ -203,10 +203,10 @@ namespace ldr { // ldr - local defined resources
 														// value.
 														if ( ht.ContainsKey(s) )
 														{
-															object obj = crm.GetObject(s);
+															object itemValue = crm.GetObject(s);
 															try
 															{
-																((IList)oColl)[n] = obj;
+																((IList)oColl)[n] = itemValue;
 															}
 															catch // this logic will fail when the IList is readonly, ignore 
 															{}
