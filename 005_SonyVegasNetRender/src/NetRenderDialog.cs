@@ -816,16 +816,16 @@ namespace Sony.Vegas.NetRender {
 			// '}'. Only that part is remapped, and the text around it is kept unchanged.
 			if (media.IsImageSequence()) {
 				string mediaFilePath = media.KeyString;
-				int i = mediaFilePath.IndexOf('{');
-				int j = mediaFilePath.IndexOf('}');
+				int openBrace = mediaFilePath.IndexOf('{');
+				int closeBrace = mediaFilePath.IndexOf('}');
 							
-				string seqFilePath = mediaFilePath.Substring(i + 1, j - i - 1);
+				string seqFilePath = mediaFilePath.Substring(openBrace + 1, closeBrace - openBrace - 1);
 
 				StringBuilder sb = new StringBuilder();
 				if (RemapFile(seqFilePath, sb)) {
-					remappedPath.Append(mediaFilePath.Substring(0, i + 1));
+					remappedPath.Append(mediaFilePath.Substring(0, openBrace + 1));
 					remappedPath.Append(sb.ToString());
-					remappedPath.Append(mediaFilePath.Substring(j));
+					remappedPath.Append(mediaFilePath.Substring(closeBrace));
           return true;
 				}
         return false;
