@@ -67,11 +67,11 @@ namespace Sony.Vegas.RelinkSonyWirelessAdapterMedia
                     return;
                 }
 
-                string s = string.Format(LocalizedStrings.MessageBox_ProxyMediaInProject, proxyMedia.Count);
-                s += "\n\n";
-                s += LocalizedStrings.MessageBox_RelinkNow;
-                DialogResult r = MessageBox.Show(s, this.DisplayName, MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk);
-                if (DialogResult.Yes != r)
+                string message = string.Format(LocalizedStrings.MessageBox_ProxyMediaInProject, proxyMedia.Count);
+                message += "\n\n";
+                message += LocalizedStrings.MessageBox_RelinkNow;
+                DialogResult answer = MessageBox.Show(message, this.DisplayName, MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk);
+                if (DialogResult.Yes != answer)
                 {
                     return;
                 }
@@ -129,13 +129,13 @@ namespace Sony.Vegas.RelinkSonyWirelessAdapterMedia
 
                         if (proxyMedia.Count > 0)
                         {
-                            s = string.Format(LocalizedStrings.MessageBox_ProxyMediaInProject, proxyMedia.Count);
-                            s += "\n\n";
-                            s += string.Format(LocalizedStrings.MessageBox_ProxyMediaRelinked, relinkedCount);
-                            s += "\n\n";
-                            s += LocalizedStrings.MessageBox_ContinueRelink;
-                            r = MessageBox.Show(s, this.DisplayName, MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk);
-                            if (DialogResult.No == r)
+                            message = string.Format(LocalizedStrings.MessageBox_ProxyMediaInProject, proxyMedia.Count);
+                            message += "\n\n";
+                            message += string.Format(LocalizedStrings.MessageBox_ProxyMediaRelinked, relinkedCount);
+                            message += "\n\n";
+                            message += LocalizedStrings.MessageBox_ContinueRelink;
+                            answer = MessageBox.Show(message, this.DisplayName, MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk);
+                            if (DialogResult.No == answer)
                             {
                                 break;
                             }
@@ -151,12 +151,12 @@ namespace Sony.Vegas.RelinkSonyWirelessAdapterMedia
 
                 // Example: 5 proxies found and 3 relinked gives a summary of 2 remaining and 3
                 // relinked.
-                s = string.Format(LocalizedStrings.MessageBox_ProxyMediaInProject, proxyMedia.Count);
-                s += "\n\n";
-                s += string.Format(LocalizedStrings.MessageBox_ProxyMediaRelinked, relinkedCount);
-                s += "\n\n";
-                s += LocalizedStrings.MessageBox_RelinkComplete;
-                r = MessageBox.Show(s, this.DisplayName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                message = string.Format(LocalizedStrings.MessageBox_ProxyMediaInProject, proxyMedia.Count);
+                message += "\n\n";
+                message += string.Format(LocalizedStrings.MessageBox_ProxyMediaRelinked, relinkedCount);
+                message += "\n\n";
+                message += LocalizedStrings.MessageBox_RelinkComplete;
+                answer = MessageBox.Show(message, this.DisplayName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
             catch (Exception ex)
             {
