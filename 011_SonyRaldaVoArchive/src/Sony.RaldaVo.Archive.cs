@@ -93,15 +93,15 @@ public class DefaultImageSequenceFileNamer : IFileNamer {
 	public bool CheckName(string srcPath, string destPath) {
 		// Both paths must end in digits, a dot and an extension, and that tail must match exactly,
 		// so the frame number and extension survive renaming.
-		Match m = Regex.Match(srcPath, @"\d+\.\w+$");
-		if (!m.Success) {
+		Match srcTail = Regex.Match(srcPath, @"\d+\.\w+$");
+		if (!srcTail.Success) {
 			return false;
 		}
-		Match m2 = Regex.Match(destPath, @"\d+\.\w+$");
-		if (!m2.Success) {
+		Match destTail = Regex.Match(destPath, @"\d+\.\w+$");
+		if (!destTail.Success) {
 			return false;
 		}
-		if (m.Value != m2.Value) {
+		if (srcTail.Value != destTail.Value) {
 			return false;
 		}
 		return true;
