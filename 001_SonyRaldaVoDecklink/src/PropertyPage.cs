@@ -128,14 +128,14 @@ namespace Sony.RaldaVo.Decklink
 
         public void AddVideoConfigID(SDIVideoConfigID id)
         {
-            VideoFormatItem vid = new VideoFormatItem(id);
-            myVideoFormatCombo.Items.Add(vid);
+            VideoFormatItem videoItem = new VideoFormatItem(id);
+            myVideoFormatCombo.Items.Add(videoItem);
         }
 
         public void AddAudioConfigID(SDIAudioConfigID id)
         {
-            AudioFormatItem aid = new AudioFormatItem(id);
-            myAudioFormatCombo.Items.Add(aid);
+            AudioFormatItem audioItem = new AudioFormatItem(id);
+            myAudioFormatCombo.Items.Add(audioItem);
         }
 
         public void Enable10Bit(bool enabled)
@@ -199,8 +199,8 @@ namespace Sony.RaldaVo.Decklink
         {
             AddLabel(LRZ("lblDefaultPreviewFormat"), 3);
 
-            Label vl = AddLabel(LRZ("lblVideo"), 1);
-            vl.Margin = IndentMargin;
+            Label videoLabel = AddLabel(LRZ("lblVideo"), 1);
+            videoLabel.Margin = IndentMargin;
 
             LoadFormatCombo(myVideoFormatCombo);
 
@@ -221,13 +221,13 @@ namespace Sony.RaldaVo.Decklink
         {
             AddLabel(LRZ("lblCaptureFormat"), 3);
 
-            Label vl = AddLabel(LRZ("lblVideo"), 1);
-            vl.Margin = IndentMargin;
+            Label videoLabel = AddLabel(LRZ("lblVideo"), 1);
+            videoLabel.Margin = IndentMargin;
 
             LoadFormatCombo(myVideoFormatCombo);
 
-            Label al = AddLabel(LRZ("lblAudio"), 1);
-            al.Margin = IndentMargin;
+            Label audioLabel = AddLabel(LRZ("lblAudio"), 1);
+            audioLabel.Margin = IndentMargin;
             LoadFormatCombo(myAudioFormatCombo);
 
             LoadButton(myUse10BitCheckBox, LRZ("btnUse10Bit"));
@@ -249,13 +249,13 @@ namespace Sony.RaldaVo.Decklink
         {
             AddLabel(LRZ("lblPrintFormat"), 3);
 
-            Label vl = AddLabel(LRZ("lblVideo"), 1);
-            vl.Margin = IndentMargin;
+            Label videoLabel = AddLabel(LRZ("lblVideo"), 1);
+            videoLabel.Margin = IndentMargin;
 
             LoadFormatCombo(myVideoFormatCombo);
 
-            Label al = AddLabel(LRZ("lblAudio"), 1);
-            al.Margin = IndentMargin;
+            Label audioLabel = AddLabel(LRZ("lblAudio"), 1);
+            audioLabel.Margin = IndentMargin;
 
             LoadFormatCombo(myAudioFormatCombo);
 
