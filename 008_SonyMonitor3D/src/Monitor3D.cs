@@ -783,12 +783,12 @@ namespace Sony.Monitor3D
 
                 uint rowBytes = (uint)Math.Abs(((IntPtr)overlayBuffer.RowBytes()).ToInt32());
                 uint rows = (uint)overlayBuffer.RowCount();
-                uint join = rows * rowBytes;
+                uint bufferSize = rows * rowBytes;
                 // An empty Int32Rect copies the whole bitmap. The buffer size passed is the padded
                 // destination size, rows times the absolute row size.
-                myOverlayBitmap.CopyPixels(System.Windows.Int32Rect.Empty, overlayBuffer.WritePointer(), (int)join, (int)rowBytes);
+                myOverlayBitmap.CopyPixels(System.Windows.Int32Rect.Empty, overlayBuffer.WritePointer(), (int)bufferSize, (int)rowBytes);
 
-                overlayBuffer.SetDataSize(new UIntPtr(join));
+                overlayBuffer.SetDataSize(new UIntPtr(bufferSize));
                 overlayBuffer.SetSampleCount(1);
                 return overlayBuffer;
             }
