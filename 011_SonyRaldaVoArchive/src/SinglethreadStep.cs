@@ -60,24 +60,24 @@ namespace Sony.RaldaVo.Archive
 
 		protected event Worker DoWork {
 			add {
-				Worker ov;
-				Worker nv = this.m_doWork;
+				Worker expected;
+				Worker current = this.m_doWork;
 				// Retries until no other thread has replaced the delegate between the read and the
 				// swap, so concurrent adds are not lost.
 				do {
-					ov = nv;
-					Worker combined = (Worker) Delegate.Combine(ov, value);
-					nv = Interlocked.CompareExchange(ref this.m_doWork, combined, ov);
-				} while (nv != ov);
+					expected = current;
+					Worker combined = (Worker) Delegate.Combine(expected, value);
+					current = Interlocked.CompareExchange(ref this.m_doWork, combined, expected);
+				} while (current != expected);
 			}
 			remove {
-				Worker ov;
-				Worker nv = this.m_doWork;
+				Worker expected;
+				Worker current = this.m_doWork;
 				do {
-					ov = nv;
-					Worker filtered = (Worker) Delegate.Remove(ov, value);
-					nv = Interlocked.CompareExchange(ref this.m_doWork, filtered, ov);
-				} while (nv != ov);
+					expected = current;
+					Worker filtered = (Worker) Delegate.Remove(expected, value);
+					current = Interlocked.CompareExchange(ref this.m_doWork, filtered, expected);
+				} while (current != expected);
 			}
 		}
 	}
