@@ -1067,7 +1067,7 @@ namespace Sony.Capture
         }
 
         /// <summary>
-        /// If two lists have common clips, the timecodes must match.  That's about it.
+        /// If two lists have common clips, their tape names, timecodes, comments and ratings must match.
         /// </summary>
         public static bool CanMergeLists(ArrayList list1, ArrayList list2)
         {
