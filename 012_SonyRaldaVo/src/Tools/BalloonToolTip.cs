@@ -309,8 +309,8 @@ namespace Sony.RaldaVo.Tools
                         {
                             // Win32 interop expects BOOL type, so go ahead and make the conversion now, else marshalling will fail since it 
                             // won't know how to marshal the Boolean type.
-                            uint param1 = m_active ? (uint)1 : (uint)0;
-                            SendMessageW(m_toolTipWindow.Handle, TTM_TRACKACTIVATE, new UIntPtr(param1), p);
+                            uint activeBool = m_active ? (uint)1 : (uint)0;
+                            SendMessageW(m_toolTipWindow.Handle, TTM_TRACKACTIVATE, new UIntPtr(activeBool), p);
                         }
                         finally
                         {

@@ -53,10 +53,10 @@ namespace Sony.RaldaVo.Tools
                     {
                         if (this.OnUp != null)
                         {
-                            MouseUpEventArgs args2 = new MouseUpEventArgs();
-                            args2.pt = new Point(p.pt.x, p.pt.y);
-                            this.OnUp(this, args2);
-                            handled = args2.Handled;
+                            MouseUpEventArgs upArgs = new MouseUpEventArgs();
+                            upArgs.pt = new Point(p.pt.x, p.pt.y);
+                            this.OnUp(this, upArgs);
+                            handled = upArgs.Handled;
                         }
                         break;
                     }
@@ -64,10 +64,10 @@ namespace Sony.RaldaVo.Tools
                     {
                         if (this.OnMove != null)
                         {
-                            MouseMoveEventArgs args3 = new MouseMoveEventArgs();
-                            args3.pt = new Point(p.pt.x, p.pt.y);
-                            this.OnMove(this, args3);
-                            handled = args3.Handled;
+                            MouseMoveEventArgs moveArgs = new MouseMoveEventArgs();
+                            moveArgs.pt = new Point(p.pt.x, p.pt.y);
+                            this.OnMove(this, moveArgs);
+                            handled = moveArgs.Handled;
                         }
                         break;
                     }
@@ -75,10 +75,10 @@ namespace Sony.RaldaVo.Tools
                     {
                         if (this.OnNCDown != null)
                         {
-                            NCMouseDownEventArgs args4 = new NCMouseDownEventArgs();
-                            args4.pt = new Point(p.pt.x, p.pt.y);
-                            this.OnNCDown(this, args4);
-                            handled = args4.Handled;
+                            NCMouseDownEventArgs ncDownArgs = new NCMouseDownEventArgs();
+                            ncDownArgs.pt = new Point(p.pt.x, p.pt.y);
+                            this.OnNCDown(this, ncDownArgs);
+                            handled = ncDownArgs.Handled;
                         }
                         break;
                     }
@@ -109,7 +109,7 @@ namespace Sony.RaldaVo.Tools
         /// </summary>
         public bool Start()
         {
-            bool flag = true;
+            bool succeeded = true;
             if (!HasWindowsHooks)
             {
                 return StartMessageFilter();
@@ -118,13 +118,13 @@ namespace Sony.RaldaVo.Tools
             {
                 this.m_MouseHookProcedure = new HookProc(this.MouseHookProc);
                 int currentThreadId = (int) NativeWin32.GetCurrentThreadId();
-                this.m_hHook = SetWindowsHookEx(7, this.m_MouseHookProcedure, IntPtr.Zero, currentThreadId);
+                this.m_hHook = SetWindowsHookEx(WH_MOUSE, this.m_MouseHookProcedure, IntPtr.Zero, currentThreadId);
                 if (this.m_hHook == IntPtr.Zero)
                 {
-                    flag = false;
+                    succeeded = false;
                 }
             }
-            return flag;
+            return succeeded;
         }
 
         /// <summary>
@@ -133,17 +133,17 @@ namespace Sony.RaldaVo.Tools
         /// </summary>
         public bool Stop()
         {
-            bool flag = true;
+            bool succeeded = true;
             if (!HasWindowsHooks)
             {
                 return StopMessageFilter();
             }
             if (this.m_hHook != IntPtr.Zero)
             {
-                flag = UnhookWindowsHookEx(this.m_hHook);
+                succeeded = UnhookWindowsHookEx(this.m_hHook);
                 this.m_hHook = IntPtr.Zero;
             }
-            return flag;
+            return succeeded;
         }
 
         [DllImport("user32.dll", CallingConvention=CallingConvention.StdCall, CharSet=CharSet.Auto)]
