@@ -157,14 +157,14 @@ namespace Sony.RaldaVo.DeviceExp
 
 					filelist = DevicePath.GetFiles(strRoot, "*.MPG");
 
-					foreach (string str in filelist)
+					foreach (string mpgFile in filelist)
 					{
-						System.IO.FileInfo info = new FileInfo(str);
+						System.IO.FileInfo info = new FileInfo(mpgFile);
 
 						if( 0 > info.Length)
 							continue;
 
-						BuildClip(info, System.IO.Path.GetFileNameWithoutExtension( str ), ref lastplayfile, storage);
+						BuildClip(info, System.IO.Path.GetFileNameWithoutExtension( mpgFile ), ref lastplayfile, storage);
 					}
                 }
 
@@ -177,17 +177,17 @@ namespace Sony.RaldaVo.DeviceExp
                     string vrofile = DevicePath.Resolve(strRoot + "VR_MOVIE.VRO");
                     if (DevicePath.FileExists(vrofile))
                     {
-                        System.IO.FileInfo info2 = new FileInfo(vrofile);
-                        if (0 < info2.Length)
+                        System.IO.FileInfo fileInfo = new FileInfo(vrofile);
+                        if (0 < fileInfo.Length)
                         {
-                            DeviceClip clip = BuildClip(info2, System.IO.Path.GetFileNameWithoutExtension( vrofile ), ref lastplayfile, storage);
+                            DeviceClip clip = BuildClip(fileInfo, System.IO.Path.GetFileNameWithoutExtension( vrofile ), ref lastplayfile, storage);
 
                             string vrifofile = DevicePath.Resolve(strRoot + "VR_MANGR.IFO");
 
                             if (DevicePath.FileExists(vrifofile))
                             {
-                                info2 = new FileInfo(vrifofile);
-                                if (0 < info2.Length)
+                                fileInfo = new FileInfo(vrifofile);
+                                if (0 < fileInfo.Length)
                                 {
                                     clip.AddAuxFile(vrifofile, lastplayfile + clip.Name + Path.GetExtension(vrifofile));
                                 }
@@ -198,14 +198,14 @@ namespace Sony.RaldaVo.DeviceExp
                     
                     filelist = DevicePath.GetFiles(strRoot, "*.MPG");
 
-                    foreach (string str in filelist)
+                    foreach (string mpgFile in filelist)
                     {
-                        System.IO.FileInfo info = new FileInfo(str);
+                        System.IO.FileInfo info = new FileInfo(mpgFile);
 
                         if (0 > info.Length)
                             continue;
 
-                        BuildClip(info, System.IO.Path.GetFileNameWithoutExtension(str), ref lastplayfile, storage);
+                        BuildClip(info, System.IO.Path.GetFileNameWithoutExtension(mpgFile), ref lastplayfile, storage);
                     }
                 }
 

@@ -216,14 +216,14 @@ namespace Sony.RaldaVo.DeviceExp
                                 clip.FileSize = 0;
                                 List<string> videoFilesOnDevice = new List<string>();
 
-                                foreach( string str in filelist )
+                                foreach( string videoFile in filelist )
                                 {
-                                    FileInfo info2 = new FileInfo(str);
-                                    if (0 >= info2.Length)
+                                    FileInfo fileInfo = new FileInfo(videoFile);
+                                    if (0 >= fileInfo.Length)
                                         continue;
                                 
-                                    clip.FileSize += info2.Length;
-                                    videoFilesOnDevice.Add(str);
+                                    clip.FileSize += fileInfo.Length;
+                                    videoFilesOnDevice.Add(videoFile);
                                 }
 
                                 clip.VideoFilesOnDevice = videoFilesOnDevice;
@@ -235,8 +235,8 @@ namespace Sony.RaldaVo.DeviceExp
                             {
                                 foreach (string idxfile in filelist2)
                                 {
-                                    FileInfo info2 = new FileInfo(idxfile);
-                                    if (0 >= info2.Length)
+                                    FileInfo fileInfo = new FileInfo(idxfile);
+                                    if (0 >= fileInfo.Length)
                                         continue;
 
                                     clip.AddAuxFile(idxfile, timecode + clip.Name + Path.GetExtension(idxfile));

@@ -88,8 +88,8 @@ namespace Sony.RaldaVo.DeviceExp
 			}
 			catch (System.OverflowException oe)
 			{
-				log4net.ILog log1 = log4net.LogManager.GetLogger(GetType());
-				log1.Error("Overflow exception trying to figure out thumbnail size for " + theClip.FilePath + "  scaleFactor was " + (double) scaleFactor, oe);
+				log4net.ILog log = log4net.LogManager.GetLogger(GetType());
+				log.Error("Overflow exception trying to figure out thumbnail size for " + theClip.FilePath + "  scaleFactor was " + scaleFactor, oe);
 				thumbs = new ThumbnailCollection();
 			}
 
@@ -334,8 +334,8 @@ namespace Sony.RaldaVo.DeviceExp
 			IVideoReader reader 
 			)
 		{
-			log4net.ILog log1 = log4net.LogManager.GetLogger(GetType());
-			log1.Info("Thumbnail.GenerateImage trying to create thumbnail for " + TheClip.FilePath + " with size " + Size);
+			log4net.ILog log = log4net.LogManager.GetLogger(GetType());
+			log.Info("Thumbnail.GenerateImage trying to create thumbnail for " + TheClip.FilePath + " with size " + Size);
 
 			int returnValue;
 

@@ -313,19 +313,19 @@ namespace Sony.RaldaVo.DeviceExp
                     (type.ToLower() == "mp4" && fRead_XAVC_S_Clips == true))
                 {
                     string file = DevicePath.Combine(baseDirectory, uri);
-                    DeviceClip currentClip2 = AddDeviceClipInfo(storage, file);
-                    currentClip = currentClip2;
-                    ParseFrameRateAndFrameType(currentClip2, fps);
+                    DeviceClip clip = AddDeviceClipInfo(storage, file);
+                    currentClip = clip;
+                    ParseFrameRateAndFrameType(clip, fps);
                     // ParseFrameRateAndFrameType stores the rate as a double; this cast holds only
                     // while that key keeps that type.
-                    double rate = (double)currentClip2.ExtraInfo["FrameRate"];
+                    double rate = (double)clip.ExtraInfo["FrameRate"];
                     // dur is taken as frames. For example, 1500 frames at 25 fps give 1500 * 1000
                     // / 25 = 60000 ms, and 1800 frames at 30000/1001 fps give 60060 ms. A
                     // non-numeric dur leaves Duration unset.
                     try
                     {
                         // Calculate the milliseconds length
-                        currentClip2.Duration = (uint)((long.Parse(dur) * 1000) / rate);
+                        clip.Duration = (uint)((long.Parse(dur) * 1000) / rate);
                     }
                     catch (FormatException)
                     {
@@ -334,13 +334,13 @@ namespace Sony.RaldaVo.DeviceExp
                     switch (ar)
                     {
                         case "16:9":
-                            currentClip2.AspectRatio = DeviceClip.AspectRatioEnum.AR16x9;
+                            clip.AspectRatio = DeviceClip.AspectRatioEnum.AR16x9;
                             break;
                         case "4:3":
-                            currentClip2.AspectRatio = DeviceClip.AspectRatioEnum.AR4x3;
+                            clip.AspectRatio = DeviceClip.AspectRatioEnum.AR4x3;
                             break;
                         default:
-                            currentClip2.AspectRatio = DeviceClip.AspectRatioEnum.Unknown;
+                            clip.AspectRatio = DeviceClip.AspectRatioEnum.Unknown;
                             break;
                     }
 
@@ -351,7 +351,7 @@ namespace Sony.RaldaVo.DeviceExp
                         int channels = int.Parse(audioch);
                         if (channels > 2)
                         {
-                            currentClip2.AudioStreams = (uint)channels;
+                            clip.AudioStreams = (uint)channels;
                         }
                     }
                     catch (FormatException)

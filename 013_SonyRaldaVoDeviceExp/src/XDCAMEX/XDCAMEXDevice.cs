@@ -259,19 +259,19 @@ namespace Sony.RaldaVo.DeviceExp.XDCAMEX
                             if (type.ToLower() == "mp4")
                             {
                                 string file = DevicePath.Combine(baseDirectory, uri);
-                                DeviceClip currentClip2 = AddDeviceClipInfo(storage, file);
-                                currentClip = currentClip2;
-                                ParseFrameRateAndFrameType(currentClip2, fps);
+                                DeviceClip clip = AddDeviceClipInfo(storage, file);
+                                currentClip = clip;
+                                ParseFrameRateAndFrameType(clip, fps);
                                 // ParseFrameRateAndFrameType stores the rate as a double; this
                                 // cast depends on it.
-                                double rate = (double)currentClip2.ExtraInfo["FrameRate"];
+                                double rate = (double)clip.ExtraInfo["FrameRate"];
                                 // dur is taken as frames: 1800 frames at 29.97 fps give 1800 *
                                 // 1000 / 29.97 = 60060 ms. A non-numeric dur leaves Duration
                                 // unset.
                                 try
                                 {
                                     // Calculate the milliseconds length
-                                    currentClip2.Duration = (uint)((long.Parse(dur) * 1000) / rate);
+                                    clip.Duration = (uint)((long.Parse(dur) * 1000) / rate);
                                 }
                                 catch (FormatException)
                                 {
@@ -280,13 +280,13 @@ namespace Sony.RaldaVo.DeviceExp.XDCAMEX
                                 switch (ar)
                                 {
                                     case "16:9":
-                                        currentClip2.AspectRatio = DeviceClip.AspectRatioEnum.AR16x9;
+                                        clip.AspectRatio = DeviceClip.AspectRatioEnum.AR16x9;
                                         break;
                                     case "4:3":
-                                        currentClip2.AspectRatio = DeviceClip.AspectRatioEnum.AR4x3;
+                                        clip.AspectRatio = DeviceClip.AspectRatioEnum.AR4x3;
                                         break;
                                     default:
-                                        currentClip2.AspectRatio = DeviceClip.AspectRatioEnum.Unknown;
+                                        clip.AspectRatio = DeviceClip.AspectRatioEnum.Unknown;
                                         break;
                                 }
 
@@ -297,7 +297,7 @@ namespace Sony.RaldaVo.DeviceExp.XDCAMEX
                                     int channels = int.Parse(audioch);
                                     if (channels > 2)
                                     {
-                                        currentClip2.AudioStreams = (uint)channels;
+                                        clip.AudioStreams = (uint)channels;
                                     }
                                 }
                                 catch (FormatException)
