@@ -337,20 +337,20 @@ namespace Sony.RaldaVo.Skins
                             // pixel beyond the given size.
                             Rectangle r = new Rectangle(p.X, this.Location.Y, this.Size.Width - 1, this.Size.Height - 1);
 
-                            using (Pen pen1 = new Pen(Skins.Colors.ButtonFace))
-                                g.DrawRectangle(pen1, r);
+                            using (Pen outerPen = new Pen(Skins.Colors.ButtonFace))
+                                g.DrawRectangle(outerPen, r);
 
                             r.Inflate(-1, -1);
 
-                            using (Pen pen2 = new Pen(Skins.Colors.ControlDark))
-                                g.DrawRectangle(pen2, r);
+                            using (Pen middlePen = new Pen(Skins.Colors.ControlDark))
+                                g.DrawRectangle(middlePen, r);
 
                             r.Inflate(-1, -1);
 
                             // The innermost ring uses the real background color in effect, so the
                             // frame blends into the client area.
-                            using (Pen pen3 = new Pen(base.BackColor))
-                                g.DrawRectangle(pen3, r);
+                            using (Pen innerPen = new Pen(base.BackColor))
+                                g.DrawRectangle(innerPen, r);
                         }
 
                         Win32.ReleaseDC(this.Parent.Handle, dc);
@@ -459,13 +459,13 @@ namespace Sony.RaldaVo.Skins
                                 }
 
                                 //Let's draw our header(s) on our background
-                                int i2 = 0;
+                                int columnIndex = 0;
                                 foreach (ColumnHeader column in parent.Columns)
                                 {
                                     DrawItemState dis = DrawItemState.None;
                                     // Pressed only when the button is down and the cursor is still
                                     // over the same column. Hover is added separately below.
-                                    if (hotItem == i2 && mouseDown)
+                                    if (hotItem == columnIndex && mouseDown)
                                     {
                                         dis = DrawItemState.Selected;
                                     }
@@ -475,14 +475,14 @@ namespace Sony.RaldaVo.Skins
                                     }
 
 
-                                    Win32.SendMessage(m.HWnd, Win32.HDM_GETITEMRECT, i2, ref rc);
+                                    Win32.SendMessage(m.HWnd, Win32.HDM_GETITEMRECT, columnIndex, ref rc);
 
-                                    dis = (DrawItemState)(dis | (hotItem == i2 ? DrawItemState.HotLight : 0));
+                                    dis = (DrawItemState)(dis | (hotItem == columnIndex ? DrawItemState.HotLight : 0));
                                     parent.DrawHeader(g,
                                         rc.ToRectangle(),
                                         column,
                                         dis);
-                                    i2++;
+                                    columnIndex++;
                                 }
 
                                 // All cells are composed off-screen and copied in one step to

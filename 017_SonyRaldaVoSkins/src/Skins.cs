@@ -334,12 +334,12 @@ namespace Sony.RaldaVo.Skins
 		/// <param name="enabled">Is it enabled?</param>
 		public static void DrawTriangle(Graphics g, Rectangle r, Direction d, bool pressed, bool enabled)
 		{
-			Rectangle r2=r;
+			Rectangle arrowRect=r;
 			// The triangle is inset by 4 px horizontally and 3 px vertically. When not pressed, it
 			// shifts up and left by one pixel, so pressing appears to push it in by one pixel.
-			r2.Inflate(-4,-3);
+			arrowRect.Inflate(-4,-3);
 			if (!pressed)
-				r2.Offset(-1,-1);
+				arrowRect.Offset(-1,-1);
 
 			Point[] points=new Point[3];
 			Color penColor;
@@ -347,27 +347,27 @@ namespace Sony.RaldaVo.Skins
 			switch(d)
 			{
 				case Direction.Up:
-					points[0]=new Point(r2.Left,r2.Bottom);
-					points[1]=new Point((r2.Left+r2.Right)/2,r2.Top);
+					points[0]=new Point(arrowRect.Left,arrowRect.Bottom);
+					points[1]=new Point((arrowRect.Left+arrowRect.Right)/2,arrowRect.Top);
 					// The third point mirrors the first about the apex. Integer halving keeps the
 					// shape symmetric: with Left=4 and Right=11, the apex is at x=7 and the third
 					// point at x=10.
-					points[2]=new Point(r2.Left+(points[1].X-r2.Left)*2,r2.Bottom);
+					points[2]=new Point(arrowRect.Left+(points[1].X-arrowRect.Left)*2,arrowRect.Bottom);
 					break;
 				case Direction.Down:
-					points[0]=new Point(r2.Left,r2.Top);
-					points[1]=new Point((r2.Left+r2.Right)/2,r2.Bottom);
-					points[2]=new Point(r2.Left+(points[1].X-r2.Left)*2,r2.Top);
+					points[0]=new Point(arrowRect.Left,arrowRect.Top);
+					points[1]=new Point((arrowRect.Left+arrowRect.Right)/2,arrowRect.Bottom);
+					points[2]=new Point(arrowRect.Left+(points[1].X-arrowRect.Left)*2,arrowRect.Top);
 					break;
 				case Direction.Right:
-					points[0]=new Point(r2.Left,r2.Top);
-					points[1]=new Point(r2.Right,(r2.Top + r2.Bottom)/2);
-					points[2]=new Point(r2.Left,r2.Top+(points[1].Y-r2.Top)*2);
+					points[0]=new Point(arrowRect.Left,arrowRect.Top);
+					points[1]=new Point(arrowRect.Right,(arrowRect.Top + arrowRect.Bottom)/2);
+					points[2]=new Point(arrowRect.Left,arrowRect.Top+(points[1].Y-arrowRect.Top)*2);
 					break;
 				case Direction.Left:
-					points[0]=new Point(r2.Right,r2.Top);
-					points[1]=new Point(r2.Left,(r2.Top + r2.Bottom)/2);
-					points[2]=new Point(r2.Right,r2.Top + (points[1].Y - r2.Top) * 2);
+					points[0]=new Point(arrowRect.Right,arrowRect.Top);
+					points[1]=new Point(arrowRect.Left,(arrowRect.Top + arrowRect.Bottom)/2);
+					points[2]=new Point(arrowRect.Right,arrowRect.Top + (points[1].Y - arrowRect.Top) * 2);
 					break;
 			}
 
@@ -473,19 +473,19 @@ namespace Sony.RaldaVo.Skins
 				{
 					Color midA=ScaleColor(top,bottom,0.25);
 					Color midB=ScaleColor(top,bottom,0.50);
-					Rectangle r1=r;
-					r1.Y=0;
+					Rectangle topHalf=r;
+					topHalf.Y=0;
 					// The top band covers half the height plus one. The lower band starts 2 px
 					// above its end and runs 4 px further, so the two overlap with no seam. For a
 					// height of 20, the bands span 0..11 and 9..24.
-					r1.Height=(r.Height+1)/2+1;
+					topHalf.Height=(r.Height+1)/2+1;
 
-					Rectangle r2=r;
-					r2.Y=r1.Height-2;
-					r2.Height=r1.Height+4;
+					Rectangle bottomHalf=r;
+					bottomHalf.Y=topHalf.Height-2;
+					bottomHalf.Height=topHalf.Height+4;
 
-					bg.FillRectangle(new System.Drawing.Drawing2D.LinearGradientBrush(r1,top,midA,90.0f),r1);
-					bg.FillRectangle(new System.Drawing.Drawing2D.LinearGradientBrush(r2,midB,bottom,90.0f),r2.X,r2.Y+1,r2.Width,r2.Height);
+					bg.FillRectangle(new System.Drawing.Drawing2D.LinearGradientBrush(topHalf,top,midA,90.0f),topHalf);
+					bg.FillRectangle(new System.Drawing.Drawing2D.LinearGradientBrush(bottomHalf,midB,bottom,90.0f),bottomHalf.X,bottomHalf.Y+1,bottomHalf.Width,bottomHalf.Height);
 
 					brush=new System.Drawing.TextureBrush(bmp,System.Drawing.Drawing2D.WrapMode.Tile);
 				}
@@ -609,9 +609,9 @@ namespace Sony.RaldaVo.Skins
 				newR.Width-=1;
 				newR.Height-=1;
 				g.DrawRectangle(new Pen(Colors.ButtonHighlight),newR);
-				Rectangle newR2=newR;
-				newR2.Inflate(-1,-1);
-				g.DrawRectangle(new Pen(Colors.ButtonFace),newR2);
+				Rectangle innerRect=newR;
+				innerRect.Inflate(-1,-1);
+				g.DrawRectangle(new Pen(Colors.ButtonFace),innerRect);
 			}
 		}
 
@@ -637,9 +637,9 @@ namespace Sony.RaldaVo.Skins
 				newR.Width-=1;
 				newR.Height-=1;
 				g.DrawRectangle(new Pen(Colors.ButtonHighlight),newR);
-				Rectangle newR2=newR;
-				newR2.Inflate(-1,-1);
-				g.DrawRectangle(new Pen(Colors.ButtonFace),newR2);
+				Rectangle innerRect=newR;
+				innerRect.Inflate(-1,-1);
+				g.DrawRectangle(new Pen(Colors.ButtonFace),innerRect);
 			}
 		}
 
@@ -664,9 +664,9 @@ namespace Sony.RaldaVo.Skins
 				newR.Width-=1;
 				newR.Height-=1;
 				g.DrawRectangle(new Pen(Colors.ButtonHighlight),newR);
-				Rectangle newR2=newR;
-				newR2.Inflate(-1,-1);
-				g.DrawRectangle(new Pen(Colors.ButtonFace),newR2);
+				Rectangle innerRect=newR;
+				innerRect.Inflate(-1,-1);
+				g.DrawRectangle(new Pen(Colors.ButtonFace),innerRect);
 			}
 		}
 

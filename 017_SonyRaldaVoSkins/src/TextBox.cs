@@ -121,14 +121,14 @@ namespace Sony.RaldaVo.Skins
 							Rectangle r = ClientRectangle;
 							using( Brush b = new SolidBrush( Skins.Colors.ButtonFace ) )
 								g.FillRectangle( b, r );
-							Rectangle r2 = r;
-							r2.Inflate( 1, 0 ); //dirty hack
+							Rectangle textRect = r;
+							textRect.Inflate( 1, 0 ); //dirty hack
 							StringFormat format = new StringFormat();
 							format.Alignment = StringAlignment.Near;
 							format.LineAlignment = StringAlignment.Center;
 							format.FormatFlags = StringFormatFlags.LineLimit;
 							using( Brush b = new SolidBrush( Skins.Colors.GrayText ) )
-							 g.DrawString(this.Text, this.Font, b, r2, format );
+							 g.DrawString(this.Text, this.Font, b, textRect, format );
 						}
 						finally
 						{

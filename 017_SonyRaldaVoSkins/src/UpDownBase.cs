@@ -225,20 +225,20 @@ namespace Sony.RaldaVo.Skins
                         break;
                     case 0x133: // WM_CTLCOLOREDIT:
                         IntPtr hDC = m.WParam;
-                        Win32.COLORREF lbC4;
+                        Win32.COLORREF textColor;
                         // The returned brush fills the edit background; the handle stays owned by
                         // this object.
                         if( Enabled )
                         {
                             m.Result = m_enabledBrush;
-                            lbC4 = new Win32.COLORREF(Skins.Colors.ButtonText );
+                            textColor = new Win32.COLORREF(Skins.Colors.ButtonText );
                         }
                         else
                         {
                             m.Result = m_disabledBrush;
-                            lbC4 = new Win32.COLORREF(System.Drawing.Color.Blue);
+                            textColor = new Win32.COLORREF(System.Drawing.Color.Blue);
                         }
-                        Win32.SetTextColor( hDC, ( int )lbC4.ColorDWORD );
+                        Win32.SetTextColor( hDC, ( int )textColor.ColorDWORD );
                         Win32.SetBkMode( hDC, 1 ); // always transparent
 
                         break;
