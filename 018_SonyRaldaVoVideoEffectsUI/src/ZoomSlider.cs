@@ -325,21 +325,21 @@ namespace Sony.RaldaVo.VideoEffectsUI
 					break;
 				case DragStateEnum.LeftScaleButton:
 					x = Location.X - DragOffset.X;
-					long v1 = (x - TrackRect.Left) * (Maximum - Minimum) / TrackRect.Width + Minimum;
+					long left = (x - TrackRect.Left) * (Maximum - Minimum) / TrackRect.Width + Minimum;
 					// Left edge moves while the right end, Value + ValueRange, stays fixed; the
 					// range is kept at least MinimumRange and at least the value width of
 					// MinimumThumbWidth pixels.
-					if (Value + ValueRange - v1 < MinimumRange)
-						v1 = Value + ValueRange - MinimumRange;
+					if (Value + ValueRange - left < MinimumRange)
+						left = Value + ValueRange - MinimumRange;
 					// MinimumThumbWidth converted to value units, for example 28 pixels on a
 					// 200-pixel track with span 1000 gives 140.
 					long minw = MinimumThumbWidth * (Maximum - Minimum) / TrackRect.Width;
-					if (Value + ValueRange - v1 < minw)
-						v1 = Value + ValueRange - minw;
-					if (v1 < Minimum)
-						v1 = Minimum;
-					ValueRange = Value + ValueRange - v1;
-					Value = v1;
+					if (Value + ValueRange - left < minw)
+						left = Value + ValueRange - minw;
+					if (left < Minimum)
+						left = Minimum;
+					ValueRange = Value + ValueRange - left;
+					Value = left;
 					Cursor = Cursors.SizeWE;
 					changed = true;
 					break;

@@ -160,21 +160,21 @@ namespace ldr
                                     Object pdv = pd.GetValue(v);
                                     if (pdv is IList)
                                     {
-                                        for (int pi2 = 0; pi2 < ((IList)pdv).Count; pi2++)
+                                        for (int itemIndex = 0; itemIndex < ((IList)pdv).Count; itemIndex++)
                                         {
                                             // List items use keys Name.Property, Name.Property1,
                                             // Name.Property2; items with no entry are left
                                             // unchanged.
-                                            StringBuilder sb1 = new StringBuilder(pn);
-                                            sb1.Append('.');
-                                            sb1.Append(pd.Name);
-                                            if (pi2 > 0) sb1.Append(pi2.ToString());
-                                            String vn = (String)sb1.ToString();
+                                            StringBuilder keyBuilder = new StringBuilder(pn);
+                                            keyBuilder.Append('.');
+                                            keyBuilder.Append(pd.Name);
+                                            if (itemIndex > 0) keyBuilder.Append(itemIndex.ToString());
+                                            String vn = keyBuilder.ToString();
                                             if (!sl.ContainsKey(vn)) continue;
                                             Object rsv = crs.GetObject(vn);
                                             try
                                             {
-                                                ((IList)pdv)[pi2] = rsv;
+                                                ((IList)pdv)[itemIndex] = rsv;
                                             }
                                             catch { }
                                         }
