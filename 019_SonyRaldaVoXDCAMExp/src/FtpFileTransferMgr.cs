@@ -100,16 +100,16 @@ namespace Sony.RaldaVo.XDCAMExp
         /// Fixed-size char buffers from the marshalled struct are padded with NUL. Everything from
         /// the first NUL on is dropped, and a buffer with no NUL is used whole.
         /// </summary>
-        private string NullTerminatedCharArrayToString(char[] str)
+        private string NullTerminatedCharArrayToString(char[] chars)
         {
             int nullIndex = 0;
-            for (; nullIndex < str.Length; nullIndex++)
+            for (; nullIndex < chars.Length; nullIndex++)
             {
-                if (str[nullIndex] == 0)
+                if (chars[nullIndex] == 0)
                     break;
             }
 
-            return new string(str, 0, nullIndex);
+            return new string(chars, 0, nullIndex);
         }
 
         /// <returns>array of file names which are without leading directory names</returns>
@@ -190,8 +190,8 @@ namespace Sony.RaldaVo.XDCAMExp
                             if (x.ErrorCode != E_XDCAM_TIME_OUT)
                             {
                                 hr = x.ErrorCode;
-                                string ss = string.Format("Async file transfer failed with hr = {0:x}", hr);
-                                m_log.Error(ss);
+                                string message = string.Format("Async file transfer failed with hr = {0:x}", hr);
+                                m_log.Error(message);
                             }
                         }
                     }
@@ -199,8 +199,8 @@ namespace Sony.RaldaVo.XDCAMExp
                 catch (COMException x)
                 {
                     hr = x.ErrorCode;
-                    string ss = string.Format("Async file transfer failed with hr = {0:x}", hr);
-                    m_log.Error(ss);
+                    string message = string.Format("Async file transfer failed with hr = {0:x}", hr);
+                    m_log.Error(message);
                 }
             }
 
