@@ -12,7 +12,7 @@ namespace Sony.RaldaVo.XDCAMExp
 		/// <summary>
 		/// Get a ruler format enum value from an XDCAM format string.
 		/// </summary>
-		/// <param name="str">A string describing the XDCAM format.
+		/// <param name="formatName">A string describing the XDCAM format.
 		/// <list type="bullet">
 		/// <item>smpte-24</item>
 		/// <item>smpte-25</item>
@@ -22,12 +22,12 @@ namespace Sony.RaldaVo.XDCAMExp
 		/// </list>
 		/// </param>
 		/// <returns><see cref="Sony.Vegas.RulerFormat"/> </returns>
-		public static RulerFormat FromString( string str )
+		public static RulerFormat FromString( string formatName )
 		{
 			// Time is the fallback for null, unknown and unsupported names; the match is exact and
 			// case sensitive.
 			RulerFormat result = RulerFormat.Time;
-			switch( str )
+			switch( formatName )
 			{
 				case "smpte-24"      : result = RulerFormat.SmpteFilmSync;	    break;
 				case "smpte-25"      : result = RulerFormat.SmpteEBU;        break;
