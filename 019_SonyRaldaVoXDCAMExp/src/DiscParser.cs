@@ -627,8 +627,7 @@ namespace Sony.RaldaVo.XDCAMExp
             else
             {
                 // use the existing file.
-                FileStream fileStream = new FileStream(metaFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-                return fileStream;
+                return new FileStream(metaFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
             }
         }
 

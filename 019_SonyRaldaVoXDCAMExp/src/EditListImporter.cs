@@ -131,9 +131,7 @@ namespace Sony.RaldaVo.XDCAMExp
 		{
 			string strDate = reader.GetAttribute(strAttribute);
 
-			DateTime dt = DateTime.Parse(strDate);
-
-			return dt;
+			return DateTime.Parse(strDate);
 		}
 						
 
@@ -252,8 +250,7 @@ namespace Sony.RaldaVo.XDCAMExp
 
             // Conversion depends on the active project, so an edit list must be imported with a
             // project open.
-            Timecode tc = ProjectTimecode.FromString(Project.ActiveProject, strTC, rulerFormat);
-            return tc;
+            return ProjectTimecode.FromString(Project.ActiveProject, strTC, rulerFormat);
 		}
 
 		/// <summary>

@@ -21,8 +21,7 @@ namespace Sony.RaldaVo.XDCAMExp
       // current time.
       created = DateTime.Now;
       DateTime dt;
-      Image image = m_StrategyBucket.Load( tb, out dt );
-      return image;
+      return m_StrategyBucket.Load( tb, out dt );
     }
 
     public void Save(Thumbnail tb)
