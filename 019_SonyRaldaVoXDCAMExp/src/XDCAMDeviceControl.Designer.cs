@@ -134,7 +134,7 @@ namespace Sony.RaldaVo.XDCAMExp
             this.groupBox2.PerformLayout();
             this.ResumeLayout(false);
 
-            ldr.b.load_resources(this);
+            ldr.ResourceLoader.load_resources(this);
         }
 
         #endregion
