@@ -221,8 +221,8 @@ namespace Sony.RaldaVo.XDCAMExp
         }
 
         public FrameType FrameType {
-            get { return m_ft; }
-            set { m_ft = value; }
+            get { return m_frameType; }
+            set { m_frameType = value; }
         }
 
         public List<Marker> Markers {
@@ -304,7 +304,7 @@ namespace Sony.RaldaVo.XDCAMExp
         private string m_aspectRatio;
         private int m_audioChannelCount;
         private string m_videoType;
-        private FrameType m_ft;
+        private FrameType m_frameType;
         private long m_durationNanos;
         private long m_startTCOffset;
         private int m_width;
