@@ -875,7 +875,7 @@ namespace Sony.RaldaVo.XDCAMExp
                 {
                     Marker m = m_selectedMarkers[i];
                     ci[i] = new ClipInfo();
-                    ci[i].fileName = new char[260];
+                    ci[i].fileName = new char[ClipInfo.MAX_PATH];
 
                     string fp = m.Clip.FullPath;
                     if( fp == null || !File.Exists( fp ) )
@@ -886,7 +886,7 @@ namespace Sony.RaldaVo.XDCAMExp
                     // Paths longer than 260 characters are cut to fit the fixed-size buffer, with
                     // no terminator added when they fill it. This assumes ProxyFullPath is
                     // non-null when FullPath is missing.
-                    fp.CopyTo(0,ci[i].fileName, 0, Math.Min(fp.Length, 260));
+                    fp.CopyTo(0,ci[i].fileName, 0, Math.Min(fp.Length, ClipInfo.MAX_PATH));
                     ci[i].ntStart = m.PositionInNanos;
                     // A length of -1 is passed to the host for every entry.
                     ci[i].ntLength = -1;
@@ -1186,7 +1186,7 @@ namespace Sony.RaldaVo.XDCAMExp
                 {
                     Marker m = m_selectedMarkers[i];
                     ci[i] = new ClipInfo();
-                    ci[i].fileName = new char[260];
+                    ci[i].fileName = new char[ClipInfo.MAX_PATH];
 
                     string fp = m.Clip.FullPath;
                     if( fp == null || !File.Exists( fp ) )
@@ -1194,7 +1194,7 @@ namespace Sony.RaldaVo.XDCAMExp
                         fp = m.Clip.ProxyFullPath;
                     }
                     
-                    fp.CopyTo(0,ci[i].fileName, 0, Math.Min(fp.Length, 260));
+                    fp.CopyTo(0,ci[i].fileName, 0, Math.Min(fp.Length, ClipInfo.MAX_PATH));
                     ci[i].ntStart = m.PositionInNanos;
                     ci[i].ntLength = -1;
                 }
