@@ -517,7 +517,7 @@ namespace Sony.RaldaVo.DeviceExp
             panelRightSide.ResumeLayout(false);
             this.ResumeLayout(false);
 
-            ldr.b.load_resources(this);            
+            ldr.ResourceLoader.load_resources(this);            
         }
 
         #endregion

@@ -64,7 +64,7 @@ namespace Sony.RaldaVo.VideoEffectsUI
 			this.Name = "Slider3D";
 			this.MouseDoubleClick += new MouseEventHandler(this.Slider3D_MouseDoubleClick);
 			this.ResumeLayout(false);
-            ldr.j.load_resources(this);
+            ldr.ResourceLoader.load_resources(this);
 
 
 		}
