@@ -476,12 +476,12 @@ namespace Sony.RaldaVo.MediaMgr
 				{
 					if (String.Compare(Path.GetExtension(files[jj].Name), backupExt, true) == 0)
 					{
-						string str = Path.GetFileNameWithoutExtension(files[jj].Name);
+						string libName = Path.GetFileNameWithoutExtension(files[jj].Name);
 						// The culture is the text after the last dot in the file name without its
 						// extension. For example "Audio Empty Media Library.en-US" gives the name
 						// "Audio Empty Media Library" and the culture "en-US"; a name with no dot
 						// is skipped.
-						int indexOf = str.LastIndexOf('.');
+						int indexOf = libName.LastIndexOf('.');
 						if (indexOf == -1)
 						{
 							m_log.Info("Ignoring template media library without culture: " + files[jj].FullName);
@@ -489,12 +489,12 @@ namespace Sony.RaldaVo.MediaMgr
 						else
 						{
 							// what if more dots so use standard lastIndexOf method
-							string culture = str.Substring(indexOf + 1);
-							str = str.Substring(0, str.Length - (culture.Length + 1));
+							string culture = libName.Substring(indexOf + 1);
+							libName = libName.Substring(0, libName.Length - (culture.Length + 1));
 							MediaLibrary lib = new MediaLibrary(
 								LOCAL_SQLSERVER_HOST, 
 								m_sqlServerState.SqlServerInstanceName, 
-								str,	// name 
+								libName,	// name 
 								files[jj].DirectoryName, // directory
 								true); // isTemplate
 							lib.Culture = culture;
@@ -514,7 +514,7 @@ namespace Sony.RaldaVo.MediaMgr
 
 							m_templateLibraries.Add(lib);
 
-							if (String.Compare(str, baseTemplateLibName, true) == 0)
+							if (String.Compare(libName, baseTemplateLibName, true) == 0)
 							{
 								// A template matching the current UI culture is preferred. en-US
 								// is kept only as the fallback, and for either culture the last
@@ -578,18 +578,18 @@ namespace Sony.RaldaVo.MediaMgr
 					{
 						// Unlike the template scan, reference libraries without a culture suffix
 						// are kept, with an empty Culture.
-						string str = Path.GetFileNameWithoutExtension(files[jj].Name);
+						string libName = Path.GetFileNameWithoutExtension(files[jj].Name);
 						string culture = String.Empty;
-						int indexOf = str.LastIndexOf('.');
+						int indexOf = libName.LastIndexOf('.');
 						if (indexOf != -1)
 						{
-							culture = str.Substring(indexOf + 1);
-							str = str.Substring(0, str.Length - (culture.Length + 1));
+							culture = libName.Substring(indexOf + 1);
+							libName = libName.Substring(0, libName.Length - (culture.Length + 1));
 						}
 						MediaLibrary lib = new MediaLibrary(
 							LOCAL_SQLSERVER_HOST, 
 							m_sqlServerState.SqlServerInstanceName, 
-							str,	// name 
+							libName,	// name 
 							files[jj].DirectoryName, // directory
 							true); // isTemplate
 						lib.Culture = culture;
