@@ -237,15 +237,15 @@ namespace Sony.RaldaVo.MediaMgr
 					}
 				}
 			}
-			catch( System.Exception ex2 )
+			catch( System.Exception ex )
 			{
-				m_log.Fatal( "AssemblyLoad.Initialize() failed with an unhandled exception.", ex2 );
+				m_log.Fatal( "AssemblyLoad.Initialize() failed with an unhandled exception.", ex );
 				// Cleans up whatever was built before the failure; the exception is then passed on
 				// to the caller.
 				Terminate();
 
 				// Throwing an exception after Terminate() avoids back-to-back calls to Terminate() as result of the exception unwinding to the C++ code.
-				throw ex2;
+				throw ex;
 			}
 		}
 

@@ -180,10 +180,10 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 							throw new DataAccessException( msg, ex );
 						}					
 					}
-					catch ( Exception ex2 ) 
+					catch ( Exception ex ) 
 					{
 						string msg = string.Format( "Unexpected database error while trying to create media library {0}.", newLib.Name );
-						throw new DataAccessException( msg, ex2 );
+						throw new DataAccessException( msg, ex );
 					}							
 				}
 				else 
@@ -655,9 +655,9 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 				// this method, which becomes a DataAccessException.
 				throw ex;
 			}
-			catch ( Exception ex2 ) 
+			catch ( Exception ex ) 
 			{
-				throw new DataAccessException( "Unknown error trying to backup media library " + lib.Name + ".", ex2 );
+				throw new DataAccessException( "Unknown error trying to backup media library " + lib.Name + ".", ex );
 			}
 		}
 
@@ -737,16 +737,15 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 
                         m_log.Info(DbCmdLogger.Log(cmd));
 
-                        int c = (int) cmd.ExecuteScalar();
-                        return c;
+                        return (int) cmd.ExecuteScalar();
                     }
                 }
 			} 
-			catch ( Exception ex2 ) 
+			catch ( Exception ex ) 
 			{
 				// Failures are logged and reported as -1 rather than thrown, so a caller must
 				// check for a negative result.
-				m_log.Error( "Unknown error trying to count connections", ex2 );
+				m_log.Error( "Unknown error trying to count connections", ex );
 				return -1;					
 			}
 		}
