@@ -123,9 +123,9 @@ namespace Sony.RaldaVo.MediaMgr
                     {
                         this.m_log.Warn("Exception while trying to scan directory " + path + " for files with extension " + extension + ".", exception);
                     }
-                    catch (UnauthorizedAccessException exception2)
+                    catch (UnauthorizedAccessException exception)
                     {
-                        this.m_log.Warn("Exception while trying to scan directory " + path + " for files with extension " + extension + ".", exception2);
+                        this.m_log.Warn("Exception while trying to scan directory " + path + " for files with extension " + extension + ".", exception);
                     }
                 }
                 if (this.m_includeSubfolders)
@@ -143,13 +143,13 @@ namespace Sony.RaldaVo.MediaMgr
                             this.RecursiveFileCounter(subDir, ref fileCount);
                         }
                     }
-                    catch (IOException exception3)
+                    catch (IOException exception)
                     {
-                        this.m_log.Warn("Exception while trying to scan directory " + path + " for all subdirectories.", exception3);
+                        this.m_log.Warn("Exception while trying to scan directory " + path + " for all subdirectories.", exception);
                     }
-                    catch (UnauthorizedAccessException exception4)
+                    catch (UnauthorizedAccessException exception)
                     {
-                        this.m_log.Warn("Exception while trying to scan directory " + path + " for all subdirectories.", exception4);
+                        this.m_log.Warn("Exception while trying to scan directory " + path + " for all subdirectories.", exception);
                     }
                 }
             }
@@ -335,8 +335,8 @@ namespace Sony.RaldaVo.MediaMgr
                 isCollectionRoot = this.CreateItemCollectionInfoAsNeeded(path);
                 if (isCollectionRoot)
                 {
-                    DirectoryInfo info2 = new DirectoryInfo(path + @"\Loops");
-                    if (info2.Exists)
+                    DirectoryInfo loopsDir = new DirectoryInfo(path + @"\Loops");
+                    if (loopsDir.Exists)
                     {
                         path = path + @"\Loops";
                     }
@@ -380,9 +380,9 @@ namespace Sony.RaldaVo.MediaMgr
                 {
                     this.m_log.Warn("Exception while trying to scan directory " + path + " for files with extension " + extension + ".", exception);
                 }
-                catch (UnauthorizedAccessException exception2)
+                catch (UnauthorizedAccessException exception)
                 {
-                    this.m_log.Warn("Exception while trying to scan directory " + path + " for files with extension " + extension + ".", exception2);
+                    this.m_log.Warn("Exception while trying to scan directory " + path + " for files with extension " + extension + ".", exception);
                 }
             }
             if (this.m_includeSubfolders)
@@ -390,23 +390,23 @@ namespace Sony.RaldaVo.MediaMgr
                 try
                 {
                     string[] directories = Directory.GetDirectories(path);
-                    foreach (string str3 in directories)
+                    foreach (string subDir in directories)
                     {
                         if (base.IsCancelRequested())
                         {
                             this.m_log.Info("Scan stopped - cancel was requested.");
                             break;
                         }
-                        this.RecursiveProcessFiles(str3, progressEventArgs);
+                        this.RecursiveProcessFiles(subDir, progressEventArgs);
                     }
                 }
-                catch (IOException exception3)
+                catch (IOException exception)
                 {
-                    this.m_log.Warn("Exception while trying to scan directory " + path + " for all subdirectories.", exception3);
+                    this.m_log.Warn("Exception while trying to scan directory " + path + " for all subdirectories.", exception);
                 }
-                catch (UnauthorizedAccessException exception4)
+                catch (UnauthorizedAccessException exception)
                 {
-                    this.m_log.Warn("Exception while trying to scan directory " + path + " for all subdirectories.", exception4);
+                    this.m_log.Warn("Exception while trying to scan directory " + path + " for all subdirectories.", exception);
                 }
             }
             if (isCollectionRoot)
@@ -438,33 +438,33 @@ namespace Sony.RaldaVo.MediaMgr
                     // GetBatchTagPropType reads m_TagTreeRoot, so the tag tree must be loaded
                     // first.
                     this.m_fileHelper = new FileAddHelper(this.m_UnitOfWork, this.m_ItemMgr, this.m_RefItemMgr, this.GetBatchTagPropType());
-                    foreach (FolderInfo info2 in this.m_foldersToScan)
+                    foreach (FolderInfo folder in this.m_foldersToScan)
                     {
                         if (base.IsCancelRequested())
                         {
                             this.m_log.Info("Scan stopped - cancel was requested.");
                             break;
                         }
-                        this.m_log.Info("Scanning Phase 1 for " + info2.Path);
-                        progressEventArgs.FolderInfo = info2;
-                        info2.ScanningPhase = FolderInfo.ScanningPhaseEnum.FindingFiles;
+                        this.m_log.Info("Scanning Phase 1 for " + folder.Path);
+                        progressEventArgs.FolderInfo = folder;
+                        folder.ScanningPhase = FolderInfo.ScanningPhaseEnum.FindingFiles;
                         base.DispatchProgressEvent(new ScanWorkerProgressEventArgs(progressEventArgs));
                         int fileCount = 0;
                         // Holding Shift skips counting, which leaves the total at 0.
                         if (!NativeWin32.IsAsyncKeyDown(System.Windows.Forms.Keys.ShiftKey))
                         {
-                            this.RecursiveFileCounter(info2.Path, ref fileCount);
+                            this.RecursiveFileCounter(folder.Path, ref fileCount);
                         }
-                        info2.TotalFiles = fileCount;
-                        info2.ScanningPhase = FolderInfo.ScanningPhaseEnum.AddingOrUpdatingFiles;
+                        folder.TotalFiles = fileCount;
+                        folder.ScanningPhase = FolderInfo.ScanningPhaseEnum.AddingOrUpdatingFiles;
                         base.DispatchProgressEvent(new ScanWorkerProgressEventArgs(progressEventArgs));
                         if (base.IsCancelRequested())
                         {
                             this.m_log.Info("Scan stopped - cancel was requested.");
                             break;
                         }
-                        this.m_log.Info("Scanning Phase 2 for " + info2.Path + " where total files is " + info2.TotalFiles);
-                        this.RecursiveProcessFiles(info2.Path, progressEventArgs);
+                        this.m_log.Info("Scanning Phase 2 for " + folder.Path + " where total files is " + folder.TotalFiles);
+                        this.RecursiveProcessFiles(folder.Path, progressEventArgs);
                     }
                     if (this.m_TagTreeRoot.Changed)
                     {
