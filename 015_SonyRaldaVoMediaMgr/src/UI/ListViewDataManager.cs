@@ -132,10 +132,10 @@ namespace Sony.RaldaVo.MediaMgr.UI
                 if( !this.m_extensionImages.Contains( extension ) )
                 {
                     Bitmap image = this.m_shellHelper.GetShellLargeBitmapForExtension( extension );
-                    int num = this.m_LargeImages.Add( image );
+                    int imageIndex = this.m_LargeImages.Add( image );
                     image = this.m_shellHelper.GetShellBitmapForExtension( extension );
                     this.m_SmallImages.Add( image );
-                    this.m_extensionImages[ extension ] = num;
+                    this.m_extensionImages[ extension ] = imageIndex;
                 }
             }
         }

@@ -106,8 +106,8 @@ namespace Sony.RaldaVo.MediaMgr.UI
 					case PropertyTypeEnum.DiscNumber:
 						// Convert.ToInt64 accepts any numeric boxed type, whereas a direct
 						// unboxing cast would throw unless the value were exactly a long.
-						long num = Convert.ToInt64(prop.Value);
-						text = m_pf.GetFormattedInt(num);
+						long number = Convert.ToInt64(prop.Value);
+						text = m_pf.GetFormattedInt(number);
 						break;
 
 					case PropertyTypeEnum.Channels:

@@ -1348,8 +1348,8 @@ namespace Sony.RaldaVo.MediaMgr.UI
 
                         int row;
                         int col;
-                        Point pt2 = gridControl1.PointToClient(new Point(e.X, e.Y));
-                        gridControl1.PointToRowCol(pt2, out row, out col);
+                        Point dropPoint = gridControl1.PointToClient(new Point(e.X, e.Y));
+                        gridControl1.PointToRowCol(dropPoint, out row, out col);
 
                         IList selectedItems;
                         IList selectedRows;
@@ -1372,8 +1372,8 @@ namespace Sony.RaldaVo.MediaMgr.UI
                                 args.Items.Add (item);
 
                                 // find the row to start the animation
-                                int row2 = (int)selectedRows[index++];
-                                Rectangle rowRectangle = gridControl1.RangeInfoToRectangle(GridRangeInfo.Row(row2));
+                                int itemRow = (int)selectedRows[index++];
+                                Rectangle rowRectangle = gridControl1.RangeInfoToRectangle(GridRangeInfo.Row(itemRow));
 
                                 if (rowRectangle != Rectangle.Empty)
                                 {
@@ -2218,8 +2218,8 @@ namespace Sony.RaldaVo.MediaMgr.UI
                     // the double click for editing.
                     if (col > 0)
                     {
-                        PropertyType pt2 = m_DataSource.GetColumnPropertyType(col - 1);
-                        readOnly = pt2.IsReadOnly;
+                        PropertyType colPropType = m_DataSource.GetColumnPropertyType(col - 1);
+                        readOnly = colPropType.IsReadOnly;
                     }
                     if (row > 0 && col > 0)
                     {

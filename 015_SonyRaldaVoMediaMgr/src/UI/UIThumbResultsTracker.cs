@@ -141,8 +141,8 @@ namespace Sony.RaldaVo.MediaMgr.UI
                 {
                     IList selectedItems = m_ThumbResults.SelectedItems;
 
-                    foreach (IItem item2 in selectedItems)
-                        m_ItemsToDropOn.Add(item2);
+                    foreach (IItem selectedItem in selectedItems)
+                        m_ItemsToDropOn.Add(selectedItem);
                 }
                 else
                 {
@@ -157,9 +157,9 @@ namespace Sony.RaldaVo.MediaMgr.UI
                 Rectangle rect;
 
                 // now draw the items that need it
-                foreach (IItem item2 in m_ItemsToDropOn)
+                foreach (IItem dropItem in m_ItemsToDropOn)
                 {
-                    rect = m_ThumbResults.ItemToItemRectangle(item2, false);
+                    rect = m_ThumbResults.ItemToItemRectangle(dropItem, false);
                     DrawActiveDropOnItem_Outline(rect);
                 }
             }

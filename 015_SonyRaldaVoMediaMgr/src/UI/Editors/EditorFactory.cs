@@ -157,7 +157,7 @@ namespace Sony.RaldaVo.MediaMgr.UI.Editors
                 {
                     // Looked up through the controller singleton, so the controller and its
                     // ItemManager must exist before this editor is created.
-                    PropertyType pt2 = MediaMgrController.GetInstance().ItemManager.FindPropertyType(PropertyTypeEnum.FileFormat);
+                    PropertyType fileFormatPt = MediaMgrController.GetInstance().ItemManager.FindPropertyType(PropertyTypeEnum.FileFormat);
                     ArrayList al = new ArrayList();
 
                     PropertyFace namer = new PropertyFace();
@@ -168,7 +168,7 @@ namespace Sony.RaldaVo.MediaMgr.UI.Editors
 
                         FileFormat eValue = (FileFormat)val;
                         PropertyLeafNode leaf = new PropertyLeafNode();
-                        leaf.PropertyType = pt2;
+                        leaf.PropertyType = fileFormatPt;
                         leaf.Operator = Operator.Equals;
                         // Stored as an int rather than the enum so the search compares against the
                         // numeric FileFormat value.

@@ -15,16 +15,16 @@ namespace Sony.RaldaVo.MediaMgr.UI.Resolver
             if( !Directory.Exists( path ) )
             {
                 string root = string.Empty;
-                foreach( string str2 in Sony.RaldaVo.Kernel.FileSystemUtils.Split( path ) )
+                foreach( string segment in Sony.RaldaVo.Kernel.FileSystemUtils.Split( path ) )
                 {
-                    string str3 = Path.Combine( root, str2 );
-                    if( !Directory.Exists( str3 ) )
+                    string candidate = Path.Combine( root, segment );
+                    if( !Directory.Exists( candidate ) )
                     {
                         // Stops at the first missing segment; if even the first is missing the
                         // result is an empty string.
                         break;
                     }
-                    root = str3;
+                    root = candidate;
                 }
                 path = root;
             }
