@@ -288,7 +288,7 @@ namespace Sony.RaldaVo.MediaMgr
 
 				Kernel.ResourceFactory resFactory = Kernel.ResourceFactory.GetInstance();
 				String statusTxt = resFactory.GetString("initDatabaseService");
-				String captionTxt3 = resFactory.GetString("msgBoxTitle");
+				String captionTxt = resFactory.GetString("msgBoxTitle");
 
 				using (NullForm nullForm = new NullForm())
 				{
@@ -299,7 +299,7 @@ namespace Sony.RaldaVo.MediaMgr
 
 					// Waits up to 20000 ms for the service to start. Prompting is requested for
 					// the remote case.
-					bool success = serviceMgr.Start(20000, statusTxt, captionTxt3, Kernel.Threading.ServiceMgr.Options.PromptIfRemote);
+					bool success = serviceMgr.Start(20000, statusTxt, captionTxt, Kernel.Threading.ServiceMgr.Options.PromptIfRemote);
 
 					if (!success)
 					{

@@ -599,7 +599,7 @@ namespace Sony.RaldaVo.MediaMgr.UI
                 toolBarButtonReverse.Pushed = stateData.ReverseSearch;
                 this.m_oldAdvancedSearchPaneBase64State = stateData.AdvancedSearchPaneBase64State;
 
-                bool b1 = false;
+                bool advancedStateRestored = false;
 
                 retdata = m_Controller.ItemManager.LoadStateData(typeof(AdvancedSearchControlPersistToLibrary), AdvancedSearchControlPersistToLibrary.Identifier);
                 if (null != retdata)
@@ -607,15 +607,15 @@ namespace Sony.RaldaVo.MediaMgr.UI
                     AdvancedSearchControlPersistToLibrary advancedSearchControlDataState = (AdvancedSearchControlPersistToLibrary)retdata;
                     if (advancedSearchControlDataState.Base64State != null)
                     {
-                        b1 = this.advancedSearchControl1.RestoreStateDataFromBase64(advancedSearchControlDataState.Base64State);
-                        if (b1)
+                        advancedStateRestored = this.advancedSearchControl1.RestoreStateDataFromBase64(advancedSearchControlDataState.Base64State);
+                        if (advancedStateRestored)
                             this.advancedSearchControl1.RefreshMediaLibrary();
                     }
                 }
 
                 // Default editors are used when there is no saved advanced state, it is null, or
                 // it failed to restore.
-                if (!b1)
+                if (!advancedStateRestored)
                     this.advancedSearchControl1.DefaultEditors();
             }
         }
@@ -674,8 +674,8 @@ namespace Sony.RaldaVo.MediaMgr.UI
         {
             m_ignoreCheckEvents++;
 
-            bool b1 = (null != m_Controller.MediaLibraryManager.GetActiveLibrary());
-            if (b1)
+            bool hasActiveLibrary = (null != m_Controller.MediaLibraryManager.GetActiveLibrary());
+            if (hasActiveLibrary)
             {
                 this.toolBar1.Enabled = true;
                 chkboxKeywords.Checked = false;
@@ -759,16 +759,16 @@ namespace Sony.RaldaVo.MediaMgr.UI
                     }
                     catch (MediaMgrException)
                     {
-                        Point p1 = base.PointToScreen(this.txtKeywords.Location);
-                        p1.Offset(this.txtKeywords.Width/2, this.txtKeywords.Height);
+                        Point balloonPoint = base.PointToScreen(this.txtKeywords.Location);
+                        balloonPoint.Offset(this.txtKeywords.Width/2, this.txtKeywords.Height);
 
-                        ResourceFactory rf1 = ResourceFactory.GetInstance();
+                        ResourceFactory rf = ResourceFactory.GetInstance();
 
                         m_balloonToolTip.SetToolTip(
                             this.txtKeywords,
-                            p1,
+                            balloonPoint,
                             null,
-                            rf1.GetString("invalidQuickTextSearch"),
+                            rf.GetString("invalidQuickTextSearch"),
                             Sony.RaldaVo.Tools.BalloonToolTipIcon.None);
 
                         m_balloonToolTip.Active = true;
