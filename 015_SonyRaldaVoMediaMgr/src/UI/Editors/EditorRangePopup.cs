@@ -115,23 +115,23 @@ namespace Sony.RaldaVo.MediaMgr.UI.Editors
                 case EditorRangeType.Int64:
                     MakeControlAvailable (panelTrackBar, true);
                     panelTrackBar.Location = new Point (1, 1);
-                    int width2 = textBox1.Width;
-                    int height2 = panelTrackBar.Height;
-                    this.MinimumSize = new Size (width2, height2);
-                    this.ClientSize  = new Size (width2, height2);
+                    int trackBarWidth = textBox1.Width;
+                    int trackBarHeight = panelTrackBar.Height;
+                    this.MinimumSize = new Size (trackBarWidth, trackBarHeight);
+                    this.ClientSize  = new Size (trackBarWidth, trackBarHeight);
                                        
                     // TrackBar only takes Int32, so Int64 bounds are converted, and Convert throws
                     // OverflowException for values outside the Int32 range. The bounds are set
                     // before Value, so the value is checked against the new range.
                     trackBar1.Minimum   = Convert.ToInt32 (eri.Min);
                     trackBar1.Maximum   = Convert.ToInt32 (eri.Max);
-                    object val2 = (erpi.Location == EditorRangePopupLocation.From) ? eri.ValueMin : eri.ValueMax;
-                    trackBar1.Value     = Convert.ToInt32 (val2);
+                    object trackValue = (erpi.Location == EditorRangePopupLocation.From) ? eri.ValueMin : eri.ValueMax;
+                    trackBar1.Value     = Convert.ToInt32 (trackValue);
 
                     // The text is set from code here, so the counter keeps the format balloon from
                     // firing on it.
                     m_ignoreTextChanges++;
-                    textBox1.Text = eri.IRangeHelper.GetEditorRangeHelperLabel (val2);
+                    textBox1.Text = eri.IRangeHelper.GetEditorRangeHelperLabel (trackValue);
                     toolTip1.SetToolTip (textBox1, textBox1.Text);
                     toolTip1.SetToolTip (trackBar1, textBox1.Text);
                     m_ignoreTextChanges--;
@@ -170,17 +170,17 @@ namespace Sony.RaldaVo.MediaMgr.UI.Editors
                         maxwidth = Math.Max (maxwidth, sizeF.Width);
                     }
                  
-                    int width3 = NativeWin32.GetSystemMetrics(NativeWin32.SystemMetric.SM_CXVSCROLL);
+                    int scrollBarWidth = NativeWin32.GetSystemMetrics(NativeWin32.SystemMetric.SM_CXVSCROLL);
                     
                     // The list is made wide enough for the widest item, plus 5 pixels on each side
                     // and the width of a vertical scrollbar. For example, an item 100 wide with a
                     // 17 pixel scrollbar gives a list width of 127 and a column width of 105.
-                    listView1.Width     = (int) maxwidth + 5 + 5 + width3;
+                    listView1.Width     = (int) maxwidth + 5 + 5 + scrollBarWidth;
                     listView1.Columns[0].Width = (int)maxwidth + 5;
-                    int width4          = listView1.Width;
-                    int height4         = listView1.Height;
-                    this.MinimumSize    = new Size (width4, height4);
-                    this.ClientSize     = new Size (width4, height4);
+                    int listWidth          = listView1.Width;
+                    int listHeight         = listView1.Height;
+                    this.MinimumSize    = new Size (listWidth, listHeight);
+                    this.ClientSize     = new Size (listWidth, listHeight);
                     break;
                 }
                 
@@ -347,14 +347,14 @@ namespace Sony.RaldaVo.MediaMgr.UI.Editors
                     case EditorRangeType.Int64:
                         // For Int64 ranges, the trackbar value is the one recorded, not the text,
                         // so text that failed to parse is ignored.
-                        int val1 = trackBar1.Value;
+                        int trackValue = trackBar1.Value;
                         if (m_erpi.Location == EditorRangePopupLocation.From)
                         {          
-                            m_erpi.EditorRangeInfo.ValueMin = val1;
+                            m_erpi.EditorRangeInfo.ValueMin = trackValue;
                         }
                         else
                         {
-                            m_erpi.EditorRangeInfo.ValueMax = val1;
+                            m_erpi.EditorRangeInfo.ValueMax = trackValue;
                         }                        
                         break;
                         
