@@ -66,8 +66,7 @@ namespace Sony.RaldaVo.MediaMgr
 			 */
 			m_ssUtil.CreateSqlServerDatabase( m_newLib, m_templateLib );
 
-			WorkerCompleteEventArgs args2 = new WorkerCompleteEventArgs((Exception)null);
-			return args2;
+			return new WorkerCompleteEventArgs((Exception)null);
 		}
 	}
 }

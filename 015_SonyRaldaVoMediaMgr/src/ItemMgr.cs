@@ -743,7 +743,7 @@ namespace Sony.RaldaVo.MediaMgr
             }
 
             SonyXmlSerializer serializer = SonyXmlSerializer.Create(typeof(TagPalette));
-            XmlSerializer serializer2 = null;
+            XmlSerializer fallbackSerializer = null;
 
             foreach (SerializedObject so in serializedObjectList)
             {
@@ -758,12 +758,12 @@ namespace Sony.RaldaVo.MediaMgr
                 catch (SerializationException)
                 {
                     // fall back to the standard xml serialization format and resave
-                    if (serializer2 == null)
-                        serializer2 = new XmlSerializer(typeof(TagPalette));
+                    if (fallbackSerializer == null)
+                        fallbackSerializer = new XmlSerializer(typeof(TagPalette));
 
                     using (StringReader sr = new StringReader(so.XmlText))
                     {
-                        tagPalette = (TagPalette)serializer2.Deserialize(sr);
+                        tagPalette = (TagPalette)fallbackSerializer.Deserialize(sr);
                     }
 
                     if (tagPalette != null)
@@ -945,7 +945,7 @@ namespace Sony.RaldaVo.MediaMgr
                 try
                 {
                     SonyXmlSerializer xmlSerializer = SonyXmlSerializer.Create(stateType);
-                    XmlSerializer serializer2 = null;
+                    XmlSerializer fallbackSerializer = null;
 
                     try
                     {
@@ -956,12 +956,12 @@ namespace Sony.RaldaVo.MediaMgr
                     }
                     catch (SerializationException)
                     {
-                        if (serializer2 == null)
-                            serializer2 = new XmlSerializer(stateType);
+                        if (fallbackSerializer == null)
+                            fallbackSerializer = new XmlSerializer(stateType);
 
                         using (StringReader sr = new StringReader(so.XmlText))
                         {
-                            deserstateObject = serializer2.Deserialize(sr);
+                            deserstateObject = fallbackSerializer.Deserialize(sr);
                         }
 
                         if (deserstateObject != null)

@@ -218,8 +218,8 @@ namespace Sony.RaldaVo.MediaMgr.UI
 		protected override Cursor OnGetCursor( int rowIndex, int colIndex )
 		{
 			Cursor myCursor  = base.OnGetCursor ( rowIndex, colIndex);
-			GridRangeInfo tmp1  = GridRangeInfo.Rows( rowIndex, rowIndex );
-			bool anyRangeContains = Grid.Selections.Ranges.AnyRangeContains( tmp1 );
+			GridRangeInfo rowRange  = GridRangeInfo.Rows( rowIndex, rowIndex );
+			bool anyRangeContains = Grid.Selections.Ranges.AnyRangeContains( rowRange );
 			// Inside a selected row with no modifier keys held, the hand cursor shows over this
 			// cell and the no-drop cursor shows elsewhere while dragging.
 			if ( anyRangeContains && 

@@ -146,12 +146,12 @@ namespace Sony.RaldaVo.MediaMgr.UI.Resolver
             }
 
             //bump to the last one to force refresh grid
-            OMRSmartSearchWorkerProgressEventArgs progressEventArgs1 = new OMRSmartSearchWorkerProgressEventArgs();
+            OMRSmartSearchWorkerProgressEventArgs finalProgress = new OMRSmartSearchWorkerProgressEventArgs();
 
-            progressEventArgs1.Max = m_OMRItems.Count;
+            finalProgress.Max = m_OMRItems.Count;
             //explicit count+1
-            progressEventArgs1.Value = ++m_count;
-            DispatchProgressEvent(progressEventArgs1);
+            finalProgress.Value = ++m_count;
+            DispatchProgressEvent(finalProgress);
 
             WorkerCompleteEventArgs args = new WorkerCompleteEventArgs("success");
             // The result is "success" even on cancel; callers must check WasCanceled.

@@ -52,9 +52,9 @@ namespace Sony.RaldaVo.MediaMgr.UI.Resolver
                 PathTransform transform = new PathTransform( oldPathChunk, newPathChunk );
                 // Skips a transform equal by value to one already stored, so repeated relocations
                 // do not grow the list.
-                foreach( PathTransform transform2 in this.m_pathTransforms )
+                foreach( PathTransform stored in this.m_pathTransforms )
                 {
-                    if( transform2 == transform )
+                    if( stored == transform )
                     {
                         transform = null;
                         break;
