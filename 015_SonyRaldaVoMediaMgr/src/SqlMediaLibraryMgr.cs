@@ -954,7 +954,7 @@ namespace Sony.RaldaVo.MediaMgr
 		{
 			// A check by reference, so passing the already active instance does nothing and fires
 			// no events.
-			if ((object)m_activeLib != (object)lib)
+			if (m_activeLib != lib)
 			{
 				// fire the event first so clients at time of event can unsubscribe
 				// if they so desire so their cleanup code is not applied to the new library
@@ -1038,7 +1038,7 @@ namespace Sony.RaldaVo.MediaMgr
 				// take care of that, or if it is, then the app will need to close
 				// it first.
 
-				if ((object)m_activeLib == (object)m_referenceLib)
+				if (m_activeLib == m_referenceLib)
 				{
 					fireIntegratedEvent = true;
 					m_controller.FireMediaLibraryClosingEvent();
@@ -1319,7 +1319,7 @@ namespace Sony.RaldaVo.MediaMgr
 		{
 			// Only the exact active instance is refused. An equal library held in another object
 			// is not caught by this check.
-			if ((object)m_activeLib == (object)lib)
+			if (m_activeLib == lib)
 			{
 				string message = String.Format("The open media library {0} must be closed before it can be deleted.", m_activeLib.Name);
 				throw new DataAccessException(message);
@@ -1481,7 +1481,7 @@ namespace Sony.RaldaVo.MediaMgr
 		{
 			// Closing the active library clears it without firing any events; it is also dropped
 			// from the persisted state.
-			if ((object)m_activeLib == (object)lib)
+			if (m_activeLib == lib)
 			{
 				m_activeLib = null;
 				m_hostAppState.LastActiveLibrary = null;
@@ -1678,7 +1678,7 @@ namespace Sony.RaldaVo.MediaMgr
 				if (m_ctorOK)
 				{
 					// do not remember the reference library as the last active library
-					if (m_activeLib != null && (object)m_activeLib == (object)m_referenceLib)
+					if (m_activeLib != null && m_activeLib == m_referenceLib)
 					{
 						m_hostAppState.LastActiveLibrary = m_previousActiveLib;
 					}

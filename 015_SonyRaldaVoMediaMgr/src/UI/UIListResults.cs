@@ -399,7 +399,7 @@ namespace Sony.RaldaVo.MediaMgr.UI
             // make sure we have the newest valid reference to the media file
             OfflineMediaResolver offlineMedia = new OfflineMediaResolver();
             IList itemNeeds = new System.Collections.ArrayList(1);
-            itemNeeds.Add((object)myItem);
+            itemNeeds.Add(myItem);
             // The resolver may return an empty list. In that case nothing is sent to the host.
             itemNeeds = offlineMedia.ResolveItems(itemNeeds);
 

@@ -835,7 +835,7 @@ namespace Sony.RaldaVo.MediaMgr.UI
                   PropertyType pt = (PropertyType)button.Tag;
                   // Tags are compared by reference, not Equals, so only the same PropertyType
                   // instance matches.
-                  if( (object)pt == (object)ptTarget && button.State == Sony.RaldaVo.Controls.Button.ButtonStateEnum.Up )
+                  if( pt == ptTarget && button.State == Sony.RaldaVo.Controls.Button.ButtonStateEnum.Up )
                   {
                     button.State = Sony.RaldaVo.Controls.Button.ButtonStateEnum.Down;
                     FixUpChildren(button, true);

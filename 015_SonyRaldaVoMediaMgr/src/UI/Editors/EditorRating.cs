@@ -538,8 +538,7 @@ namespace Sony.RaldaVo.MediaMgr.UI.Editors
 		private void linkLabel1_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 		{
 			ArrayList selectedList = new ArrayList();
-			object tmp = (object)(linkLabel1.Tag);
-			selectedList.Add (tmp);
+			selectedList.Add (linkLabel1.Tag);
 			EditorRangeInfo range = new EditorRangeInfo(this.m_OperatorValues, selectedList, false);
 			EditorRangePopup pop = new EditorRangePopup();
 			pop.EditorRangePopupInfo = new EditorRangePopupInfo(EditorRangePopupLocation.From, range);
@@ -558,10 +557,10 @@ namespace Sony.RaldaVo.MediaMgr.UI.Editors
 			EditorRangeInfo rangeInfo = popupInfo.EditorRangeInfo;
 			ArrayList selectedList = (ArrayList) rangeInfo.ListSelected;
 			// Takes the first selected entry, so the popup must return at least one selection.
-			object tmpOperatorItem = (object)selectedList[0];
+			object operatorItem = selectedList[0];
 
-			this.linkLabel1.Tag = tmpOperatorItem;
-			this.linkLabel1.Text  = tmpOperatorItem.ToString();
+			this.linkLabel1.Tag = operatorItem;
+			this.linkLabel1.Text  = operatorItem.ToString();
 			this.linkLabel1.LinkArea = new System.Windows.Forms.LinkArea(0, this.linkLabel1.Text.Length);
 
 			this.Refresh();
