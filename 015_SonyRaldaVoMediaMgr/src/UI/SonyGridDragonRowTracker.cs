@@ -203,15 +203,15 @@ namespace Sony.RaldaVo.MediaMgr.UI
 				// Row 0 is the header; outlines are only drawn over data rows.
 				if ( r > 0 )
 				{
-					bool redraw = false;
-					ArrayList tmpOld = (ArrayList) m_RowsToDropOn.Clone();
+					bool overSelection = false;
+					ArrayList oldRows = (ArrayList) m_RowsToDropOn.Clone();
 					m_RowsToDropOn.Clear();
 					// This was a valid point
 					// Determine what are the active rows that I would need to draw to.
-					GridRangeInfoList tmp =  m_Grid.Selections.GetSelectedRows( false, true );
-					if ( tmp != null && tmp.Count > 0 )
+					GridRangeInfoList selectedRanges =  m_Grid.Selections.GetSelectedRows( false, true );
+					if ( selectedRanges != null && selectedRanges.Count > 0 )
 					{
-						foreach( GridRangeInfo info in tmp )
+						foreach( GridRangeInfo info in selectedRanges )
 						{
 							if ( info.RangeType == GridRangeInfoType.Rows )
 							{
@@ -222,15 +222,15 @@ namespace Sony.RaldaVo.MediaMgr.UI
 									// hovered row.
 									if ( i == r )
 									{
-										redraw = true;
+										overSelection = true;
 										break;
 									}
 								}
 							}
 						}
-						if ( redraw == true )
+						if ( overSelection == true )
 						{
-							foreach( GridRangeInfo info in tmp )
+							foreach( GridRangeInfo info in selectedRanges )
 							{
 								if ( info.RangeType == GridRangeInfoType.Rows )
 								{
@@ -257,11 +257,11 @@ namespace Sony.RaldaVo.MediaMgr.UI
 					// First we need to determine if what the earlier rowto apply was the
 					// same as row to apply now. If so we don't need to refresh. If not we need to 
 					// refresh.
-					if ( IsArraySame( m_RowsToDropOn, tmpOld ) == false )
+					if ( IsArraySame( m_RowsToDropOn, oldRows ) == false )
 					{
 						// Old outlines are erased only when the target set changed, so a steady
 						// hover does not flicker.
-						CleanCurrentRows( tmpOld );
+						CleanCurrentRows( oldRows );
 					}
 					foreach( int row in m_RowsToDropOn )
 					{
