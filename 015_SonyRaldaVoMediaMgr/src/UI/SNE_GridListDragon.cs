@@ -235,11 +235,11 @@ namespace Sony.RaldaVo.MediaMgr.UI
 					CleanCurrentRows(oldSelectedRows);
 				}
 
-				Rectangle r2;
+				Rectangle rowRect;
 				foreach (int i in m_RowsToDropOn)
 				{
-					r2 = m_Grid.RangeInfoToRectangle(GridRangeInfo.Row(i));
-					DrawActiveDropOnRow_Outline(r2);
+					rowRect = m_Grid.RangeInfoToRectangle(GridRangeInfo.Row(i));
+					DrawActiveDropOnRow_Outline(rowRect);
 				}
 			}
 			else

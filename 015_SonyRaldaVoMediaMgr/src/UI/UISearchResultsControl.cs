@@ -914,25 +914,25 @@ namespace Sony.RaldaVo.MediaMgr.UI
           picker.AllowMultiSelect = true;
           if (DialogResult.OK == picker.ShowDialog())
           {
-            ItemTagEventArgs e2 = new ItemTagEventArgs(tagOp);
+            ItemTagEventArgs tagArgs = new ItemTagEventArgs(tagOp);
             
             ArrayList selectedPropertyTypes = picker.SelectedPropertyTypes;
 
             foreach (PropertyType pt in selectedPropertyTypes)
             {
-              e2.TagPropertyTypes.Add(pt);
+              tagArgs.TagPropertyTypes.Add(pt);
             }
             
             foreach (IItem item in selectionList)
             {
-              e2.Items.Add(item);
+              tagArgs.Items.Add(item);
             }
 
             // The tag event is raised only if someone subscribed; with no subscriber the picker
             // choice is dropped.
             if (ItemTagEvent != null)
             {
-              ItemTagEvent(this, e2);
+              ItemTagEvent(this, tagArgs);
             }
           }
         }
@@ -957,23 +957,23 @@ namespace Sony.RaldaVo.MediaMgr.UI
           picker.AllowMultiSelect = true;
           if (DialogResult.OK == picker.ShowDialog())
           {
-            ItemTagEventArgs e2 = new ItemTagEventArgs(tagOp);
+            ItemTagEventArgs tagArgs = new ItemTagEventArgs(tagOp);
             
             ArrayList selectedPropertyTypes = picker.SelectedPropertyTypes;
 
             foreach (PropertyType pt in selectedPropertyTypes)
             {
-              e2.TagPropertyTypes.Add(pt);
+              tagArgs.TagPropertyTypes.Add(pt);
             }
             
             foreach (IItem item in selectionList)
             {
-              e2.Items.Add(item);
+              tagArgs.Items.Add(item);
             }
 
             if (ItemTagEvent != null)
             {
-              ItemTagEvent(this, e2);
+              ItemTagEvent(this, tagArgs);
             }
           }
         }
@@ -1374,10 +1374,10 @@ namespace Sony.RaldaVo.MediaMgr.UI
       {
         if (ItemRemoveEvent != null)
         {
-          ItemRemoveEventArgs e2 = new ItemRemoveEventArgs();
-          e2.Items = items;
-          e2.DeleteDiskFiles = deleteDiskFiles;
-          ItemRemoveEvent(this, e2);
+          ItemRemoveEventArgs removeArgs = new ItemRemoveEventArgs();
+          removeArgs.Items = items;
+          removeArgs.DeleteDiskFiles = deleteDiskFiles;
+          ItemRemoveEvent(this, removeArgs);
         }
       }
     }
