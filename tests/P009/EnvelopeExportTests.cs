@@ -91,6 +91,18 @@ namespace Tests.P009
             Assert.True(File.Exists(file), log);
             Assert.Equal("44.1k", ((XmlElement)Load(file).SelectSingleNode("/fcpxml/project/sequence")).GetAttribute("audioRate"));
         }
+
+        [Fact]
+        public void Fcp7_levels_are_written_with_a_decimal_point_under_a_comma_culture()
+        {
+            EnvelopeSession s = Start();
+            string file = Path.Combine(myRoot, "out.xml");
+            string log = s.ExportUnder("de-DE", 48000, "fcp7", file);
+            Assert.True(File.Exists(file), log);
+            XmlElement level = (XmlElement)Load(file).SelectSingleNode("//clipitem/filter/effect[effectid='audiolevels']/parameter");
+            Assert.Equal("3.98109", level["valuemax"].InnerText);
+            Assert.Equal("0.5", level.SelectSingleNode("keyframe/value").InnerText);
+        }
     }
 
     public class EnvelopeSession : InterchangeSession

@@ -5,6 +5,7 @@ using System.IO;
 using System.Collections;
 using System.Text;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace LorveNo
 {
@@ -819,7 +820,7 @@ namespace LorveNo
             XmlElement eltEffect = ExportEffect(eltFilter, "Gain", "{61756678, 4761696e, 4b657947}", null, "filter", "audio");
             // Normalize gain is converted from a linear factor to dB. Example: gain 2 gives about
             // 6.02.
-            this.ExportEffectParam(eltEffect, "Gain(dB)", "Gain(dB)", "-96", "96", null, (20 * Math.Log10(trackEvent.NormalizeGain)).ToString());
+            this.ExportEffectParam(eltEffect, "Gain(dB)", "Gain(dB)", "-96", "96", null, (20 * Math.Log10(trackEvent.NormalizeGain)).ToString(CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -838,7 +839,7 @@ namespace LorveNo
 
             XmlElement eltEffect = ExportEffect(eltFilter, "Time Remap", "timeremap", "motion", "motion", trackEvent.IsAudio() ? "audio" : "video");
             // Speed is written as a percentage. Example: rate 0.5 gives 50.
-            ExportEffectParam(eltEffect, "speed", "speed", "-10000", "10000", null, (trackEvent.PlaybackRate * 100).ToString());
+            ExportEffectParam(eltEffect, "speed", "speed", "-10000", "10000", null, (trackEvent.PlaybackRate * 100).ToString(CultureInfo.InvariantCulture));
             ExportEffectParam(eltEffect, "reverse", "reverse", null, null, null, paramIsReversed ? "TRUE" : "FALSE");
 
             MediaStream stream = trackEvent.ActiveTake.MediaStream;
@@ -861,13 +862,13 @@ namespace LorveNo
             // The end keyframe is rounded up one frame, so 300 becomes 301.
             toFrame = Math.Floor(toFrame + 1); 
         
-            XmlElement fromKeyframe = ExportKeyFrame(trackEvent.ActiveTake.Offset.FrameCount.ToString(), fromFrame.ToString());
+            XmlElement fromKeyframe = ExportKeyFrame(trackEvent.ActiveTake.Offset.FrameCount.ToString(), fromFrame.ToString(CultureInfo.InvariantCulture));
             XmlElement eltSpeedKfIn = doc.CreateElement( "speedkfin" );
             eltSpeedKfIn.InnerText = "TRUE";
             fromKeyframe.AppendChild( eltSpeedKfIn );
             keyframes.Add(fromKeyframe);
 
-            XmlElement toKeyframe = ExportKeyFrame((trackEvent.ActiveTake.Offset.FrameCount + trackEvent.Length.FrameCount).ToString(), toFrame.ToString());
+            XmlElement toKeyframe = ExportKeyFrame((trackEvent.ActiveTake.Offset.FrameCount + trackEvent.Length.FrameCount).ToString(), toFrame.ToString(CultureInfo.InvariantCulture));
             XmlElement eltSpeedKfOut = doc.CreateElement( "speedkfout" );
             eltSpeedKfOut.InnerText = "TRUE";
             toKeyframe.AppendChild( eltSpeedKfOut );
@@ -877,7 +878,7 @@ namespace LorveNo
             keyframes.Add(toKeyframe);
 
             // The graph maximum is the larger end frame, so it stays correct when reversed.
-            XmlElement eltGraphDict = this.ExportEffectParam(eltEffect, "graphdict", "graphdict", "0", Math.Max(fromFrame, toFrame).ToString(), keyframes, paramIsReversed ? (stream.Length.FrameCount - 1).ToString() : "0");
+            XmlElement eltGraphDict = this.ExportEffectParam(eltEffect, "graphdict", "graphdict", "0", Math.Max(fromFrame, toFrame).ToString(CultureInfo.InvariantCulture), keyframes, paramIsReversed ? (stream.Length.FrameCount - 1).ToString() : "0");
 
             XmlElement eltGraphDictInterpolation = doc.CreateElement( "interpolation" );
             XmlElement eltGraphDictInterpolationName = doc.CreateElement( "name" );
@@ -891,7 +892,7 @@ namespace LorveNo
             List<XmlElement> ret = new List<XmlElement>();
             foreach (Keyframe keyframe in keyframes)
             {
-                ret.Add(ExportKeyFrame(keyframe.when.ToString(), keyframe.value.ToString()));
+                ret.Add(ExportKeyFrame(keyframe.when.ToString(), keyframe.value.ToString(CultureInfo.InvariantCulture)));
             }
             return ret;
         }
@@ -908,7 +909,7 @@ namespace LorveNo
             List<Keyframe> volumeRemapped = EnvelopeExporter.TrackToClipBasedExport(trackEvent, EnvelopeType.Volume);
             volumeRemapped = EnvelopeRemap.Remap(trackEvent, volumeRemapped, EnvelopeRemap.VegasToFCPVolumePointRemap);
             List<XmlElement> keyframes = keyframesToXML(volumeRemapped);
-            ExportEffectParam(eltEffect, "Level", "level", "0", 3.98109.ToString(), keyframes, volume.ToString());
+            ExportEffectParam(eltEffect, "Level", "level", "0", 3.98109.ToString(CultureInfo.InvariantCulture), keyframes, volume.ToString(CultureInfo.InvariantCulture));
         }
 
         private XmlElement ExportKeyFrame(string when, string value)
@@ -935,7 +936,7 @@ namespace LorveNo
             List<Keyframe> keyframesRemapped = EnvelopeExporter.TrackToClipBasedExport(trackEvent, EnvelopeType.Pan);
             keyframesRemapped = EnvelopeRemap.PanRemap(trackEvent, (uint)trackIdx, keyframesRemapped);
             List<XmlElement> keyframes = keyframesToXML(keyframesRemapped);
-            ExportEffectParam(eltEffect, "Pan", "pan", "-1", "1", keyframes, remappedPan.ToString());
+            ExportEffectParam(eltEffect, "Pan", "pan", "-1", "1", keyframes, remappedPan.ToString(CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -970,7 +971,7 @@ namespace LorveNo
             List<Keyframe> keyframesRemapped = EnvelopeExporter.TrackToClipBasedExport(trackEvent, EnvelopeType.Composite);
             keyframesRemapped = EnvelopeRemap.Remap(trackEvent, keyframesRemapped, OpacityEnvelopeRemap);
             List<XmlElement> keyframes = keyframesToXML(keyframesRemapped);
-            ExportEffectParam(eltEffect, "opacity", "opacity", "0", "100", keyframes, opacity.ToString());
+            ExportEffectParam(eltEffect, "opacity", "opacity", "0", "100", keyframes, opacity.ToString(CultureInfo.InvariantCulture));
         }
 
         private XmlElement ExportPanCropCoordinateParam(XmlElement eltEffect, string coordinateName, string coordinateId, string horiz, string vert)
@@ -1039,16 +1040,16 @@ namespace LorveNo
                         eltPanCropEffect, 
                         "Center", 
                         "center", 
-                        centerDeltaXPct.ToString(), 
-                        centerDeltaYPct.ToString()
+                        centerDeltaXPct.ToString(CultureInfo.InvariantCulture), 
+                        centerDeltaYPct.ToString(CultureInfo.InvariantCulture)
                     );
                 }
                 XmlElement eltBasicMotionCenterKf = AddChildBefore(eltCenter, "keyframe", "value");
                 XmlHelper.ChildString(eltBasicMotionCenterKf, "when", kf.Position.FrameCount.ToString());
 
                 XmlElement eltBasicMotionCenterValue = XmlHelper.AddChild(eltBasicMotionCenterKf, "value");
-                XmlHelper.ChildString(eltBasicMotionCenterValue, "horiz", centerDeltaXPct.ToString());
-                XmlHelper.ChildString(eltBasicMotionCenterValue, "vert", centerDeltaYPct.ToString());
+                XmlHelper.ChildString(eltBasicMotionCenterValue, "horiz", centerDeltaXPct.ToString(CultureInfo.InvariantCulture));
+                XmlHelper.ChildString(eltBasicMotionCenterValue, "vert", centerDeltaYPct.ToString(CultureInfo.InvariantCulture));
 
                 // Aspect elements
                 var origAspect = frameWidth / frameHeight;
@@ -1076,12 +1077,12 @@ namespace LorveNo
                 {
                     XmlElement eltDistortFilter = AddChildBefore(eltClipItem, "filter", "sourcetrack");
                     XmlElement eltDistortEffect = ExportEffect(eltDistortFilter, "Distort", "deformation", "motion", "motion", "video");
-                    eltAspect = this.ExportEffectParam(eltDistortEffect, "Aspect", "aspect", "-10000", "10000", null, aspectDeltaPct.ToString());
+                    eltAspect = this.ExportEffectParam(eltDistortEffect, "Aspect", "aspect", "-10000", "10000", null, aspectDeltaPct.ToString(CultureInfo.InvariantCulture));
                 }
 
                 XmlElement eltAspectKf = AddChildBefore(eltAspect, "keyframe", "value");
                 XmlHelper.ChildString(eltAspectKf, "when", kf.Position.FrameCount.ToString());
-                XmlHelper.ChildString(eltAspectKf, "value", aspectDeltaPct.ToString());
+                XmlHelper.ChildString(eltAspectKf, "value", aspectDeltaPct.ToString(CultureInfo.InvariantCulture));
 
                 // A negative size stops the whole export for this event at the first such
                 // keyframe; keyframes already written stay in place.
@@ -1098,11 +1099,11 @@ namespace LorveNo
                 // Scale elements
                 if (eltScale == null)
                 {
-                    eltScale = this.ExportEffectParam(eltPanCropEffect, "Scale", "scale", "0", "1000", null, newFrameWidthPxl.ToString());
+                    eltScale = this.ExportEffectParam(eltPanCropEffect, "Scale", "scale", "0", "1000", null, newFrameWidthPxl.ToString(CultureInfo.InvariantCulture));
                 }
                 XmlElement eltBasicMotionScaleKf = AddChildBefore(eltScale, "keyframe", "value");
                 XmlHelper.ChildString(eltBasicMotionScaleKf, "when", kf.Position.FrameCount.ToString());
-                XmlHelper.ChildString(eltBasicMotionScaleKf, "value", newFrameWidthPxl.ToString());
+                XmlHelper.ChildString(eltBasicMotionScaleKf, "value", newFrameWidthPxl.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -1176,38 +1177,38 @@ namespace LorveNo
 
                 if (eltLeft == null)
                 {
-                    eltLeft = this.ExportEffectParam(eltCropEffect, "left", "left", "0", "100", null, left.ToString());
+                    eltLeft = this.ExportEffectParam(eltCropEffect, "left", "left", "0", "100", null, left.ToString(CultureInfo.InvariantCulture));
                 }
                 XmlElement eltLeftKf = AddChildBefore(eltLeft, "keyframe", "value");
                 XmlHelper.ChildString(eltLeftKf, "when", kf.Position.FrameCount.ToString());
-                XmlHelper.ChildString(eltLeftKf, "value", left.ToString());
+                XmlHelper.ChildString(eltLeftKf, "value", left.ToString(CultureInfo.InvariantCulture));
 
                 // Right elements
                 if (eltRight == null)
                 {
-                    eltRight = this.ExportEffectParam(eltCropEffect, "right", "right", "0", "100", null, right.ToString());
+                    eltRight = this.ExportEffectParam(eltCropEffect, "right", "right", "0", "100", null, right.ToString(CultureInfo.InvariantCulture));
                 }
                 XmlElement eltRightKf = AddChildBefore(eltRight, "keyframe", "value");
                 XmlHelper.ChildString(eltRightKf, "when", kf.Position.FrameCount.ToString());
-                XmlHelper.ChildString(eltRightKf, "value", right.ToString());
+                XmlHelper.ChildString(eltRightKf, "value", right.ToString(CultureInfo.InvariantCulture));
 
                 // Top elements
                 if (eltUpper == null)
                 {
-                    eltUpper = this.ExportEffectParam(eltCropEffect, "top", "top", "0", "100", null, top.ToString());
+                    eltUpper = this.ExportEffectParam(eltCropEffect, "top", "top", "0", "100", null, top.ToString(CultureInfo.InvariantCulture));
                 }
                 XmlElement eltUpperKf = AddChildBefore(eltUpper, "keyframe", "value");
                 XmlHelper.ChildString(eltUpperKf, "when", kf.Position.FrameCount.ToString());
-                XmlHelper.ChildString(eltUpperKf, "value", top.ToString());
+                XmlHelper.ChildString(eltUpperKf, "value", top.ToString(CultureInfo.InvariantCulture));
 
                 // Bottom elements
                 if (eltBottom == null)
                 {
-                    eltBottom = this.ExportEffectParam(eltCropEffect, "bottom", "bottom", "0", "100", null, bottom.ToString());
+                    eltBottom = this.ExportEffectParam(eltCropEffect, "bottom", "bottom", "0", "100", null, bottom.ToString(CultureInfo.InvariantCulture));
                 }
                 XmlElement eltBottomKf = AddChildBefore(eltBottom, "keyframe", "value");
                 XmlHelper.ChildString(eltBottomKf, "when", kf.Position.FrameCount.ToString());
-                XmlHelper.ChildString(eltBottomKf, "value", bottom.ToString());
+                XmlHelper.ChildString(eltBottomKf, "value", bottom.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -1246,8 +1247,8 @@ namespace LorveNo
                 float frameWidth = VegasCommon.GetLineLength(kf.BottomRight, kf.BottomLeft);
                 float frameHeight = VegasCommon.GetLineLength(kf.BottomLeft, kf.TopLeft);
 
-                string anchorOffsetX = ((kf.Center.X - frameCenterX) / frameWidth).ToString();
-                string anchorOffsetY = ((kf.Center.Y - frameCenterY) / frameHeight).ToString();
+                string anchorOffsetX = ((kf.Center.X - frameCenterX) / frameWidth).ToString(CultureInfo.InvariantCulture);
+                string anchorOffsetY = ((kf.Center.Y - frameCenterY) / frameHeight).ToString(CultureInfo.InvariantCulture);
                 
                 //Anchor point elements
                 if (eltAnchorOffset == null)
@@ -1271,12 +1272,12 @@ namespace LorveNo
                 // Rotation elements
                 if (eltRotation == null)
                 {
-                    eltRotation = ExportEffectParam(eltPanCropEffect, "Rotation", "rotation", "-8640", "8640", null, rotationDeg.ToString());
+                    eltRotation = ExportEffectParam(eltPanCropEffect, "Rotation", "rotation", "-8640", "8640", null, rotationDeg.ToString(CultureInfo.InvariantCulture));
                 }
 
                 XmlElement eltRotationKf = AddChildBefore(eltRotation, "keyframe", "value");
                 XmlHelper.ChildString(eltRotationKf, "when", kf.Position.FrameCount.ToString());
-                XmlHelper.ChildString(eltRotationKf, "value", rotationDeg.ToString());
+                XmlHelper.ChildString(eltRotationKf, "value", rotationDeg.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -1639,8 +1640,8 @@ namespace LorveNo
             // Example: (0.75, 0.25) gives (0.25, 0.25).
             double horiz = effectParam.Value.X - 0.5;
             double vert = -(effectParam.Value.Y - 0.5);
-            XmlHelper.ChildString((XmlElement)param["value"], "horiz", horiz.ToString());
-            XmlHelper.ChildString((XmlElement)param["value"], "vert", vert.ToString());
+            XmlHelper.ChildString((XmlElement)param["value"], "horiz", horiz.ToString(CultureInfo.InvariantCulture));
+            XmlHelper.ChildString((XmlElement)param["value"], "vert", vert.ToString(CultureInfo.InvariantCulture));
         }
 
         private void ExportBorderSizeParam(OFXDoubleParameter effectParam, Hashtable param)
@@ -1649,7 +1650,7 @@ namespace LorveNo
             param["id"] = "borderwidth";
             param["valueMin"] = "0";
             param["valueMax"] = "100";
-            ((XmlElement)param["value"]).InnerText = (effectParam.Value * 100).ToString();
+            ((XmlElement)param["value"]).InnerText = (effectParam.Value * 100).ToString(CultureInfo.InvariantCulture);
         }
 
         private void ExportBorderColorParam(OFXRGBParameter effectParam, Hashtable param)
@@ -1657,10 +1658,10 @@ namespace LorveNo
             param["name"] = "Color";
             param["id"] = "bordercolor";
             // Colour channels 0..1 become 0..255.
-            XmlHelper.ChildString((XmlElement)param["value"], "alpha", (effectParam.Value.A * 255).ToString());
-            XmlHelper.ChildString((XmlElement)param["value"], "red", (effectParam.Value.R * 255).ToString());
-            XmlHelper.ChildString((XmlElement)param["value"], "green", (effectParam.Value.G * 255).ToString());
-            XmlHelper.ChildString((XmlElement)param["value"], "blue", (effectParam.Value.B * 255).ToString());
+            XmlHelper.ChildString((XmlElement)param["value"], "alpha", (effectParam.Value.A * 255).ToString(CultureInfo.InvariantCulture));
+            XmlHelper.ChildString((XmlElement)param["value"], "red", (effectParam.Value.R * 255).ToString(CultureInfo.InvariantCulture));
+            XmlHelper.ChildString((XmlElement)param["value"], "green", (effectParam.Value.G * 255).ToString(CultureInfo.InvariantCulture));
+            XmlHelper.ChildString((XmlElement)param["value"], "blue", (effectParam.Value.B * 255).ToString(CultureInfo.InvariantCulture));
         }
 
         private void ExportSonyZoom(Hashtable effect)
@@ -1739,7 +1740,7 @@ namespace LorveNo
                     param["id"] = "direction";
                     param["valueMin"] = "-720";
                     param["valueMax"] = "720";
-                    ((XmlElement)param["value"]).InnerText = (((OFXDoubleParameter)effectParam).Value - 90).ToString();
+                    ((XmlElement)param["value"]).InnerText = (((OFXDoubleParameter)effectParam).Value - 90).ToString(CultureInfo.InvariantCulture);
                     break;
                 case "FoldRadius":
                     param["name"] = "Radius";
@@ -1757,7 +1758,7 @@ namespace LorveNo
                     {
                         value = value * 160;
                     }
-                    ((XmlElement)param["value"]).InnerText = value.ToString();
+                    ((XmlElement)param["value"]).InnerText = value.ToString(CultureInfo.InvariantCulture);
                     break;
             }
         }
@@ -1833,7 +1834,7 @@ namespace LorveNo
                     {
                         angle += 360;
                     }
-                    ((XmlElement)param["value"]).InnerText = angle.ToString();
+                    ((XmlElement)param["value"]).InnerText = angle.ToString(CultureInfo.InvariantCulture);
                     break;
             }
         }
@@ -1936,7 +1937,7 @@ namespace LorveNo
                     param["id"] = "borderwidth";
                     param["valueMin"] = "0";
                     param["valueMax"] = "10";
-                    ((XmlElement)param["value"]).InnerText = (((OFXDoubleParameter)effectParam).Value * 10).ToString();
+                    ((XmlElement)param["value"]).InnerText = (((OFXDoubleParameter)effectParam).Value * 10).ToString(CultureInfo.InvariantCulture);
                     break;
                 case "BorderColor":
                     this.ExportBorderColorParam((OFXRGBParameter)effectParam, param);
@@ -1970,7 +1971,7 @@ namespace LorveNo
                     param["id"] = "borderwidth";
                     param["valueMin"] = "0";
                     param["valueMax"] = "10";
-                    ((XmlElement)param["value"]).InnerText = border.ToString();
+                    ((XmlElement)param["value"]).InnerText = border.ToString(CultureInfo.InvariantCulture);
                     break;
                 case "BorderColor":
                     this.ExportBorderColorParam((OFXRGBParameter)effectParam, param);
@@ -2037,7 +2038,7 @@ namespace LorveNo
                     param["id"] = "borderwidth";
                     param["valueMin"] = "0";
                     param["valueMax"] = "10";
-                    ((XmlElement)param["value"]).InnerText = border.ToString();
+                    ((XmlElement)param["value"]).InnerText = border.ToString(CultureInfo.InvariantCulture);
                     break;
                 case "BorderColor":
                     this.ExportBorderColorParam((OFXRGBParameter)effectParam, param);
@@ -2068,7 +2069,7 @@ namespace LorveNo
                     {
                         angle -= 360;
                     }
-                    ((XmlElement)param["value"]).InnerText = angle.ToString();
+                    ((XmlElement)param["value"]).InnerText = angle.ToString(CultureInfo.InvariantCulture);
                     break;
                 case "Feather":
                     double border = ((OFXDoubleParameter)effectParam).Value;
@@ -2130,7 +2131,7 @@ namespace LorveNo
 
                     // Zoom is a percentage of the parameter's maximum.
                     double value = ((OFXDoubleParameter)effectParam).Value / ((OFXDoubleParameter)effectParam).Max * 100;
-                    ((XmlElement)param["value"]).InnerText = value.ToString();
+                    ((XmlElement)param["value"]).InnerText = value.ToString(CultureInfo.InvariantCulture);
 
                     break;
                 case "EffectSettingsSource":
@@ -2171,7 +2172,7 @@ namespace LorveNo
                     param["id"] = "radius";
                     param["valueMin"] = "0";
                     param["valueMax"] = "20";
-                    ((XmlElement)param["value"]).InnerText = (((OFXDoubleParameter)effectParam).Value * 20).ToString();
+                    ((XmlElement)param["value"]).InnerText = (((OFXDoubleParameter)effectParam).Value * 20).ToString(CultureInfo.InvariantCulture);
 
                     XmlElement eltZoom = doc.CreateElement("value");
                     eltZoom.InnerText = "0";
@@ -2462,7 +2463,7 @@ namespace LorveNo
             XmlElement eltRate = XmlHelper.AddChild(parent, "rate");
             XmlHelper.ChildString(eltRate, "ntsc", VegasCommon.IsNTSC(rate).ToString().ToUpper());
             XmlElement eltTimebase = doc.CreateElement("timebase");
-            eltTimebase.InnerText = Math.Round(rate).ToString();
+            eltTimebase.InnerText = Math.Round(rate).ToString(CultureInfo.InvariantCulture);
             if (order == frameRatePropertyOrder.Normal)
             {
                 eltRate.AppendChild(eltTimebase);
