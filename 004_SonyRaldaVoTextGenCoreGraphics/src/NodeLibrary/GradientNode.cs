@@ -152,12 +152,10 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
                 float[] points = new float[Stops.Count + 2];
                 Color[] colors = new Color[Stops.Count + 2];
 
-                {
-                    points[0] = 0f;
-                    points[Stops.Count + 1] = 1f;
-                    colors[0] = (((GradientStop)Stops[0]).Color * level).Color;
-                    colors[Stops.Count + 1] = (((GradientStop)Stops[Stops.Count - 1]).Color * level).Color;
-                }
+                points[0] = 0f;
+                points[Stops.Count + 1] = 1f;
+                colors[0] = (((GradientStop)Stops[0]).Color * level).Color;
+                colors[Stops.Count + 1] = (((GradientStop)Stops[Stops.Count - 1]).Color * level).Color;
                 for (int i = 0; i < Stops.Count; i++) {
                     GradientStop stop = (GradientStop)Stops[i];
                     int offset = i + 1;
@@ -224,14 +222,12 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
                 float[] points = new float[rgNode.Stops.Count + 2];
                 Color[] colors = new Color[rgNode.Stops.Count + 2];
 
-                {
-                    points[0] = 0f;
-                    points[rgNode.Stops.Count + 1] = 1f;
-                    // Path gradient positions run from the outer edge (0) to the centre (1), so
-                    // the held colour at 0 is the last stop's and at 1 the first stop's.
-                    colors[0] = (((GradientStop)rgNode.Stops[this.Stops.Count - 1]).Color * level).Color;
-                    colors[rgNode.Stops.Count + 1] = (((GradientStop)rgNode.Stops[0]).Color * level).Color;
-                }
+                points[0] = 0f;
+                points[rgNode.Stops.Count + 1] = 1f;
+                // Path gradient positions run from the outer edge (0) to the centre (1), so
+                // the held colour at 0 is the last stop's and at 1 the first stop's.
+                colors[0] = (((GradientStop)rgNode.Stops[this.Stops.Count - 1]).Color * level).Color;
+                colors[rgNode.Stops.Count + 1] = (((GradientStop)rgNode.Stops[0]).Color * level).Color;
 
                 //initialize them
                 for (int i = 0; i < rgNode.Stops.Count; i++) {
