@@ -449,13 +449,12 @@ namespace Tests.P019
         {
             try
             {
-                if (Controller != null)
-                {
-                    Controller.QueryDestroyUI();
-                    if (UI != null) UI.Dispose();
-                    Controller.Terminate();
-                }
+                if (Controller != null) Controller.QueryDestroyUI();
+                // The window going away disposes the explorer's form (its HandleDestroyed handler),
+                // as when the editor closes it; disposing the form here too would destroy its X
+                // window twice.
                 if (Form != null) Form.Dispose();
+                if (Controller != null) Controller.Terminate();
             }
             catch (Exception) { }
             try { Directory.Delete(Root, true); } catch (Exception) { }
