@@ -33,21 +33,28 @@ namespace Tests.P012
             }
         }
 
+        /// <summary>Shows a prompt box "Search" on the form, with the focus on a text box beside it.</summary>
+        internal static PromptTextBox ShowPromptBoxUnfocused(Form form)
+        {
+            PromptTextBox box = new PromptTextBox();
+            box.PromptText = "Search";
+            box.TabIndex = 1;
+            TextBox other = new TextBox();
+            other.TabIndex = 0;
+            form.Controls.Add(box);
+            form.Controls.Add(other);
+            form.Show();
+            other.Focus();
+            Application.DoEvents();
+            return box;
+        }
+
         [Fact]
         public void APromptTextBoxShowsItsPromptOnlyWhileEmpty()
         {
             using (Form form = new Form())
             {
-                PromptTextBox box = new PromptTextBox();
-                box.PromptText = "Search";
-                box.TabIndex = 1;
-                TextBox other = new TextBox();
-                other.TabIndex = 0;
-                form.Controls.Add(box);
-                form.Controls.Add(other);
-                form.Show();
-                other.Focus();
-                Application.DoEvents();
+                PromptTextBox box = ShowPromptBoxUnfocused(form);
 
                 Assert.Equal(string.Empty, box.Text);
                 Assert.Equal(box.PromptColor, box.ForeColor);

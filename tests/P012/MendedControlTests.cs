@@ -16,16 +16,7 @@ namespace Tests.P012
         {
             using (Form form = new Form())
             {
-                PromptTextBox box = new PromptTextBox();
-                box.PromptText = "Search";
-                box.TabIndex = 1;
-                TextBox other = new TextBox();
-                other.TabIndex = 0;
-                form.Controls.Add(box);
-                form.Controls.Add(other);
-                form.Show();
-                other.Focus();
-                Application.DoEvents();
+                PromptTextBox box = ControlTests.ShowPromptBoxUnfocused(form);
 
                 box.Text = "saved";
 
