@@ -96,9 +96,11 @@ namespace Sony.Vegas
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            // The COM reference is released on both the disposing and finalizer paths, and the
-            // field is cleared so a second Dispose or a later handle event cannot reach a released
-            // object.
+            // Base disposal destroys the handle first, so OnHandleDestroyed still tells the dock
+            // window. The COM reference is then released on both the disposing and finalizer paths,
+            // and the field is cleared so a second Dispose or a later handle event cannot reach a
+            // released object.
+            base.Dispose(disposing);
             if (myDockWindow != null)
             {
                 // ReleaseComObject decrements the runtime callable wrapper count; any other holder
@@ -107,7 +109,6 @@ namespace Sony.Vegas
                     Marshal.ReleaseComObject(myDockWindow);
                 myDockWindow = null;
             }
-            base.Dispose(disposing);
         }
 
         /// <summary>
