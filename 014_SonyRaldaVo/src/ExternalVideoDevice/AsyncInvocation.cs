@@ -63,13 +63,14 @@ namespace Sony.RaldaVo.ExternalVideoDevice
             lock (queue)
             {
                 snapshot = new ArrayList(queue);
-                foreach (_AsyncInvokeInfo item in snapshot)
+            }
+            // Waited for outside the lock: the pending call takes the lock in _AsyncInvoke.
+            foreach (_AsyncInvokeInfo item in snapshot)
+            {
+                if (item.Control == control)
                 {
-                    if (item.Control == control)
-                    {
-                        item.Control.EndInvoke(item.Result);
-                        item.Result = null;
-                    }
+                    item.Control.EndInvoke(item.Result);
+                    item.Result = null;
                 }
             }
         }
