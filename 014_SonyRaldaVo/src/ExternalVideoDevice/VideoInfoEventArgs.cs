@@ -22,11 +22,9 @@ namespace Sony.RaldaVo.ExternalVideoDevice
             PixelAspectRatio = vidInfo.PixelAspectRatio();
         }
 
-        /// <summary>
-        /// This constructor does not set FormatCode, so it keeps its default of 0.
-        /// </summary>
         public VideoInfoEventArgs(IVideoInfo videoInfo)
         {
+            FormatCode = videoInfo.FormatCode();
             Width = videoInfo.Width();
             Height = videoInfo.Height();
             FrameRate = videoInfo.FrameRate();
