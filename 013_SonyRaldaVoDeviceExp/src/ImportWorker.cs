@@ -40,6 +40,10 @@ namespace Sony.RaldaVo.DeviceExp
         private long m_bytesToTransfer;
         private long m_bytesTransfered;
         private long m_bytesTransferredSinceLastProgress;
+        /// <summary>
+        /// The last failure of a clip's import, reported as the worker's exception.
+        /// </summary>
+        private Exception m_importException;
 
         /// <summary>
         /// Buffer for reading and writing file bytes.
@@ -131,7 +135,7 @@ namespace Sony.RaldaVo.DeviceExp
                     break; //canceled
                 ImportFile(clip, clip.LocalFilePath);
             }
-            WorkerCompleteEventArgs completeEventArgs = new WorkerCompleteEventArgs(null);
+            WorkerCompleteEventArgs completeEventArgs = new WorkerCompleteEventArgs(m_importException);
             completeEventArgs.WasCanceled = IsCancelRequested();
             return completeEventArgs;
         }
@@ -348,6 +352,7 @@ namespace Sony.RaldaVo.DeviceExp
             catch (Exception exc)
             {
                 m_log.Error("Import requested media failed", exc);
+                m_importException = exc;
             }
             finally
             {

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Sony.RaldaVo.DeviceExp;
+using Sony.RaldaVo.Kernel.Threading;
 using Tests.P019;
 using Xunit;
 
@@ -227,6 +229,21 @@ namespace Tests.P013
             Assert.Equal(DeviceClip.StatusFlags.OnDevice, card.ClipList[0].Status);
             Assert.DoesNotContain(EditorHost.Editor.Current.Project.Media, m => m.Path == card.ClipList[0].LocalFilePath);
             Assert.True(File.Exists(card.ClipList[1].LocalFilePath));
+        }
+
+        [Fact]
+        public void ImportOfAClipGoneFromTheCardReportsTheFailure()
+        {
+            DeviceStorage card = h.AddAndSelect(DeviceMaker.XdcamEx(h.Folder("card"), "431_0001_01"));
+            File.Delete(card.ClipList[0].FilePath);
+            // The import worker as ImportAndAddToProjectMedia builds it, with the explorer's log.
+            object log = typeof(Controller).GetField("m_log", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(h.Controller);
+            WorkerBase worker = (WorkerBase)Activator.CreateInstance(typeof(Controller).Assembly.GetType("Sony.RaldaVo.DeviceExp.ImportWorker"), new List<DeviceClip>(card.ClipList), h.Controller, log);
+
+            worker.Start(h.Form, null);
+            worker.WaitUntilDone();
+
+            Assert.IsAssignableFrom<IOException>(worker.CompleteEventArgs.WorkerException);
         }
     }
 }
