@@ -74,9 +74,8 @@ namespace Sony.RaldaVo.MediaMgr.UI.Resolver
                     break;
             }
 
-            // The result is negated when m_IsAscending is true, so the name and the produced order
-            // are opposite.
-            if (m_IsAscending)
+            // The result is negated when m_IsAscending is false, so rows come out in descending order.
+            if (!m_IsAscending)
                 retVal *= -1;
 
             return retVal;
