@@ -198,9 +198,10 @@ namespace Sony.RaldaVo.MediaMgr.UI.Editors
 				{
 					components.Dispose();
 				}
-				// m_balloonToolTip is only created in the Load handler. If the form is disposed
-				// without having been loaded, this call throws.
-				m_balloonToolTip.Dispose();
+				// m_balloonToolTip is only created in the Load handler, so a form disposed
+				// without having been loaded has none.
+				if (m_balloonToolTip != null)
+					m_balloonToolTip.Dispose();
 			}
 			
 			base.Dispose( disposing );
@@ -506,14 +507,14 @@ namespace Sony.RaldaVo.MediaMgr.UI.Editors
         
         /// <summary>
         /// Text that does not parse leaves the trackbar as it is. A parsed value outside the
-        /// trackbar's Minimum and Maximum makes the Value setter throw.
+        /// trackbar's Minimum and Maximum is clamped into them.
         /// </summary>
         private void ApplyTextBoxToTrackBar()
         {
             int val = 0;
             if (m_erpi.EditorRangeInfo.IRangeHelper.GetEditorRangeHelperNative (textBox1.Text, ref val))
             {
-                trackBar1.Value = val;
+                trackBar1.Value = Math.Max (trackBar1.Minimum, Math.Min (trackBar1.Maximum, val));
             }
         }
 
