@@ -59,6 +59,18 @@ namespace Tests.P004
         }
 
         [Fact]
+        public void InnerGlow_stays_inside_the_shape()
+        {
+            Glow glow = new Glow { Amount = 0.05, InnerGlow = true };
+            using (ImageLock result = glow.Process(ImageHelper.Square(), 1.0))
+            {
+                Assert.Equal(0, ImageHelper.Px(result, 2, 2)[0]);
+                // the glow tints the square's edge from inside
+                Assert.NotEqual(255, ImageHelper.Px(result, 24, 32)[3]);
+            }
+        }
+
+        [Fact]
         public void Interpolate_blends_the_numeric_parameters()
         {
             GaussianBlur from = new GaussianBlur { HorizontalBlur = 0.1, VerticalBlur = 0.0 };

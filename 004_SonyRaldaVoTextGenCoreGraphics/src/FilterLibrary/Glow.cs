@@ -21,6 +21,9 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 		[DllImport("CoreGraphics.Native.dll", EntryPoint = "ChannelMap")]
 		private static extern bool ChannelMapNative(IntPtr ptr, int cbScan, int channel, int width, int height, ARGBPACKED[] lut);
 
+		[DllImport("CoreGraphics.Native.dll", EntryPoint = "MaskMultiply")]
+		private static extern bool MaskMultiplyNative(IntPtr ptr, int cbScan, int cbPixel, IntPtr ptrMask, int cbScanMask, int width, int height, int ixChannel, double maskScale, double maskOffset);
+
 		public Glow() {
 		}
 
@@ -112,6 +115,9 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 					using (ImageLock blurred = blur.Process(local, pixelAspect)) {
 						ChannelMapNative(blurred.Scan0, blurred.Stride, (int)ColorChannel.Alpha, blurred.Width, blurred.Height, lut);
 						if (InnerGlow) {
+							// Kept to the shape: the glow is multiplied by the image's alpha, so the
+							// full colour that zero blurred alpha maps to stays off the transparent outside.
+							MaskMultiplyNative(blurred.Scan0, blurred.Stride, blurred.BytesPerPixel, image.Scan0, image.Stride, blurred.Width, blurred.Height, 3, 1, 0);
 							Composite.Over(image, blurred);
 						}
 						else {
