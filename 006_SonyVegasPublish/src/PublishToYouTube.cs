@@ -1020,7 +1020,7 @@ namespace Sony.Vegas.Publish
 
                 // Once the file is uploaded, send the full metadata for the new video entry.
                 //   http://code.google.com/apis/youtube/developers_guide_protocol_direct_uploading.html#Sending_file_information
-                SendFileInfo(UpdateDataURL+response.ResponseUri.AbsolutePath);
+                SendFileInfo(UpdateDataURL+new Uri(response.Headers[HttpResponseHeader.Location]).AbsolutePath);
             }
             catch(UserCanceledUploadException ex)
             {
@@ -1089,7 +1089,7 @@ namespace Sony.Vegas.Publish
                 long dataLength          = entryBytes.Length;
 
                 // The argument is a full URL despite its name; it is built by the caller from
-                // UpdateDataURL and the response path.
+                // UpdateDataURL and the path of the new entry the upload's Location names.
                 Uri uploadUri            = new Uri(videoId);
                 request                  = (HttpWebRequest)WebRequest.Create(uploadUri);
                 AddCommonRequestHeaderInfo(ref request, "PUT", dataLength, "application/atom+xml");

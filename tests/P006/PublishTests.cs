@@ -76,12 +76,13 @@ namespace Tests.P006
         public void Signs_in_with_the_dialog_account_and_again_before_the_upload()
         {
             // One sign-in before the render, one on the upload's thread; the token it got is accepted.
+            // The update goes to the entry the upload created.
             Assert.Equal(new[] {
                 "GET /schemas/2007/categories.cat -> 200",
                 "POST /youtube/accounts/ClientLogin -> 200",
                 "POST /youtube/accounts/ClientLogin -> 200",
                 "POST /feeds/api/users/default/uploads -> 201",
-                "PUT /feeds/api/users/default/uploads -> 200" }, myFlow.SiteLog.Take(5).ToArray());
+                "PUT /feeds/api/users/default/uploads/v000001 -> 200" }, myFlow.SiteLog.Take(5).ToArray());
             Assert.Equal(VideoSiteProcess.User, myFlow.Entry.SelectSingleNode("*[local-name()='upload']/@user").Value);
         }
 
