@@ -78,6 +78,11 @@ namespace Sony.RaldaVo.MediaMgr
 						LinkNode valueNode = new LinkNode();
 						valueNode.linkOperator = LinkOperator.AND;
 						valueNode.leftNode = (SearchNode)stack.Pop();
+						if (valueNode.leftNode is LinkNode && ((LinkNode)valueNode.leftNode).rightNode == null)
+						{
+							// For example "a AND OR b": the first operator has no right side.
+							throw new MediaMgrException("Operator has no right operand");
+						}
 						stack.Push(valueNode);
 					}
 					else if (string.Compare(newToken, "OR", true) == 0 && !newStringToken.LiteralRanges.IsSubStringLiteral(0, 1)) 
@@ -86,6 +91,11 @@ namespace Sony.RaldaVo.MediaMgr
 						LinkNode valueNode = new LinkNode();
 						valueNode.linkOperator = LinkOperator.OR;
 						valueNode.leftNode = (SearchNode)stack.Pop();
+						if (valueNode.leftNode is LinkNode && ((LinkNode)valueNode.leftNode).rightNode == null)
+						{
+							// For example "a AND OR b": the first operator has no right side.
+							throw new MediaMgrException("Operator has no right operand");
+						}
 						stack.Push(valueNode);
 					}
 					else 
@@ -184,8 +194,14 @@ namespace Sony.RaldaVo.MediaMgr
 				} // end foreach
 				
 				// Only the top of the stack is returned. Empty text leaves the stack empty, so the
-				// Pop throws and surfaces as MediaMgrException.
-				return (SearchNode) stack.Pop();
+				// Pop throws and surfaces as MediaMgrException; a trailing AND or OR leaves a link
+				// with no right side, which is rejected.
+				SearchNode top = (SearchNode) stack.Pop();
+				if (top is LinkNode && ((LinkNode)top).rightNode == null)
+				{
+					throw new MediaMgrException("Operator has no right operand");
+				}
+				return top;
 			}
 			catch (InvalidOperationException e) 
 			{
