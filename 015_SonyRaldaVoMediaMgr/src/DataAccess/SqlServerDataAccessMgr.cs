@@ -1364,11 +1364,9 @@ namespace Sony.RaldaVo.MediaMgr.DataAccess
 			}
 			catch ( System.Data.SqlClient.SqlException se )
 			{
-				// ignore the following:
-				// Transaction was deadlocked and has been chosen as the 
-				// deadlock victim. Rerun the transaction.
-				if ( se.Class != 16 || se.Number != 3902 )
-					throw ConvertException( se );
+				// A commit the server refuses (e.g. 3902 after it already rolled the transaction
+				// back) saved nothing, so it is reported to the caller.
+				throw ConvertException( se );
 			}
 		}
 
