@@ -80,7 +80,7 @@ namespace Sony.RaldaVo.MediaMgr
 						valueNode.leftNode = (SearchNode)stack.Pop();
 						if (valueNode.leftNode is LinkNode && ((LinkNode)valueNode.leftNode).rightNode == null)
 						{
-							// For example "a AND OR b": the first operator has no right side.
+							// For example "a OR AND b": the first operator has no right side.
 							throw new MediaMgrException("Operator has no right operand");
 						}
 						stack.Push(valueNode);
