@@ -16,6 +16,12 @@ namespace Tests.P012
         public int[] Widths;
     }
 
+    [Serializable]
+    public class TagLayout
+    {
+        public System.Collections.IList Tags = new System.Collections.ArrayList();
+    }
+
     public class SerializerTests
     {
         [Fact]
@@ -39,6 +45,20 @@ namespace Tests.P012
             Assert.Equal(layout.Bounds, back.Bounds);
             Assert.Equal("Tags", back.Name);
             Assert.Equal(new int[] { 5, 7 }, back.Widths);
+        }
+
+        [Fact]
+        public void ADocumentNamingATypeTheProgramNeverWritesIsRefused()
+        {
+            TagLayout layout = new TagLayout();
+            layout.Tags.Add("red");
+            SonyXmlSerializer serializer = SonyXmlSerializer.Create(typeof(TagLayout));
+            StringWriter text = new StringWriter();
+            serializer.Serialize(text, layout);
+            string foreign = text.ToString().Replace("System.Collections.ArrayList", "System.Collections.Specialized.StringCollection");
+
+            Assert.Equal("red", ((TagLayout)serializer.Deserialize(new StringReader(text.ToString()))).Tags[0]);
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => serializer.Deserialize(new StringReader(foreign)));
         }
 
         [Fact]

@@ -453,7 +453,9 @@ namespace Sony.RaldaVo.Serialization
 					}
 				}
 
-				if (!expectedType.IsAssignableFrom(type))
+				// Only types from the declared type's assembly or the root type's assembly, or with
+				// a surrogate, are read; the documents the program writes hold no others.
+				if (!expectedType.IsAssignableFrom(type) || (type.Assembly != expectedType.Assembly && type.Assembly != m_type.Assembly && !m_surrogateMap.Contains(type)))
 				{
 					throw new SerializationException("Unable to deserialize since the type " + typeStr + " is not compatible with " + expectedType.FullName + ".");
 				}
