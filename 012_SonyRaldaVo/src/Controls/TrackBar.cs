@@ -186,22 +186,19 @@ namespace Sony.RaldaVo.Controls
 		{
 			get
 			{
-				// Queried on the first read and then cached in thumbRect.
-				if( thumbRect.IsEmpty )
-				{
-					int sizeOfRect = Marshal.SizeOf( typeof( Rect ) );
-					IntPtr rectPtr = Marshal.AllocHGlobal( sizeOfRect );
-					Message m = Message.Create( Handle, TBM_GETTHUMBRECT, IntPtr.Zero, rectPtr );
-					// Goes through the window procedure, so Handle must exist. Reading it creates
-					// the window if needed.
-					WndProc( ref m );
+				// Queried on every read, since the thumb moves with the value and the control's size.
+				int sizeOfRect = Marshal.SizeOf( typeof( Rect ) );
+				IntPtr rectPtr = Marshal.AllocHGlobal( sizeOfRect );
+				Message m = Message.Create( Handle, TBM_GETTHUMBRECT, IntPtr.Zero, rectPtr );
+				// Goes through the window procedure, so Handle must exist. Reading it creates
+				// the window if needed.
+				WndProc( ref m );
 
-					Rect rect = (Rect) Marshal.PtrToStructure( rectPtr, typeof( Rect ) );
-					// Converts edges to a size. Example: Left 10 and Right 21 give a width of 11.
-					thumbRect = new Rectangle( rect.Left, rect.Top, rect.Right - rect.Left, rect.Bottom - rect.Top );
+				Rect rect = (Rect) Marshal.PtrToStructure( rectPtr, typeof( Rect ) );
+				// Converts edges to a size. Example: Left 10 and Right 21 give a width of 11.
+				thumbRect = new Rectangle( rect.Left, rect.Top, rect.Right - rect.Left, rect.Bottom - rect.Top );
 
-					Marshal.FreeHGlobal( rectPtr );
-				}
+				Marshal.FreeHGlobal( rectPtr );
 
 				return thumbRect;
 			}
