@@ -46,30 +46,27 @@ namespace Sony.Capture.Controls
 		{
 			get
 			{
-				// The first non-empty result is cached and returned on every later read.
-				if(thumbRect.IsEmpty)
-				{
-					//	allocate unmanaged memory for the rectangle structur
-					int size = Marshal.SizeOf(typeof(Rect));
-					IntPtr lParam = Marshal.AllocHGlobal(size);
+				// Queried on every read, since the thumb moves with the value, size and orientation.
+				//	allocate unmanaged memory for the rectangle structur
+				int size = Marshal.SizeOf(typeof(Rect));
+				IntPtr lParam = Marshal.AllocHGlobal(size);
 
-					//	call the track bar to get the thumb rectangle
-					Message msg = Message.Create(this.Handle, TBM_GETTHUMBRECT, IntPtr.Zero, lParam);
-					// Reading Handle creates the window if needed, so the native control can fill
-					// lParam.
-					WndProc(ref msg);
+				//	call the track bar to get the thumb rectangle
+				Message msg = Message.Create(this.Handle, TBM_GETTHUMBRECT, IntPtr.Zero, lParam);
+				// Reading Handle creates the window if needed, so the native control can fill
+				// lParam.
+				WndProc(ref msg);
 
-					//	convert the pointer to a rectangle structure and then to a rectangle
-					Rect rectangle = (Rect) Marshal.PtrToStructure(lParam, typeof(Rect));
-					// RECT stores right and bottom edges. For example, Left 10 and Right 21 give a
-					// width of 11.
-					thumbRect = new Rectangle(rectangle.Left, rectangle.Top, 
-						rectangle.Right - rectangle.Left, 
-						rectangle.Bottom - rectangle.Top);
+				//	convert the pointer to a rectangle structure and then to a rectangle
+				Rect rectangle = (Rect) Marshal.PtrToStructure(lParam, typeof(Rect));
+				// RECT stores right and bottom edges. For example, Left 10 and Right 21 give a
+				// width of 11.
+				thumbRect = new Rectangle(rectangle.Left, rectangle.Top, 
+					rectangle.Right - rectangle.Left, 
+					rectangle.Bottom - rectangle.Top);
 
-					//free the hglobal memory
-					Marshal.FreeHGlobal(lParam);
-				}
+				//free the hglobal memory
+				Marshal.FreeHGlobal(lParam);
 
 				return thumbRect;
 			}
