@@ -5,19 +5,19 @@ namespace Sony.RaldaVo.Tools
     public class DynamicInvoke
     {
         [DllImport("kernel32")]
-        public static extern int LoadLibrary(string lpLibFileName);
+        public static extern System.IntPtr LoadLibrary(string lpLibFileName);
 
         [DllImport("kernel32")]
-        public static extern bool FreeLibrary(int hLibModule);
+        public static extern bool FreeLibrary(System.IntPtr hLibModule);
 
         /// <summary>
         /// GetProcAddress takes only an ANSI export name, hence CharSet.Ansi.
         /// </summary>
         [DllImport("kernel32", CharSet = CharSet.Ansi)]
-        public static extern int GetProcAddress(int hModule, string lpProcName);
+        public static extern System.IntPtr GetProcAddress(System.IntPtr hModule, string lpProcName);
 
         [DllImport("Invoke", CharSet = CharSet.Unicode)]
-        public static extern int InvokeFunc(int funcptr);
+        public static extern int InvokeFunc(System.IntPtr funcptr);
 
         /// <summary>
         /// Opens and registers COM dlls
@@ -27,14 +27,14 @@ namespace Sony.RaldaVo.Tools
         {
             // The library must export DllRegisterServer. A failed load or a missing export throws
             // System.Exception naming the file.
-            int library = LoadLibrary(name);
-            if (library == 0)
+            System.IntPtr library = LoadLibrary(name);
+            if (library == System.IntPtr.Zero)
             {
                 throw new System.Exception(string.Format("cannot load {0}", name));
             }
 
-            int dllRegisterServer = GetProcAddress(library, "DllRegisterServer");
-            if (dllRegisterServer == 0)
+            System.IntPtr dllRegisterServer = GetProcAddress(library, "DllRegisterServer");
+            if (dllRegisterServer == System.IntPtr.Zero)
             {
                 throw new System.Exception(string.Format("cannot find DllRegisterServer in {0}", name));
             }
@@ -51,15 +51,15 @@ namespace Sony.RaldaVo.Tools
         /// <param name="name">DLL to unregister.</param>
         public static void UnregisterCOM(string name)
         {
-            int library = LoadLibrary(name);
-            if (library == 0)
+            System.IntPtr library = LoadLibrary(name);
+            if (library == System.IntPtr.Zero)
             {
                 throw new System.Exception(string.Format("cannot load {0}", name));
             }
 
             // Same steps as RegisterCOM, using DllUnregisterServer.
-            int dllRegisterServer = GetProcAddress(library, "DllUnregisterServer");
-            if (dllRegisterServer == 0)
+            System.IntPtr dllRegisterServer = GetProcAddress(library, "DllUnregisterServer");
+            if (dllRegisterServer == System.IntPtr.Zero)
             {
                 throw new System.Exception(string.Format("cannot find DllUnregisterServer in {0}", name));
             }
