@@ -9,9 +9,30 @@ using Xunit;
 
 namespace Tests.P020
 {
-    /// <summary>The editor stand-in in a domain of its own, with a dock window whose paint fails once.</summary>
-    public class CriticalErrorSession : Tests.HOST.EditorDomainSession
+    /// <summary>The editor stand-in in a domain of its own, for what a dock view meets: a paint that fails once, a dispose.</summary>
+    public class DockViewSession : Tests.HOST.EditorDomainSession
     {
+        class NotedDockWindow : IDockWindow
+        {
+            public readonly List<string> Told = new List<string>();
+            public void BringToTop() { }
+            public void DockViewHandleCreated(IntPtr handle) { Told.Add("created"); }
+            public void DockViewHandleDestroyed() { Told.Add("destroyed"); }
+            public void SaveFocus(IntPtr handle) { }
+            public void SetFocusToMainTrackView() { }
+        }
+
+        /// <summary>Makes a dock view's handle, disposes the view, and returns what its dock window was told.</summary>
+        public string[] DisposeAViewWithAHandle()
+        {
+            NotedDockWindow window = new NotedDockWindow();
+            DockableControl view = new DockableControl("DisposedDock");
+            view.DockWindow = window;
+            view.CreateControl();
+            view.Dispose();
+            return window.Told.ToArray();
+        }
+
         static T Field<T>(object o, string name) { return Tests.P019.DialogDriver.Field<T>(o, name); }
 
         /// <summary>
@@ -57,20 +78,32 @@ namespace Tests.P020
 
     public class CriticalErrorTests
     {
-        [Fact]
-        public void AnErrorInADockWindowShowsTheCriticalErrorDialogAndTheEditorCarriesOn()
+        static string[] InEditor(string name, Func<DockViewSession, string[]> job)
         {
             string appData = Path.Combine(Path.GetTempPath(), "P020-" + Guid.NewGuid().ToString("N"));
             AppDomain domain;
-            CriticalErrorSession session = Tests.HOST.EditorDomainSession.Create<CriticalErrorSession>("P020CriticalError", out domain);
+            DockViewSession session = Tests.HOST.EditorDomainSession.Create<DockViewSession>(name, out domain);
             try {
                 session.Start(false, appData);
-                Assert.Equal(new[] { "fault in a dock window", "ok shown: True", "showDetails shown: True", "open: True" }, session.ErrorInADockWindow());
+                return job(session);
             } finally {
                 AppDomain.Unload(domain);
                 if (Directory.Exists(appData))
                     Directory.Delete(appData, true);
             }
+        }
+
+        [Fact]
+        public void AnErrorInADockWindowShowsTheCriticalErrorDialogAndTheEditorCarriesOn()
+        {
+            Assert.Equal(new[] { "fault in a dock window", "ok shown: True", "showDetails shown: True", "open: True" },
+                InEditor("P020CriticalError", s => s.ErrorInADockWindow()));
+        }
+
+        [Fact]
+        public void Disposing_a_view_with_a_handle_tells_its_dock_window_the_handle_is_gone()
+        {
+            Assert.Equal(new[] { "created", "destroyed" }, InEditor("P020DockDispose", s => s.DisposeAViewWithAHandle()));
         }
     }
 }
