@@ -77,12 +77,8 @@ namespace Sony.RaldaVo.MediaMgr
 						// AND MUST CONSUME RIGHT NODE
 						LinkNode valueNode = new LinkNode();
 						valueNode.linkOperator = LinkOperator.AND;
-						valueNode.leftNode = (SearchNode)stack.Pop();
-						if (valueNode.leftNode is LinkNode && ((LinkNode)valueNode.leftNode).rightNode == null)
-						{
-							// For example "a OR AND b": the first operator has no right side.
-							throw new MediaMgrException("Operator has no right operand");
-						}
+						// An operator before it with no right side, as in "a OR AND b", is rejected.
+						valueNode.leftNode = PopWhole(stack);
 						stack.Push(valueNode);
 					}
 					else if (string.Compare(newToken, "OR", true) == 0 && !newStringToken.LiteralRanges.IsSubStringLiteral(0, 1)) 
@@ -90,12 +86,8 @@ namespace Sony.RaldaVo.MediaMgr
 						// OR MUST CONSUME RIGHT NODE
 						LinkNode valueNode = new LinkNode();
 						valueNode.linkOperator = LinkOperator.OR;
-						valueNode.leftNode = (SearchNode)stack.Pop();
-						if (valueNode.leftNode is LinkNode && ((LinkNode)valueNode.leftNode).rightNode == null)
-						{
-							// For example "a AND OR b": the first operator has no right side.
-							throw new MediaMgrException("Operator has no right operand");
-						}
+						// An operator before it with no right side, as in "a AND OR b", is rejected.
+						valueNode.leftNode = PopWhole(stack);
 						stack.Push(valueNode);
 					}
 					else 
@@ -196,17 +188,25 @@ namespace Sony.RaldaVo.MediaMgr
 				// Only the top of the stack is returned. Empty text leaves the stack empty, so the
 				// Pop throws and surfaces as MediaMgrException; a trailing AND or OR leaves a link
 				// with no right side, which is rejected.
-				SearchNode top = (SearchNode) stack.Pop();
-				if (top is LinkNode && ((LinkNode)top).rightNode == null)
-				{
-					throw new MediaMgrException("Operator has no right operand");
-				}
-				return top;
+				return PopWhole(stack);
 			}
 			catch (InvalidOperationException e) 
 			{
 				throw new MediaMgrException("Bad keyword text - expression stack invalid op.", e); 
 			}
+		}
+
+		/// <summary>
+		/// Pops the top node; a link still waiting for its right operand is rejected.
+		/// </summary>
+		private static SearchNode PopWhole(Stack stack)
+		{
+			SearchNode node = (SearchNode) stack.Pop();
+			if (node is LinkNode && ((LinkNode)node).rightNode == null)
+			{
+				throw new MediaMgrException("Operator has no right operand");
+			}
+			return node;
 		}
 		
 		/// <summary>
